@@ -1,0 +1,22 @@
+using System;
+using RalnoNia;
+
+namespace Torridor.Ui.Controls;
+
+public struct Tooltip
+{
+    public Shortcut Shortcut;
+    public string Text;
+
+    public Tooltip(string text, Shortcut shortcut = default)
+    {
+        Shortcut = shortcut;
+        Text = text;
+    }
+
+    public bool IsEmpty()
+    {
+        // A tooltip with only a shortcut is still not empty; an empty string counts as text.
+        return Text == null && Shortcut.Equals(default);
+    }
+}

@@ -1,0 +1,22 @@
+#nullable enable
+using System.Runtime.CompilerServices;
+
+namespace MessagePack.Generated
+{
+    internal static class GeneratedMessagePackRegistration
+    {
+        /// <summary>
+        /// Runs when the module loads, so the formatters are known before any entity is serialized.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Register()
+        {
+            // Every entity listed in the factory must be registered here too, or its formatter is
+            // never reached.
+            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.PluginListing>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.Project>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.ProjectMembersLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.User>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+        }
+    }
+}

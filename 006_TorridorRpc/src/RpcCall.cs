@@ -1,0 +1,8 @@
+using System;
+using System.Threading.Tasks;
+
+
+namespace Torridor.Rpc;
+
+readonly record struct RpcCall(
+    Func<Task<RpcDispatchResult>> Invoke, bool StoresResult, Action<RpcDispatchResult>? Answer = null);

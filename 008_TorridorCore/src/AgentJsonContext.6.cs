@@ -1,0 +1,39 @@
+namespace Torridor.Core;
+
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+
+/// <summary>Source-generated <see cref="JsonSerializerContext"/> for all JSON types used by the agent.</summary>
+[JsonSerializable(typeof(AgentError))]
+[JsonSerializable(typeof(ProjectInfo[]))]
+[JsonSerializable(typeof(CreateProjectRequest))]
+[JsonSerializable(typeof(CreateProjectResponse))]
+[JsonSerializable(typeof(MemberRequest))]
+[JsonSerializable(typeof(CreateAccountRequest))]
+[JsonSerializable(typeof(CreateAccountResponse))]
+[JsonSerializable(typeof(MemberInfo[]))]
+[JsonSerializable(typeof(ProjectDescription))]
+[JsonSerializable(typeof(CommandState[]))]
+[JsonSerializable(typeof(RunCommandRequest))]
+[JsonSerializable(typeof(RunCommandResponse))]
+[JsonSerializable(typeof(TypeDescription))]
+[JsonSerializable(typeof(RouteInfo[]))]
+[JsonSerializable(typeof(GuideSummary[]))]
+[JsonSerializable(typeof(QueryRequest))]
+[JsonSerializable(typeof(GetRequest))]
+[JsonSerializable(typeof(ObjectsResponse))]
+[JsonSerializable(typeof(ChangeSet))]
+[JsonSerializable(typeof(SaveResponse))]
+[JsonSerializable(typeof(BlobInfo))]
+[JsonSerializable(typeof(HistoryEntry[]))]
+[JsonSerializable(typeof(PluginExport))]
+[JsonSerializable(typeof(PluginApply))]
+[JsonSerializable(typeof(PluginApplyResponse))]
+[JsonSourceGenerationOptions(
+   PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
+   DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+   WriteIndented = true)]
+internal partial class AgentJsonContext : JsonSerializerContext
+{
+}

@@ -1,0 +1,4 @@
+namespace Torridor.Core;
+
+//{ "Email": string }
+internal sealed record CodeRequest(string Email);

@@ -1,0 +1,4 @@
+namespace Torridor.Core;
+
+//{ "Email": string, "Code": string, "NewPassword": string }
+internal sealed record ResetPasswordRequest(string Email, string Code, string NewPassword);

@@ -1,0 +1,17 @@
+namespace Torridor.Data.DatabaseLayer;
+
+/// <summary>
+/// What a change log entry records.
+/// </summary>
+internal enum ChangeKind : byte
+{
+    /// <summary>
+    /// Stored as a byte, so new kinds are only ever appended and existing values keep their
+    /// meaning.
+    /// </summary>
+    ObjCreated,
+    ObjDeleted,
+    FldChanged,
+    AsoAdded,
+    AsoRemoved
+}

@@ -1,0 +1,26 @@
+namespace Torridor.Data.DatabaseLayer;
+
+/// <summary>
+/// Whether a person may know an object exists.
+/// </summary>
+public enum ObjPresence
+{
+    /// <summary>The object exists, but the person has no access to it.</summary>
+    NoAccess,
+
+    /// <summary>
+    /// The object does not exist.
+    /// </summary>
+    NotFound,
+
+    /// <summary>
+    /// Not enough of the object is known yet to be sure.
+    /// </summary>
+    Loading,
+
+    /// <summary>
+    /// Only Found allows the object to be read; NoAccess and NotFound are kept apart so the caller
+    /// can tell them apart.
+    /// </summary>
+    Found
+}

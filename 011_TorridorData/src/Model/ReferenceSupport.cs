@@ -1,0 +1,13 @@
+namespace Torridor.Data.Model;
+
+/// <summary>
+/// Which kind of reference is supported.
+/// </summary>
+public enum ReferenceSupport
+{
+    /// <summary>
+    /// Single covers both mandatory and optional single references.
+    /// </summary>
+    Single,
+    Multiple,
+}

@@ -1,0 +1,14 @@
+namespace Torridor.Data.Model;
+
+/// <summary>
+/// What a widget is in.
+/// </summary>
+public enum WidgetContext
+{
+    /// <summary>
+    /// None is the default, a widget outside any object or field.
+    /// </summary>
+    None,
+    Object,
+    Field
+}

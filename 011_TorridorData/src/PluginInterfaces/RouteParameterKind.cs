@@ -1,0 +1,16 @@
+namespace Torridor.Data.PluginInterfaces;
+
+/// <summary>
+/// The type a <see cref="RouteParameterAttribute" /> declares.
+/// </summary>
+public enum RouteParameterKind
+{
+    /// <summary>
+    /// The order matters where the kind is stored by number.
+    /// </summary>
+    Text,
+    Guid,
+    Object,
+    Type,
+    Query
+}

@@ -1,0 +1,25 @@
+namespace Torridor.Data.Predicates;
+
+/// <summary>
+/// What a <see cref="PathNode" /> is.
+/// </summary>
+internal enum PathNodeKind : byte
+{
+    /// <summary>
+    /// And, Or and Not combine other nodes through Left and Right.
+    /// </summary>
+    And,
+    Or,
+    Not,
+    Path,
+    Call,
+    Compare,
+    LinkCompare,
+    CurrentUser,
+    TypeTest,
+    FieldFilter,
+    LinkFieldFilter,
+    FullText,
+    Id,
+    HasReference
+}

@@ -1,0 +1,13 @@
+namespace Torridor.Data.Predicates;
+
+/// <summary>
+/// How a path is used.
+/// </summary>
+internal enum PathUseKind : byte
+{
+    /// <summary>
+    /// Read only reads along the path; Call invokes at its end.
+    /// </summary>
+    Read,
+    Call
+}

@@ -1,0 +1,9 @@
+using MessagePack;
+
+namespace Torridor.Data.Querying;
+
+/// <summary>
+/// Matches items whose field's ID set contains the current user.
+/// </summary>
+[MessagePackObject]
+internal sealed class CurrentUserCriterion : ISearchCriterion;

@@ -1,0 +1,13 @@
+using MessagePack;
+
+namespace Torridor.Data.Querying;
+
+/// <summary>
+/// Free-text search string.
+/// </summary>
+[MessagePackObject]
+internal sealed class FullTextCriterion : ISearchCriterion
+{
+    [Key(0)]
+    public string Value = "";
+}

@@ -1,0 +1,13 @@
+using MessagePack;
+
+namespace Torridor.Data.Querying;
+
+/// <summary>
+/// Matches one object by its id.
+/// </summary>
+[MessagePackObject]
+internal sealed class IdCriterion : ISearchCriterion
+{
+    [Key(0)]
+    public Guid Guid;
+}

@@ -1,0 +1,26 @@
+using MessagePack;
+using System.Collections.Generic;
+using static Torridor.Data.Querying.MultiCriterion;
+
+namespace Torridor.Data.Querying;
+
+/// <summary>
+/// Combines child criteria with AND or OR.
+/// </summary>
+[MessagePackObject]
+internal sealed class MultiCriterion : ISearchCriterion
+{
+    public enum MultiType
+    {
+        AND,
+        OR,
+    }
+    /// <summary>
+    /// Order is kept as given.
+    /// </summary>
+    [Key(0)]
+    public List<ISearchCriterion> Criterions = [];
+
+    [Key(1)]
+    public MultiType Type;
+}
