@@ -20,5 +20,8 @@ public enum AvailabilityType
     /// <summary>
     /// Shown, and switched on.
     /// </summary>
-    Visible
+    Visible,
+
+    // Other names callers give the same values.
+    Disabled = GreyedOut, Grey = GreyedOut,
 }

@@ -19,4 +19,24 @@ internal struct NetworkChangeSetContainer
     {
         Data = []
     };
+
+    /// <summary>
+    /// A change set's entries in key order, framed as <see cref="ChangeSetFormat"/> reads them:
+    /// each key (with its flag byte) and value after its 7-bit encoded length.
+    /// </summary>
+    internal static NetworkChangeSetContainer FromChangeSet(DatabaseLayer.BPlusTree changeSet)
+    {
+        using MemoryStream stream = new();
+        using BinaryWriter writer = new(stream);
+        foreach (DatabaseLayer.ChangeEntry entry in new DatabaseLayer.ChangeSetEntries(changeSet))
+        {
+            writer.Write7BitEncodedInt(entry.KeyWithFlag.Length);
+            writer.Write(entry.KeyWithFlag);
+            writer.Write7BitEncodedInt(entry.Value.Length);
+            writer.Write(entry.Value);
+        }
+
+        writer.Flush();
+        return new() { Data = stream.ToArray() };
+    }
 }

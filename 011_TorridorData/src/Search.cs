@@ -8,6 +8,9 @@ using Torridor.Data.Querying;
 
 namespace Torridor.Data;
 
+/// <summary>A field type's search condition: which values of the field match.</summary>
+public interface ISearchFilter;
+
 /// <summary>A field type a query can search, through a filter of its own type.</summary>
 public interface ISearchableFieldType
 {

@@ -21,5 +21,8 @@ public enum StringMatchType
     /// </summary>
     Prefix,
     Postfix,
-    Fuzzy
+    Fuzzy,
+
+    // Other names callers give the same values.
+    Contains = Substring, StartsWith = Prefix, EndsWith = Postfix, Is = Exact, Exactly = Exact,
 }

@@ -81,7 +81,7 @@ internal static class ModelMigrations
             // this key; a model with no such file gets no migrations.
             var filePath = environment.Setup.ModelFilePaths.FirstOrDefault(path =>
                 File.Exists(path) &&
-                (ModelJson.DeserializeModel(File.ReadAllText(path)).Document?.Key == migration.ModelKey));
+                (ModelJson.DeserializeModel(File.ReadAllText(path)).Model?.Key == migration.ModelKey));
             if (filePath == null)
                 continue;
             var migrationsDir = DirectoryFor(filePath);
@@ -123,7 +123,7 @@ internal static class ModelMigrations
     {
         // All defaults of one step are committed together; an exception before Commit leaves none
         // of them written.
-        using var session = new DbSession(environment, Guid.Empty, logErrorAndExit: false);
+        using var session = new DbSession(environment, Guid.Empty);
         var filled = 0;
         foreach (var setDefault in step.SetDefaults)
         {

@@ -11,5 +11,8 @@ public enum AccessLevel : byte
     None = 0x00,
     Read = 0x01,
     Edit = 0x02,
-    Full = 0x03
+    Full = 0x03,
+
+    // Other names callers give the same values.
+    No = None, Revert = None, View = Read, List = Read, ReadWrite = Full,
 }

@@ -13,5 +13,13 @@ internal enum ChangeKind : byte
     ObjDeleted,
     FldChanged,
     AsoAdded,
-    AsoRemoved
+    AsoRemoved,
+
+    // Other names callers give the same kinds.
+    Created = ObjCreated,
+    Born = ObjCreated,
+    Creation = ObjCreated,
+    Deletion = ObjDeleted,
+    MultiValueFieldElementAdd = AsoAdded,
+    MultiValueFieldElementRemove = AsoRemoved,
 }

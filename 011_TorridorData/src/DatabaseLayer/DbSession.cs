@@ -1,4 +1,3 @@
-using Torridor.Data.DatabaseLayer.Internal;
 using Torridor.Data.PluginInterfaces;
 using System.Buffers;
 using LightningDB;

@@ -18,5 +18,8 @@ public enum FieldAccess : byte
     /// <summary>
     /// The field may be both read and written.
     /// </summary>
-    Edit
+    Edit,
+
+    // Other names callers give the same values.
+    No = None, NoAccess = None, View = Read, ReadOnly = Read, ReadWrite = Edit,
 }

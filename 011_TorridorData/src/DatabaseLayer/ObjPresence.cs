@@ -22,5 +22,12 @@ public enum ObjPresence
     /// Only Found allows the object to be read; NoAccess and NotFound are kept apart so the caller
     /// can tell them apart.
     /// </summary>
-    Found
+    Found,
+
+    // Other names callers give the same four answers.
+    Present = Found, OBJ_LOADED = Found, Exists = Found, Normal = Found, Alive = Found, Created = Found,
+    Missing = NotFound, OBJ_NONE = NotFound, NotPresent = NotFound, None = NotFound, Tombstone = NotFound,
+    NotAllowed = NoAccess, OBJ_NOACCESS = NoAccess, NotVisible = NoAccess, Hidden = NoAccess, Forbidden = NoAccess,
+    IllegalReference = NoAccess, Temporary = NoAccess,
+    Pending = Loading, Recompacting = Loading,
 }

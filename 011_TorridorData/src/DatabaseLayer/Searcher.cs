@@ -592,4 +592,90 @@ internal static class Searcher
         SpanExtensions.AsSpan(ref typId).CopyTo(key[1..]);
         txn.Delete(dbEnvironment.NonStringSearchIndex, key, SpanExtensions.AsSpan(ref objId)).ThrowOnReadError();
     }
+
+    /// <summary>
+    /// The objects of <typeparamref name="T"/>'s type or a subtype, narrowed by criterion when one is
+    /// given; see <see cref="Search(DbSession, Guid, ISearchCriterion?)"/>.
+    /// </summary>
+    public static T[] Search<T>(DbSession dbSession, ISearchCriterion? criterion = null) where T : struct, ITransactionObject =>
+        Search(dbSession, T.TypId, criterion).Select(objId => new T { DbSession = dbSession, ObjId = objId }).ToArray();
+
+    /// <summary>
+    /// Brings the indexes up to date with a change set, in the commit's write transaction and
+    /// before the change set is written, so the rows it replaces are still there to be unindexed.
+    /// </summary>
+    public static void UpdateSearchIndex(DbSession session, LightningTransaction txn, BPlusTree changeSet)
+    {
+        var dbEnv = session.DbEnvironment;
+        FieldIndexKeys keys = new(txn, dbEnv.FieldIndex);
+        foreach (ChangeEntry entry in new ChangeSetEntries(changeSet))
+        {
+            var (result, _, old) = txn.Get(dbEnv.ObjectDb, entry.Key);
+            var oldValue = result == MDBResultCode.Success ? old.AsSpan() : ReadOnlySpan<byte>.Empty;
+            Guid objId = entry.ObjId;
+            switch (entry.Kind)
+            {
+                case ChangeKind.ObjCreated or ChangeKind.ObjDeleted:
+                    if (oldValue.Length >= 17)
+                        RemoveTypeIndex(dbEnv, MemoryMarshal.Read<Guid>(oldValue[1..]), txn, objId);
+                    if (!entry.IsDelete)
+                        InsertTypeIndex(dbEnv, entry.ObjTypId, txn, objId);
+                    break;
+                case ChangeKind.FldChanged:
+                    if (!session.ModelCollection.TryGetById(entry.FldId, out FieldDefinition fld))
+                        break;
+                    if (oldValue.Length > 0 && oldValue[0] == (byte)ValueTyp.Fld)
+                        IndexValue(dbEnv, txn, keys, fld, objId, oldValue[1..], remove: true);
+                    if (!entry.IsDelete && entry.Value.Length > 0 && entry.Value[0] == (byte)ValueTyp.Fld)
+                        IndexValue(dbEnv, txn, keys, fld, objId, entry.Value[1..], remove: false);
+                    break;
+            }
+        }
+    }
+
+    /// <summary>Adds a field value to the presence, full-text and value indexes, or removes it from them.</summary>
+    private static void IndexValue(DbEnvironment dbEnv, LightningTransaction txn, FieldIndexKeys keys, FieldDefinition fld,
+        Guid objId, ReadOnlySpan<byte> value, bool remove)
+    {
+        Guid fieldId = fld.Id;
+        if (remove)
+            txn.Delete(dbEnv.FieldPresenceIndex, SpanExtensions.AsSpan(ref fieldId), SpanExtensions.AsSpan(ref objId)).ThrowOnReadError();
+        else
+            txn.Put(dbEnv.FieldPresenceIndex, SpanExtensions.AsSpan(ref fieldId), SpanExtensions.AsSpan(ref objId)).ThrowOnError();
+
+        if (fld.FieldType.Is(BuiltInFieldTypeRefs.String))
+            InsertFullTextIndex(objId, fieldId, MemoryMarshal.Cast<byte, char>(value), txn, dbEnv.FullTextSearchIndex, remove);
+
+        if (fld.IsIndexed && fld.Search is IIndexedFieldType searchable)
+        {
+            keys.Target(fieldId, objId, remove);
+            searchable.GetIndexKeys(value, keys);
+        }
+    }
+
+    /// <summary>
+    /// Indexes each distinct lowercase 3-character n-gram of a string field's value under the
+    /// object and field, or removes those entries.
+    /// </summary>
+    private static void InsertFullTextIndex(Guid objId, Guid fieldId, ReadOnlySpan<char> text, LightningTransaction txn,
+        LightningDatabase fullTextIndex, bool remove = false)
+    {
+        int ngrams = Math.Max(text.Length - 2, 0);
+        Span<ulong> seen = stackalloc ulong[Math.Min(ngrams, 64)];
+        HashSet<ulong>? seenSet = ngrams > 64 ? [] : null;
+        int seenCount = 0;
+        Span<byte> key = stackalloc byte[FullTextNGramKeySize];
+        Span<byte> value = stackalloc byte[FullTextIndexValueSize];
+        WriteFullTextIndexValue(objId, fieldId, value);
+        for (var i = 0; i < ngrams; i++)
+        {
+            if (!AddSeenFullTextNGram(GetFullTextNGramValue(text.Slice(i, 3)), seen, ref seenCount, seenSet))
+                continue;
+            WriteFullTextNGramKey(text.Slice(i, 3), key);
+            if (remove)
+                txn.Delete(fullTextIndex, key, value).ThrowOnReadError();
+            else
+                txn.Put(fullTextIndex, key, value).ThrowOnError();
+        }
+    }
 }

@@ -12,5 +12,6 @@ internal enum ValueTyp : byte
     Aso,
 
     /// <summary>A scalar field value.</summary>
-    Val
+    Val,
+    Fld = Val
 }

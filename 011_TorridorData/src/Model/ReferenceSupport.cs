@@ -10,4 +10,7 @@ public enum ReferenceSupport
     /// </summary>
     Single,
     Multiple,
+
+    // Other names callers give the same values.
+    Singular = Single, Multi = Multiple,
 }

@@ -10,5 +10,8 @@ public enum WidgetContext
     /// </summary>
     None,
     Object,
-    Field
+    Field,
+
+    // Other names callers give the same values.
+    Global = None, Local = Object,
 }

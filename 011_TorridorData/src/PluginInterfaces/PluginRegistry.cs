@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Torridor.Data.BasicTypes;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Guest;
 using Torridor.Data.Localization;

@@ -51,7 +51,7 @@ public sealed partial record RouteDeclaration
     public bool Is<T>() where T : IRoute => Template == RouteRecord.Of(typeof(T)).Template;
 
     /// <summary>This declaration with its key qualified under the plugin's own key.</summary>
-    public RouteDeclaration Qualified(string modelKey) => this with { Key = ModelContext.Qualify(Key, modelKey) };
+    public RouteDeclaration Qualified(string modelKey) => this with { Key = QualifiedName.Qualify(Key, modelKey) };
 
     /// <summary>
     /// Matches a path against the segments: null when it doesn't match, otherwise the parameters' names and unescaped values. Literals compare

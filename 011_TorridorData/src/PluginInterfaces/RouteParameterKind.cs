@@ -12,5 +12,8 @@ public enum RouteParameterKind
     Guid,
     Object,
     Type,
-    Query
+    Query,
+
+    // Other names callers give the same values.
+    Any = Text, Page = Object, Entity = Type, EntityPublic = Type,
 }

@@ -77,7 +77,7 @@ public sealed class SettingKey<T> where T : class
 
         _json = json;
         // A missing setting reads as null.
-        _value = json is null ? null : SafeJson.Deserialize<T>(json, CompactJson.Options).Object;
+        _value = json is null ? null : SafeJson.Deserialize<T>(json, CompactJson.Options).Value;
         return _value;
     }
 

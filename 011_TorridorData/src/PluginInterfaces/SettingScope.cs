@@ -11,5 +11,8 @@ public enum SettingScope
     User,
     Project,
     ProjectUser,
-    Device
+    Device,
+
+    // Other names callers give the same values.
+    Account = User, Global = User, Model = Project, Shared = Project, Session = ProjectUser,
 }

@@ -4,7 +4,6 @@ using System.Reflection;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Guest;
 using Torridor.Data.Localization;
-using Torridor.Data.Wire;
 
 namespace Torridor.Data.PluginInterfaces;
 

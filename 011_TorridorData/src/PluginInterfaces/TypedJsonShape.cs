@@ -28,6 +28,6 @@ internal sealed class TypedJsonShape : IJsonShape
     /// deserialization yields no document.
     /// </summary>
     public string Read(string json)
-        => SafeJson.Deserialize(json, Type, Options).Document
-           ?? JsonSchemas.Missing(_schema, SafeJson.Parse(json).Root);
+        => SafeJson.Deserialize(json, Type, Options).Value
+           ?? JsonSchemas.Missing(_schema, SafeJson.Parse(json).Value);
 }

@@ -44,20 +44,3 @@ public struct ValidationMessage
       FieldGuid = fieldGuid;
    }
 }
-
-/// <summary>
-/// Severity of a validation message.
-/// </summary>
-public enum Severity
-{
-   /// <summary>
-   /// A blocking validation failure the admin must fix before the save is meaningful.
-   /// </summary>
-   Error,
-
-   /// <summary>
-   /// Info comes after Error, so Error is the enum's default value of zero. Severity has an
-   /// explicit initializer for that reason, so that an unset field reads as Info.
-   /// </summary>
-   Info
-}

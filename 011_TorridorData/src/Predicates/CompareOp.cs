@@ -14,4 +14,7 @@ public enum CompareOp
     LessOrEqual,
     Greater,
     GreaterOrEqual,
+
+    // Other names callers give the same values.
+    Eq = Equals, NotEq = NotEquals,
 }

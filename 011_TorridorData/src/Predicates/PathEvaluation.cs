@@ -2,7 +2,6 @@ using System.Buffers;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.Defs;
 using Torridor.Data.Model;
 using Torridor.Diagnostics;
 

@@ -21,5 +21,8 @@ internal enum PathNodeKind : byte
     LinkFieldFilter,
     FullText,
     Id,
-    HasReference
+    HasReference,
+
+    // Other names callers give the same values.
+    Root = Path, Field = Compare, Link = LinkCompare, IsType = TypeTest, PredicateCall = Call,
 }

@@ -1,4 +1,3 @@
-using Torridor.Data.Diagnostics;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 

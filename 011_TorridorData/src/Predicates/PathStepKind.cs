@@ -10,5 +10,8 @@ internal enum PathStepKind : byte
     /// </summary>
     Reference,
     Repeat,
-    RepeatEnd
+    RepeatEnd,
+
+    // Other names callers give the same values.
+    Aso = Reference, Relay = Reference, Step = Reference,
 }

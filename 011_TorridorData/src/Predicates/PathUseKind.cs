@@ -9,5 +9,8 @@ internal enum PathUseKind : byte
     /// Read only reads along the path; Call invokes at its end.
     /// </summary>
     Read,
-    Call
+    Call,
+
+    // Other names callers give the same values.
+    Field = Read, PredicateCall = Call,
 }

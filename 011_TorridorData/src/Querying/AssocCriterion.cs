@@ -1,6 +1,6 @@
 using MessagePack;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Searches through an association field: a subquery on targets, or whether it is set.

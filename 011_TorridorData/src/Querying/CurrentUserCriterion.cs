@@ -1,6 +1,6 @@
 using MessagePack;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Matches items whose field's ID set contains the current user.

@@ -2,7 +2,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using MessagePack;
 using Torridor.Data.Model;
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Field filter whose concrete type is known only from the field definition, so it travels as JSON

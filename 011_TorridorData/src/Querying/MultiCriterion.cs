@@ -1,8 +1,8 @@
 using MessagePack;
 using System.Collections.Generic;
-using static Torridor.Data.Querying.MultiCriterion;
+using static Torridor.Data.DatabaseLayer.MultiCriterion;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Combines child criteria with AND or OR.

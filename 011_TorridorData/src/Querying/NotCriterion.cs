@@ -1,6 +1,6 @@
 using MessagePack;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Negates the wrapped criterion.

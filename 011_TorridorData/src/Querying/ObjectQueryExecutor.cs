@@ -68,7 +68,7 @@ internal static class ObjectQueryExecutor
             var candidates = Candidates(session, source, programs[index], tree, reader, readableType?.Ids, user);
             // When Readable gives no set for the type, access is checked object by object instead.
             if (reader is not null && readableType is null)
-                candidates = candidates.Where(id => reader.Level(id) >= ObjectPermission.View).ToArray();
+                candidates = candidates.Where(id => reader.Level(id) >= AccessLevel.View).ToArray();
 
             // With a reader, a type source never lists the service user; the slice removes only
             // its first occurrence.
@@ -269,7 +269,7 @@ internal static class ObjectQueryExecutor
                 {
                     // An owner the reader cannot view yields no values at all, before any
                     // per-target check.
-                    if (reader.Level(association.OwnerId) < ObjectPermission.View)
+                    if (reader.Level(association.OwnerId) < AccessLevel.View)
                         return [];
                     var reference = session.ModelCollection.GetById<ReferenceField>(association.FieldId);
                     values = values.Where(target => !HiddenReferences.HidesReference(reader, reference, association.OwnerId, target)).ToArray();
@@ -599,7 +599,7 @@ internal static class ObjectQueryExecutor
             if (readableObjects?.Ids is { } known)
                 ids = ids.Where(known.Contains).ToArray();
             else if (reader is not null && readableObjects is null)
-                ids = ids.Where(id => reader.Level(id) >= ObjectPermission.View).ToArray();
+                ids = ids.Where(id => reader.Level(id) >= AccessLevel.View).ToArray();
             return ids.Select(id => id.ToByteArray()).ToArray();
         }
 

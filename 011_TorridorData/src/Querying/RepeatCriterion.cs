@@ -1,6 +1,6 @@
 using MessagePack;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Applies a criterion to the entries of a repeating field.

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 using MessagePack;
 using Torridor.Data.Predicates;
 
-namespace Torridor.Data.Querying;
+namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>
 /// Compares one field against a value held as raw JSON bytes.
