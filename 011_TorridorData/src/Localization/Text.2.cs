@@ -44,6 +44,11 @@ public readonly struct Text
         _a0 = others;
     }
 
+    /// <summary>A text as it comes over the wire: its identity, looked up in the loaded texts, and its arguments.</summary>
+    public Text(string id, string[] arguments) : this(new TextKeys(id, false), 0, arguments)
+    {
+    }
+
     /// <summary>A text counted by the given number, with its other arguments.</summary>
     public static Text OfCount(TextKeys keys, int index, int count, object?[]? others = null) => new(keys, index, count, others);
 
@@ -53,6 +58,11 @@ public readonly struct Text
     /// <summary>The text's identity, for the translation tool and for locating a text to change, or the empty identity when the text has none.</summary>
     [Key(0)]
     public string Id => _keys?.IdOf(_index) ?? "";
+
+    /// <summary>The arguments as invariant strings, a counted text's count first: the form they take on the wire.</summary>
+    [Key(1)]
+    public string[] Arguments =>
+        [.. (_shape >= Counted ? [_count, .. Others()] : Others()).Select(x => Convert.ToString(x, System.Globalization.CultureInfo.InvariantCulture) ?? "")];
 
     /// <summary>This text with the placeholder set to the value; unchanged when the text does not use the name.</summary>
     public Text With(string placeholder, object value)
