@@ -34,7 +34,7 @@ internal static class TextClass
         string? readProblem;
         // A missing en text file is not an error and yields a class with no members.
         if (baseJson is not null)
-            (read, readProblem) = TextFile.Read(baseJson, strict: false);
+            (read, readProblem) = TextFile.Read(baseJson, skipInvalid: true);
         else
             (read, readProblem) = (null, null);
         if (readProblem is not null)

@@ -188,16 +188,16 @@ public sealed class SharedConfigureContext
 
    /// <summary>Register the action that runs on a save of the plugin's entity.</summary>
    public void RegisterSaveAction<T>(ISaveAction<T> action) where T : struct, ITransactionObject =>
-      SaveActions.Add(new EntityHook<Action<DbSession, Guid, bool>>(typeof(T).GUID,
+      SaveActions.Add(new EntityHook<Action<DbSession, Guid, bool>>(T.TypId, typeof(T).Name,
          (session, objId, isNew) => action.OnSave(Entity<T>(session, objId), new SaveContext(session, objId, isNew))));
 
    /// <summary>Register the action that decides whether a deletion of the plugin's entity is allowed.</summary>
    public void RegisterDeleteAction<T>(IDeleteAction<T> action) where T : struct, ITransactionObject =>
-      DeleteActions.Add(new EntityHook<Func<DbSession, Guid, Text?>>(typeof(T).GUID,
+      DeleteActions.Add(new EntityHook<Func<DbSession, Guid, Text?>>(T.TypId, typeof(T).Name,
          (session, objId) => action.OnDelete(Entity<T>(session, objId), new DeleteContext(session, objId))));
 
    /// <summary>Register the validator that scans the plugin's entity.</summary>
    public void RegisterValidator<T>(IValidator<T> validator) where T : struct, ITransactionObject =>
-      Validators.Add(new EntityHook<Action<DbSession, Guid, List<ValidationMessage>>>(typeof(T).GUID,
+      Validators.Add(new EntityHook<Action<DbSession, Guid, List<ValidationMessage>>>(T.TypId, typeof(T).Name,
          (session, objId, into) => validator.Validate(Entity<T>(session, objId), new ValidationContext(session, objId, into))));
 }
