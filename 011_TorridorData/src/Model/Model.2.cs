@@ -109,6 +109,50 @@ public sealed class EntityDefinition : IModelItem, IHasId, ILabeled
 	public bool IsLink { get; internal init; }
 	public ReferenceDefinition? LinkOf { get; internal set; }
 
+	/// <summary>This entity, then its parent, up to the root.</summary>
+	public ImmutableArray<EntityDefinition> GetInheritanceChain() => inheritanceChainCached ??=
+		[.. Ancestors(this)];
+
+	/// <summary>The plain fields of the root first, down to this entity's own.</summary>
+	public ImmutableArray<FieldDefinition> GetAllFieldDefinitions() => allFieldDefinitionsCached ??=
+		[.. GetInheritanceChain().Reverse().SelectMany(entity => entity.FieldDefinitions)];
+
+	/// <summary>The reference fields of the root first, down to this entity's own.</summary>
+	public ImmutableArray<ReferenceField> GetAllReferenceFields() => allReferenceFieldsCached ??=
+		[.. GetInheritanceChain().Reverse().SelectMany(entity => entity.ReferenceFields)];
+
+	/// <summary>Each entity's plain fields, then its reference fields, from the root down.</summary>
+	public ImmutableArray<IField> GetAllFields() => allFieldsCached ??=
+		[.. GetInheritanceChain().Reverse().SelectMany(entity => entity.FieldDefinitions.Cast<IField>().Concat(entity.ReferenceFields))];
+
+	/// <summary>The fields whose access is controlled apart from the object's.</summary>
+	public ImmutableArray<IField> GetSeparatelyControlledFields() => separatelyControlledCached ??=
+		[.. GetAllFields().Where(field => field.IsSeparatelyControlled)];
+
+	/// <summary>The concrete types an object of this type can be created as: this one and its descendants.</summary>
+	public ImmutableArray<EntityDefinition> GetCreatableTypes()
+	{
+		if (creatableCached is null)
+		{
+			var builder = ImmutableArray.CreateBuilder<EntityDefinition>();
+			AddNonAbstractDescendants(this, builder);
+			creatableCached = builder.ToImmutable();
+		}
+
+		return creatableCached.Value;
+	}
+
+	/// <summary>The trees an object of this type can stand in: as their root, or under one of their references.</summary>
+	public ImmutableArray<TreeDefinition> GetTrees() => treesCached ??=
+		[.. Model.Collection.Models.SelectMany(model => model.Trees).Where(tree =>
+			tree.RootEntity is { } root && IsSubtypeOf(root) || tree.References.Any(reference => IsSubtypeOf(reference.OtherEntity)))];
+
+	private static IEnumerable<EntityDefinition> Ancestors(EntityDefinition? entity)
+	{
+		for (; entity is not null; entity = entity.Parent)
+			yield return entity;
+	}
+
 	public bool IsSubtypeOf(EntityDefinition other)
 	{
 		// The walk starts at this entity, so an entity counts as a subtype of itself.

@@ -176,6 +176,37 @@ public sealed partial record RouteDeclaration
         return link.ToString(0, link.Length - 1);
     }
 
+    /// <summary>
+    /// The segments of a template: literal text, or a parameter written <c>{name}</c>, with an
+    /// optional <c>:guid</c>, <c>:object</c>, <c>:type</c> or <c>:query</c> kind (text without one)
+    /// and a trailing <c>?</c> when it may be left out.
+    /// </summary>
+    public static RouteSegment[] Parse(string template)
+    {
+        List<RouteSegment> segments = [];
+        foreach (string part in template.Split('/', StringSplitOptions.RemoveEmptyEntries))
+        {
+            if (!part.StartsWith('{') || !part.EndsWith('}'))
+            {
+                segments.Add(new RouteSegment(part, false, false, RouteParameterKind.Text));
+                continue;
+            }
+            string inner = part[1..^1];
+            bool optional = inner.EndsWith('?');
+            string[] nameAndKind = inner.TrimEnd('?').Split(':', 2);
+            RouteParameterKind kind = nameAndKind.Length < 2 ? RouteParameterKind.Text : nameAndKind[1] switch
+            {
+                "guid" => RouteParameterKind.Guid,
+                "object" => RouteParameterKind.Object,
+                "type" => RouteParameterKind.Type,
+                "query" => RouteParameterKind.Query,
+                _ => throw new FormatException($"Route template '{template}' has an unknown parameter kind '{nameAndKind[1]}'."),
+            };
+            segments.Add(new RouteSegment(nameAndKind[0], true, optional, kind));
+        }
+        return [.. segments];
+    }
+
     /// <summary>The first problem among a plugin's routes - a key declared twice, or two templates that can match the same link - or null.</summary>
     public static string? Conflict(IReadOnlyList<RouteDeclaration> routes)
     {
