@@ -133,7 +133,7 @@ internal readonly struct ChangedObjIds
 		_endsOutside = endsOutside;
 	}
 
-	public Enumerator GetEnumerator() => new(new(_changeSet).GetEnumerator(), _endsOutside);
+	public Enumerator GetEnumerator() => new(new ChangeSetEntries(_changeSet).GetEnumerator(), _endsOutside);
 
 	public struct Enumerator
 	{

@@ -875,7 +875,7 @@ public sealed partial class DbSession : IDisposable
             DbEnvironment.MarkFields(objId, levels);
             foreach (var level in levels)
             {
-                if (level.Access == AccessLevel.Revert)
+                if (level.Access == FieldAccess.None)
                 {
                     Forget([objId, level.FieldId]);
                 }

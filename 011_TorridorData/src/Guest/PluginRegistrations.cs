@@ -34,7 +34,7 @@ namespace Torridor.Data.Guest {
         [Key(8)] public RouteDeclaration[] Routes { get; init; } = [];
         [Key(9)] public SettingDeclaration[] Settings { get; init; } = [];
         [Key(10)] public CommandDeclaration[] Commands { get; init; } = [];
-        [Key(11)] public string[] Problems { get; init; } = [];
+        [Key(11)] public string[] Problems { get; set; } = [];
     }
 
     /// <summary>One rpc plugin method's result and the objects it names.</summary>

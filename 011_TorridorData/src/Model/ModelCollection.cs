@@ -460,8 +460,8 @@ public sealed class ModelCollection
             {
                 EnsureValidKey(source.Key, "Tree key");
                 string fullyQualifiedName = ModelItemRef<TreeDefinition>.Create(model.Key, source.Key).Key;
-                EntityDefinition rootEntity = ResolveModelItem(source.RootEntityRef, itemsByKey);
-                EnsureCanSee(model, rootEntity.Model, source.RootEntityRef.Key);
+                EntityDefinition treeRoot = ResolveModelItem(source.RootEntityRef, itemsByKey);
+                EnsureCanSee(model, treeRoot.Model, source.RootEntityRef.Key);
                 ImmutableArray<ReferenceField>.Builder references = ImmutableArray.CreateBuilder<ReferenceField>(source.References.Length);
                 foreach (ModelItemRef<ReferenceField> referenceReference in source.References)
                 {
@@ -473,7 +473,7 @@ public sealed class ModelCollection
                 {
                     FullKey = fullyQualifiedName,
                     Model = model,
-                    RootEntity = rootEntity,
+                    RootEntity = treeRoot,
                     References = references.MoveToImmutable()
                 };
                 modelTrees.Add(tree);

@@ -24,10 +24,10 @@ internal sealed class TypedJsonShape : IJsonShape
     public JsonSerializerOptions Options { get; }
 
     /// <summary>
-    /// Falls back to filling in what the schema lacks from the parsed root only when typed
-    /// deserialization yields no document.
+    /// JSON the type cannot be read from is refused with the deserializer's message; JSON it can
+    /// is checked against the schema for what it lacks.
     /// </summary>
-    public string Read(string json)
-        => SafeJson.Deserialize(json, Type, Options).Value
+    public string? Read(string json)
+        => SafeJson.Deserialize(json, Type, Options).Error
            ?? JsonSchemas.Missing(_schema, SafeJson.Parse(json).Value);
 }

@@ -174,7 +174,7 @@ internal static class CriterionCompiler
                     if (targets.Length == 0)
                         return True();
 
-                    if (match == TargetsCriterion.TargetsMatch.Any)
+                    if (match == TargetsCriterion.MatchType.Any)
                     {
                         // Linked to any one of the targets: an 'or' of the identifier tests around
                         // the one step.

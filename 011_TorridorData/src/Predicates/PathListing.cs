@@ -334,7 +334,7 @@ internal sealed class PathPlanner : IDisposable
             case PathNodeKind.Compare:
                 // An equality on an indexed field costs 1. When the literal equals the default,
                 // this holds only if the input type is a subtype of the field's owner.
-                if (current.Op == BoolComparisonSymbol.Equal && current.Definition is { } compared &&
+                if (current.Op == CompareOp.Equals && current.Definition is { } compared &&
                     Searcher.IsIndexed(_session, compared) &&
                     (current.Input.IsSubtypeOf(compared.OwningEntity) ||
                         !compared.FieldTypeInstance.Equal(current.Literal, current.Default)))

@@ -2,6 +2,8 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using MessagePack;
 using Torridor.Data.Model;
+using Torridor.Data.Querying;
+
 namespace Torridor.Data.DatabaseLayer;
 
 /// <summary>

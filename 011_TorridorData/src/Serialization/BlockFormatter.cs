@@ -58,7 +58,7 @@ internal sealed class BlockFormatter<TWriteBuffer, TReadBuffer, T>
             length / Unsafe.SizeOf<T>());
         // CopyTo reads without consuming, so Advance must follow it, or the next read would see
         // the same bytes again.
-        buffer.CopyTo(MemoryMarshal.AsBytes<T>(result));
+        buffer.CopyTo(MemoryMarshal.AsBytes(result.AsSpan()));
         buffer.Advance(length);
         value = result;
     }

@@ -5,8 +5,9 @@
 #pragma warning disable SA1009
 #pragma warning disable SA1108
 
-namespace MessagePack.Generated
-{
+// The registrations name this factory in the global namespace.
+using MessagePack.Generated;
+
     internal sealed class GeneratedMessagePackFormatterFactory : global::MessagePack.MessagePackFormatterFactory
     {
         private const int MessagePackBucketCount = 20;
@@ -580,4 +581,3 @@ namespace MessagePack.Generated
 
         public static readonly GeneratedMessagePackFormatterFactory Instance = new GeneratedMessagePackFormatterFactory();
     }
-}
