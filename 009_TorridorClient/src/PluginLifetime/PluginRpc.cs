@@ -1,4 +1,5 @@
 using MessagePack;
+using SerializerFoundation;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Rpc;

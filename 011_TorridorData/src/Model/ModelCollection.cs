@@ -1,5 +1,4 @@
 using Torridor.Data.Interface;
-using SerializerFoundation.Interface;
 using Torridor.Data.Bson;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.PluginInterfaces;

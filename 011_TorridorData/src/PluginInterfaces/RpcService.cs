@@ -75,6 +75,6 @@ public sealed class RpcWire
         // Decoding goes through the same wire so the reader resolves against this wire's session
         // and options.
         WireReadBuffer reader = new(bytes, this);
-        return MessagePack.MessagePackSerializer.Deserialize<T>(ref reader, Options);
+        return MessagePack.MessagePackSerializer.Deserialize<WireReadBuffer, T>(ref reader, Options);
     }
 }

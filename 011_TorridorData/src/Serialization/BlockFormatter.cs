@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using MessagePack;
+using SerializerFoundation;
 
 using Torridor.Data.DatabaseLayer;
 

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using LightningDB;
 
 using MessagePack;
+using SerializerFoundation;
 
 using Torridor.Data.DatabaseLayer;
 

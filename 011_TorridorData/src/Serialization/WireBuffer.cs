@@ -1,6 +1,7 @@
 using System.Buffers;
 
 using MessagePack;
+using SerializerFoundation;
 
 using Torridor.Data.PluginInterfaces;
 

@@ -13,10 +13,10 @@ namespace MessagePack.Generated
         {
             // Every entity listed in the factory must be registered here too, or its formatter is
             // never reached.
-            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.PluginListing>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.Project>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.ProjectMembersLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::Torridor.Data.Serialization.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.User>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.PluginListing>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.Project>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.ProjectMembersLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.DirectoryModel.Entities.User>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
         }
     }
 }

@@ -1,16 +1,17 @@
 #pragma warning disable CS9273
 #pragma warning disable CS0105
 
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
     /// <summary>
     /// Writes BlobHandle as a five-element array in the order Guid, Size, Width, Height, MediaType.
     /// Readers depend on that order, not on member names.
     /// </summary>
-    internal sealed class Torridor_BaseModel_Values_BlobHandleFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.BaseModel.Values.BlobHandle> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct
+    internal sealed class Torridor_BaseModel_Values_BlobHandleFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.BaseModel.Values.BlobHandle> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_Guid;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_MediaType;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_Guid;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_MediaType;
         private bool validateNull;
         
         public void Initialize(global::MessagePack.MessagePackFormatterResolver resolver)
@@ -23,7 +24,7 @@ namespace MessagePack.Generated
         }
         
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Serialize(ref TWriteBuffer buffer, ref global::MessagePack.SerializeState state, global::Torridor.BaseModel.Values.BlobHandle value)
+        public void Serialize(ref TWriteBuffer buffer, ref global::SerializerFoundation.SerializeState state, global::Torridor.BaseModel.Values.BlobHandle value)
         {
             state.Enter();
             // The element count 5 must equal the number of members written below, in the same
@@ -68,7 +69,7 @@ namespace MessagePack.Generated
         }
         
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Deserialize(ref TReadBuffer buffer, ref global::MessagePack.DeserializeState state, ref global::Torridor.BaseModel.Values.BlobHandle value)
+        public void Deserialize(ref TReadBuffer buffer, ref global::SerializerFoundation.DeserializeState state, ref global::Torridor.BaseModel.Values.BlobHandle value)
         {
             // BlobHandle is a non-nullable struct, so a nil in its place is an error rather than a
             // default value.
@@ -171,11 +172,11 @@ namespace MessagePack.Generated
     /// <summary>
     /// Writes HeldBlob as a three-element array of Guids in the order ObjId, FieldId, Blob.
     /// </summary>
-    internal sealed class Torridor_BaseModel_Values_HeldBlobFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.BaseModel.Values.HeldBlob> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct
+    internal sealed class Torridor_BaseModel_Values_HeldBlobFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.BaseModel.Values.HeldBlob> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_ObjId;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_Blob;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_ObjId;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_Blob;
         private bool validateRequired;
         
         public void Initialize(global::MessagePack.MessagePackFormatterResolver resolver)
@@ -190,7 +191,7 @@ namespace MessagePack.Generated
         }
         
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Serialize(ref TWriteBuffer buffer, ref global::MessagePack.SerializeState state, global::Torridor.BaseModel.Values.HeldBlob value)
+        public void Serialize(ref TWriteBuffer buffer, ref global::SerializerFoundation.SerializeState state, global::Torridor.BaseModel.Values.HeldBlob value)
         {
             state.Enter();
             buffer.Advance(global::MessagePack.MessagePackPrimitives.UnsafeWriteFixArrayHeader(ref buffer.GetReference(1), 3));
@@ -201,7 +202,7 @@ namespace MessagePack.Generated
         }
         
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Deserialize(ref TReadBuffer buffer, ref global::MessagePack.DeserializeState state, ref global::Torridor.BaseModel.Values.HeldBlob value)
+        public void Deserialize(ref TReadBuffer buffer, ref global::SerializerFoundation.DeserializeState state, ref global::Torridor.BaseModel.Values.HeldBlob value)
         {
             if (buffer.TryReadNil())
             {
@@ -461,36 +462,36 @@ namespace MessagePack.Generated
         {
             // This list and the type checks in CreateFormatter must name the same set of types.
             // Adding an entity means touching both.
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ActionRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.CreateRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Dashboard>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Favorite>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.FieldRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.File>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.FileSystemEntry>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Folder>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.NavigationEntry>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.NavigationItem>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ObjectLayout>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ObjectRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Plugin>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ProjectRoot>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Role>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleFieldRulesLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleObjectRulesLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleUsersLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RootEntity>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Rule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.SaveAction>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Setting>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Tag>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.TestDataGenerator>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.User>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Validation>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Validator>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.View>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Values.BlobHandle>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
-            global::MessagePack.Generated.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Values.HeldBlob>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ActionRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.CreateRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Dashboard>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Favorite>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.FieldRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.File>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.FileSystemEntry>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Folder>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.NavigationEntry>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.NavigationItem>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ObjectLayout>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ObjectRule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Plugin>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.ProjectRoot>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Role>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleFieldRulesLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleObjectRulesLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RoleUsersLink>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.RootEntity>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Rule>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.SaveAction>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Setting>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Tag>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.TestDataGenerator>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.User>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Validation>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.Validator>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Entities.View>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Values.BlobHandle>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
+            global::MessagePack.SourceGeneratedFormatterFactory.Instance.Register<global::Torridor.BaseModel.Values.HeldBlob>(global::MessagePack.Generated.GeneratedMessagePackFormatterFactory.Instance);
         }
     }
 }

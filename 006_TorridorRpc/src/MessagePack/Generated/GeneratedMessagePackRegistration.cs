@@ -27,7 +27,7 @@ namespace MessagePack.Generated
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Serialize(ref TWriteBuffer buffer, ref global::MessagePack.SerializeState state, global::Torridor.Rpc.EmptyResponse value)
+        public void Serialize(ref TWriteBuffer buffer, ref global::SerializerFoundation.SerializeState state, global::Torridor.Rpc.EmptyResponse value)
         {
             state.Enter();
             buffer.Advance(global::MessagePack.MessagePackPrimitives.UnsafeWriteFixArrayHeader(ref buffer.GetReference(1), 0));
@@ -35,7 +35,7 @@ namespace MessagePack.Generated
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Deserialize(ref TReadBuffer buffer, ref global::MessagePack.DeserializeState state, ref global::Torridor.Rpc.EmptyResponse value)
+        public void Deserialize(ref TReadBuffer buffer, ref global::SerializerFoundation.DeserializeState state, ref global::Torridor.Rpc.EmptyResponse value)
         {
             if (buffer.TryReadNil())
             {

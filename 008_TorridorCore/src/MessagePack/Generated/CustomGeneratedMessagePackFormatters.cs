@@ -1,6 +1,7 @@
 #pragma warning disable 168 // variable declared but not used
 #pragma warning disable 8631 // type does not satisfy the constraint in a nullability spec
 
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
     using IWriteBuffer = global::SerializerFoundation.IWriteBuffer;

@@ -4,6 +4,7 @@ namespace MessagePack.Generated;
 
 using global::System.Buffers;
 using global::MessagePack;
+using global::SerializerFoundation;
 
 /// <summary>
 /// Registers every formatter with the library's source-generated factory.
@@ -285,7 +286,7 @@ internal sealed class Torridor_Core_CompiledPluginFormatter<TWriteBuffer, TReadB
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Serialize(ref TWriteBuffer buffer, ref global::MessagePack.SerializeState state, global::Torridor.Core.CompiledPlugin value)
+    public void Serialize(ref TWriteBuffer buffer, ref global::SerializerFoundation.SerializeState state, global::Torridor.Core.CompiledPlugin value)
     {
         // Enter and Exit bracket the nested member writes so the state can track nesting depth.
         // They must stay paired on the normal path.
@@ -360,7 +361,7 @@ internal sealed class Torridor_Core_CompiledPluginFormatter<TWriteBuffer, TReadB
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Deserialize(ref TReadBuffer buffer, ref global::MessagePack.DeserializeState state, ref global::Torridor.Core.CompiledPlugin value)
+    public void Deserialize(ref TReadBuffer buffer, ref global::SerializerFoundation.DeserializeState state, ref global::Torridor.Core.CompiledPlugin value)
     {
         // The records are structs, so a nil in the payload cannot stand for "no value" and is
         // rejected before any state is entered. Nullable<CompiledPlugin> goes through a separate
@@ -535,7 +536,7 @@ internal sealed class Torridor_Core_CompiledPluginSetFormatter<TWriteBuffer, TRe
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Serialize(ref TWriteBuffer buffer, ref global::MessagePack.SerializeState state, global::Torridor.Core.CompiledPluginSet value)
+    public void Serialize(ref TWriteBuffer buffer, ref global::SerializerFoundation.SerializeState state, global::Torridor.Core.CompiledPluginSet value)
     {
         state.Enter();
         // One-element array header. Plugins is at index 0, which Deserialize relies on.
@@ -551,7 +552,7 @@ internal sealed class Torridor_Core_CompiledPluginSetFormatter<TWriteBuffer, TRe
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Deserialize(ref TReadBuffer buffer, ref global::MessagePack.DeserializeState state, ref global::Torridor.Core.CompiledPluginSet value)
+    public void Deserialize(ref TReadBuffer buffer, ref global::SerializerFoundation.DeserializeState state, ref global::Torridor.Core.CompiledPluginSet value)
     {
         // A nil payload is rejected because the target is a struct with no null state.
         if (buffer.TryReadNil())

@@ -13,7 +13,7 @@ namespace MessagePack.Generated
 {
     using global::Torridor.Data.DatabaseLayer;
 
-    internal sealed class Torridor_Data_DatabaseLayer_CurrentUserCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.CurrentUserCriterion>
+    internal sealed class Torridor_Data_DatabaseLayer_CurrentUserCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.CurrentUserCriterion>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
@@ -28,12 +28,12 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.DatabaseLayer.CurrentUserCriterion value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
@@ -42,17 +42,17 @@ namespace MessagePack.Generated
             state.Enter();
             // Writes an empty array rather than nil, so a present instance still reads back as
             // non-null.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 0);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 0);
             state.Exit();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.DatabaseLayer.CurrentUserCriterion value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -63,13 +63,13 @@ namespace MessagePack.Generated
             // an existing instance comes back unchanged.
             global::Torridor.Data.DatabaseLayer.CurrentUserCriterion result = value ?? new global::Torridor.Data.DatabaseLayer.CurrentUserCriterion();
             state.Enter();
-            int length = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+            int length = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
             // The type has no serialized members, so every element of a longer array is skipped.
             // This keeps payloads from a form of the type with more members readable instead of
             // misaligning the buffer.
             for (int i = 0; i < length; i++)
             {
-                global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
             }
 
             state.Exit();
@@ -77,11 +77,11 @@ namespace MessagePack.Generated
         }
     }
 
-    internal sealed class Torridor_Data_DatabaseLayer_TypeCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TypeCriterion>
+    internal sealed class Torridor_Data_DatabaseLayer_TypeCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TypeCriterion>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_TypId;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_TypId;
 
         public void Initialize(MessagePackFormatterResolver resolver)
         {
@@ -91,19 +91,19 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.DatabaseLayer.TypeCriterion value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
             state.Enter();
             // The header count must equal the number of member writes that follow; adding a member
             // means changing both, or readers will misalign.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 1);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 1);
             f_TypId.Serialize(ref buffer, ref state, value.TypId);
             state.Exit();
         }
@@ -111,10 +111,10 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.DatabaseLayer.TypeCriterion value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -124,7 +124,7 @@ namespace MessagePack.Generated
             // TypId at whatever it held before rather than Guid.Empty on a fresh instance.
             global::Torridor.Data.DatabaseLayer.TypeCriterion result = value ?? new global::Torridor.Data.DatabaseLayer.TypeCriterion();
             state.Enter();
-            int length = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+            int length = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
             for (int i = 0; i < length; i++)
             {
                 switch (i)
@@ -141,7 +141,7 @@ namespace MessagePack.Generated
                         // Indices past the known members are skipped, not rejected, so extra
                         // trailing elements are tolerated. Members are matched purely by position,
                         // so reordering members breaks existing payloads.
-                        global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                        global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
                         break;
                 }
             }
@@ -150,13 +150,13 @@ namespace MessagePack.Generated
             value = result;
         }
     }
-    internal sealed class Torridor_Data_DatabaseLayer_TargetsCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TargetsCriterion>
+    internal sealed class Torridor_Data_DatabaseLayer_TargetsCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TargetsCriterion>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid[]> f_Targets;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TargetsCriterion.MatchType> f_Match;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid[]> f_Targets;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.TargetsCriterion.MatchType> f_Match;
         private bool validateNull;
 
         public void Initialize(MessagePackFormatterResolver resolver)
@@ -172,19 +172,19 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.DatabaseLayer.TargetsCriterion value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
             state.Enter();
             // Three members are written in index order: FieldId at 0, Targets at 1, Match at 2.
             // This order is the wire contract the reader's switch relies on.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 3);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 3);
             f_FieldId.Serialize(ref buffer, ref state, value.FieldId);
             global::System.Guid[] __Targets__ = value.Targets;
             // With validation off, a null Targets is passed through and written as nil by the
@@ -198,10 +198,10 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.DatabaseLayer.TargetsCriterion value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -212,7 +212,7 @@ namespace MessagePack.Generated
             // null checks fire for slots that are absent.
             global::Torridor.Data.DatabaseLayer.TargetsCriterion result = value ?? new global::Torridor.Data.DatabaseLayer.TargetsCriterion();
             state.Enter();
-            int length = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+            int length = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
             for (int i = 0; i < length; i++)
             {
                 switch (i)
@@ -239,7 +239,7 @@ namespace MessagePack.Generated
                         result.Match = __Match__;
                         break;
                     default:
-                        global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                        global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
                         break;
                 }
             }
@@ -262,12 +262,12 @@ namespace MessagePack.Generated
             throw new global::MessagePack.MessagePackSerializationException("Member '" + member + "' of 'global::Torridor.Data.DatabaseLayer.TargetsCriterion' is declared non-nullable but its value is null (nullable annotation validation, MessagePackFormatterResolver validateNullableAnnotations, on by default)");
         }
     }
-    internal sealed class Torridor_Data_DatabaseLayer_RepeatCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.RepeatCriterion>
+    internal sealed class Torridor_Data_DatabaseLayer_RepeatCriterionFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.RepeatCriterion>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ISearchCriterion> f_SearchCriterion;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ISearchCriterion> f_SearchCriterion;
         private bool validateNull;
 
         public void Initialize(MessagePackFormatterResolver resolver)
@@ -280,19 +280,19 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.DatabaseLayer.RepeatCriterion value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
             state.Enter();
             // Two members: FieldId at 0 and the nested criterion at 1, in the order the reader
             // expects.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
             f_FieldId.Serialize(ref buffer, ref state, value.FieldId);
             global::Torridor.Data.DatabaseLayer.ISearchCriterion __SearchCriterion__ = value.SearchCriterion;
             if (__SearchCriterion__ == null && validateNull) ThrowNullValueForNonNullableMemberOnSerialize("SearchCriterion");
@@ -303,10 +303,10 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.DatabaseLayer.RepeatCriterion value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -316,7 +316,7 @@ namespace MessagePack.Generated
             // SearchCriterion keeps its previous value and is not checked for null.
             global::Torridor.Data.DatabaseLayer.RepeatCriterion result = value ?? new global::Torridor.Data.DatabaseLayer.RepeatCriterion();
             state.Enter();
-            int length = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+            int length = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
             for (int i = 0; i < length; i++)
             {
                 switch (i)
@@ -338,7 +338,7 @@ namespace MessagePack.Generated
                         result.SearchCriterion = __SearchCriterion__;
                         break;
                     default:
-                        global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                        global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
                         break;
                 }
             }
@@ -358,12 +358,12 @@ namespace MessagePack.Generated
             throw new global::MessagePack.MessagePackSerializationException("Member '" + member + "' of 'global::Torridor.Data.DatabaseLayer.RepeatCriterion' is declared non-nullable but its value is null (nullable annotation validation, MessagePackFormatterResolver validateNullableAnnotations, on by default)");
         }
     }
-    internal sealed class Torridor_Data_Guest_TenantInputFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantInput>
+    internal sealed class Torridor_Data_Guest_TenantInputFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantInput>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantPlugin[]> f_Plugins;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string[]> f_ModelDocuments;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantPlugin[]> f_Plugins;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string[]> f_ModelDocuments;
         private bool validateNull;
 
         public void Initialize(MessagePackFormatterResolver resolver)
@@ -376,19 +376,19 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.Guest.TenantInput value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
             state.Enter();
             // Plugins is written at index 0 and ModelDocuments at 1; the reader fills locals by
             // these positions.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
             global::Torridor.Data.Guest.TenantPlugin[] __Plugins__ = value.Plugins;
             // The two checks run in member order, so a null Plugins throws before ModelDocuments
             // is inspected; with validation off both may be written as nil.
@@ -403,10 +403,10 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.Guest.TenantInput value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -419,7 +419,7 @@ namespace MessagePack.Generated
             state.Enter();
             int __length__;
             {
-                __length__ = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+                __length__ = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
                 for (int i = 0; i < __length__; i++)
                 {
                     switch (i)
@@ -433,7 +433,7 @@ namespace MessagePack.Generated
                             if (validateNull && __ModelDocuments__ == null) ThrowNullValueForNonNullableMember("ModelDocuments");
                             break;
                         default:
-                            global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                            global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
                             break;
                     }
                 }
@@ -459,12 +459,12 @@ namespace MessagePack.Generated
             throw new global::MessagePack.MessagePackSerializationException("Member '" + member + "' of 'global::Torridor.Data.Guest.TenantInput' is declared non-nullable but its value is null (nullable annotation validation, MessagePackFormatterResolver validateNullableAnnotations, on by default)");
         }
     }
-    internal sealed class Torridor_Data_Guest_TenantPluginFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantPlugin>
+    internal sealed class Torridor_Data_Guest_TenantPluginFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.TenantPlugin>
       where TWriteBuffer : struct, SerializerFoundation.IWriteBuffer, allows ref struct
       where TReadBuffer : struct, SerializerFoundation.IReadBuffer, allows ref struct
     {
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Key;
-        private global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, byte[][]> f_Images;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Key;
+        private global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, byte[][]> f_Images;
         private bool validateRequired;
         private bool validateNull;
 
@@ -481,19 +481,19 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Serialize(
             ref TWriteBuffer buffer,
-            ref global::MessagePack.Formatters.SerializeState state,
+            ref global::SerializerFoundation.SerializeState state,
             global::Torridor.Data.Guest.TenantPlugin value)
         {
             if (value == null)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
+                global::SerializerFoundation.WriteBufferExtensions.WriteNil<TWriteBuffer>(ref buffer);
                 return;
             }
 
             state.Enter();
             // Key at index 0 and Images at 1. The required-member check on read counts only on
             // index 0 being present.
-            global::MessagePack.Formatters.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
+            global::SerializerFoundation.WriteBufferExtensions.WriteArrayHeader<TWriteBuffer>(ref buffer, 2);
             string __Key__ = value.Key;
             // This check runs before the string is written, so with validation on a null Key
             // throws and no partial element reaches the buffer after the header. With validation
@@ -505,7 +505,7 @@ namespace MessagePack.Generated
             // the same wire form for readers using either path.
             if ((object)f_Key is global::MessagePack.Formatters.StringFormatter<TWriteBuffer, TReadBuffer>)
             {
-                global::MessagePack.Formatters.WriteBufferExtensions.WriteString<TWriteBuffer>(ref buffer, __Key__);
+                global::SerializerFoundation.WriteBufferExtensions.WriteString<TWriteBuffer>(ref buffer, __Key__);
             }
             else
             {
@@ -521,10 +521,10 @@ namespace MessagePack.Generated
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deserialize(
             ref TReadBuffer buffer,
-            ref global::MessagePack.Formatters.DeserializeState state,
+            ref global::SerializerFoundation.DeserializeState state,
             ref global::Torridor.Data.Guest.TenantPlugin value)
         {
-            if (global::MessagePack.Formatters.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
+            if (global::SerializerFoundation.ReadBufferExtensions.TryReadNil<TReadBuffer>(ref buffer))
             {
                 value = null;
                 return;
@@ -535,7 +535,7 @@ namespace MessagePack.Generated
             string __Key__ = null;
             byte[][] __Images__ = null;
             state.Enter();
-            int __length__ = global::MessagePack.Formatters.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
+            int __length__ = global::SerializerFoundation.ReadBufferExtensions.ReadArrayHeader<TReadBuffer>(ref buffer, ref state);
             global::Torridor.Data.Guest.TenantPlugin __result__;
             for (int i = 0; i < __length__; i++)
             {
@@ -547,7 +547,7 @@ namespace MessagePack.Generated
                         // control over how Key is decoded.
                         if ((object)f_Key is global::MessagePack.Formatters.StringFormatter<TWriteBuffer, TReadBuffer>)
                         {
-                            __Key__ = global::MessagePack.Formatters.ReadBufferExtensions.ReadString<TReadBuffer>(ref buffer);
+                            __Key__ = global::SerializerFoundation.ReadBufferExtensions.ReadString<TReadBuffer>(ref buffer);
                         }
                         else
                         {
@@ -561,7 +561,7 @@ namespace MessagePack.Generated
                         if (validateNull && __Images__ == null) ThrowNullValueForNonNullableMember("Images");
                         break;
                     default:
-                        global::MessagePack.Formatters.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
+                        global::SerializerFoundation.ReadBufferExtensions.Skip<TReadBuffer>(ref buffer);
                         break;
                 }
             }

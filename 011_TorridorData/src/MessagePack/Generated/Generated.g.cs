@@ -1,3 +1,4 @@
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
     internal sealed class Torridor_Data_AvailabilityFormatter<TWriteBuffer, TReadBuffer> : IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Availability> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct

@@ -2,6 +2,7 @@
 // Generated MessagePack formatter. Do not edit by hand.
 // </auto-generated>
 #nullable enable
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
     internal sealed class Torridor_Data_Guest_GuestCommandResultFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.GuestCommandResult> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct
@@ -22,7 +23,7 @@ namespace MessagePack.Generated
             const int sizeOfMembersBeforeMemberAllocationThreshold = 512 - 8;
             if (global::System.Runtime.CompilerServices.Unsafe.SizeOf<global::Torridor.Data.PluginInterfaces.CommandResult>() >= sizeOfMembersBeforeMemberAllocationThreshold)
             {
-                global::SerializerFoundation.SourceGeneratorHelper.EnsureStack();
+                global::MessagePack.Internal.SourceGeneratorHelper.EnsureStack();
             }
 
             buffer.Advance(global::MessagePack.MessagePackPrimitives.UnsafeWriteFixArrayHeader(ref buffer.GetReference(1), 2));
@@ -52,7 +53,7 @@ namespace MessagePack.Generated
             const int sizeOfMembersBeforeMemberAllocationThreshold = 512 - 8;
             if (global::System.Runtime.CompilerServices.Unsafe.SizeOf<global::Torridor.Data.PluginInterfaces.CommandResult>() >= sizeOfMembersBeforeMemberAllocationThreshold)
             {
-                global::SerializerFoundation.SourceGeneratorHelper.EnsureStack();
+                global::MessagePack.Internal.SourceGeneratorHelper.EnsureStack();
             }
 
             int length = buffer.ReadArrayHeader(ref state);

@@ -2,6 +2,7 @@
 // Generated MessagePack formatter. Do not edit by hand.
 // </auto-generated>
 #nullable enable
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
     internal sealed class Torridor_Data_Guest_PluginRegistrationsFormatter<TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.PluginRegistrations> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct

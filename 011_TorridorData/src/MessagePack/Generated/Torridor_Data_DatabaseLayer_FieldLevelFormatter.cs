@@ -15,7 +15,7 @@ namespace MessagePack.Generated;
 /// in that same order.
 /// </summary>
 internal sealed class Torridor_Data_DatabaseLayer_FieldLevelFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.FieldLevel> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.FieldLevel> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private  IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId;
     private  IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.FieldAccess> f_Access;
     private  bool validateRequired;

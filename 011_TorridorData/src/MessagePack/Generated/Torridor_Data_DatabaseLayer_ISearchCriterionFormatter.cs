@@ -14,7 +14,7 @@ namespace MessagePack.Generated;
 /// concrete type, followed by that type's own encoding.
 /// </summary>
 internal sealed class Torridor_Data_DatabaseLayer_ISearchCriterionFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ISearchCriterion> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ISearchCriterion> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     /// <summary>
     /// These formatters are nullable because they are set only in Initialize; the later uses
     /// suppress the null warning on the assumption that Initialize has run first.

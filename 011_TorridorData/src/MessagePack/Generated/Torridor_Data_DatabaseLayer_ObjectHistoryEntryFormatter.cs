@@ -16,7 +16,7 @@ namespace MessagePack.Generated;
 /// payload already stored.
 /// </summary>
 internal sealed class Torridor_Data_DatabaseLayer_ObjectHistoryEntryFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ObjectHistoryEntry> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ObjectHistoryEntry> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private  IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.CommitId> f_CommitId;
     private  IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.DateTime> f_TimestampUtc;
     private  IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_UserId;
@@ -65,7 +65,7 @@ internal sealed class Torridor_Data_DatabaseLayer_ObjectHistoryEntryFormatter<
         var __maxStackSize = 32 + global::System.Runtime.CompilerServices.Unsafe.SizeOf<global::Torridor.Data.DatabaseLayer.CommitId>();
         if (__maxStackSize >= 512)
         {
-            MessagePack.Generated.SourceGeneratorHelper.EnsureStack();
+            MessagePack.Internal.SourceGeneratorHelper.EnsureStack();
         }
         // The fix-array header for a count of 4 fits in one byte, which is why only one byte is
         // reserved before writing it.
@@ -96,7 +96,7 @@ internal sealed class Torridor_Data_DatabaseLayer_ObjectHistoryEntryFormatter<
         var __maxStackSize = 32 + global::System.Runtime.CompilerServices.Unsafe.SizeOf<global::Torridor.Data.DatabaseLayer.CommitId>();
         if (__maxStackSize >= 512)
         {
-            MessagePack.Generated.SourceGeneratorHelper.EnsureStack();
+            MessagePack.Internal.SourceGeneratorHelper.EnsureStack();
         }
         // The loop is driven by the payload's length, not by the four known members: missing
         // trailing members keep their defaults and extra ones are skipped.

@@ -1,3 +1,4 @@
+using SerializerFoundation;
 namespace MessagePack.Generated
 {
 	#pragma warning disable CS9182
