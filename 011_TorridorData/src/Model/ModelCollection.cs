@@ -1,4 +1,3 @@
-using SerializerFoundation.Interface;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Diagnostics;
