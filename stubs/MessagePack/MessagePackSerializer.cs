@@ -27,6 +27,14 @@ public static class MessagePackSerializer
         }
     }
 
+    /// <summary>The value's bytes.</summary>
+    public static byte[] Serialize<T>(T value, MessagePackSerializerOptions options)
+    {
+        var buffer = new ArrayWriteBuffer();
+        Serialize(ref buffer, value, options);
+        return buffer.WrittenSpan.ToArray();
+    }
+
     public static T Deserialize<TReadBuffer, T>(ref TReadBuffer buffer, MessagePackSerializerOptions options)
         where TReadBuffer : struct, IReadBuffer, allows ref struct
     {
@@ -66,12 +74,13 @@ public static class MessagePackSerializer
     static object? DeserializeObject<T>(ref ReadOnlySpanReadBuffer buffer, MessagePackSerializerOptions options) =>
         Deserialize<ReadOnlySpanReadBuffer, T>(ref buffer, options);
 
-    /// <summary>The write buffer that pairs with a read buffer in a formatter that only reads.</summary>
+    /// <summary>A write buffer over a growing array; it also pairs with a read buffer in a formatter that only reads.</summary>
     struct ArrayWriteBuffer() : IWriteBuffer
     {
         readonly ArrayBufferWriter<byte> _output = new();
 
         public readonly long BytesWritten => _output.WrittenCount;
+        public readonly ReadOnlySpan<byte> WrittenSpan => _output.WrittenSpan;
         public readonly Span<byte> GetSpan(int sizeHint) => _output.GetSpan(sizeHint);
         public readonly void Advance(int count) => _output.Advance(count);
 

@@ -82,7 +82,7 @@ internal sealed class TransactionalKvStore : IDisposable
     /// <paramref name="arena"/>. The change set is not read, so added and removed targets are not
     /// reflected.
     /// </summary>
-    public ReadOnlySpan<Guid> ReadBaseTargets(ReadOnlySpan<byte> prefix, Arena arena)
+    public ReadOnlySpan<Guid> ReadBaseTargets(scoped ReadOnlySpan<byte> prefix, Arena arena)
     {
         List<Guid> targets = [];
         using var cursor = ReadTransaction.CreateCursor(_database);

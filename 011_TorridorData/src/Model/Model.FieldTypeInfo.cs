@@ -12,7 +12,7 @@ public sealed record FieldTypeInfo
     /// its own shape.
     /// </summary>
     [JsonConverter(typeof(RawJsonConverter))]
-    public string Data { get; init; }
+    public string? Data { get; init; }
 }
 
 public sealed record ControlInfo
@@ -22,5 +22,5 @@ public sealed record ControlInfo
     /// Serialised as nested JSON, not as a quoted string, through RawJsonConverter.
     /// </summary>
     [JsonConverter(typeof(RawJsonConverter))]
-    public string Data { get; init; }
+    public string? Data { get; init; }
 }

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// FieldTypeDeclaration is written as a six-element array of its keyed members, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Guest_FieldTypeDeclarationFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.FieldTypeDeclaration?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Guest.FieldTypeDeclaration?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Key = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Name = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Icon = null!;

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// Text is written as its Id and its Arguments; it is read back as the text of that id in the loaded texts.
 /// </summary>
 internal sealed class Torridor_Data_Localization_TextFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Localization.Text> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Localization.Text> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Id = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string[]> f_Arguments = null!;
 

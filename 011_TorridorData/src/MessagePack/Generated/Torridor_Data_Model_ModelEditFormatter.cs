@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// ModelEdit is written as a four-element array of its keyed fields, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Model_ModelEditFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Model.ModelEdit> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Model.ModelEdit> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_ModelKey = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Model.ModelEditKind> f_Kind = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_TargetId = null!;

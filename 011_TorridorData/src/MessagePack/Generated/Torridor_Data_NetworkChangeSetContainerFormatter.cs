@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// NetworkChangeSetContainer is written as a one-element array holding its Data bytes.
 /// </summary>
 internal sealed class Torridor_Data_NetworkChangeSetContainerFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.NetworkChangeSetContainer> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.NetworkChangeSetContainer> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, byte[]> f_Data = null!;
 
     public void Initialize(global::MessagePack.MessagePackFormatterResolver resolver)

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// WidgetDeclaration is written as a thirteen-element array of its keyed members, in key order.
 /// </summary>
 internal sealed class Torridor_Data_PluginInterfaces_WidgetDeclarationFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.PluginInterfaces.WidgetDeclaration?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.PluginInterfaces.WidgetDeclaration?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Key = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Name = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_Id = null!;

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// AssocSource is written as OwnerId then FieldId.
 /// </summary>
 internal sealed class Torridor_Data_Querying_AssocSourceFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.AssocSource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.AssocSource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_OwnerId = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId = null!;
 

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// GroupBucket is written as Label then Values.
 /// </summary>
 internal sealed class Torridor_Data_Querying_GroupBucketFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.GroupBucket> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.GroupBucket> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string> f_Label = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, byte[][]> f_Values = null!;
 

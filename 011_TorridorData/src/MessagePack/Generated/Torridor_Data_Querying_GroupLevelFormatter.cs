@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// GroupLevel is written as a four-element array of its keyed fields, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Querying_GroupLevelFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.GroupLevel> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.GroupLevel> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid> f_FieldId = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.GroupBucket[]> f_Buckets = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, bool> f_HideOther = null!;

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// IdsSource is written as a one-element array holding its Ids.
 /// </summary>
 internal sealed class Torridor_Data_Querying_IdsSourceFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.IdsSource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.IdsSource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::System.Guid[]> f_Ids = null!;
 
     public void Initialize(global::MessagePack.MessagePackFormatterResolver resolver)

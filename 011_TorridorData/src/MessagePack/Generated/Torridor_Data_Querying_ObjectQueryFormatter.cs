@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// ObjectQuery is written as a five-element array of its keyed fields, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Querying_ObjectQueryFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQuery?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQuery?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.QuerySource[]> f_Sources = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.DatabaseLayer.ISearchCriterion?> f_Filter = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.QuerySort[]> f_Sorts = null!;

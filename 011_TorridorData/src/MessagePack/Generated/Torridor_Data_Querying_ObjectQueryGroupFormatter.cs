@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// ObjectQueryGroup is written as a six-element array of its keyed fields, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Querying_ObjectQueryGroupFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQueryGroup> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQueryGroup> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQueryGroupKind> f_Kind = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, int> f_Depth = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, int> f_Index = null!;

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// ObjectQueryResult is written as a five-element array of its keyed fields, in key order.
 /// </summary>
 internal sealed class Torridor_Data_Querying_ObjectQueryResultFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQueryResult?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.ObjectQueryResult?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, string?> f_Error = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, int> f_TotalCount = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, int> f_Start = null!;

@@ -10,7 +10,7 @@ namespace MessagePack.Generated;
 /// A source is written as a two-element array: its union tag, then the source's own encoding.
 /// </summary>
 internal sealed class Torridor_Data_Querying_QuerySourceFormatter<
-    TWriteBuffer, TReadBuffer> : global::MessagePack.Formatters.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.QuerySource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
+    TWriteBuffer, TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.QuerySource?> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.TypeSource?> f0 = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.AssocSource?> f1 = null!;
     private IMessagePackFormatter<TWriteBuffer, TReadBuffer, global::Torridor.Data.Querying.IdsSource?> f2 = null!;

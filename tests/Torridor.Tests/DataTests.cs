@@ -1,0 +1,148 @@
+using LightningDB;
+using MessagePack;
+using Torridor.Data;
+using Torridor.Data.DatabaseLayer;
+using Torridor.Data.Querying;
+using Torridor.Data.Serialization;
+using static Torridor.Tests.TestModel;
+
+namespace Torridor.Tests;
+
+public sealed class DataTests
+{
+    [Fact]
+    public void Objects_fields_and_references_survive_a_commit_and_a_reopen()
+    {
+        string folder = Folder();
+        Guid project, task;
+        using (var environment = Open(folder))
+        using (var session = new DbSession(environment))
+        {
+            project = session.CreateObj(ProjectType);
+            task = session.CreateObj(TaskType);
+            session.SetFldValue(task, Title, Text("Write tests"));
+            session.LinkAso(project, Tasks, task, TaskProject);
+            session.Commit();
+        }
+
+        using (var environment = Open(folder, fresh: false))
+        using (var session = new DbSession(environment))
+        {
+            Assert.Equal(TaskType, session.GetTypId(task));
+            Assert.Equal("Write tests", Text(session.GetFldValue(task, Title)));
+            Assert.Equal([task], session.GetAsoValues(project, Tasks).ToArray());
+            Assert.Equal(project, session.GetSingleAsoValue(task, TaskProject));
+            Assert.Equal(ServiceUser, environment.ServiceUserId);
+        }
+    }
+
+    [Fact]
+    public void A_query_filters_and_sorts_committed_and_uncommitted_objects()
+    {
+        using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
+        using var session = new DbSession(environment);
+        Guid Add(string title)
+        {
+            Guid id = session.CreateObj(TaskType);
+            session.SetFldValue(id, Title, Text(title));
+            return id;
+        }
+
+        Guid b = Add("beta task"), a = Add("alpha task");
+        Add("gamma");
+        session.Commit();
+        Guid c = Add("charlie task");
+
+        var query = Query.OfType(TaskType)
+            .Where(Criterion.Field(Title, new StringSearchFilter { Type = StringMatchType.Contains, Value = "task" }))
+            .OrderBy(Title, descending: true);
+        Assert.Equal([c, b, a], session.Find(query).ToArray());
+        // The index holds only committed rows: a search sees them through the merged view.
+        Assert.Equal(3, Searcher.Search(session, TaskType).Length);
+    }
+
+    [Fact]
+    public void A_commit_writes_its_history()
+    {
+        using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
+        Guid task;
+        using (var session = new DbSession(environment))
+        {
+            task = session.CreateObj(TaskType);
+            session.SetFldValue(task, Title, Text("first"));
+            session.Commit();
+            session.SetFldValue(task, Title, Text("second"));
+            session.Commit();
+        }
+
+        using var transaction = environment.LightningEnvironment.BeginTransaction(TransactionBeginFlags.ReadOnly);
+        Span<byte> key = stackalloc byte[24];
+        task.TryWriteBytes(key);
+        environment.LastCommitId.WriteKey(key[16..]);
+        var (result, _, value) = transaction.Get(environment.ObjectHistoryDb, key);
+        Assert.Equal(MDBResultCode.Success, result);
+        var entry = MessagePackSerializer.Deserialize<ObjectHistoryEntry>(value.AsSpan(), TorridorSerializer.Options);
+        var change = Assert.Single(entry.Events);
+        Assert.Equal((ChangeKind.FldChanged, "first", "second"), (change.Type, change.OldValue, change.NewValue));
+        Assert.Equal(ServiceUser, entry.UserId);
+    }
+
+    [Fact]
+    public void A_client_replica_applies_a_received_change_set()
+    {
+        using var server = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
+        using var serverSession = new DbSession(server);
+        Guid task = serverSession.CreateObj(TaskType);
+        serverSession.SetFldValue(task, Title, Text("shared"));
+        var sent = NetworkChangeSetContainer.FromChangeSet(serverSession.Store.ChangeSet!);
+
+        using var client = DbEnvironment.CreateEmptyClientDb(Setup(), Collection());
+        using var replica = new DbSession(client, onClient: true);
+        Assert.Equal(0, replica.ApplyChangeSet(sent));
+        replica.Commit();
+        Assert.Equal("shared", Text(replica.GetFldValue(task, Title)));
+
+        // Deleting the object on the server reaches the replica, which then reports it missing.
+        serverSession.Commit();
+        serverSession.DeleteObj(task);
+        replica.ApplyChangeSet(NetworkChangeSetContainer.FromChangeSet(serverSession.Store.ChangeSet!));
+        Assert.Equal(ObjPresence.NotFound, replica.LookupObj<TaskObject>(task).Presence);
+    }
+
+    [Fact]
+    public void Discarded_changes_are_gone_and_unreadable_objects_read_as_such()
+    {
+        using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
+        using var session = new DbSession(environment);
+        Guid task = session.CreateObj(TaskType);
+        session.SetFldValue(task, Title, Text("draft"));
+        session.DiscardChanges();
+        Assert.Equal(Guid.Empty, session.GetTypId(task));
+        Assert.False(session.HasChanges());
+
+        // A replica holds no rows for what it may not read: the server's report decides.
+        using var client = DbEnvironment.CreateEmptyClientDb(Setup(), Collection());
+        using var replica = new DbSession(client, onClient: true);
+        var fetcher = new Fetcher();
+        client.Fetcher = fetcher;
+        Guid hidden = Guid.NewGuid(), unknown = Guid.NewGuid();
+        client.MarkAccess(hidden, AccessLevel.None);
+        Assert.Equal(ObjPresence.NoAccess, replica.LookupObj<TaskObject>(hidden).Presence);
+        Assert.Equal(ObjPresence.Loading, replica.LookupObj<TaskObject>(unknown).Presence);
+        Assert.Equal([unknown], fetcher.Requested);
+    }
+
+    private sealed class Fetcher : IObjectFetcher
+    {
+        public List<Guid> Requested { get; } = [];
+        public void Request(Guid objId) => Requested.Add(objId);
+    }
+
+    private struct TaskObject : ITransactionObject
+    {
+        public static Guid TypId => TaskType;
+        public DbSession DbSession { get; set; }
+        public Guid ObjId { get; set; }
+        public readonly string DisplayName => "";
+    }
+}
