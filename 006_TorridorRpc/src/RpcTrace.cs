@@ -12,6 +12,13 @@ enum RpcTraceKind : byte
     DispatchFailed,
     Connected,
     Disconnected,
+    // The names the client's message log uses for the same events.
+    RequestSent = RequestQueued,
+    NotificationSent = NotificationQueued,
+    Notification = NotificationReceived,
+    Broadcast = NotificationSent,
+    /// <summary>A request that failed: the dispatch threw, or the answer came back as an error.</summary>
+    ResponseFault = DispatchFailed,
 }
 
 /// <summary>One trace event, passed to an <see cref="IRpcObserver"/>.</summary>

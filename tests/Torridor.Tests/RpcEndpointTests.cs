@@ -1,0 +1,144 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Threading.Channels;
+using MessagePack;
+using Torridor.Rpc;
+
+namespace Torridor.Tests;
+
+/// Two endpoints joined by a transport: one serves the test procedures, the other calls them.
+public sealed class RpcEndpointTests
+{
+    private static readonly MessagePackSerializerOptions Options =
+        new(new MessagePackFormatterResolver(MessagePackFormatterFactory.DotNetOptimizedAot));
+
+    [Fact]
+    public async Task RequestGetsItsResultAndNotificationArrives()
+    {
+        var (client, server, dispatcher, _) = Connect();
+        Assert.Equal(5, await client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 2, 3), IntResult.Instance));
+        client.SendNotification("Test.Note", Frame(RpcFrameKind.Notification, "Test.Note", 7));
+        Assert.Equal(7, await dispatcher.Noted.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.True(client.IsConnected && server.IsConnected);
+    }
+
+    [Fact]
+    public async Task ErrorAnswerReachesTheCallerAsAnError()
+    {
+        var (client, _, _, _) = Connect();
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            client.SendRequest("Test.Fail", Frame(RpcFrameKind.Request, "Test.Fail"), IntResult.Instance));
+        Assert.Equal("refused", error.Message);
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            client.SendRequest("Test.Missing", Frame(RpcFrameKind.Request, "Test.Missing"), IntResult.Instance));
+    }
+
+    [Fact]
+    public async Task DroppedTransportFailsPendingRequests()
+    {
+        var (client, _, _, transport) = Connect();
+        await client.Connected;
+        Task<int> pending = client.SendRequest("Test.Hang", Frame(RpcFrameKind.Request, "Test.Hang"), IntResult.Instance);
+        await transport.DisposeAsync();
+        await Assert.ThrowsAsync<RpcConnectionLostException>(() => pending);
+        await Assert.ThrowsAsync<RpcConnectionLostException>(() =>
+            client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 1, 1), IntResult.Instance));
+    }
+
+    [Fact]
+    public async Task RequestGetsItsResultOverAWebSocket()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using var tcp = new TcpClient();
+        await tcp.ConnectAsync(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+        using var accepted = await listener.AcceptTcpClientAsync();
+        listener.Stop();
+        var interval = TimeSpan.FromSeconds(30);
+        await using var serverSide = new WebSocketFrameTransport(WebSocket.CreateFromStream(accepted.GetStream(), true, null, interval));
+        await using var clientSide = new WebSocketFrameTransport(WebSocket.CreateFromStream(tcp.GetStream(), false, null, interval));
+        var client = new RpcEndpoint(NullRpcDispatcher.Instance);
+        var server = new RpcEndpoint(new TestDispatcher());
+        _ = server.RunAsync(serverSide, CancellationToken.None);
+        _ = client.RunAsync(clientSide, CancellationToken.None);
+        Assert.Equal(9, await client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 4, 5), IntResult.Instance));
+    }
+
+    private static (RpcEndpoint Client, RpcEndpoint Server, TestDispatcher Dispatcher, IRpcFrameTransport ClientSide) Connect()
+    {
+        var toServer = Channel.CreateUnbounded<RpcFrame>();
+        var toClient = Channel.CreateUnbounded<RpcFrame>();
+        var clientSide = new MemoryTransport(toClient, toServer);
+        var dispatcher = new TestDispatcher();
+        var client = new RpcEndpoint(NullRpcDispatcher.Instance, null, 7);
+        var server = new RpcEndpoint(dispatcher, null, 7);
+        _ = client.RunAsync(clientSide, CancellationToken.None);
+        _ = server.RunAsync(new MemoryTransport(toServer, toClient), CancellationToken.None);
+        return (client, server, dispatcher, clientSide);
+    }
+
+    /// A call as the generated proxies write it: the header, then each argument.
+    private static RpcFrame Frame(RpcFrameKind kind, string method, params int[] arguments)
+    {
+        var frame = new RpcFrame();
+        var writer = RpcCodec.WriteRequestHeader(frame, kind, method);
+        foreach (int argument in arguments) MessagePackSerializer.Serialize(ref writer, argument, Options);
+        return frame;
+    }
+
+    private sealed class IntResult : IRpcResultReader<int>
+    {
+        public static readonly IntResult Instance = new();
+        public int Read(ReadOnlySpan<byte> result) => MessagePackSerializer.Deserialize<int>(result, Options);
+    }
+
+    private sealed class TestDispatcher : IRpcDispatcher
+    {
+        public readonly TaskCompletionSource<int> Noted = new();
+
+        public RpcCall? Decode(string methodName, ref SerializerFoundation.ReadOnlySpanReadBuffer reader)
+        {
+            switch (methodName)
+            {
+                case "Test.Add":
+                    int a = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
+                    int b = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
+                    return new RpcCall(() => Task.FromResult(Result(a + b)), false);
+                case "Test.Note":
+                    int note = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
+                    return new RpcCall(() => { Noted.SetResult(note); return RpcDispatchResult.Empty; }, false);
+                case "Test.Fail":
+                    return new RpcCall(() => throw new InvalidOperationException("refused"), false);
+                case "Test.Hang":
+                    return new RpcCall(() => new TaskCompletionSource<RpcDispatchResult>().Task, false);
+                default:
+                    return null;
+            }
+        }
+
+        private static RpcDispatchResult Result(int value) =>
+            new() { EncodeResponse = metaData => RpcCodec.EncodeResponse(in metaData, value, Options) };
+    }
+
+    /// One direction's frames go through each channel; disposing either end ends both.
+    private sealed class MemoryTransport(Channel<RpcFrame> incoming, Channel<RpcFrame> outgoing) : IRpcFrameTransport
+    {
+        public ValueTask<bool> SendFrameAsync(RpcFrame frame, CancellationToken cancellationToken = default)
+        {
+            if (outgoing.Writer.TryWrite(frame)) return ValueTask.FromResult(true);
+            frame.Dispose();
+            return ValueTask.FromResult(false);
+        }
+
+        public async ValueTask<RpcFrame?> ReceiveFrameAsync(CancellationToken cancellationToken = default) =>
+            await incoming.Reader.WaitToReadAsync(cancellationToken) && incoming.Reader.TryRead(out RpcFrame? frame) ? frame : null;
+
+        public ValueTask DisposeAsync()
+        {
+            incoming.Writer.TryComplete();
+            outgoing.Writer.TryComplete();
+            return ValueTask.CompletedTask;
+        }
+    }
+}
