@@ -2,6 +2,7 @@
 #pragma warning disable 8631 // type does not satisfy the constraint in a nullability spec
 
 using SerializerFoundation;
+using MessagePack.Internal;
 namespace MessagePack.Generated
 {
     using IWriteBuffer = global::SerializerFoundation.IWriteBuffer;

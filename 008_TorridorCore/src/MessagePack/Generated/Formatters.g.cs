@@ -2,6 +2,7 @@ using System;
 using System.Buffers;
 using MessagePack;
 using SerializerFoundation;
+using MessagePack.Internal;
 
 namespace MessagePack.Generated {
     internal sealed class Torridor_Core_CreateProjectResultFormatter<TWriteBuffer,TReadBuffer> : global::MessagePack.IMessagePackFormatter<TWriteBuffer,TReadBuffer,global::Torridor.Core.CreateProjectResult> where TWriteBuffer : struct, global::SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer : struct, global::SerializerFoundation.IReadBuffer, allows ref struct {
