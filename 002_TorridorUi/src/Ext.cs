@@ -41,9 +41,9 @@ public static class Ext
 
                 using (gui.EnterPopupFooter())
                 {
-                    ed.FooterLeft = gui.Node().FlowX.Gap(6);
+                    ed.FooterLeft = gui.Node().FlowX().Gap(6);
                     gui.Node().Width(Size.Expand());
-                    ed.FooterRight = gui.Node().FlowX.Gap(6);
+                    ed.FooterRight = gui.Node().FlowX().Gap(6);
                 }
 
                 // The wizard draws its content before the header, so stepCounter and Close are
@@ -51,7 +51,7 @@ public static class Ext
                 using (content.Width(Size.Expand()).Height(Size.Expand()).Padding(24).Enter())
                     wizard.Draw(g, ref ed);
 
-                using (root.Height(52).PaddingLeft(20).PaddingRight(10).ContentAlignY(0.5f).Width(Size.Expand()).FlowX.Gap(10).Enter())
+                using (root.Height(52).PaddingLeft(20).PaddingRight(10).ContentAlignY(0.5f).Width(Size.Expand()).FlowX().Gap(10).Enter())
                 {
                     gui.DrawRect(gui.CurrentNode.Rect.BottomCenter, gui.CurrentNode.Rect.Width, 1, Colors.Divider);
 

@@ -86,7 +86,7 @@ sealed class ObjectsWidget : IWidget
             // A linked view shows its name, with a link to choose a different one.
             using (gui.EnterLabeledRow(UiText.View))
             {
-                using (gui.Node.Width(Size.Expand()).Height(28).ContentAlignY(0.5f).Enter())
+                using (gui.Node().Width(Size.Expand()).Height(28).ContentAlignY(0.5f).Enter())
                     gui.DrawText(_linkedName ?? "");
                 if (gui.Link(BaseModelText.Change))
                     viewPicker.Open(ChooseView());

@@ -244,7 +244,7 @@ internal sealed class SavedAccountList
     public void Draw(Gui gui, AppScope appScope)
     {
         var current = appScope.Directory.Account?.AccountId;
-        using var _ = gui.Node.Width(Size.Expand())
+        using var _ = gui.Node().Width(Size.Expand())
             .Gap(2)
             .Enter();
 
@@ -315,7 +315,7 @@ internal sealed class ThemeTransition
 
     public void PresentCapture(Gui gui, PgRenderTarget target)
     {
-        using (gui.Node.PositionRelativeToRoot().Enter())
+        using (gui.Node().PositionRelativeToRoot().Enter())
         {
             gui.SetZIndex(ZIndexes.DebugOverlay + 1);
             gui.DrawRenderTarget(target)
@@ -364,7 +364,7 @@ internal sealed class ThemeTransition
             origin, SdShape.Circle(radius),
             ref center);
 
-        using (gui.Node.PositionRelativeToRoot().Enter())
+        using (gui.Node().PositionRelativeToRoot().Enter())
         {
             gui.SetZIndex(ZIndexes.DebugOverlay + 1);
             gui.DrawSdShape(center, shape)
@@ -427,7 +427,7 @@ internal static class TitleBar
     {
         var chrome = appScope.WindowChrome;
         LayoutNode node;
-        using (gui.Node.Name("title-bar")
+        using (gui.Node().Name("title-bar")
                    .Height(40)
                    .Width(Size.Expand())
                    .PaddingLeft(12)
@@ -473,7 +473,7 @@ internal static class TitleBar
     private static void DrawButtons(Gui gui, IWindowChrome chrome, TagId caption)
     {
         using var _ = gui.EnterDataScope("window-chrome");
-        using var scope = gui.Node.Height(Size.Expand()).FlowX().Enter();
+        using var scope = gui.Node().Height(Size.Expand()).FlowX().Enter();
         var hitMinimize = DrawButton(gui, chrome, WindowButton.Minimize, "window-minimize");
         var hitMaximize = DrawButton(gui, chrome, WindowButton.Maximize, "window-maximize");
         var hitClose = DrawButton(gui, chrome, WindowButton.Close, "window-close");
@@ -484,7 +484,7 @@ internal static class TitleBar
     private static TagId DrawButton(Gui gui, IWindowChrome chrome, WindowButton button, string id)
     {
         // A caption-button click must never drag the window (or run the icon's menu).
-        using var _ = gui.Node.Width(46).Height(Size.Expand()).Enter();
+        using var _ = gui.Node().Width(46).Height(Size.Expand()).Enter();
         var interactable = InteractableElementUtils.GetInteractable(gui, gui.CurrentNode, id);
         interactable.OnPointerDown(MouseButtons.Main);
 

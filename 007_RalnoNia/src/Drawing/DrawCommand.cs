@@ -1,0 +1,54 @@
+using System.Numerics;
+
+namespace RalnoNia;
+
+public enum DrawCommandKind
+{
+    /// <summary>A signed-distance shape centred on Position, filled and outlined by its effects.</summary>
+    Shape,
+    /// <summary>A plain quad.</summary>
+    Quad,
+}
+
+public enum DrawEffectKind
+{
+    SolidColor,
+    Stroke,
+    OuterShadow,
+    LinearGradient,
+}
+
+/// <summary>
+/// One effect of a shape: how its inside, outline or surroundings are coloured.
+/// </summary>
+public struct DrawEffect
+{
+    public DrawEffectKind Kind;
+    public PgColor Color;
+    public PgColor Color2;
+    public float Width;
+    public float Offset;
+    public float Blur;
+    public float Spread;
+    public Vector2 From;
+    public Vector2 To;
+}
+
+/// <summary>
+/// One recorded draw, with the state it was recorded under. The renderer draws the commands of a
+/// pass by ZIndex, and in recording order within one z index.
+/// </summary>
+public unsafe struct DrawCommand
+{
+    public DrawCommandKind Kind;
+    public SdShapeData* Shape;
+    public Vector2 Position;
+    public PgVertexQuad Quad;
+    public Matrix4x4 Transform;
+    public PgRect ClipRect;
+    public SdShapeData* ClipShape;
+    public PgColor BlendColor;
+    public int ZIndex;
+    public int FirstEffect;
+    public int EffectCount;
+}

@@ -1,0 +1,117 @@
+using System.Numerics;
+
+namespace RalnoNia;
+
+/// <summary>
+/// The keyboard and mouse as a host feeds them: Set* as events arrive, NewFrame once a frame.
+/// "Down" and "Up" hold for the one frame a change happened in; "Hold" while pressed.
+/// </summary>
+public partial struct InputDevices
+{
+    public KeyboardDevice Keyboard;
+    public MouseDevice Mouse;
+
+    public void NewFrame()
+    {
+        Keyboard.NewFrame();
+        Mouse.NewFrame();
+    }
+}
+
+public unsafe partial struct KeyboardDevice
+{
+    const int KeyCount = (int)Key.Count;
+
+    fixed byte held[KeyCount];
+    fixed byte down[KeyCount];
+    fixed byte up[KeyCount];
+    fixed byte repeated[KeyCount];
+
+    public void SetKey(Key key, bool isDown, bool isRepeat = false)
+    {
+        int i = (int)key;
+        if (isDown)
+        {
+            if (held[i] == 0) down[i] = 1;
+            if (isRepeat) repeated[i] = 1;
+            held[i] = 1;
+        }
+        else if (held[i] != 0)
+        {
+            held[i] = 0;
+            up[i] = 1;
+        }
+    }
+
+    public void NewFrame()
+    {
+        for (int i = 0; i < KeyCount; i++)
+            down[i] = up[i] = repeated[i] = 0;
+    }
+
+    public bool OnKeyDown(Key key) => down[(int)key] != 0;
+    public bool OnKeyUp(Key key) => up[(int)key] != 0;
+    public bool OnKeyHold(Key key) => held[(int)key] != 0;
+    public bool OnKeyDownWithRepeat(Key key) => down[(int)key] != 0 || repeated[(int)key] != 0;
+}
+
+public unsafe partial struct MouseDevice
+{
+    const int ButtonCount = 5;
+
+    public Vector2 Position;
+    public Vector2 PreviousPosition;
+    public Vector2 ScrollDelta;
+    fixed byte held[ButtonCount];
+    fixed byte down[ButtonCount];
+    fixed byte up[ButtonCount];
+
+    public Vector2 Delta => Position - PreviousPosition;
+
+    public void SetButton(int button, bool isDown)
+    {
+        if (isDown)
+        {
+            if (held[button] == 0) down[button] = 1;
+            held[button] = 1;
+        }
+        else if (held[button] != 0)
+        {
+            held[button] = 0;
+            up[button] = 1;
+        }
+    }
+
+    public void NewFrame()
+    {
+        PreviousPosition = Position;
+        ScrollDelta = default;
+        for (int i = 0; i < ButtonCount; i++)
+            down[i] = up[i] = 0;
+    }
+
+    public bool OnButtonDown(int button) => down[button] != 0;
+    public bool OnButtonUp(int button) => up[button] != 0;
+    public bool OnButtonHold(int button) => held[button] != 0;
+    public bool OnButtonDown(MouseButtons button) => OnButtonDown((int)button);
+    public bool OnButtonUp(MouseButtons button) => OnButtonUp((int)button);
+    public bool OnButtonHold(MouseButtons button) => OnButtonHold((int)button);
+}
+
+/// <summary>
+/// The input as the GUI sees it in screen space. TransformedInput maps it into local spaces.
+/// </summary>
+public partial struct InputSystem
+{
+    public InputDevices Devices;
+
+    public Vector2 UntransformedMousePosition => Devices.Mouse.Position;
+    public Vector2 UntransformedMouseDelta => Devices.Mouse.Delta;
+}
+
+public partial struct TransformedInput
+{
+    public Vector2 MousePosition;
+    public Vector2 MouseDelta;
+    public Gui Gui;
+}

@@ -1,0 +1,120 @@
+using System.Numerics;
+using RalnoNia;
+
+namespace Torridor.Tests;
+
+public sealed class GuiCoreTests : IDisposable
+{
+    private readonly Gui gui = Gui.Create();
+
+    public GuiCoreTests()
+    {
+        gui.Rect = new PgRect(0, 0, 400, 300);
+    }
+
+    public void Dispose() => gui.Dispose();
+
+    [Fact]
+    public void NestedNodesGetTheRectsOfTheLayoutRules()
+    {
+        LayoutNode fixedChild = default, expandOne = default, expandThree = default, clamped = default, wrapping = default;
+        var wrapped = new LayoutNode[3];
+        gui.RunFrame(0.016, () =>
+        {
+            using (gui.Node().Width(Size.Expand()).Height(100).FlowX().Gap(10).Padding(5).ContentAlignY(0f).Enter())
+            {
+                fixedChild = gui.Node(50, 20);
+                expandOne = gui.Node().Width(Size.Expand()).Height(Size.Expand());
+                // Weight 3 would take 240 of the 320 free pixels; its max leaves the rest to the other.
+                expandThree = gui.Node().Width(Size.Expand(3)).MaxWidth(60).Height(10);
+            }
+            clamped = gui.Node().Width(500).MaxWidth(Size.Percentage(0.5f)).MinHeight(30);
+            wrapping = gui.Node().Width(100).FlowX().Wrap().Gap(10);
+            using (wrapping.Enter())
+            {
+                for (int i = 0; i < 3; i++)
+                    wrapped[i] = gui.Node(40, 20);
+            }
+        });
+
+        Assert.Equal(new PgRect(5, 5, 50, 20), fixedChild.Rect);
+        Assert.Equal(new PgRect(65, 5, 260, 90), expandOne.Rect);
+        Assert.Equal(new PgRect(335, 5, 60, 10), expandThree.Rect);
+        Assert.Equal(new PgRect(0, 100, 200, 30), clamped.Rect);
+        Assert.Equal(new PgRect(0, 130, 100, 50), wrapping.Rect);
+        Assert.Equal(new PgRect(50, 130, 40, 20), wrapped[1].Rect);
+        Assert.Equal(new PgRect(0, 160, 40, 20), wrapped[2].Rect);
+    }
+
+    [Fact]
+    public void ARequestedPassRunsAgainUpToTheLimit()
+    {
+        int passes = 0;
+        gui.RunFrame(0.016, () => passes++);
+        // The first frame lays the root out for the first time, so layout asks for a second pass.
+        Assert.Equal(2, passes);
+
+        passes = 0;
+        gui.RunFrame(0.016, () => passes++);
+        Assert.Equal(1, passes);
+
+        passes = 0;
+        gui.RunFrame(0.016, () =>
+        {
+            passes++;
+            gui.RequestPass("test");
+        });
+        Assert.Equal(gui.Config.MaxPassesPerFrame, passes);
+        Assert.Equal(8, passes);
+    }
+
+    [Fact]
+    public void ScopesRestoreWhatTheyChanged()
+    {
+        PgColor outside = default, insideNode = default;
+        int zOutside = -1, zAfter = -1;
+        float firstFrame = -1, secondFrame = -1;
+        for (int frame = 0; frame < 2; frame++)
+        {
+            gui.RunFrame(0.016, () =>
+            {
+                gui.SetTextColor(PgColor.Black);
+                using (gui.EnterStateScope())
+                {
+                    gui.SetTextColor(PgColor.White);
+                    gui.SetZIndex(5);
+                    gui.SetTranslation(new Vector2(10, 0));
+                    Assert.Equal(new Vector2(-10, 0), gui.Input.MousePosition);
+                }
+                outside = gui.State.TextColor;
+                zOutside = gui.State.ZIndex;
+                using (gui.Node().Enter())
+                {
+                    gui.SetTextColor(PgColor.TransparentWhite);
+                    insideNode = gui.State.TextColor;
+                }
+                zAfter = gui.State.ZIndex;
+
+                // Storage is kept per data scope: the same call in another scope gets its own slot.
+                using (gui.EnterDataScope("a"))
+                {
+                    ref float value = ref gui.Storage.GetFloat(1f);
+                    if (gui.State.IsFirstPassThisFrame())
+                    {
+                        if (frame == 0) firstFrame = value; else secondFrame = value;
+                        value += 1f;
+                    }
+                }
+                using (gui.EnterDataScope("b"))
+                    Assert.Equal(7f, gui.Storage.GetFloat(7f));
+            });
+        }
+        Assert.Equal(PgColor.Black, outside);
+        Assert.Equal(PgColor.TransparentWhite, insideNode);
+        Assert.Equal(0, zOutside);
+        Assert.Equal(0, zAfter);
+        Assert.Equal(new Vector2(0, 0), gui.Input.MousePosition);
+        Assert.Equal(1f, firstFrame);
+        Assert.Equal(2f, secondFrame);
+    }
+}
