@@ -3,7 +3,7 @@ using RalnoNia.Internal;
 
 namespace RalnoNia;
 
-public unsafe ref struct EffectBuilder
+public unsafe ref partial struct EffectBuilder
 {
     /// <summary>
     /// Does nothing and always returns, so callers can invoke it freely.

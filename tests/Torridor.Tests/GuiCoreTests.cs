@@ -117,4 +117,36 @@ public sealed class GuiCoreTests : IDisposable
         Assert.Equal(1f, firstFrame);
         Assert.Equal(2f, secondFrame);
     }
+
+    [Fact]
+    public unsafe void ShapesAreRecordedWithTheirStateAndEffects()
+    {
+        gui.RunFrame(0.016, () =>
+        {
+            using (gui.EnterStateScope())
+            {
+                gui.SetZIndex(3);
+                gui.SetClipRect(new PgRect(0, 0, 50, 50));
+                var effects = gui.BuildEffect().Stroke(PgColor.Black, 2);
+                var shape = gui.DrawSdRect(new PgRect(10, 10, 20, 20), 4).SolidColor(PgColor.White);
+                gui.DrawRect(new PgRect(0, 0, 5, 5), PgColor.Black);
+                shape.AddEffect(effects);
+            }
+        });
+
+        var commands = gui.CurrentUiMesh.Commands;
+        Assert.Equal(2, commands.Count);
+        DrawCommand shapeCommand = commands[0];
+        Assert.Equal(3, shapeCommand.ZIndex);
+        Assert.Equal(new PgRect(0, 0, 50, 50), shapeCommand.ClipRect);
+        var effectList = gui.CurrentUiMesh.UiMeshDataPtr->Effects;
+        DrawEffect fill = effectList[shapeCommand.FirstEffect];
+        Assert.Equal(DrawEffectKind.SolidColor, fill.Kind);
+        Assert.Equal(DrawEffectKind.Stroke, effectList[fill.Next].Kind);
+        Assert.Equal(shapeCommand.LastEffect, fill.Next);
+        // Rounded corners: the rect's corner point lies outside, its edge midpoint on the outline.
+        Assert.True(shapeCommand.Shape->ComputeSd(new Vector2(10, 10)) > 1f);
+        Assert.Equal(0f, shapeCommand.Shape->ComputeSd(new Vector2(10, 0)), 3);
+        Assert.Equal(-10f, shapeCommand.Shape->ComputeSd(Vector2.Zero), 3);
+    }
 }

@@ -32,6 +32,8 @@ public struct DrawEffect
     public float Spread;
     public Vector2 From;
     public Vector2 To;
+    /// <summary>The next effect of the same shape, or -1.</summary>
+    public int Next;
 }
 
 /// <summary>
@@ -49,6 +51,7 @@ public unsafe struct DrawCommand
     public SdShapeData* ClipShape;
     public PgColor BlendColor;
     public int ZIndex;
+    /// <summary>The shape's effects, a chain through DrawEffect.Next; -1 for none.</summary>
     public int FirstEffect;
-    public int EffectCount;
+    public int LastEffect;
 }

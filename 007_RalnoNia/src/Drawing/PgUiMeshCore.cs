@@ -14,6 +14,7 @@ public unsafe struct PgUiMeshData
     public PgColor BlendColor;
     public Matrix4x4 Transform;
     public ArenaList<DrawCommand> Commands;
+    public ArenaList<DrawEffect> Effects;
 }
 
 public unsafe partial struct PgUiMesh
@@ -31,7 +32,27 @@ public unsafe partial struct PgUiMesh
 
     public ref ArenaList<DrawCommand> Commands => ref UiMeshDataPtr->Commands;
 
-    internal void BeginPass() => UiMeshDataPtr->Commands.Clear();
+    internal void BeginPass()
+    {
+        UiMeshDataPtr->Commands.Clear();
+        UiMeshDataPtr->Effects.Clear();
+    }
+
+    /// <summary>
+    /// Records a command under the mesh's current clip, blend colour and transform.
+    /// </summary>
+    public int Add(DrawCommand command, int zIndex)
+    {
+        ref var data = ref *UiMeshDataPtr;
+        command.Transform = data.Transform;
+        command.ClipRect = data.ClipArea.ClipRect;
+        command.ClipShape = data.ClipArea.ClipShape;
+        command.BlendColor = data.BlendColor;
+        command.ZIndex = zIndex;
+        command.FirstEffect = command.LastEffect = -1;
+        data.Commands.Add(command);
+        return (int)data.Commands.Count - 1;
+    }
 
     public void SetClipArea(in GuiClipArea clipArea) => UiMeshDataPtr->ClipArea = clipArea;
 
@@ -43,6 +64,7 @@ public unsafe partial struct PgUiMesh
     {
         if (UiMeshDataPtr == null) return;
         UiMeshDataPtr->Commands.Dispose();
+        UiMeshDataPtr->Effects.Dispose();
         UiMeshDataPtr->AllocationContext.Free((byte*)UiMeshDataPtr);
         UiMeshDataPtr = null;
     }
