@@ -196,12 +196,18 @@ public unsafe struct EnteredLayoutNodeScope : IDisposable
     public static implicit operator LayoutNode(EnteredLayoutNodeScope scope) => scope.Node;
 }
 
+public static class LayoutNodeExtensions
+{
+    /// <summary>A new child of the current node, not entered.</summary>
+    public static LayoutNode Node(this Gui gui) => gui.CurrentNode.AppendNode();
+    public static LayoutNode Node(this Gui gui, Size size) => gui.CurrentNode.AppendNode(size);
+    public static LayoutNode Node(this Gui gui, Size width, Size height) => gui.CurrentNode.AppendNode(width, height);
+
+    public static EnteredLayoutNodeScope Enter(this Gui gui, LayoutNode node) => node.Enter();
+}
+
 public unsafe partial struct Gui
 {
     /// <summary>The node entered last; new nodes become its children.</summary>
     public LayoutNode CurrentNode => new(InternalData.LayoutSystem.CurrentNode);
-
-    public LayoutNode Node() => CurrentNode.AppendNode();
-    public LayoutNode Node(Size size) => CurrentNode.AppendNode(size);
-    public LayoutNode Node(Size width, Size height) => CurrentNode.AppendNode(width, height);
 }
