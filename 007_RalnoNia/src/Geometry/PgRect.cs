@@ -60,6 +60,9 @@ public struct PgRect : IEquatable<PgRect>
     public readonly PgRect Expand(float left, float right, float top, float bottom) =>
         new(X - left, Y - top, Width + left + right, Height + top + bottom);
 
+    /// <summary>Shrinks the rect by left and right pixels from its sides.</summary>
+    public readonly PgRect HorizontalPadding(float left, float right) => Expand(-left, -right, 0f, 0f);
+
     public readonly PgRect AddPosition(Vector2 offset) => new(X + offset.X, Y + offset.Y, Width, Height);
 
     public readonly bool Contains(Vector2 point) => point.X >= X && point.Y >= Y && point.X < X + Width && point.Y < Y + Height;
