@@ -4,7 +4,6 @@ using System.ComponentModel;
 using MessagePack;
 using Torridor.BaseModel.Values;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.DatabaseLayer.SchemaAccess;
 using Torridor.Data;
 using Torridor.Data.Model;
 using System.Linq;
@@ -13,8 +12,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Runtime.CompilerServices;
 using Torridor.Data.Serialization;
-using static Torridor.Data.Helper.SerializationHelper;
-using static Torridor.Data.Serialization.BinaryHelper;
 
 namespace Torridor.BaseModel.Entities;
 

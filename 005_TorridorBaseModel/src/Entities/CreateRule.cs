@@ -3,7 +3,6 @@ using MessagePack;
 using Torridor.BaseModel.Values;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.DatabaseLayer.SchemaAccess;
 using Torridor.Data.Model;
 using System.Linq;
 using System.Text;
@@ -11,8 +10,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Runtime.CompilerServices;
 using Torridor.Data.Serialization;
-using static Torridor.Data.Helper.SerializationHelper;
-using static Torridor.Data.Serialization.BinaryHelper;
 
 namespace Torridor.BaseModel.Entities;
 

@@ -8,7 +8,6 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.Serialization;
 using Torridor.Diagnostics;
-using Torridor.BaseModel.Sdk;
 
 using static Torridor.BaseModel.Values.BuiltInValueAccessors;
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using Torridor.BaseModel.Values;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.Diagnostics;
 using Torridor.Data.Model;
 using Torridor.Data.Serialization;
 

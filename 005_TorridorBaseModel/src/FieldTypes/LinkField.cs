@@ -4,11 +4,9 @@ using System.Text.Json.Nodes;
 using Torridor.BaseModel.Widgets;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.JsonFieldTypes;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
-using Torridor.Data.Storage;
 
 namespace Torridor.BaseModel.FieldTypes
 {

@@ -3,7 +3,6 @@ using System.Text.Json.Nodes;
 using Torridor.BaseModel.PathLayer;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.JsonFieldTypes;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Torridor.Data;
-using Torridor.Data.JsonFieldTypes;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;

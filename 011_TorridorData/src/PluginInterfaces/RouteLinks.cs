@@ -20,6 +20,15 @@ public sealed class RouteQueryAttribute : Attribute
 {
 }
 
+/// <summary>Names the condition a route needs to be opened, and the reason given when it does not hold.</summary>
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
+public sealed class RouteGuardAttribute(string guard) : Attribute
+{
+  public string Guard { get; } = guard;
+
+  public string Reason { get; init; } = "";
+}
+
 public static class RouteLinks
 {
   /// <summary>The address a route points at.</summary>
