@@ -9,6 +9,7 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Predicates;
+using Torridor.Diagnostics;
 using static Torridor.Diagnostics.LogFlags;
 
 namespace Torridor.BaseModel

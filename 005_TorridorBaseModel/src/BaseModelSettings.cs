@@ -32,7 +32,7 @@ public static class BaseModelSettings
     public static readonly SettingKey<ObjectListState> ObjectListColumns =
         new("BaseModel::ObjectListColumns.", SettingScope.Model,
             "The columns of object lists of one type, keyed by the type's id after the "
-            + "prefix: each column's field id and width weight.", Template: true);
+            + "prefix: each column's field id and width weight.", prefix: true);
 }
 
 /// <summary>The persisted columns of object lists of one type.</summary>

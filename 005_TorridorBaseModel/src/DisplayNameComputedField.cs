@@ -20,7 +20,7 @@ internal sealed class DisplayNameComputedField : IComputedField
     public void Compute(DbSession session, Guid objId, IBufferWriter<byte> output)
     {
         EntityInfo entity = default;
-        if (!session.Model.TryGetEntity(session.GetTypId(objId), ref entity))
+        if (!session.Model.TryGetEntity(session.GetTypId(objId), out entity))
             return;
         using ArenaScope scope = session.Arena.Scope();
         string display = entity.DisplayNameFieldId is { } nameId

@@ -1,6 +1,7 @@
 using System;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.FieldTypes;
+using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 
 namespace Torridor.BaseModel;

@@ -12,7 +12,7 @@ public static class GeneratedCodeHelper
     /// <param name="dbSession">Is the database session.</param>
     /// <param name="objId">Is the object id.</param>
     /// <returns>The display name, or the instance placeholder when the entity has none.</returns>
-    public static string GetDisplayName(this DbSession dbSession, Guid objId)
+    public static string GetDisplayName(DbSession dbSession, Guid objId)
     {
         var entityInfo = dbSession.Model.GetEntity(dbSession.GetTypId(objId));
         if (entityInfo.DisplayNameFieldId == null)
@@ -33,7 +33,7 @@ public static class GeneratedCodeHelper
     /// <param name="baseTypId">Is the base type.</param>
     /// <param name="derivedTypId">Is the possible more derived type.</param>
     /// <returns>True when <paramref name="derivedTypId"/> is assignable to <paramref name="baseTypId"/>.</returns>
-    public static bool IsAssignableFrom(this DbSession dbSession, Guid baseTypId, Guid derivedTypId)
+    public static bool IsAssignableFrom(DbSession dbSession, Guid baseTypId, Guid derivedTypId)
     {
         // The model takes the derived type first, the reverse of this method's parameter order.
         return dbSession.Model.IsAssignable(derivedTypId, baseTypId);
@@ -45,7 +45,7 @@ public static class GeneratedCodeHelper
     /// <param name="objId">Is the object id.</param>
     /// <param name="fldId">Is the field id.</param>
     /// <returns>The associated object.</returns>
-    public static T? GetNullableAssoc<T>(this DbSession dbSession, Guid objId, Guid fldId) where T:struct, ITransactionObject
+    public static T? GetNullableAssoc<T>(DbSession dbSession, Guid objId, Guid fldId) where T:struct, ITransactionObject
     {
         // A null result means no association is stored, which maps to a null struct rather than an
         // empty id.
@@ -69,7 +69,7 @@ public static class GeneratedCodeHelper
     /// <param name="objId">Is the object id.</param>
     /// <param name="fldId">Is the field id.</param>
     /// <returns>The associated object, with an empty id when none is stored.</returns>
-    public static T GetAssoc<T>(this DbSession dbSession, Guid objId, Guid fldId) where T:struct, ITransactionObject
+    public static T GetAssoc<T>(DbSession dbSession, Guid objId, Guid fldId) where T:struct, ITransactionObject
     {
         T objT = new()
         {
@@ -85,9 +85,30 @@ public static class GeneratedCodeHelper
     /// <param name="fldIdA">Is one side of the association.</param>
     /// <param name="objIdB">Is the other side of the association.</param>
     /// <param name="fldIdB">Is the other side of the association.</param>
-    public static void SetAssoc(this DbSession dbSession, Guid objIdA, Guid fldIdA, Guid objIdB, Guid fldIdB)
+    public static void SetAssoc(DbSession dbSession, Guid objIdA, Guid fldIdA, Guid objIdB, Guid fldIdB)
     {
         // An empty id clears the association instead of linking to Guid.Empty.
         dbSession.SetSingleAso(objIdA, fldIdA, objIdB == Guid.Empty ? null : objIdB, fldIdB);
     }
+}
+
+/// <summary>
+/// The helpers above as calls on a session, the other form the generated entities use them in
+/// (<c>DbSession.GetAssoc&lt;User&gt;(...)</c>); a <c>using static</c> brings in only the plain form.
+/// </summary>
+public static class GeneratedCodeExtensions
+{
+    public static string GetDisplayName(this DbSession dbSession, Guid objId) => GeneratedCodeHelper.GetDisplayName(dbSession, objId);
+
+    public static bool IsAssignableFrom(this DbSession dbSession, Guid baseTypId, Guid derivedTypId) =>
+        GeneratedCodeHelper.IsAssignableFrom(dbSession, baseTypId, derivedTypId);
+
+    public static T? GetNullableAssoc<T>(this DbSession dbSession, Guid objId, Guid fldId) where T : struct, ITransactionObject =>
+        GeneratedCodeHelper.GetNullableAssoc<T>(dbSession, objId, fldId);
+
+    public static T GetAssoc<T>(this DbSession dbSession, Guid objId, Guid fldId) where T : struct, ITransactionObject =>
+        GeneratedCodeHelper.GetAssoc<T>(dbSession, objId, fldId);
+
+    public static void SetAssoc(this DbSession dbSession, Guid objIdA, Guid fldIdA, Guid objIdB, Guid fldIdB) =>
+        GeneratedCodeHelper.SetAssoc(dbSession, objIdA, fldIdA, objIdB, fldIdB);
 }

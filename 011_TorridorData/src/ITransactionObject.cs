@@ -5,7 +5,7 @@ namespace Torridor.Data;
 /// <summary>
 /// A generated struct over an object of one entity type, with a name to show for it.
 /// </summary>
-public interface ITransactionObject
+public interface ITransactionObject : IWithObjId
 {
     /// <summary>
     /// Static abstract, so generic code can get an entity type's identifier from the struct type
@@ -19,7 +19,7 @@ public interface ITransactionObject
     /// </summary>
     DbSession DbSession { get; set; }
 
-    Guid ObjId { get; set; }
+    new Guid ObjId { get; set; }
 
     string DisplayName { get; }
 }

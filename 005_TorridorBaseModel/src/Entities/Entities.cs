@@ -11,6 +11,7 @@ using MessagePack;
 using SerializerFoundation;
 using static System.Runtime.CompilerServices.MethodImplOptions;
 using static Torridor.BaseModel.Values.BuiltInValueAccessors;
+using static Torridor.BaseModel.Values.BuiltInValueCalls;
 using static Torridor.Data.GeneratedCodeHelper;
 #nullable enable
 

@@ -10,6 +10,7 @@ using Torridor.Data.Serialization;
 using Torridor.Diagnostics;
 
 using static Torridor.BaseModel.Values.BuiltInValueAccessors;
+using static Torridor.BaseModel.Values.BuiltInValueCalls;
 
 namespace Torridor.BaseModel.Entities
 {

@@ -106,7 +106,7 @@ namespace Torridor.BaseModel.FieldTypes
             // An empty value is a layout with no blocks and always passes.
             if (value.Length == 0)
                 return null;
-            if (SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).value
+            if (SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).Value
                     is not JsonArray controls)
                 return BaseModelText.LayoutDoesNotRead("it is not a JSON list of variants");
 
@@ -134,12 +134,12 @@ namespace Torridor.BaseModel.FieldTypes
 
             // The shape of the whole list is checked last, after every block's ids and data, so a
             // missing widget or field is named before a shape error.
-            var error = SafeJson.Deserialize<List<LayoutData>>(controls, CompactJson.Options).error;
+            var error = SafeJson.Deserialize<List<LayoutData>>(controls, CompactJson.Options).Error;
             return error is null ? null : BaseModelText.LayoutDoesNotRead(error);
         }
 
         private static JsonArray? Stored(ReadOnlySpan<byte> value) =>
-            value.Length > 0 && SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).value
+            value.Length > 0 && SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).Value
                 is JsonArray text ? text : null;
     }
 }

@@ -54,7 +54,7 @@ namespace Torridor.BaseModel.FieldTypes
                     {
                         RouteParameterKind.Type when !Guid.TryParse(value, out _) => TypeId(model, value),
                         RouteParameterKind.Query when !Guid.TryParse(value, out _)
-                            => SafeJson.Parse(value).value is JsonObject query
+                            => SafeJson.Parse(value).Value is JsonObject query
                                 ? QueryToIds(model, query)
                                 : TypeId(model, value),
                         _ => value,

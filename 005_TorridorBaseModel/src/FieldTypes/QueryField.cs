@@ -48,7 +48,7 @@ namespace Torridor.BaseModel.FieldTypes
             // When the JSON does not read as a query, the JSON itself is stored, so Validate can
             // report why.
             return System.Text.Encoding.Unicode.GetBytes(
-                SafeJson.Deserialize<ObjectQuery>(json.AsSpan(), QueryJson.Options).value?.Encode() ?? json);
+                SafeJson.Deserialize<ObjectQuery>(json.AsSpan(), QueryJson.Options).Value?.Encode() ?? json);
         }
 
         public override JsonObject ValueSchema(ModelCollection model) =>
@@ -70,7 +70,7 @@ namespace Torridor.BaseModel.FieldTypes
         /// <summary>Why a query's JSON does not read, or <c>null</c> if it does.</summary>
         public static string? Problem(string text, DbSession session)
         {
-            if (SafeJson.Parse(text).value is not JsonObject saved)
+            if (SafeJson.Parse(text).Value is not JsonObject saved)
                 return "it is not a JSON object";
             // Ids are resolved in place in the parsed object, which also gives the queried type
             // for compiling the filter.
@@ -79,8 +79,8 @@ namespace Torridor.BaseModel.FieldTypes
             // The text is deserialized as the caller wrote it, not the object with ids resolved in
             // place.
             var query = SafeJson.Deserialize<ObjectQuery>(text.AsSpan(), QueryJson.Options);
-            return query.value is null ? query.error ?? "it does not have the shape of a query" :
-                   CriterionCompiler.Compile(session, query.value.Filter, type, null).Problem;
+            return query.Value is null ? query.Error ?? "it does not have the shape of a query" :
+                   CriterionCompiler.Compile(session, query.Value.Filter, type, null).Error;
         }
     }
 }

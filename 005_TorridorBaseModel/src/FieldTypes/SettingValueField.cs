@@ -17,7 +17,7 @@ namespace Torridor.BaseModel.FieldTypes
         {
             // Text that does not parse as JSON goes out through the base string writing, so a
             // value saved as plain text still reads.
-            if (value.Length > 0 && SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).value
+            if (value.Length > 0 && SafeJson.Parse(System.Text.Encoding.Unicode.GetString(value)).Value
                     is { } saved)
                 saved.WriteTo(writer);
             else

@@ -215,6 +215,23 @@ public static class BuiltInValueAccessors
 }
 
 /// <summary>
+/// The accessors above as plain calls, the other form the generated entities use them in; a
+/// <c>using static</c> brings in only this form, not extension methods.
+/// </summary>
+public static class BuiltInValueCalls
+{
+	public static string GetStringFldValue(Torridor.Data.DatabaseLayer.DbSession session, Guid objId, Guid fldId) => session.GetStringFldValue(objId, fldId);
+
+	public static DateTime GetDateTimeFldValue(Torridor.Data.DatabaseLayer.DbSession session, Guid objId, Guid fldId) => session.GetDateTimeFldValue(objId, fldId);
+
+	public static void SetDateTimeFldValue(Torridor.Data.DatabaseLayer.DbSession session, Guid objId, Guid fldId, DateTime? value) => session.SetDateTimeFldValue(objId, fldId, value);
+
+	public static Guid GetEnumFldValue(Torridor.Data.DatabaseLayer.DbSession session, Guid objId, Guid fldId) => session.GetEnumFldValue(objId, fldId);
+
+	public static void SetEnumFldValue(Torridor.Data.DatabaseLayer.DbSession session, Guid objId, Guid fldId, Guid enumValue) => session.SetEnumFldValue(objId, fldId, enumValue);
+}
+
+/// <summary>
 /// Handle to a blob stored by md5 in the blob store. In addition the file name, the
 /// tracked file name is only a reference and does not create an additional 1-1 blob store relationship.
 /// Guid = identifier in the blob store

@@ -8,7 +8,7 @@ public sealed class SourceBuilder
     private readonly StringBuilder _text = new();
     private int _indent;
 
-    public void AppendLine(string line) => _text.Append(' ', line.Length == 0 ? 0 : _indent * 4).Append(line).Append('\n');
+    public void AppendLine(string line = "") => _text.Append(' ', line.Length == 0 ? 0 : _indent * 4).Append(line).Append('\n');
 
     public void AddIndent() => _indent++;
 

@@ -237,6 +237,8 @@ namespace Torridor.Data.DatabaseLayer
         public static bool operator !=(CommitId a, CommitId b) => a.Value != b.Value;
         public static bool operator <(CommitId a, CommitId b) => a.Value < b.Value;
         public static bool operator >(CommitId a, CommitId b) => a.Value > b.Value;
+        public static bool operator <=(CommitId a, CommitId b) => a.Value <= b.Value;
+        public static bool operator >=(CommitId a, CommitId b) => a.Value >= b.Value;
 
     }
     [InlineArray(16)]

@@ -14,6 +14,8 @@ public readonly record struct TextView(string Source, int Start, int Length)
 {
     public ReadOnlySpan<char> Span => Source.AsSpan(Start, Length);
 
+    public bool IsEmpty => Length == 0;
+
     /// <summary>The stretch from the start of one view to the end of a later one in the same source.</summary>
     public static TextView From(TextView first, TextView last) => new(first.Source, first.Start, last.Start + last.Length - first.Start);
 
