@@ -5,4 +5,4 @@ using System.Threading.Tasks;
 namespace Torridor.Rpc;
 
 readonly record struct RpcCall(
-    Func<Task<RpcDispatchResult>> Invoke, bool StoresResult, Action<RpcDispatchResult>? Answer = null);
+    Func<Task<RpcDispatchResult>> Invoke, bool StoresResult = false, Action<RpcDispatchResult>? Answer = null);

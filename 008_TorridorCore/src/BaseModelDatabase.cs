@@ -116,10 +116,9 @@ internal static class BaseModelDatabase
     /// </summary>
     public static void CreateBuiltInRules(DbSession session, User createdBy)
     {
-        // Treats both a failed lookup and a null result as absent, so a missing object is always
-        // recreated at the same fixed id.
+        // A failed lookup means absent, so a missing object is always recreated at the same fixed id.
         if (!session.TryGetObjFromGuid<ObjectRule>(BuiltInRules.AllObjects,
-                out var allObjects) || allObjects is null)
+                out var allObjects))
         {
             allObjects = session.GetObjFromGuid<ObjectRule>(session.CreateObj(
                 ObjectRule.TypId, BuiltInRules.AllObjects))!.Value;
@@ -129,7 +128,7 @@ internal static class BaseModelDatabase
         }
 
         if (!session.TryGetObjFromGuid<CreateRule>(BuiltInRules.CreateAll,
-                out var createAll) || createAll is null)
+                out var createAll))
         {
             createAll = session.GetObjFromGuid<CreateRule>(session.CreateObj(
                 CreateRule.TypId, BuiltInRules.CreateAll))!.Value;
@@ -220,8 +219,7 @@ internal static class BaseModelDatabase
         ReadOnlySpan<Guid>      roles)
     {
         // Name and command are written only on creation, and an existing rule keeps its values.
-        if (!session.TryGetObjFromGuid<ActionRule>(id, out var rule)
-            || rule is null)
+        if (!session.TryGetObjFromGuid<ActionRule>(id, out var rule))
         {
             rule = session.GetObjFromGuid<ActionRule>(
                 session.CreateObj(ActionRule.TypId, id))!.Value;
@@ -270,7 +268,7 @@ internal static class BaseModelDatabase
     {
         // Name, target, field and predicate are written only when the rule is first created. Later
         // calls with different values do not change an existing rule.
-        if (!session.TryGetObjFromGuid<FieldRule>(id, out var rule) || rule is null)
+        if (!session.TryGetObjFromGuid<FieldRule>(id, out var rule))
         {
             rule = session.GetObjFromGuid<FieldRule>(
                 session.CreateObj(FieldRule.TypId, id))!.Value;
@@ -308,7 +306,7 @@ internal static class BaseModelDatabase
     {
         // Idempotent: an existing root at the fixed id is left untouched and is not re-stamped.
         if (session.TryGetObjFromGuid<ProjectRoot>(BuiltInObjects.ProjectRoot,
-            out var existing) && existing is not null)
+            out var existing))
         {
             return;
         }
@@ -323,7 +321,7 @@ internal static class BaseModelDatabase
         // Favorites are scoped by their CreatedBy, so each user sees only the favorites they
         // created.
         if (!session.TryGetObjFromGuid<ObjectRule>(BuiltInRules.OwnFavorites,
-                out var own) || own is null)
+                out var own))
         {
             own = session.GetObjFromGuid<ObjectRule>(session.CreateObj(
                 ObjectRule.TypId, BuiltInRules.OwnFavorites))!.Value;
@@ -334,7 +332,7 @@ internal static class BaseModelDatabase
         }
 
         if (!session.TryGetObjFromGuid<CreateRule>(BuiltInRules.CreateFavorites,
-                out var create) || create is null)
+                out var create))
         {
             create = session.GetObjFromGuid<CreateRule>(session.CreateObj(
                 CreateRule.TypId, BuiltInRules.CreateFavorites))!.Value;
@@ -406,7 +404,7 @@ internal static class BaseModelDatabase
     internal static void CreateOwnAccountRule(DbSession session, User createdBy)
     {
         if (!session.TryGetObjFromGuid<ObjectRule>(BuiltInRules.OwnAccount,
-            out var own) || own is null)
+            out var own))
         {
             own = session.GetObjFromGuid<ObjectRule>(session.CreateObj(
                 ObjectRule.TypId, BuiltInRules.OwnAccount))!.Value;

@@ -13,13 +13,9 @@ using Torridor.BaseModel.Widgets;
 using Torridor.Data;
 using Torridor.Data.CoreModel;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.IndexLayer.Concrete;
-using Torridor.Data.IndexLayer.Concrete.Posting;
-using Torridor.Data.IndexLayer.Concrete.PostingIndex;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
-using Torridor.Data.SerializerLayer;
 using Torridor.Diagnostics;
 
 using BaseModelEntities = Torridor.BaseModel.Entities;
@@ -718,9 +714,9 @@ internal static class DataMigrations
 			File file = default;
 			foreach(FileSystemEntry child in folder.Children)
 			{
-				if(Folder.TryCastFrom(child, ref subFolder))
+				if(Folder.TryCastFrom(child, out subFolder))
 					CollectFiles(subFolder);
-				else if(File.TryCastFrom(child, ref file))
+				else if(File.TryCastFrom(child, out file))
 				{
 					byte[] contentKey = [.. session.GetFldValue(file.ObjId, File.Fields.Content)];
 					// Files with short content keys or blobs that can't be read are skipped, so

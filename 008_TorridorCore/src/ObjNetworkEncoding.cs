@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Diagnostics;
+using DatabaseLayer = Torridor.Data.DatabaseLayer;
 
 namespace Torridor.Core;
 

@@ -24,23 +24,25 @@ namespace Torridor.Core;
 /// </summary>
 [MessagePackObject(false)]
 internal struct OpenRequest {
-    [Key(0)] public LiveQuery[] Queries;
+    public OpenRequest() { }
+
+    [Key(0)] public LiveQuery[] Queries = [];
     /// <summary>
     /// Objects the client already holds; sent along with the open so the server knows what the
     /// client has.
     /// </summary>
-    [Key(1)] public Guid[] HeldObjs;
+    [Key(1)] public Guid[] HeldObjs = [];
     /// <summary>
     /// The commit the client's held data reflects.
     /// </summary>
     [Key(2)] public CommitId Position;
     // the client's NetworkModel.Id
-    [Key(3)] public string ModelId;
+    [Key(3)] public string ModelId = string.Empty;
     /// <summary>
     /// Paired with ModelId: the server answers with its current model and plugin ids so the client
     /// can tell whether its copies are current.
     /// </summary>
-    [Key(4)] public string PluginsId;
+    [Key(4)] public string PluginsId = string.Empty;
 }
 
 [MessagePackObject(false)]
@@ -61,6 +63,10 @@ internal enum CommandOutcome {
     Unavailable = 3,
     Invalid = 4,
     Refused = 5,
+
+    // Other names callers give the same outcomes.
+    Done = Ran,
+    Replay = Invalid,
 }
 
 /// <summary>
@@ -138,21 +144,23 @@ public struct PluginSourceFile {
 
 [MessagePackObject(false)]
 internal struct OpenProjectResult {
+    public OpenProjectResult() { }
+
     /// <summary>
     /// UserId is the signed-in person; ServiceUserId is a separate account id.
     /// </summary>
     [Key(0)] public System.Guid UserId;      // the logged-in user
     [Key(1)] public Guid ServiceUserId;
-    [Key(2)] public String ModelId;
+    [Key(2)] public String ModelId = string.Empty;
     /// <summary>
     /// Serialized NetworkModel and CompiledPluginSet bytes; the client decodes them itself, so the
     /// ids say which version these bytes are.
     /// </summary>
-    [Key(3)] public byte[] Model;            // NetworkModel
-    [Key(4)] public string PluginsId;
-    [Key(5)] public byte[] Plugins;          // CompiledPluginSet
+    [Key(3)] public byte[] Model = [];       // NetworkModel
+    [Key(4)] public string PluginsId = string.Empty;
+    [Key(5)] public byte[] Plugins = [];     // CompiledPluginSet
     [Key(6)] public CommitId Position;
-    [Key(7)] public LiveQueryResult[] Queries;
+    [Key(7)] public LiveQueryResult[] Queries = [];
 }
 
 [MessagePackObject(false)]
@@ -174,8 +182,10 @@ internal struct LiveQueryResult {
 // A blob's bytes off the store, Found false when the store has no such key
 [MessagePackObject(false)]
 internal struct BlobResponse {
+    public BlobResponse() { }
+
     [Key(0)] public bool Found;
-    [Key(1)] public byte[] Data;
+    [Key(1)] public byte[] Data = [];
 }
 /// <summary>
 /// Success false with Stale false is a data rejection listed in Errors; with Stale true the client
@@ -206,8 +216,10 @@ public struct ModelSaveResult {
 
 [MessagePackObject(false)]
 public struct ModelExportResult {
+    public ModelExportResult() { }
+
     [Key(0)] public bool Success;
-    [Key(1)] public string Error;
+    [Key(1)] public string Error = string.Empty;
 }
 
 [MessagePackObject(false)]

@@ -113,7 +113,7 @@ public struct Dashboard
     /// </summary>
     public System.String JsonData {
         get => DbSession.GetStringFldValue(ObjId, Fields.JsonData);
-        set => DbSession.SetFldValue(ObjId, Fields.JsonData, System.Text.Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession.SetFldValue(ObjId, Fields.JsonData, System.Text.Encoding.Unicode.GetBytes(value));
     }
     
     #endregion

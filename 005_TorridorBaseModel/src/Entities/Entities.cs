@@ -112,7 +112,7 @@ public struct ObjectRule : IWithObjId, ITransactionObject, IEquatable<ObjectRule
         [MethodImpl(AggressiveInlining)]
         get => GetStringFldValue(DbSession, ObjId, Fields.Predicate);
         [MethodImpl(AggressiveInlining)]
-        set => DbSession!.SetFldValue(ObjId, Fields.Predicate, Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession!.SetFldValue(ObjId, Fields.Predicate, Encoding.Unicode.GetBytes(value));
     }
 
     public User UpdatedBy

@@ -168,7 +168,7 @@ public partial struct FieldRule : IWithObjId, ITransactionObject, IEquatable<Fie
         get => DbSession
             .GetStringFldValue(ObjId, Fields.Predicate);
 
-        set => DbSession
+        readonly set => DbSession
             .SetFldValue(ObjId, Fields.Predicate, System.Text.Encoding.Unicode.GetBytes((string)value));
     }
 

@@ -154,7 +154,7 @@ namespace Torridor.BaseModel.Entities
       {
         return DbSession.GetStringFldValue(ObjId, Fields.JsonData);
       }
-      set
+      readonly set
       {
         // JsonData and CardData are stored as UTF-16 text with no check that they are valid JSON;
         // a null value throws in GetBytes.
@@ -168,7 +168,7 @@ namespace Torridor.BaseModel.Entities
       {
         return DbSession.GetStringFldValue(ObjId, Fields.CardData);
       }
-      set
+      readonly set
       {
         DbSession.SetFldValue(ObjId, Fields.CardData, Encoding.Unicode.GetBytes(value));
       }

@@ -74,7 +74,7 @@ namespace Torridor.BaseModel.Entities
       // An unset or unknown stored id still yields a LevelEnum; it simply equals neither Read nor
       // Edit.
       get => new LevelEnum(GetEnumFldValue(DbSession, ObjId, Fields.Level));
-      set => SetEnumFldValue(DbSession, ObjId, Fields.Level, value.Id);
+      readonly set => SetEnumFldValue(DbSession, ObjId, Fields.Level, value.Id);
     }
     /// <summary>
     /// Access level modeled as an id wrapper rather than a C# enum, so values are compared by

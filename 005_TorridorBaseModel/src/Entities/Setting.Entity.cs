@@ -84,7 +84,7 @@ public struct Setting : IWithObjId, ITransactionObject, IEquatable<Setting>
         get => BuiltInValueAccessors.GetStringFldValue(DbSession, ObjId, Fields.Key);
         // The string is stored as UTF-16 bytes, so "ab" is written as 4 bytes. A null value
         // reaches GetBytes as it is.
-        set => DbSession.SetFldValue(ObjId, Fields.Key, Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession.SetFldValue(ObjId, Fields.Key, Encoding.Unicode.GetBytes(value));
     }
 
     /// <summary>
@@ -93,7 +93,7 @@ public struct Setting : IWithObjId, ITransactionObject, IEquatable<Setting>
     public string JsonData
     {
         get => BuiltInValueAccessors.GetStringFldValue(DbSession, ObjId, Fields.JsonData);
-        set => DbSession.SetFldValue(ObjId, Fields.JsonData, Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession.SetFldValue(ObjId, Fields.JsonData, Encoding.Unicode.GetBytes(value));
     }
 
     public User UpdatedBy

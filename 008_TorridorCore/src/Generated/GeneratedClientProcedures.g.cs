@@ -16,7 +16,7 @@ using global::SerializerFoundation;
 internal sealed class GeneratedClientProcedures : IClientProcedures {
     private global::Torridor.Rpc.IRpcSender _rpc;
     public GeneratedClientProcedures(global::Torridor.Rpc.IRpcSender rpc) { _rpc = rpc; }
-    public void SendChangeSet(global::Torridor.Data.NetworkChangeSetContainer changeSet,global::Torridor.Core.Generated.NetworkObjContainer objs,global::Torridor.Core.Generated.LiveQueryResult[] queries,global::Torridor.Data.DatabaseLayer.CommitId commitId) {
+    public void SendChangeSet(global::Torridor.Data.NetworkChangeSetContainer changeSet,global::Torridor.Core.NetworkObjContainer objs,global::Torridor.Core.LiveQueryResult[] queries,global::Torridor.Data.DatabaseLayer.CommitId commitId) {
             var _frame = new global::Torridor.Rpc.RpcFrame(256); var _w = global::Torridor.Rpc.RpcCodec.WriteRequestHeader(_frame, global::Torridor.Rpc.RpcFrameKind.Notification, "IClientProcedures.SendChangeSet");
             MessagePackSerializer.Serialize(ref _w, changeSet, TorridorSerializer.Options);
             MessagePackSerializer.Serialize(ref _w, objs, TorridorSerializer.Options);

@@ -20,8 +20,8 @@ internal sealed class GeneratedClientProceduresDispatcher : IRpcDispatcher {
         switch (methodName) {
             case "IClientProcedures.SendChangeSet": {
                 var p_changeSet = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Data.NetworkChangeSetContainer>(ref reader, TorridorSerializer.Options);
-                var p_objs = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Core.Generated.NetworkObjContainer>(ref reader, TorridorSerializer.Options);
-                var p_queries = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Core.Generated.LiveQueryResult[]>(ref reader, TorridorSerializer.Options);
+                var p_objs = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Core.NetworkObjContainer>(ref reader, TorridorSerializer.Options);
+                var p_queries = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Core.LiveQueryResult[]>(ref reader, TorridorSerializer.Options);
                 var p_commitId = MessagePackSerializer.Deserialize<ReadOnlySpanReadBuffer, global::Torridor.Data.DatabaseLayer.CommitId>(ref reader, TorridorSerializer.Options);
                 return new RpcCall(() => { _impl.SendChangeSet(p_changeSet,p_objs,p_queries,p_commitId);
                 return RpcDispatchResult.Empty; }, false);

@@ -14,11 +14,11 @@ internal sealed class GeneratedClientProceduresRoots : MessagePackFormatterFacto
 {
  public static readonly GeneratedClientProceduresRoots Instance = new();
  public override object? CreateFormatter<TWriteBuffer,TReadBuffer>(Type type){
- if(type==typeof(global::Torridor.Core.Generated.LiveQueryResult[])){return new ArrayFormatter<TWriteBuffer,TReadBuffer,global::Torridor.Core.Generated.LiveQueryResult>();}
+ if(type==typeof(global::Torridor.Core.LiveQueryResult[])){return new ArrayFormatter<TWriteBuffer,TReadBuffer,global::Torridor.Core.LiveQueryResult>();}
  return null;}
  public override object? CreateFormatter(Type writeBufferType, Type readBufferType, Type valueType) => null;
  [ModuleInitializer]
  internal static void RegisterMessagePackRoots() {
-  global::MessagePack.SourceGeneratedFormatterFactory.Instance.RegisterHarvested<global::Torridor.Core.Generated.LiveQueryResult[]>(Instance);
+  global::MessagePack.SourceGeneratedFormatterFactory.Instance.RegisterHarvested<global::Torridor.Core.LiveQueryResult[]>(Instance);
  }
 }
