@@ -38,6 +38,3 @@ namespace Torridor.Core;
     PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase,
     DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull)]
 internal partial class AgentJsonContext : JsonSerializerContext;
-
-/// <summary>Login credentials.</summary>
-internal sealed record LoginRequest(string Email, string Password);

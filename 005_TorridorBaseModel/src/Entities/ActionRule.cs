@@ -11,6 +11,7 @@ using MessagePack;
 using SerializerFoundation;
 using static System.Runtime.CompilerServices.MethodImplOptions;
 using static Torridor.BaseModel.Values.BuiltInValueAccessors;
+using static Torridor.BaseModel.Values.BuiltInValueCalls;
 using static Torridor.Data.GeneratedCodeHelper;
 #nullable enable
 
@@ -106,7 +107,7 @@ public struct ActionRule : IWithObjId, ITransactionObject, IEquatable<ActionRule
         [MethodImpl(AggressiveInlining)]
         get => GetStringFldValue(DbSession, ObjId, Fields.Command);
         [MethodImpl(AggressiveInlining)]
-        set => DbSession!.SetFldValue(ObjId, Fields.Command, Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession!.SetFldValue(ObjId, Fields.Command, Encoding.Unicode.GetBytes(value));
     }
 
     public string Predicate
@@ -114,7 +115,7 @@ public struct ActionRule : IWithObjId, ITransactionObject, IEquatable<ActionRule
         [MethodImpl(AggressiveInlining)]
         get => GetStringFldValue(DbSession, ObjId, Fields.Predicate);
         [MethodImpl(AggressiveInlining)]
-        set => DbSession!.SetFldValue(ObjId, Fields.Predicate, Encoding.Unicode.GetBytes(value));
+        readonly set => DbSession!.SetFldValue(ObjId, Fields.Predicate, Encoding.Unicode.GetBytes(value));
     }
 
     public User UpdatedBy

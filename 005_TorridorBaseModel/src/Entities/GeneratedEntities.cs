@@ -225,7 +225,7 @@ namespace Torridor.BaseModel.Entities
         /// TypId is created once per process. Stored records and assignability checks refer to it,
         /// so changing its bytes orphans existing data of this type.
         /// </summary>
-        public static Guid TypId { get; } = new Guid(new byte[]{202, 46, 54, 206, 206, 126, 201, 91, 157, 56, 104, 190, 248, 23, 126, 71});
+        public static Guid TypId { get; } = new Guid(new byte[]{183, 208, 139, 108, 150, 76, 234, 93, 146, 94, 9, 25, 247, 49, 107, 74});
 
         /// <summary>
         /// The formatter adds nothing of its own; all wire behaviour comes from EntityFormatter,

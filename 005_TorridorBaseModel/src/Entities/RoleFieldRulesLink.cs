@@ -24,7 +24,7 @@ namespace Torridor.BaseModel.Entities
     public DbSession DbSession { get; set; }
     public Guid ObjId { get; set; }
 
-    public static Guid TypId { get; } = new Guid(new byte[] { 136, 209, 71, 52, 203, 156, 190, 89, 180, 109, 254, 28, 131, 218, 169, 23 });
+    public static Guid TypId { get; } = new Guid(new byte[] { 209, 9, 209, 146, 73, 8, 113, 92, 166, 24, 143, 226, 6, 177, 190, 16 });
     /// <summary>
     /// Builds the link from any two objects of the same session; source and target types are not
     /// checked, so the caller must pass a role and a field rule in that order.

@@ -24,7 +24,7 @@ namespace Torridor.BaseModel.Entities
     public DbSession DbSession { get; set; }
     public Guid ObjId { get; set; }
 
-    public static Guid TypId { get; } = new Guid(new byte[] { 143, 59, 35, 233, 198, 201, 42, 89, 157, 116, 198, 47, 61, 226, 220, 233 });
+    public static Guid TypId { get; } = new Guid(new byte[] { 104, 51, 234, 241, 77, 197, 123, 93, 177, 155, 61, 137, 51, 217, 56, 43 });
     /// <summary>
     /// Generic over source and target, so any two objects are accepted; the caller must pass a role
     /// first and an object rule second.

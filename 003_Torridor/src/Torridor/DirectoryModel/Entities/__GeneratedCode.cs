@@ -29,7 +29,7 @@ public static readonly System.Guid CreatedBy = new Guid(new byte[] {190,179,213,
         /// The type id that the explicit cast and TryCastFrom check the stored type against,
         /// through GeneratedCodeHelper.IsAssignableFrom.
         /// </summary>
-        public static System.Guid TypId { get; } = new Guid(new byte[] {77,57,202,206,70,174,79,89,177,165,20,59,206,0,149,165});public sealed class EntityWireFormatter<TWriteBuffer, TReadBuffer> : EntityFormatter<TWriteBuffer, TReadBuffer, ProjectMembersLink> where TWriteBuffer: struct, SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer: struct, SerializerFoundation.IReadBuffer, allows ref struct{
+        public static System.Guid TypId { get; } = new Guid(new byte[] {211, 161, 17, 85, 173, 172, 243, 95, 136, 170, 46, 188, 237, 89, 25, 58});public sealed class EntityWireFormatter<TWriteBuffer, TReadBuffer> : EntityFormatter<TWriteBuffer, TReadBuffer, ProjectMembersLink> where TWriteBuffer: struct, SerializerFoundation.IWriteBuffer, allows ref struct where TReadBuffer: struct, SerializerFoundation.IReadBuffer, allows ref struct{
           }public static ProjectMembersLink Of<TSource, TTarget>(TSource source, TTarget target)where TSource: ITransactionObject, IWithObjId
 where TTarget: ITransactionObject, IWithObjId
           {var res = new ProjectMembersLink
