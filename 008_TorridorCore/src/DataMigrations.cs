@@ -596,11 +596,10 @@ internal static class DataMigrations
 		{
 			if(token.Kind == TokenKind.SimpleIdentifierOrFunctionName && previous == TokenKind.Dot)
 			{
-				// Copies the text up to the identifier and writes "::" in place of the single
-				// preceding dot. Moving emitted to one past the dot keeps the identifier and drops
-				// the dot. "this.Name" becomes "this::Name".
-				sb.Append(predicate, emitted, token.Text.Start - emitted).Append("::");
-				emitted = token.Text.Start + 1;
+				// Copies the text up to the single preceding dot and writes "::" in its place;
+				// emitted moves to the identifier, which is kept. "this.Name" becomes "this::Name".
+				sb.Append(predicate, emitted, token.Text.Start - 1 - emitted).Append("::");
+				emitted = token.Text.Start;
 			}
 
 			previous = token.Kind;

@@ -122,7 +122,7 @@ public sealed class RpcEndpointTests
     }
 
     /// One direction's frames go through each channel; disposing either end ends both.
-    private sealed class MemoryTransport(Channel<RpcFrame> incoming, Channel<RpcFrame> outgoing) : IRpcFrameTransport
+    internal sealed class MemoryTransport(Channel<RpcFrame> incoming, Channel<RpcFrame> outgoing) : IRpcFrameTransport
     {
         public ValueTask<bool> SendFrameAsync(RpcFrame frame, CancellationToken cancellationToken = default)
         {
