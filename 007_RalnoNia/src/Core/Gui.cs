@@ -54,6 +54,7 @@ public unsafe partial struct Gui : IEquatable<Gui>
         data.CurrentUiMesh = PgUiMesh.Create(allocationContext);
         data.InternalData.DataScopeSystem.Init(allocationContext);
         data.InternalData.LayoutSystem.Init(gui);
+        data.InternalData.InteractableSystem.Init(allocationContext);
         data.State.Init(gui);
         data.Time.Init(gui);
         return gui;
@@ -128,6 +129,8 @@ public unsafe partial struct Gui : IEquatable<Gui>
     void BeginPass()
     {
         ref var internalData = ref DataPtr->InternalData;
+        // Before the pass's memory is reset: hit testing reads the last pass's nodes.
+        internalData.InteractableSystem.BeginPass(this);
         DataPtr->State.PassRequested = false;
         internalData.Scratch.Reset();
         Storage.Scratch.Reset();

@@ -22,6 +22,8 @@ public struct GuiInternalData
     {
         DataScopeSystem.Dispose();
         LayoutSystem.Dispose();
+        InteractableSystem.Dispose();
+        ZIndexNodeSystem.Dispose();
         Events.Dispose();
         Scratch.Dispose();
     }
@@ -74,6 +76,11 @@ public unsafe struct ZIndexNode
 {
     public int ZIndex;
     public ZIndexNode* Parent;
+    /// <summary>The levels set inside this one, the last one topmost, linked through Previous.</summary>
+    public ZIndexNode* LastChild;
+    public ZIndexNode* Previous;
+    /// <summary>The elements made while this level was current, in order.</summary>
+    public ArenaList<Interactable> Interactables;
 }
 
 public unsafe struct ZIndexNodeSystem
@@ -81,9 +88,13 @@ public unsafe struct ZIndexNodeSystem
     public ZIndexNode* Root;
     public ZIndexNode* Current;
     ScratchArena scratch;
+    ArenaList<Ptr<ZIndexNode>> withInteractables;
 
     internal void BeginPass(ScratchArena passScratch)
     {
+        for (long i = 0; i < withInteractables.Count; i++)
+            withInteractables[i].Value->Interactables.Dispose();
+        withInteractables.Clear();
         scratch = passScratch;
         Root = scratch.PushStruct(new ZIndexNode());
         Current = Root;
@@ -100,17 +111,24 @@ public unsafe struct ZIndexNodeSystem
     public void SetZIndex(int value, bool overrideValue)
     {
         int zIndex = overrideValue ? value : Current->ZIndex + value;
-        Current = scratch.PushStruct(new ZIndexNode { ZIndex = zIndex, Parent = Current });
+        Current = scratch.PushStruct(new ZIndexNode { ZIndex = zIndex, Parent = Current, Previous = Current->LastChild });
+        Current->Parent->LastChild = Current;
+    }
+
+    internal void AddInteractable(Interactable interactable)
+    {
+        if (Current->Interactables.Data == null) withInteractables.Add(Current);
+        Current->Interactables.Add(interactable);
+    }
+
+    internal void Dispose()
+    {
+        for (long i = 0; i < withInteractables.Count; i++)
+            withInteractables[i].Value->Interactables.Dispose();
+        withInteractables.Dispose();
     }
 }
 
-/// <summary>
-/// The interaction bookkeeping the state snapshots read.
-/// </summary>
-public partial struct InteractableSystem
-{
-    public uint CurrentNotificationGroupIndexPlusOne;
-}
 
 public unsafe struct SelectorTagEntry
 {

@@ -22,6 +22,7 @@ public struct GuiStateSnapShot
 public unsafe partial struct FocusNavigationScope
 {
     public void* DataPtr;
+    public Gui Gui;
 }
 
 public unsafe partial struct ScrollView
@@ -195,7 +196,7 @@ public unsafe partial struct GuiState
         BlendColor = PgColor.White;
         TextColor = config.DefaultTextColor;
         TextProperties = new TextLayoutProperties { Font = config.DefaultFont, FontSize = config.DefaultTextSize };
-        CurrentFocusNavigationScope = default;
+        CurrentFocusNavigationScope = new FocusNavigationScope { Gui = gui };
         GuiMode = GuiMode.Enabled;
         CurrentScrollView = default;
         CurrentPopup = default;

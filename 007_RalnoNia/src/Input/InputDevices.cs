@@ -26,6 +26,9 @@ public unsafe partial struct KeyboardDevice
     fixed byte down[KeyCount];
     fixed byte up[KeyCount];
     fixed byte repeated[KeyCount];
+    /// <summary>The characters typed since the last frame.</summary>
+    public fixed char TypedText[32];
+    public int TypedCount;
 
     public void SetKey(Key key, bool isDown, bool isRepeat = false)
     {
@@ -47,9 +50,20 @@ public unsafe partial struct KeyboardDevice
     {
         for (int i = 0; i < KeyCount; i++)
             down[i] = up[i] = repeated[i] = 0;
+        TypedCount = 0;
     }
 
     public bool OnKeyDown(Key key) => down[(int)key] != 0;
+
+    public bool AnyKeyDown
+    {
+        get
+        {
+            for (int i = 0; i < KeyCount; i++)
+                if (down[i] != 0) return true;
+            return false;
+        }
+    }
     public bool OnKeyUp(Key key) => up[(int)key] != 0;
     public bool OnKeyHold(Key key) => held[(int)key] != 0;
     public bool OnKeyDownWithRepeat(Key key) => down[(int)key] != 0 || repeated[(int)key] != 0;
@@ -62,6 +76,7 @@ public unsafe partial struct MouseDevice
     public Vector2 Position;
     public Vector2 PreviousPosition;
     public Vector2 ScrollDelta;
+    public MouseInputQueue InputQueue;
     fixed byte held[ButtonCount];
     fixed byte down[ButtonCount];
     fixed byte up[ButtonCount];
@@ -114,4 +129,70 @@ public partial struct TransformedInput
     public Vector2 MousePosition;
     public Vector2 MouseDelta;
     public Gui Gui;
+}
+
+public enum InputEventKind
+{
+    SetCursorPosition,
+    MouseButtonDown,
+    MouseButtonUp,
+    Scroll,
+    KeyDown,
+    KeyUp,
+    Text,
+}
+
+/// <summary>
+/// One input event as a host queues it; InputDevices.Apply hands it to the devices.
+/// </summary>
+public struct InputEvent
+{
+    public InputEventKind Kind;
+    public Vector2 Position;
+    public MouseButtons Button;
+    public Key Key;
+    public bool IsRepeat;
+    public char Character;
+
+    public static InputEvent CreateSetCursorPosition(Vector2 position) => new() { Kind = InputEventKind.SetCursorPosition, Position = position };
+    public static InputEvent CreateMouseButtonDown(MouseButtons button) => new() { Kind = InputEventKind.MouseButtonDown, Button = button };
+    public static InputEvent CreateMouseButtonUp(MouseButtons button) => new() { Kind = InputEventKind.MouseButtonUp, Button = button };
+    public static InputEvent CreateScroll(Vector2 delta) => new() { Kind = InputEventKind.Scroll, Position = delta };
+    public static InputEvent CreateKeyDown(Key key, bool isRepeat = false) => new() { Kind = InputEventKind.KeyDown, Key = key, IsRepeat = isRepeat };
+    public static InputEvent CreateKeyUp(Key key) => new() { Kind = InputEventKind.KeyUp, Key = key };
+    public static InputEvent CreateText(char character) => new() { Kind = InputEventKind.Text, Character = character };
+}
+
+/// <summary>
+/// Where the pointer is as events arrive; the position frames see is taken from here when a frame
+/// is dispatched.
+/// </summary>
+public struct MouseInputQueue
+{
+    public Vector2 QueuedPosition;
+}
+
+public partial struct InputDevices
+{
+    /// <summary>
+    /// Applies one event: a host calls this for each event it received before running a frame.
+    /// </summary>
+    public unsafe void Apply(in InputEvent e)
+    {
+        switch (e.Kind)
+        {
+        case InputEventKind.SetCursorPosition:
+            Mouse.InputQueue.QueuedPosition = e.Position;
+            Mouse.Position = e.Position;
+            break;
+        case InputEventKind.MouseButtonDown: Mouse.SetButton((int)e.Button, true); break;
+        case InputEventKind.MouseButtonUp: Mouse.SetButton((int)e.Button, false); break;
+        case InputEventKind.Scroll: Mouse.ScrollDelta += e.Position; break;
+        case InputEventKind.KeyDown: Keyboard.SetKey(e.Key, true, e.IsRepeat); break;
+        case InputEventKind.KeyUp: Keyboard.SetKey(e.Key, false); break;
+        case InputEventKind.Text:
+            if (Keyboard.TypedCount < 32) Keyboard.TypedText[Keyboard.TypedCount++] = e.Character;
+            break;
+        }
+    }
 }

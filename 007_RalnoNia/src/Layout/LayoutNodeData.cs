@@ -90,6 +90,8 @@ public unsafe struct LayoutNodeData
     /// <summary>The rect the node was created with, to tell whether layout moved it.</summary>
     public PgRect PreviousRect;
     public bool HasPreviousRect;
+    /// <summary>The node's first interactable element this pass.</summary>
+    public Interactable InteractableElement;
 
     [System.Diagnostics.CodeAnalysis.UnscopedRef]
     public ref LayoutAxis GetAxis(Axis axis) => ref axis == Axis.X ? ref X : ref Y;

@@ -58,6 +58,8 @@ public unsafe struct ArenaList<T> where T : unmanaged
 
     public ref T Last => ref Data[Count - 1];
 
+    public bool IsAllocated => Data != null;
+
     public void Clear() => Count = 0;
 
     public View<T> AsView() => new View<T>(Data, (int)Count);
