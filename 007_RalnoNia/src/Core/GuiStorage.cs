@@ -7,7 +7,7 @@ namespace RalnoNia;
 /// Values kept across passes and frames in the current data scope, one slot per call in call
 /// order. Scratch is memory for the current pass only.
 /// </summary>
-public unsafe struct GuiStorage
+public unsafe partial struct GuiStorage
 {
     public ScratchArena Scratch;
     internal Gui gui;

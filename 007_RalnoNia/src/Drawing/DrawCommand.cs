@@ -8,6 +8,9 @@ public enum DrawCommandKind
     Shape,
     /// <summary>A plain quad.</summary>
     Quad,
+    /// <summary>A glyph of Font: Quad is its advance box in the text colour, Position its pen
+    /// position on the baseline; the renderer rasterizes it at GlyphScale.</summary>
+    Glyph,
 }
 
 public enum DrawEffectKind
@@ -46,6 +49,9 @@ public unsafe struct DrawCommand
     public SdShapeData* Shape;
     public Vector2 Position;
     public PgVertexQuad Quad;
+    public PgFont Font;
+    public int GlyphIndex;
+    public float GlyphScale;
     public Matrix4x4 Transform;
     public PgRect ClipRect;
     public SdShapeData* ClipShape;

@@ -92,6 +92,8 @@ public unsafe struct LayoutNodeData
     public bool HasPreviousRect;
     /// <summary>The node's first interactable element this pass.</summary>
     public Interactable InteractableElement;
+    /// <summary>The size of what the node holds besides its children, such as its text.</summary>
+    public System.Numerics.Vector2 IntrinsicSize;
 
     [System.Diagnostics.CodeAnalysis.UnscopedRef]
     public ref LayoutAxis GetAxis(Axis axis) => ref axis == Axis.X ? ref X : ref Y;

@@ -59,10 +59,12 @@ public unsafe struct LayoutSolver
         }
     }
 
-    static float Clamp(LayoutNodeData* node, Axis axis, float value, float available)
+    static float Clamp(LayoutNodeData* node, Axis axis, float value, float available, bool measuring = false)
     {
         ref var p = ref node->GetAxis(axis).Properties;
-        float max = p.MaxSize == default ? float.PositiveInfinity : Resolve(node, axis, p.MaxSize, available);
+        // While measuring, the parent's size is not known: a max relative to it is no limit yet.
+        bool unknown = measuring && p.MaxSize.Type is SizeMode.Percentage or SizeMode.Expand;
+        float max = p.MaxSize == default || unknown ? float.PositiveInfinity : Resolve(node, axis, p.MaxSize, available);
         float min = p.MinSize == default ? 0f : Resolve(node, axis, p.MinSize, available);
         return MathF.Max(min, MathF.Min(value, max));
     }
@@ -79,7 +81,7 @@ public unsafe struct LayoutSolver
             SizeMode.Pixels or SizeMode.FitContent or SizeMode.FitLargestContentElement or SizeMode.PercentOf or SizeMode.Blend => Resolve(node, axis, p.Size, 0f),
             _ => 0f,
         };
-        return Clamp(node, axis, value + p.AddSize, 0f);
+        return Clamp(node, axis, value + p.AddSize, 0f, measuring: true);
     }
 
     static float OuterFit(LayoutNodeData* node, Axis axis)
@@ -107,8 +109,10 @@ public unsafe struct LayoutSolver
         if (node->Wrap && count > 0)
             max = WrappedCross(node, main, cross);
         sum += MathF.Max(0, count - 1) * Pixels(m.Properties.Gap, 0f);
-        m.ContentSize = sum + Pixels(m.Properties.PaddingStart, 0f) + Pixels(m.Properties.PaddingEnd, 0f);
-        c.ContentSize = max + Pixels(c.Properties.PaddingStart, 0f) + Pixels(c.Properties.PaddingEnd, 0f);
+        float intrinsicMain = main == Axis.X ? node->IntrinsicSize.X : node->IntrinsicSize.Y;
+        float intrinsicCross = main == Axis.X ? node->IntrinsicSize.Y : node->IntrinsicSize.X;
+        m.ContentSize = MathF.Max(sum, intrinsicMain) + Pixels(m.Properties.PaddingStart, 0f) + Pixels(m.Properties.PaddingEnd, 0f);
+        c.ContentSize = MathF.Max(max, intrinsicCross) + Pixels(c.Properties.PaddingStart, 0f) + Pixels(c.Properties.PaddingEnd, 0f);
     }
 
     /// <summary>

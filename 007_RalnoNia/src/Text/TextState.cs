@@ -93,6 +93,8 @@ public struct PgFontVerticalMetrics
 public struct PgFontData
 {
     public int Generation;
+    /// <summary>The font file's place in PgFontFile's list.</summary>
+    public int FileIndex;
     public float UnitsPerEm;
     public float Ascent;
     public float Descent;
