@@ -75,4 +75,69 @@ public sealed class GuiInputTests : IDisposable
         Frame();
         Assert.True(buttonFocused);
     }
+
+    [Fact]
+    public void AScrollViewClipsAndScrollsItsContentWithinIt()
+    {
+        var rows = new LayoutNode[5];
+        PgRect clip = default;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            var container = gui.Node().Width(100).Height(100);
+            var actable = gui.GetInteractable(container);
+            using (container.Enter())
+            {
+                ControlCore.SetupScrollView(gui, container, actable, ScrollViewArgs.Vertical());
+                for (int i = 0; i < rows.Length; i++)
+                    rows[i] = gui.Node(100, 50);
+                gui.DrawRect(new PgRect(0, 0, 10, 10), PgColor.Black);
+                clip = gui.CurrentUiMesh.Commands.Last.ClipRect;
+            }
+        });
+
+        Frame();
+        Assert.Equal(new PgRect(0, 50, 100, 50), rows[1].Rect);
+        Assert.Equal(new PgRect(0, 0, 100, 100), clip);
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(50, 50)), InputEvent.CreateScroll(new Vector2(0, -1)));
+        Frame();
+        Assert.Equal(new PgRect(0, 10, 100, 50), rows[1].Rect);
+        // Past the end, the content stops with its last row at the bottom.
+        Send(InputEvent.CreateScroll(new Vector2(0, -10)));
+        Frame();
+        Assert.Equal(new PgRect(0, 50, 100, 50), rows[4].Rect);
+    }
+
+    [Fact]
+    public void AnOpenPopupTakesTheInputOverItAndAPressOutsideClosesIt()
+    {
+        int behindClicks = 0, popupClicks = 0;
+        bool open = false;
+        void Frame(bool openIt = false) => gui.RunFrame(0.016, () =>
+        {
+            if (gui.Node().Width(400).Height(300).GetInteractable().OnClick()) behindClicks++;
+            var popup = gui.GetPopup();
+            if (openIt) popup.Open();
+            open = popup.IsOpen();
+            if (!open) return;
+            using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
+            if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
+        });
+
+        Frame(openIt: true);
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(110, 105)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal((1, 0, true), (popupClicks, behindClicks, open));
+        // Over the popup but beside its button: the popup still keeps it from what is behind.
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(170, 150)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal((1, 0, true), (popupClicks, behindClicks, open));
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(300, 250)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Frame();
+        Assert.Equal((1, 1, false), (popupClicks, behindClicks, open));
+    }
 }

@@ -94,6 +94,8 @@ public unsafe struct LayoutNodeData
     public Interactable InteractableElement;
     /// <summary>The size of what the node holds besides its children, such as its text.</summary>
     public System.Numerics.Vector2 IntrinsicSize;
+    /// <summary>How far the content is scrolled: children are placed this much up and left.</summary>
+    public System.Numerics.Vector2 ScrollOffset;
 
     [System.Diagnostics.CodeAnalysis.UnscopedRef]
     public ref LayoutAxis GetAxis(Axis axis) => ref axis == Axis.X ? ref X : ref Y;

@@ -166,7 +166,7 @@ public unsafe struct LayoutSolver
             MathF.Max(0f, rect.Height - Pixels(py.PaddingStart, rect.Height) - Pixels(py.PaddingEnd, rect.Height)));
 
         Axis main = node->FlowAxis, cross = main == Axis.X ? Axis.Y : Axis.X;
-        PgRect content = node->ContentRect;
+        PgRect content = node->ContentRect.AddPosition(-node->ScrollOffset);
         float contentMain = main == Axis.X ? content.Width : content.Height;
         float contentCross = main == Axis.X ? content.Height : content.Width;
         float gapMain = Pixels(node->GetAxis(main).Properties.Gap, contentMain);

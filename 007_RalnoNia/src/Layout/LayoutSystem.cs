@@ -71,6 +71,9 @@ public unsafe struct LayoutSystem
         {
             node->Rect = previous->Rect;
             node->ContentRect = previous->ContentRect;
+            // What the content measured last pass, until this pass measures it (scroll limits).
+            node->X.ContentSize = previous->X.ContentSize;
+            node->Y.ContentSize = previous->Y.ContentSize;
             node->HasPreviousRect = true;
         }
         node->PreviousRect = node->Rect;
