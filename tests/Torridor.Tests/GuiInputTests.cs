@@ -140,4 +140,35 @@ public sealed class GuiInputTests : IDisposable
         Frame();
         Assert.Equal((1, 1, false), (popupClicks, behindClicks, open));
     }
+
+    [Fact]
+    public void ADraggedPayloadIsAcceptedWhereTheButtonIsReleased()
+    {
+        int accepted = -1;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            var drag = default(DragArgs);
+            if (gui.Node(100, 50).GetInteractable().OnDrag(ref drag))
+                gui.DragAndDrop.SetPayload("row", 7);
+            int payload = 0;
+            if (gui.Node(100, 50).GetInteractable().OnHover() && gui.DragAndDrop.PeekPayloadData("row", ref payload) &&
+                gui.DragAndDrop.AcceptPayload<int>("row"))
+            {
+                accepted = payload;
+                gui.DragAndDrop.DropPayload<int>();
+            }
+        });
+
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 70)));
+        Frame();
+        Assert.True(gui.DragAndDrop.HasActivePayload<int>("row"));
+        Assert.Equal(-1, accepted);
+        Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal(7, accepted);
+        Assert.False(gui.DragAndDrop.HasActivePayload());
+    }
 }

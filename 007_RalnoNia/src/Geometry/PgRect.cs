@@ -39,6 +39,8 @@ public struct PgRect : IEquatable<PgRect>
 
     public readonly Vector2 Center => new(X + Width * 0.5f, Y + Height * 0.5f);
     public readonly Vector2 TopLeft => new(X, Y);
+    public readonly Vector2 TL => TopLeft;
+    public readonly Vector2 BR => BottomRight;
     public readonly Vector2 TopCenter => new(X + Width * 0.5f, Y);
     public readonly Vector2 TopRight => new(X + Width, Y);
     public readonly Vector2 LeftCenter => new(X, Y + Height * 0.5f);
@@ -81,7 +83,10 @@ public struct PgRect : IEquatable<PgRect>
         return FromMinMax(Vector2.Min(Vector2.Min(a, b), Vector2.Min(c, d)), Vector2.Max(Vector2.Max(a, b), Vector2.Max(c, d)));
     }
 
+    public static PgRect Transform(PgRect rect, Matrix4x4 transform) => Transform(ref rect, ref transform);
+
     public static PgRect operator *(PgRect rect, Matrix4x4 transform) => Transform(ref rect, ref transform);
+    public static PgRect operator *(Matrix4x4 transform, PgRect rect) => Transform(ref rect, ref transform);
 
     public readonly bool Equals(PgRect other) => X == other.X && Y == other.Y && Width == other.Width && Height == other.Height;
     public override readonly bool Equals(object obj) => obj is PgRect other && Equals(other);

@@ -194,6 +194,8 @@ public unsafe struct EnteredLayoutNodeScope : IDisposable
     }
 
     public static implicit operator LayoutNode(EnteredLayoutNodeScope scope) => scope.Node;
+
+    public Interactable Interactable => Node.GetInteractable();
 }
 
 public static class LayoutNodeExtensions
