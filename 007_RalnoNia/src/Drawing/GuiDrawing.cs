@@ -45,6 +45,9 @@ public unsafe ref partial struct EffectBuilder
     public EffectBuilder LinearGradient(Vector2 from, Vector2 to, PgColor a, PgColor b) =>
         Add(new DrawEffect { Kind = DrawEffectKind.LinearGradient, From = from, To = to, Color = a, Color2 = b });
 
+    /// <summary>Effects go to the draw list as they are added: a using scope has nothing to end.</summary>
+    public void Dispose() { }
+
     /// <summary>Adds the effects of a builder made with BuildEffect.</summary>
     public EffectBuilder AddEffect(EffectBuilder effects)
     {
@@ -65,8 +68,8 @@ public static unsafe class GuiDrawingExtensions
         return new EffectBuilder(gui.CurrentUiMesh.UiMeshDataPtr, index);
     }
 
-    public static EffectBuilder DrawSdRect(this Gui gui, PgRect rect, float radius) =>
-        gui.DrawSdShape(rect.Center, SdShape.RectangleRounded(rect.Size, radius));
+    public static EffectBuilder DrawSdRect(this Gui gui, PgRect rect, float CornerRadius) =>
+        gui.DrawSdShape(rect.Center, SdShape.RectangleRounded(rect.Size, CornerRadius));
 
     public static EffectBuilder DrawSdRect(this Gui gui, PgRect rect, float topLeft, float topRight, float bottomRight, float bottomLeft) =>
         gui.DrawSdShape(rect.Center, SdShape.RectangleRounded(rect.Size, topLeft, topRight, bottomRight, bottomLeft));

@@ -206,6 +206,12 @@ public unsafe partial struct Interactable
         return S.MouseOver && !S.WasMouseOver;
     }
 
+    public bool OnPointerExit()
+    {
+        Ask(InteractionFlags.MouseExited);
+        return !S.MouseOver && S.WasMouseOver;
+    }
+
     public bool OnClick(MouseButtons button = MouseButtons.Left)
     {
         Ask(ButtonFlag(button));
@@ -295,6 +301,11 @@ public unsafe partial struct Interactable
     public bool OnGainedFocus() => HasFocus() && EventsServed && System.PreviousFocusedKey != DataPtr->Key;
 
     public bool OnLostFocus() => !HasFocus() && EventsServed && System.PreviousFocusedKey == DataPtr->Key && System.PreviousFocusedKey != 0;
+
+    public void RemoveFocus()
+    {
+        if (HasFocus()) System.FocusedKey = 0;
+    }
 
     public void RequestFocus(FocusReason reason = FocusReason.Script)
     {
