@@ -90,6 +90,12 @@ public unsafe struct LayoutNodeData
     /// <summary>The rect the node was created with, to tell whether layout moved it.</summary>
     public PgRect PreviousRect;
     public bool HasPreviousRect;
+    /// <summary>The node's first interactable element this pass.</summary>
+    public Interactable InteractableElement;
+    /// <summary>The size of what the node holds besides its children, such as its text.</summary>
+    public System.Numerics.Vector2 IntrinsicSize;
+    /// <summary>How far the content is scrolled: children are placed this much up and left.</summary>
+    public System.Numerics.Vector2 ScrollOffset;
 
     [System.Diagnostics.CodeAnalysis.UnscopedRef]
     public ref LayoutAxis GetAxis(Axis axis) => ref axis == Axis.X ? ref X : ref Y;

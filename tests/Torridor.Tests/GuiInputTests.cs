@@ -1,0 +1,174 @@
+using System.Numerics;
+using RalnoNia;
+
+namespace Torridor.Tests;
+
+public sealed class GuiInputTests : IDisposable
+{
+    private readonly Gui gui = Gui.Create();
+
+    public GuiInputTests()
+    {
+        gui.Rect = new PgRect(0, 0, 400, 300);
+    }
+
+    public void Dispose() => gui.Dispose();
+
+    private void Send(params InputEvent[] events)
+    {
+        foreach (var e in events)
+            gui.InputSystem.Devices.Apply(e);
+    }
+
+    [Fact]
+    public void AClickGoesToTheTopmostElementOnceAndFocusesIt()
+    {
+        int clicks = 0, coverClicks = 0, underClicks = 0;
+        bool morePasses = false, rowHovered = false, buttonFocused = false, rowSawChildHover = false;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            using (gui.Node().Width(200).Height(40).FlowX().Enter())
+            {
+                var row = gui.CurrentNode.GetInteractable();
+                rowHovered = row.OnHover();
+                rowSawChildHover = row.OnChildAny(Interactions.Hover);
+                using (gui.Node(100, 30).Enter())
+                {
+                    var button = gui.CurrentNode.GetInteractable().MakeFocusable();
+                    if (button.OnClick()) clicks++;
+                    if (morePasses) gui.RequestPass("test");
+                    buttonFocused = button.HasFocus();
+                }
+            }
+            // A higher level over the lower half of the screen takes what is under it.
+            var under = gui.GetInteractable(new PgRect(0, 200, 100, 50));
+            if (under.OnClick()) underClicks++;
+            using (gui.EnterStateScope())
+            {
+                gui.SetZIndex(10);
+                if (gui.GetInteractable(new PgRect(0, 150, 200, 100)).OnClick()) coverClicks++;
+            }
+        });
+
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        Frame();
+        Assert.Equal(0, clicks);
+        Assert.False(rowHovered);
+        Assert.True(rowSawChildHover);
+        Assert.True(buttonFocused);
+        Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        // More passes in the frame must not hand the click out again.
+        morePasses = true;
+        Frame();
+        morePasses = false;
+        Assert.Equal(1, clicks);
+
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(50, 220)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal((1, 0), (coverClicks, underClicks));
+        // A press on nothing focusable takes focus away.
+        Assert.False(buttonFocused);
+
+        Send(InputEvent.CreateKeyDown(Key.Tab));
+        Frame();
+        Assert.True(buttonFocused);
+    }
+
+    [Fact]
+    public void AScrollViewClipsAndScrollsItsContentWithinIt()
+    {
+        var rows = new LayoutNode[5];
+        PgRect clip = default;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            var container = gui.Node().Width(100).Height(100);
+            var actable = gui.GetInteractable(container);
+            using (container.Enter())
+            {
+                ControlCore.SetupScrollView(gui, container, actable, ScrollViewArgs.Vertical());
+                for (int i = 0; i < rows.Length; i++)
+                    rows[i] = gui.Node(100, 50);
+                gui.DrawRect(new PgRect(0, 0, 10, 10), PgColor.Black);
+                clip = gui.CurrentUiMesh.Commands.Last.ClipRect;
+            }
+        });
+
+        Frame();
+        Assert.Equal(new PgRect(0, 50, 100, 50), rows[1].Rect);
+        Assert.Equal(new PgRect(0, 0, 100, 100), clip);
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(50, 50)), InputEvent.CreateScroll(new Vector2(0, -1)));
+        Frame();
+        Assert.Equal(new PgRect(0, 10, 100, 50), rows[1].Rect);
+        // Past the end, the content stops with its last row at the bottom.
+        Send(InputEvent.CreateScroll(new Vector2(0, -10)));
+        Frame();
+        Assert.Equal(new PgRect(0, 50, 100, 50), rows[4].Rect);
+    }
+
+    [Fact]
+    public void AnOpenPopupTakesTheInputOverItAndAPressOutsideClosesIt()
+    {
+        int behindClicks = 0, popupClicks = 0;
+        bool open = false;
+        void Frame(bool openIt = false) => gui.RunFrame(0.016, () =>
+        {
+            if (gui.Node().Width(400).Height(300).GetInteractable().OnClick()) behindClicks++;
+            var popup = gui.GetPopup();
+            if (openIt) popup.Open();
+            open = popup.IsOpen();
+            if (!open) return;
+            using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
+            if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
+        });
+
+        Frame(openIt: true);
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(110, 105)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal((1, 0, true), (popupClicks, behindClicks, open));
+        // Over the popup but beside its button: the popup still keeps it from what is behind.
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(170, 150)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal((1, 0, true), (popupClicks, behindClicks, open));
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(300, 250)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Frame();
+        Assert.Equal((1, 1, false), (popupClicks, behindClicks, open));
+    }
+
+    [Fact]
+    public void ADraggedPayloadIsAcceptedWhereTheButtonIsReleased()
+    {
+        int accepted = -1;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            var drag = default(DragArgs);
+            if (gui.Node(100, 50).GetInteractable().OnDrag(ref drag))
+                gui.DragAndDrop.SetPayload("row", 7);
+            int payload = 0;
+            if (gui.Node(100, 50).GetInteractable().OnHover() && gui.DragAndDrop.PeekPayloadData("row", ref payload) &&
+                gui.DragAndDrop.AcceptPayload<int>("row"))
+            {
+                accepted = payload;
+                gui.DragAndDrop.DropPayload<int>();
+            }
+        });
+
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 70)));
+        Frame();
+        Assert.True(gui.DragAndDrop.HasActivePayload<int>("row"));
+        Assert.Equal(-1, accepted);
+        Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.Equal(7, accepted);
+        Assert.False(gui.DragAndDrop.HasActivePayload());
+    }
+}
