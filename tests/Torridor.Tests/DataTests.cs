@@ -132,6 +132,27 @@ public sealed class DataTests
         Assert.Equal([unknown], fetcher.Requested);
     }
 
+    [Fact]
+    public void A_session_sees_what_another_committed_once_it_updates_from_the_base()
+    {
+        using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
+        using var reader = new DbSession(environment);
+        Guid project = reader.CreateObj(ProjectType);
+        reader.Commit();
+        Assert.Equal(0, reader.GetAsoCount(project, Tasks));
+
+        using (var writer = new DbSession(environment))
+        {
+            Guid task = writer.CreateObj(TaskType);
+            writer.LinkAso(project, Tasks, task, TaskProject);
+            writer.Commit();
+        }
+
+        reader.UpdateFromBase();
+        // The session's own cursor reads through the renewed transaction.
+        Assert.Equal(1, reader.GetAsoCount(project, Tasks));
+    }
+
     private sealed class Fetcher : IObjectFetcher
     {
         public List<Guid> Requested { get; } = [];

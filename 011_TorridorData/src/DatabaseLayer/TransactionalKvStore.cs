@@ -123,8 +123,12 @@ internal sealed class TransactionalKvStore : IDisposable
         nuint before = ReadTransaction.Id;
         ReadTransaction.Reset();
         ReadTransaction.Renew().ThrowOnError();
+        _renewals++;
         return ReadTransaction.Id != before;
     }
+
+    // Counts the renewals of the read transaction, so cursors opened on it before know to renew.
+    private int _renewals;
 
     /// <summary>Writes the change set into the object database in <paramref name="writeTransaction"/>.</summary>
     public void Commit(LightningTransaction writeTransaction)
@@ -176,11 +180,13 @@ internal sealed class TransactionalKvStore : IDisposable
         private readonly LightningCursor _base;
         private byte[] _key = [];
         private bool _positioned;
+        private int _renewals;
 
         internal Cursor(TransactionalKvStore store)
         {
             _store = store;
             _base = store.ReadTransaction.CreateCursor(store._database);
+            _renewals = store._renewals;
         }
 
         public readonly ref struct CursorResult(ResultCode resultCode, ReadOnlySpan<byte> key, ReadOnlySpan<byte> value)
@@ -220,6 +226,13 @@ internal sealed class TransactionalKvStore : IDisposable
 
         private ResultCode Seek(ReadOnlySpan<byte> from, bool inclusive)
         {
+            // A cursor outlives a renewal of the read transaction it reads through.
+            if (_renewals != _store._renewals)
+            {
+                _base.Renew(_store.ReadTransaction).ThrowOnError();
+                _renewals = _store._renewals;
+            }
+
             byte[] key = from.ToArray();
             while (true)
             {
