@@ -138,12 +138,9 @@ internal sealed class ServerConnection : IServerProcedures
         return null;
     }
 
-    public Task<HistoryCommitSummary[]> GetCommits(CommitId before, int count)
-    {
-        using var session = Read();
-        return Task.FromResult(session.AccessOf(UserId).CanRun(BaseModelCommands.ViewHistory.Key)
-            ? HistoryReads.Commits(Host.Environment, before, count) : []);
-    }
+    /// <summary>The commits' summaries; what each changed is shown object by object, as the reader may see it.</summary>
+    public Task<HistoryCommitSummary[]> GetCommits(CommitId before, int count) =>
+        Task.FromResult(HistoryReads.Commits(Host.Environment, before, count));
 
     public Task<HistoryObjectChanges[]> GetCommitObjects(CommitId commitId, int start, int count)
     {

@@ -8,9 +8,11 @@ using Torridor.Core;
 using Torridor.Core.Generated;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
+using Torridor.Data.Model;
 using Torridor.Data.Querying;
 using Torridor.Data.Serialization;
 using Torridor.Rpc;
+using Project = Torridor.DirectoryModel.Entities.Project;
 
 namespace Torridor.Tests;
 
@@ -79,6 +81,39 @@ public sealed class ServerTests : IAsyncLifetime
         var pushed = await heard.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Contains(tag, ChangeSetByObject.Parse(pushed.ChangeSet).Select(x => x.objId));
         Assert.Contains(tag, pushed.Objs.AccessIds);
+    }
+
+    [Fact]
+    public async Task The_server_holds_to_the_rules_a_change_to_a_read_only_object_is_refused_and_a_stranger_opens_no_project()
+    {
+        using var http = new HttpClient { BaseAddress = _address };
+        async Task<LoginResponse> SignIn(string email, string password) =>
+            (await (await http.PostAsJsonAsync(DirectoryPaths.Login, new LoginRequest(email, password), DirectoryJsonContext.Default.LoginRequest))
+                .Content.ReadFromJsonAsync(DirectoryJsonContext.Default.LoginResponse))!;
+        var ada = await SignIn("ada@example.com", "lovelace-1843");
+        var (meta, _) = await Connect(ProjectIds.Meta, ada.Token);
+        var created = await new GeneratedDirectoryProcedures(meta).CreateProject("Garden shed", "", 0, [], []);
+        var opened = await new GeneratedServerProcedures(meta).OpenProject(new OpenRequest
+            { Queries = [new LiveQuery { Id = Guid.NewGuid(), Query = Query.OfType(Project.TypId).Value }] });
+        Assert.Equal([created.ProjectId], opened.Queries[0].Result.Ids);
+
+        // Everyone reads the projects they belong to, and no more.
+        var model = MessagePackSerializer.Deserialize<ModelDocuments>(opened.Model, TorridorSerializer.Options);
+        using var replica = BaseModelDatabase.CreateEmptyClientDb(ModelJson.DeserializeCollection(model.Documents,
+            new AssemblyModelCodeResolver([Torridor.BaseModel.BaseModelPlugin.ModelAssembly, Torridor.DirectoryModel.DirectoryModelPlugin.ModelAssembly])));
+        NetworkObjContainer.Apply(((Attachments)meta.Pipeline).Last!.Value, replica);
+        using var edit = new DbSession(replica, opened.UserId, false, true);
+        var project = edit.GetObjFromGuid<Project>(created.ProjectId)!.Value;
+        project.Name = "Tool shed";
+        var saved = await new GeneratedServerProcedures(meta).Save(NetworkChangeSetContainer.FromChangeSet(edit.Store.ChangeSet!), model.ModelVersion);
+        Assert.False(saved.Success);
+        Assert.Contains(saved.Errors, x => x.ObjId == created.ProjectId);
+
+        var bob = await SignIn("bob@example.com", "bobbobbob");
+        var (bobsMeta, _) = await Connect(ProjectIds.Meta, bob.Token);
+        string ticket = await new GeneratedDirectoryProcedures(bobsMeta).GetTicket();
+        await Assert.ThrowsAsync<WebSocketException>(() => Connect(created.ProjectId, ticket));
+        await Assert.ThrowsAsync<WebSocketException>(() => Connect(ProjectIds.Meta, "not-a-token"));
     }
 
     private async Task<(Endpoint, TaskCompletionSource<(NetworkChangeSetContainer ChangeSet, NetworkObjContainer Objs)>)> Connect(Guid projectId, string token)
