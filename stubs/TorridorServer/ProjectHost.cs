@@ -121,12 +121,20 @@ internal sealed class ProjectHost : IDisposable
             {
                 var edited = new List<Guid>();
                 foreach (Guid objId in session.EnumerateEditedObjs()) edited.Add(objId);
-                var access = checkAccess ? committed.AccessOf(userId) : null;
+                if (checkAccess)
+                {
+                    var access = committed.AccessOf(userId);
+                    var refused = new HashSet<Guid>();
+                    foreach (ChangeEntry entry in session.ChangedEntries())
+                        if (!refused.Contains(entry.ObjId) && Refused(session, committed, access, entry) is { } refusal)
+                        {
+                            refused.Add(entry.ObjId);
+                            errors.Add(Error(entry.ObjId, refusal));
+                        }
+                }
                 foreach (Guid objId in edited)
                 {
                     Guid typId = session.GetTypId(objId), before = committed.GetTypId(objId);
-                    if (access is not null && Refused(session, access, objId, typId, before) is { } refusal)
-                        errors.Add(Error(objId, refusal));
                     if (typId != Guid.Empty)
                     {
                         Stamp(session, objId, typId, before == Guid.Empty);
@@ -150,14 +158,28 @@ internal sealed class ProjectHost : IDisposable
         }
     }
 
-    /// <summary>Why the user may not make this change to the object: a new object needs a create rule, a change Edit, a deletion Full.</summary>
-    private static Text? Refused(DbSession session, AccessEvaluator access, Guid objId, Guid typId, Guid before)
+    /// <summary>
+    /// Why the user may not make this change: a new object needs a create rule, a deletion Full on
+    /// the object, a value or reference of an existing one Edit on that field (which follows the
+    /// object's level unless the field is separately controlled).
+    /// </summary>
+    private static Text? Refused(DbSession session, DbSession committed, AccessEvaluator access, ChangeEntry entry)
     {
-        if (before == Guid.Empty)
+        Guid objId = entry.ObjId;
+        if (committed.GetTypId(objId) == Guid.Empty)
+        {
+            Guid typId = session.GetTypId(objId);
             return typId == Guid.Empty || session.ModelCollection.GetById<EntityDefinition>(typId).IsLink || access.CanCreate(typId)
                 ? null : Text.Literal("You may not create objects of this type.");
-        var needed = typId == Guid.Empty ? AccessLevel.Full : AccessLevel.Edit;
-        return access.Level(objId) >= needed ? null : Text.Literal("You may not change this object.");
+        }
+        bool allowed = entry.Kind switch
+        {
+            ChangeKind.ObjDeleted => access.Level(objId) >= AccessLevel.Full,
+            ChangeKind.ObjCreated => access.Level(objId) >= AccessLevel.Edit,
+            // A reference end that isn't part of its object doesn't change that object.
+            _ => session.ModelCollection.EndsNotPartOfObject.Contains(entry.FldId) || access.Field(objId, entry.FldId) >= FieldAccess.Edit,
+        };
+        return allowed ? null : Text.Literal("You may not change this object.");
     }
 
     /// <summary>The audit fields: who made an object and when, and who changed it last.</summary>

@@ -108,6 +108,11 @@ public sealed class ServerTests : IAsyncLifetime
         var saved = await new GeneratedServerProcedures(meta).Save(NetworkChangeSetContainer.FromChangeSet(edit.Store.ChangeSet!), model.ModelVersion);
         Assert.False(saved.Success);
         Assert.Contains(saved.Errors, x => x.ObjId == created.ProjectId);
+        // Their own settings they may keep, through the field rule on their own account.
+        edit.DiscardChanges();
+        _ = new Setting(edit) { Key = "BaseModel::NewTabUri", JsonData = "\"search\"", User = edit.GetObjFromGuid<User>(opened.UserId) };
+        saved = await new GeneratedServerProcedures(meta).Save(NetworkChangeSetContainer.FromChangeSet(edit.Store.ChangeSet!), model.ModelVersion);
+        Assert.True(saved.Success, string.Join("; ", saved.Errors));
 
         var bob = await SignIn("bob@example.com", "bobbobbob");
         var (bobsMeta, _) = await Connect(ProjectIds.Meta, bob.Token);
