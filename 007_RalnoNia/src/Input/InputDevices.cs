@@ -196,3 +196,12 @@ public partial struct InputDevices
         }
     }
 }
+
+/// <summary>
+/// The input a host has received and no frame has applied yet, in arrival order: the host's frame
+/// applies it to the devices; anything beside the event loop (a window procedure) may enqueue more.
+/// </summary>
+public sealed class InputRelay : Queue<InputEvent>
+{
+    public bool HasPendingInput() => Count > 0;
+}
