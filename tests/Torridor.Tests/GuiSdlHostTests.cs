@@ -37,9 +37,12 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
     }
 
     [Fact]
-    public void AFrameShowsItsRectAndTextInTheWindow()
+    public void AFrameShowsItsRectTextAndImageInTheWindow()
     {
         var red = new PgColor4B(255, 0, 0, 255);
+        // Two pixels: blue, then green.
+        var image = PgTexture.Create(2, 1, TextureFormat.Rgba, TextureFiltering.Nearest);
+        image.UploadColorsWithRawBytes([0, 0, 255, 255, 0, 255, 0, 255]);
         PgRect box = default, text = default;
         Frame(() =>
         {
@@ -49,12 +52,15 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
                 gui().DrawBackgroundRect((PgColor)red);
                 text = gui().DrawText("Hello").LayoutNode.Rect;
             }
+            gui().DrawSdRect(new PgRect(150, 70, 40, 20), 4f).Texture(image, new SdTextureArgs { Size = new(40, 20) });
         });
+        image.Dispose();
 
         Assert.Equal(new PgRect(0, 0, 150, 60), box);
         Assert.Equal(red, PixelAt(5, 5));
         Assert.Equal(red, PixelAt(145, 55));
         Assert.Equal(new PgColor4B(255, 255, 255, 255), PixelAt(160, 30));
+        Assert.Equal((new PgColor4B(0, 0, 255, 255), new PgColor4B(0, 255, 0, 255)), (PixelAt(160, 80), PixelAt(180, 80)));
         int inked = 0;
         for (int y = (int)text.Y; y < (int)text.Bottom; y++)
         for (int x = (int)text.X; x < (int)text.Right; x++)

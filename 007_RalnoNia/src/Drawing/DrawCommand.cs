@@ -19,6 +19,8 @@ public enum DrawEffectKind
     Stroke,
     OuterShadow,
     LinearGradient,
+    /// <summary>Fills with a texture: From is its centre's offset from the shape's, To its size.</summary>
+    Texture,
 }
 
 /// <summary>
@@ -35,6 +37,8 @@ public struct DrawEffect
     public float Spread;
     public Vector2 From;
     public Vector2 To;
+    /// <summary>The texture's handle (PgTextureHandle.Value) for Texture.</summary>
+    public int Texture;
     /// <summary>The next effect of the same shape, or -1.</summary>
     public int Next;
 }

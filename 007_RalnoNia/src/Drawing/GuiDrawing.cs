@@ -45,6 +45,10 @@ public unsafe ref partial struct EffectBuilder
     public EffectBuilder LinearGradient(Vector2 from, Vector2 to, PgColor a, PgColor b) =>
         Add(new DrawEffect { Kind = DrawEffectKind.LinearGradient, From = from, To = to, Color = a, Color2 = b });
 
+    /// <summary>Fills the shape with the texture, laid on it as args say.</summary>
+    public EffectBuilder Texture(PgTexture texture, SdTextureArgs args) =>
+        Add(new DrawEffect { Kind = DrawEffectKind.Texture, Texture = texture.Handle.Value, From = args.Offset, To = args.Size });
+
     /// <summary>Effects go to the draw list as they are added: a using scope has nothing to end.</summary>
     public void Dispose() { }
 
