@@ -171,4 +171,29 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal(7, accepted);
         Assert.False(gui.DragAndDrop.HasActivePayload());
     }
+
+    [Fact]
+    public unsafe void AHostFindsTheElementThatTakesThePointerAtAPoint()
+    {
+        Interactable row = default, button = default;
+        gui.RunFrame(0.016, () =>
+        {
+            using (gui.Node().Width(200).Height(40).FlowX().Enter())
+            {
+                row = gui.CurrentNode.GetInteractable();
+                button = gui.Node(100, 30).GetInteractable();
+            }
+            // Over everything, but letting the pointer through.
+            gui.GetInteractable(new PgRect(0, 0, 400, 300)).PassThroughPropagation();
+        });
+
+        const Interactions Press = Interactions.PointerDown | Interactions.PointerUp;
+        ref var system = ref gui.InternalData.InteractableSystem;
+        Assert.True(system.FindInteractableAtPoint(new Vector2(10, 10), Press, out var hit));
+        Assert.True(button.DataPtr == hit.DataPtr);
+        Assert.True(system.FindInteractableAtPoint(new Vector2(150, 10), Press, out hit));
+        Assert.True(row.DataPtr == hit.DataPtr);
+        Assert.False(system.FindInteractableAtPoint(new Vector2(10, 100), Press, out _));
+        Assert.False(system.FindInteractableAtPoint(new Vector2(10, 10), Interactions.Keyboard, out _));
+    }
 }

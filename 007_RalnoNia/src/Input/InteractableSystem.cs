@@ -219,6 +219,33 @@ public unsafe partial struct InteractableSystem
         SwapPass();
     }
 
+    /// <summary>
+    /// The element of the last pass that takes the pointer at the point (screen units) when the
+    /// pointer does one of the interactions: the topmost one hit, as a pass hands the pointer out,
+    /// passing over elements that always receive the mouse (they hide nothing beneath them).
+    /// </summary>
+    public bool FindInteractableAtPoint(Vector2 point, Interactions interactions, out Interactable hit)
+    {
+        const Interactions Pointer = Interactions.Hover | Interactions.Click | Interactions.PointerDown | Interactions.PointerUp
+            | Interactions.PointerMove | Interactions.DragStart | Interactions.Drag | Interactions.Scroll;
+        InteractableElementData* top = null;
+        if ((interactions & Pointer) != 0)
+        {
+            foreach (var ptr in elements.AsSpan())
+            {
+                InteractableElementData* e = ptr;
+                if ((e->PropagationSettings & PropagationSettings.AlwaysReceiveMouse) != 0) continue;
+                if (top != null && (e->ZIndex < top->ZIndex || (e->ZIndex == top->ZIndex && e->Sequence < top->Sequence))) continue;
+                PgRect rect = e->CurrentRect;
+                Vector2 local = PgMath.TransformPoint(point, in e->TransformInverse);
+                if (e->Shape != null ? e->Shape->ComputeSd(local - rect.Center) <= 0f : rect.Contains(local) && e->ClipRect.Contains(point))
+                    top = e;
+            }
+        }
+        hit = top != null ? top->Self : default;
+        return top != null;
+    }
+
     /// <summary>Moves focus to the next (or previous) focusable element of the last pass.</summary>
     void MoveFocus(int step)
     {
