@@ -1,5 +1,4 @@
 using System;
-using Torridor.BaseModel.Ui;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.Querying;
@@ -23,7 +22,7 @@ namespace Torridor.Ui.ObjectViews
         /// as typed so far</summary>
         public Suggestion Draw(Gui gui, DbSession session, EntityDefinition entity,
             Interactable box, LayoutNode anchor, in ChipInput input, ReadOnlySpan<Guid> exclude,
-            bool canCreate)
+            bool canCreate = false)
         {
             var popup = gui.GetPopup();
 
