@@ -42,7 +42,7 @@ internal sealed class CardSource
     CardEditor? _editor;
 
     public CardView View(
-        DbSession session, EntityDefinition entity, Guid hiddenFieldId)
+        DbSession session, EntityDefinition entity, Guid hiddenFieldId = default)
     {
         // A draft for another entity would show that entity's fields, so the editor is dropped.
         if (_editor != null && _editor.Entity != entity)
