@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Files;
 using Torridor.Data;
-using Torridor.Data.Adapter;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Ui.Files;
@@ -74,6 +73,39 @@ public sealed class ClientConfigureContext
         => ContextSubmenus.Add(new(key, title, Icons.GlyphFromName(iconName), group, order));
 
     public void RegisterListCommandProvider(IListCommandProvider provider) => ListCommandProviders.Add(provider);
+
+    /// <summary>Offers <paramref name="command"/> in the context menu of objects of type <typeparamref name="T"/>,
+    /// in <paramref name="group"/> at <paramref name="order"/>, or in the submenu <paramref name="parentKey"/>.</summary>
+    public void RegisterContextCommand<T>(string key, IContextCommand<T> command, Group group = default, float order = 0,
+        string? parentKey = null) where T : struct, ITransactionObject
+        => ContextCommands.Add(new()
+        {
+            Key = key,
+            TypId = T.TypId,
+            Title = command.GetTitle,
+            Icon = Icons.GlyphFromName(command.IconName),
+            IsAvailable = (objs, context) => command.IsAvailable(AsTyped<T>(objs), context),
+            Execute = (objs, context) => command.Execute(AsTyped<T>(objs), context),
+            CacheableAvailability = command.CacheableAvailability,
+            Parent = parentKey,
+            Group = group,
+            Order = order,
+        });
+
+    /// <summary>Offers <paramref name="command"/> in the menu of lists of objects of type <typeparamref name="T"/>.</summary>
+    public void RegisterListCommand<T>(string key, IListCommand<T> command, Group group = default, float order = 0)
+        where T : struct, ITransactionObject
+        => ListCommands.Add(new()
+        {
+            Key = key,
+            TypId = T.TypId,
+            Title = command.GetTitle,
+            Icon = Icons.GlyphFromName(command.IconName),
+            IsAvailable = command.IsAvailable,
+            Execute = command.Execute,
+            Group = group,
+            Order = order,
+        });
 
     // Within a plugin's Configure a short key is qualified with this assembly's model key.
     public void RegisterWidgetUi(WidgetUiDefinition widget)

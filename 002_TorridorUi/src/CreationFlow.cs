@@ -39,21 +39,21 @@ public abstract class CreationFlow
       return CreationStep.Cancel;
     }
 
-    // Stays clickable while saving but shows loading; callers should ignore Finish while
+    // Stays clickable while saving but shows loading; callers should ignore Create while
     // draft.Saving is set.
     if (
       gui.Button(
         draft.RunsCommand ? UiText.Run : UiText.Create,
-        defaultButton: true,
+        primary: true,
         disabled: !canCreate,
         loading: draft.Saving
       )
     )
     {
-      return CreationStep.Finish;
+      return CreationStep.Create;
     }
 
     // Returned on every frame without a click, so callers keep drawing the flow.
-    return CreationStep.Continue;
+    return CreationStep.Working;
   }
 }

@@ -1,3 +1,5 @@
+using RalnoNia;
+using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Ui.Controls;

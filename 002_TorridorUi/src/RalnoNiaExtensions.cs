@@ -158,12 +158,12 @@ public static class RalnoNiaExtensions
     }
 
     /// <summary>
-    /// The <see cref="OpenMode"/> chosen by the modifier keys: ctrl forces a new tab, shift also switches to it; otherwise auto.
+    /// The <see cref="OpenMode"/> chosen by the modifier keys: ctrl forces a new tab, shift also switches to it; otherwise a tab that already shows it.
     /// </summary>
     public static OpenMode OpenModeFromModifiers(this Gui gui) {
         // Without ctrl, shift alone doesn't force a new tab.
-        if (!gui.Input.OnControlHold()) return OpenMode.Auto;
-        return gui.Input.OnShiftHold() ? OpenMode.NewTabWithSwitch : OpenMode.NewTabWithoutSwitch;
+        if (!gui.Input.OnControlHold()) return OpenMode.Tab;
+        return gui.Input.OnShiftHold() ? OpenMode.NewTab : OpenMode.New;
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ public static class RalnoNiaExtensions
     public static bool OnOpenClick(this Interactable input, Gui gui, out OpenMode openMode, int clickCount = 0) {
         // Middle-click is checked first and ignores modifiers and clickCount.
         if (input.OnClick(MouseButtons.Middle)) {
-            openMode = OpenMode.NewTabWithoutSwitch;
+            openMode = OpenMode.New;
             return true;
         }
 
@@ -183,7 +183,7 @@ public static class RalnoNiaExtensions
             return true;
         }
 
-        openMode = OpenMode.Auto;
+        openMode = OpenMode.Tab;
         return false;
     }
 

@@ -1,3 +1,6 @@
+using RalnoNia;
+using Torridor.Data;
+using Torridor.Data.Localization;
 using System.Diagnostics.CodeAnalysis;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;

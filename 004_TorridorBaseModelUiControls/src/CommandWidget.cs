@@ -123,9 +123,9 @@ internal sealed class CommandWidget : IWidget
         CommandButton button = default;
         // A command the host cannot resolve for this object is still shown, by its key, greyed out
         // and never primary, so the user can see the button exists.
-        if (!ClientData.Host.TryGetCommandOn(key, objId, CommandContext.Default, ref button))
+        if (!ClientData.Host.TryGetCommandOn(key, objId, CommandContext.Default, out button))
         {
-            GuiControls.Button(gui, key, primary: false, greyedOut: true);
+            GuiControls.Button(gui, key, primary: false, disabled: true);
             return;
         }
         bool greyedOut = button.Availability.AvailabilityType == AvailabilityType.GreyedOut;
@@ -142,7 +142,7 @@ internal sealed class CommandWidget : IWidget
         // A type no longer in the model is shown by its id, greyed out and never primary.
         if (!_setup.Session.ModelCollection.TryGetById(typId, out EntityDefinition? entity))
         {
-            GuiControls.Button(gui, typId.ToString(), primary: false, greyedOut: true);
+            GuiControls.Button(gui, typId.ToString(), primary: false, disabled: true);
             return;
         }
         bool enabled = Access.CanCreate(_setup.Session, typId);

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using RalnoNia;
-using RalnoNia.Text;
 using Torridor.BaseModel.Entities;
 using Torridor.Data.DatabaseLayer;
 

@@ -8,6 +8,9 @@ public readonly ref struct EntityDropDownSource(ReadOnlySpan<EntityDefinition> e
 {
 	private readonly ReadOnlySpan<EntityDefinition> _entities = entities;
 
+	public int Count => _entities.Length;
+	public EntityDefinition this[int index] => _entities[index];
+
 	/// <summary>
 	/// Entities may lack an icon, unlike fields and plug-ins, hence the fallback.
 	/// </summary>

@@ -7,9 +7,12 @@ namespace Torridor.Ui.Controls;
 public readonly ref struct FieldDropDownSource(ReadOnlySpan<FieldDefinition> fields) : IDropDownSource<FieldDefinition>
 {
 	/// <summary>
-	/// Kept only for the interface; Describe works from the option alone.
+	/// Kept for Count and the indexer; Describe works from the option alone.
 	/// </summary>
 	private readonly ReadOnlySpan<FieldDefinition> _fields = fields;
+
+	public int Count => _fields.Length;
+	public FieldDefinition this[int index] => _fields[index];
 
 	public GuiControls.DropDownItem Describe(FieldDefinition option) =>
 		new(option.Label, option.TypeIcon);

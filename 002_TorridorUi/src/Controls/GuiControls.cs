@@ -3,21 +3,14 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using RalnoNia;
 using RalnoNia.Internal;
-using RalnoNia.Text;
 using Torridor.BaseModel.Entities;
 using Torridor.Data;
-using Torridor.Data.Crdt;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
-using Torridor.Data.Variables;
 using Torridor.Diagnostics;
-using Torridor.Diagnostics.Performance;
 using Torridor.Ui.Host;
-using Torridor.Ui.Host.Actions;
-using Torridor.Ui.Host.Content;
-using Motion = Torridor.Ui.Host.Motion;
 
 // ReSharper disable ConvertToExtensionMember
 
@@ -1640,6 +1633,18 @@ public static partial class GuiControls
         }
 
         public int this[int index] => index;
+    }
+
+    private readonly ref partial struct TextSource
+    {
+        public int Count => _labels.Length;
+        public DropDownItem Describe(int option) => new(_labels[option]);
+    }
+
+    private readonly ref partial struct ItemSource
+    {
+        public int Count => _items.Length;
+        public DropDownItem Describe(int option) => _items[option];
     }
 
     private struct SegmentIndicator

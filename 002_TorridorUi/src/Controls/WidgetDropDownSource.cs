@@ -7,6 +7,9 @@ public readonly ref struct WidgetDropDownSource(ReadOnlySpan<WidgetDefinition> w
 {
 	private readonly ReadOnlySpan<WidgetDefinition> _widgets = widgets;
 
+	public int Count => _widgets.Length;
+	public WidgetDefinition this[int index] => _widgets[index];
+
 	/// <summary>
 	/// The label and icon are passed as they are, without a fallback.
 	/// </summary>

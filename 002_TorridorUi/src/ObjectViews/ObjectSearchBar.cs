@@ -240,6 +240,9 @@ internal sealed class ObjectSearchBar(Guid rootTypeId)
     {
         readonly ImmutableArray<EntityDefinition> _types = types;
 
+        public int Count => _types.Length;
+        public EntityDefinition this[int index] => _types[index];
+
         public GuiControls.DropDownItem Describe(EntityDefinition option)
         {
             return new(option.Id == RootEntity.TypId ? UiText.All : option.Label,

@@ -1,5 +1,4 @@
 using System;
-using Torridor.BaseModel.Ui;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.Querying;

@@ -1,5 +1,5 @@
 using RalnoNia;
-using Torridor.BaseModel.BaseModelCommands;
+using static Torridor.BaseModel.BaseModelCommands;
 using Torridor.BaseModel.Entities;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;

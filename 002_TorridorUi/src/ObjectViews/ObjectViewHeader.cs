@@ -1,6 +1,6 @@
 using RalnoNia;
 using Torridor.BaseModel;
-using Torridor.BaseModel.BaseModelCommands;
+using static Torridor.BaseModel.BaseModelCommands;
 using Torridor.BaseModel.Entities;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;

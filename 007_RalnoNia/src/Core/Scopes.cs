@@ -105,7 +105,7 @@ public static partial class GuiStateExtensions
         return gui;
     }
 
-    public static Gui SetTextSize(this Gui gui, float value)
+    public static Gui SetTextSize(this Gui gui, in float value)
     {
         if (gui.State.TextFontSize != value)
         {

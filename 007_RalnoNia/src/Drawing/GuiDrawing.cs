@@ -101,7 +101,7 @@ public static unsafe class GuiDrawingExtensions
     public static void DrawRect(this Gui gui, Vector2 center, float width, float height, PgColor color) =>
         gui.DrawRect(PgRect.FromCenterPoint(center, new Vector2(width, height)), color);
 
-    public static void DrawBackgroundRect(this Gui gui, PgColor color) => gui.DrawRect(gui.CurrentNode.Rect, color);
+    public static void DrawBackgroundRect(this Gui gui, in PgColor color) => gui.DrawRect(gui.CurrentNode.Rect, color);
 
     public static void DrawLine(this Gui gui, in Vector2 from, in Vector2 to, PgColor color, float width = 1f)
     {

@@ -918,7 +918,7 @@ internal sealed class ModelDraft(ProjectScope projectScope)
                     }
 
                     if (files != null)
-                        projectScope.Notifications.Show(MessageSeverity.Information, UiText.ProjectPluginApplied, UiText.ModelVersion(result.ModelVersion));
+                        projectScope.Notifications.Show(MessageSeverity.Info, UiText.ProjectPluginApplied, UiText.ModelVersion(result.ModelVersion));
                 }
                 else if (result.Stale)
                 {

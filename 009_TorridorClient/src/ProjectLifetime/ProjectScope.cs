@@ -78,7 +78,7 @@ internal class ProjectScope
 		// Before load there is no workspace yet, so the link is kept and a second call replaces
 		// the first.
 		if (IsLoaded)
-			Workspace!.Open(link, OpenMode.Replace);
+			Workspace!.Open(link, OpenMode.InPlace);
 		else
 			StartLink = link;
 	}

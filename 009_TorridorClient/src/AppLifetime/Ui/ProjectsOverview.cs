@@ -265,7 +265,7 @@ internal class ProjectsOverview
                 // A notification appears only when Save reports true. A cancelled save shows
                 // nothing.
                 if (await Torridor.Ui.Host.ClientData.Files.Save(project.Name + ".torridor", backup))
-                    appScope.Notifications.Show(MessageSeverity.Positive,
+                    appScope.Notifications.Show(MessageSeverity.Success,
                         UiText.ProjectDownloaded, UiText.ProjectWasSaved(project.Name));
             })));
     }
@@ -284,10 +284,10 @@ internal class ProjectsOverview
                     file.Bytes, Path.GetFileNameWithoutExtension(file.Name));
             // A rejected upload is shown as an alert carrying the server's reason, not thrown.
             if (result.Error is null)
-                appScope.Notifications.Show(MessageSeverity.Positive,
+                appScope.Notifications.Show(MessageSeverity.Success,
                     UiText.ProjectUploaded, UiText.UploadedAsNewProject(file.Name));
             else
-                appScope.Notifications.Show(MessageSeverity.Alert,
+                appScope.Notifications.Show(MessageSeverity.Error,
                     UiText.UploadFailed, result.Error.Value);
         });
 

@@ -31,7 +31,7 @@ internal class OpenObjectInNewTabCommand : IContextCommand<RootEntity>
     public Task Execute(RootEntity[] entities, CommandContext context)
     {
         _projectScope.Workspace.Open(entities[0],
-            new OpenOptions { Mode = _background ? OpenMode.NewTabInBackground : OpenMode.NewTab });
+            new OpenOptions { Mode = _background ? OpenMode.New : OpenMode.NewTab });
         return Task.CompletedTask;
     }
 

@@ -86,7 +86,7 @@ internal class RootSearchDefinition : SearchDefinition
                     {
                         Text = input,
                         Icon = Icons.Open,
-                        Execute = () => _projectScope.Workspace.Open(uri, OpenMode.Replace),
+                        Execute = () => _projectScope.Workspace.Open(uri, OpenMode.InPlace),
                     }
                 };
                 return new SearchResults

@@ -96,12 +96,12 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
             var step = _flow.Draw(gui, _draft);
             // An abandoned flow closes the popup, which disposes the panel and completes Result
             // with null.
-            if (step == CreationStep.Abandoned || step == CreationStep.Saved)
+            if (step == CreationStep.Cancel || step == CreationStep.Done)
                 _projectScope.PluginScope.Popups.Close(this);
 
             // Saving guards against starting a second save or command while one is still running,
-            // since the flow may report ReadyToSave on every frame.
-            if (step == CreationStep.ReadyToSave && !_draft.Saving)
+            // since the flow may report Create on every frame.
+            if (step == CreationStep.Create && !_draft.Saving)
             {
                 _draft.Saving = true;
                 // With a command, the draft is sent through it and the object ids come back
@@ -116,7 +116,7 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
                 if (_command != null)
                 {
                     // An empty pick closes the panel; otherwise the command is kept with the
-                    // picked ids, and Saving is cleared so the next ReadyToSave sends again.
+                    // picked ids, and Saving is cleared so the next Create sends again.
                     _draft.Saving = false;
                     if (picked.Length == 0)
                         _projectScope.PluginScope.Popups.Close(this);

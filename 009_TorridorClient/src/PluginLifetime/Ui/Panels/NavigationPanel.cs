@@ -464,9 +464,9 @@ internal class NavigationPanel : IPanel, IDisposable
             if (!isFolder)
             {
                 menu.Add(UiText.Open, Icons.Default,
-                    () => OpenShared(target, OpenMode.Replace));
+                    () => OpenShared(target, OpenMode.InPlace));
                 menu.Add(UiText.OpenInNewTab, Icons.Default,
-                    () => OpenShared(target, OpenMode.FreshTab));
+                    () => OpenShared(target, OpenMode.NewTab));
             }
 
             if (!Editing)
@@ -836,9 +836,9 @@ internal class NavigationPanel : IPanel, IDisposable
             if (!isFolder)
             {
                 menu.Add(UiText.Open, Icons.Default,
-                    () => OpenFavorite(target, OpenMode.Replace));
+                    () => OpenFavorite(target, OpenMode.InPlace));
                 menu.Add(UiText.OpenInNewTab, Icons.Default,
-                    () => OpenFavorite(target, OpenMode.FreshTab));
+                    () => OpenFavorite(target, OpenMode.NewTab));
                 menu.Separator();
             }
             menu.Add(UiText.Rename, Icons.Edit,

@@ -46,7 +46,7 @@ internal class NewTabPanel : IPanel
 			if (GuiControls.Button(gui, UiText.ChooseNewTabPage))
 			{
 				// This assumes PageUris has at least one entry.
-				_projectScope.Workspace.Open(SettingsPanel.PageUris[0], OpenMode.ActiveTab);
+				_projectScope.Workspace.Open(SettingsPanel.PageUris[0], OpenMode.InPlace);
 			}
 		}
 	}

@@ -44,7 +44,7 @@ internal class SearchPanel(ProjectScope projectScope) : IPanel
             if (shortcuts.IsInvoked(gui, ShortcutActions.PreviousResult)) move = -1;
             // Opens only when exactly one result is selected, since a single target is required.
             if (shortcuts.IsInvoked(gui, ShortcutActions.OpenResultInNewTab) && resultList.Selection.Selected.Count == 1)
-                ClientData.Open(resultList.Selection.Selected.First(), new OpenOptions { Mode = OpenMode.NewPanel });
+                ClientData.Open(resultList.Selection.Selected.First(), new OpenOptions { Mode = OpenMode.NewTab });
         }
         gui.CurrentNode.Padding(10).Gap(10);
         using (gui.Node(Size.Expand()).Enter())

@@ -16,7 +16,6 @@ using Torridor.Client.ProjectLifetime;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
-using Torridor.Ui.Tokens;
 using static Torridor.Ui.Controls.GuiControls;
 using static Torridor.Ui.LocExtensions;
 using static RalnoNia.StateScopeExtensions;

@@ -46,7 +46,7 @@ internal sealed class FormCreationFlow(ProjectScope projectScope) : CreationFlow
 
         using (gui.EnterPopupFooter())
         {
-            // While editing, the footer shows only the edit controls and returns Edit, so the
+            // While editing, the footer shows only the edit controls and returns Working, so the
             // object cannot be created in the middle of an edit.
             if (_layout.IsEditMode)
             {
@@ -67,7 +67,7 @@ internal sealed class FormCreationFlow(ProjectScope projectScope) : CreationFlow
                     projectScope.Autosaver.SaveNow();
                 }
 
-                return CreationStep.Edit;
+                return CreationStep.Working;
             }
 
             // The last argument disables the button when the layout manager reports the layout as
