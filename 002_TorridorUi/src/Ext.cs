@@ -32,7 +32,7 @@ public static class Ext
             using (PopupScope scope = popup.Enter(g.OnAppScreen(0.5f, 0.5f, 0.5f, 0.5f), PopupBehavior.ContentBounds))
             using (gui.Node().Name("wizard").Width(820).Height(600).Enter())
             {
-                gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode, draggable: false);
+                gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode);
                 LayoutNode root = gui.Node();
                 LayoutNode content = gui.Node();
                 // A fresh Wizard is built each frame from the saved step, and nextStep starts

@@ -488,7 +488,7 @@ public static partial class GuiControls
     /// Standard popup background: a drop shadow, the fill and a border, drawn behind the popup
     /// node so its content paints over it. Returns the popup's shape inset by one pixel.
     /// </summary>
-    public static SdShape DrawPopupBackgroundBorderAndShadow(Gui gui, LayoutNode layoutNode, bool grayBackground = false)
+    public static SdShape DrawPopupBackgroundBorderAndShadow(this Gui gui, LayoutNode layoutNode, bool grayBackground = false)
     {
         const int radius = 4 * 2;
         const float shadow = 0.14f;

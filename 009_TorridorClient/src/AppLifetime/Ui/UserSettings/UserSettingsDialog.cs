@@ -67,7 +67,7 @@ internal sealed class UserSettingsDialog(AppScope appScope, UserSettingsPage pag
         r.Node.Name("user-settings-dialog").MaxHeight(gui.Rect.Height * 0.9f);
         gui.AnimatePopup(r.Node);
         // Drawn before clipping so the frame is not clipped.
-        var popupShape = gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode, dialog: false);
+        var popupShape = gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode);
         // Clipping to the popup's shape keeps the page contents inside the rounded frame.
         gui.SetClipShape(gui.CurrentNode.Rect.Center, popupShape, antiAlias: false);
         using (gui.Node(Size.Expand()).FlowX().Enter())
