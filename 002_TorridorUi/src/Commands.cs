@@ -78,7 +78,7 @@ public sealed class ListCommand
 public readonly record struct ReferenceList(Guid OwnerId, ReferenceField Field);
 
 /// <summary>Where a command runs from, and how it can reach back into the view that offered it.</summary>
-public sealed class CommandContext
+public sealed record CommandContext
 {
     /// <summary>No list, no pins, no view to call back.</summary>
     public static readonly CommandContext Default = new();
