@@ -51,4 +51,51 @@ public sealed class GuiTextTests : IDisposable
         Assert.InRange(cutGlyphs, 2, 8);
         Assert.Equal(22 + cutGlyphs, glyphs);
     }
+
+    [Fact]
+    public void AFocusedEditorTypesMovesTheCaretAndDeletes()
+    {
+        string text = "";
+        void Frame(params InputEvent[] events)
+        {
+            foreach (var e in events)
+                gui.InputSystem.Devices.Apply(e);
+            gui.RunFrame(0.016, () =>
+            {
+                using var box = gui.Node().Width(300).Height(30).Enter();
+                var actable = gui.CurrentNode.GetInteractable().MakeFocusable();
+                actable.RequestFocus();
+                var buffer = gui.Storage.GetString(64, TextEncoding.Utf16, out _);
+                var layout = gui.PrepareTextLayouted(buffer);
+                var editor = gui.GetTextEditor(actable, ref layout);
+                bool changed = false;
+                editor.ApplyTextEditToStorageString(editor.HandleTextEditing(), buffer, ref changed);
+                if (changed)
+                    gui.RequestPass("edited");
+                gui.DrawText(ref layout.TextData);
+                text = buffer.ToString();
+            });
+        }
+        void Press(Key key)
+        {
+            Frame(InputEvent.CreateKeyDown(key));
+            Frame(InputEvent.CreateKeyUp(key));
+        }
+
+        Frame();
+        Frame(InputEvent.CreateText('a'), InputEvent.CreateText('b'), InputEvent.CreateText('c'));
+        Assert.Equal("abc", text);
+        Press(Key.Left);
+        Press(Key.Backspace);
+        Assert.Equal("ac", text);
+        Press(Key.Delete);
+        Assert.Equal("a", text);
+        Press(Key.Home);
+        Frame(InputEvent.CreateText('x'));
+        Assert.Equal("xa", text);
+        // Shift+End selects to the end, and typing replaces the selection.
+        Frame(InputEvent.CreateKeyDown(Key.LeftShift), InputEvent.CreateKeyDown(Key.End));
+        Frame(InputEvent.CreateKeyUp(Key.End), InputEvent.CreateKeyUp(Key.LeftShift), InputEvent.CreateText('y'));
+        Assert.Equal("xy", text);
+    }
 }

@@ -54,6 +54,37 @@ public static partial class GuiControls
             ClientData.Clipboard.SetText(text.TextData.Text.ToString());
     }
 
+    /// <summary>
+    /// Draws a text that the element edits while it has focus, and returns it edited. The
+    /// interactions given focus the element; Escape takes the focus away when asked. On gaining
+    /// focus the caret goes to the end, or the whole text is selected. A password shows as dots.
+    /// </summary>
+    public static string DrawEditableText2(this Gui gui, string text, LayoutNode node, Interactable actable, out bool changed,
+        Interactions interact = Interactions.None, bool moveCursorToEndOnFocus = false, bool escapeRemovesFocus = false,
+        bool multiline = false, bool password = false, bool selectAll = false)
+    {
+        changed = false;
+        if (interact != Interactions.None && !actable.HasFocus() && actable.OnAny(interact))
+            actable.RequestFocus(FocusReason.Mouse);
+        if (escapeRemovesFocus && actable.OnKeyDown(Key.Escape))
+            actable.RemoveFocus();
+        var layout = gui.PrepareTextLayouted(password ? new string('\u2022', text.Length) : text);
+        if (actable.HasFocus())
+        {
+            var editor = gui.GetTextEditor(actable, ref layout);
+            editor.cursorColor = gui.State.TextColor;
+            editor.selectionColor = Colors.Selection;
+            editor.Multiline = multiline;
+            text = editor.ApplyTextEdit(editor.HandleTextEditing(), text, ref changed);
+            if (!changed && actable.OnGainedFocus() && (selectAll || moveCursorToEndOnFocus))
+                editor.Select(selectAll ? 0 : text.Length, text.Length);
+            if (changed)
+                gui.RequestPass("Text edited", true);
+        }
+        gui.DrawText(ref layout);
+        return text;
+    }
+
     /// <summary>A list of error messages in the error colour; nothing when there are none.</summary>
     public static void DrawErrors(this Gui gui, string[]? errors)
     {

@@ -36,7 +36,8 @@ public static class ClientData
     public static ISystemClipboard Clipboard => ClientInstance.Current.Clipboard
         ?? throw new InvalidOperationException("No ISystemClipboard installed - the host calls ClientData.InstallClipboard at startup.");
 
-    public static void InstallClipboard(ISystemClipboard clipboard) => ClientInstance.Current.Clipboard = clipboard;
+    public static void InstallClipboard(ISystemClipboard clipboard) =>
+        ClientInstance.Current.Clipboard = RalnoNia.TextEditUtils.Clipboard = clipboard;
 
     public static TimeProvider Time => ClientInstance.Current.Time;
 

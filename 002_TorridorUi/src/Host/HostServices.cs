@@ -85,10 +85,9 @@ public interface IUserFiles
     Task<string?> PickFolder(string title, string? start);
 }
 
-/// <summary>The system clipboard.</summary>
-public interface ISystemClipboard
+/// <summary>The system clipboard; text fields copy to it and paste from it.</summary>
+public interface ISystemClipboard : RalnoNia.ITextClipboard
 {
-    void SetText(string text);
 }
 
 /// <summary>Where an opened object or panel shows.</summary>

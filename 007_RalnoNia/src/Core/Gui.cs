@@ -81,9 +81,9 @@ public unsafe partial struct Gui : IEquatable<Gui>
 
     /// <summary>
     /// Marks the frame as not settled: another pass runs after this one, while the frame has
-    /// passes left.
+    /// passes left. Every pass lays its nodes out anew, so markLayoutDirty is always so.
     /// </summary>
-    public void RequestPass(string reason = "")
+    public void RequestPass(string reason = "", bool markLayoutDirty = false)
     {
         DataPtr->RequestPassLog.Add(this, reason);
         DataPtr->State.PassRequested = true;

@@ -17,6 +17,7 @@ public struct GuiInternalData
     public InteractableSystem InteractableSystem;
     public InputSystem InputSystem;
     public SelectorSystem SelectorSystem;
+    public TextEditState TextEditState;
 
     internal void Dispose()
     {

@@ -27,7 +27,7 @@ public static class Drawing
             gui.DrawRect(new PgRect(start.X, start.Y + i * spacing, thickness, length), color);
     }
 
-    public static void RequestPass(Gui gui, string reason = "") => gui.RequestPass(reason);
+    public static void RequestPass(Gui gui, string reason = "", bool markLayoutDirty = false) => gui.RequestPass(reason, markLayoutDirty);
 
     public static void RequestFrameIn(Gui gui, float seconds) => gui.RequestFrameIn(seconds);
 

@@ -348,6 +348,7 @@ public static unsafe class GuiTextExtensions
                 TextBounds = new PgRect(rect.X + layout->XMin + gui.State.TextAdvanceOffset, rect.Y + MathF.Max(0f, crossFree) * gui.State.ParagraphCrossAlign + gui.State.TextCrossOffset,
                     layout->Size.X, layout->Size.Y),
                 CrossPassLayout = (CrossPassTextLayout*)Unsafe.AsPointer(ref crossPass),
+                Text = new StringView(gui.Storage.Scratch.PushArray(text).Reinterpret<byte>(), TextEncoding.Utf16),
                 Color = gui.State.TextColor,
                 LayoutNode = node,
             },
