@@ -43,7 +43,7 @@ public partial struct TransformedInput
 		return Devices.Mouse.OnButtonUp(button);
 	}
 
-	public bool OnMouseHold(MouseButtons button)
+	public bool OnMouseHold(MouseButtons button = MouseButtons.Left)
 	{
 		return Devices.Mouse.OnButtonHold(button);
 	}

@@ -25,7 +25,7 @@ public static partial class GuiControls
     public const float DefaultIconButtonSize = 22f;
     private const float DefaultIconRatio = 0.72727275f;
 
-    internal static void AnimatePopup(Gui gui, LayoutNode node)
+    internal static void AnimatePopup(this Gui gui, LayoutNode node)
     {
         // The popup's ease value is kept in its own data scope so it survives between passes and
         // starts from 0 each time the popup appears.

@@ -37,7 +37,7 @@ public static class ClientData
         ?? throw new InvalidOperationException("No ISystemClipboard installed - the host calls ClientData.InstallClipboard at startup.");
 
     public static void InstallClipboard(ISystemClipboard clipboard) =>
-        ClientInstance.Current.Clipboard = RalnoNia.TextEditUtils.Clipboard = clipboard;
+        RalnoNia.TextEditUtils.Clipboard = ClientInstance.Current.Clipboard = clipboard;
 
     public static TimeProvider Time => ClientInstance.Current.Time;
 

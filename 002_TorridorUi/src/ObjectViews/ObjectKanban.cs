@@ -234,7 +234,7 @@ internal sealed class ObjectKanban {
                 pinTo = _pinned;
             }
 
-            gui.AnimateNode(gui.CurrentNode, true, 22, overlay: board, pinTo);
+            gui.AnimateNode(gui.CurrentNode, true, 22, relativeTo: board, pinTo);
             bool pinned = pinTo.HasValue;
 
             var cardTag = gui.DrawSdBackgroundRect(6).SolidColor(Colors.Surface);

@@ -220,7 +220,7 @@ internal sealed class ObjectOutline
         // The add button sits beside the header text.
         if (AddToSection is not null &&
             GuiControls.IconButton(gui, Icons.Plus,
-                                   tooltip: default, buttonSize: 22f))
+                                   tooltip: default, size: 22f))
         {
             AddToSection(gui, objId);
         }

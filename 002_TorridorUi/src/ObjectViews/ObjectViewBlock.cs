@@ -157,7 +157,7 @@ internal sealed class ObjectViewBlock
                 gui.DrawText(UiText.ChangedSinceDefault);
             }
 
-            if (GuiControls.Link(gui, UiText.Revert, color: Colors.TextMuted, hover: Colors.TextTitle))
+            if (GuiControls.Link(gui, UiText.Revert, color: Colors.TextMuted, hoverColor: Colors.TextTitle))
             {
                 // Revert still lets the row finish this frame; the Save link below is drawn and
                 // checked in the same pass.

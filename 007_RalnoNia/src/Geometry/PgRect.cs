@@ -28,10 +28,11 @@ public struct PgRect : IEquatable<PgRect>
     public Vector2 Position { readonly get => new(X, Y); set { X = value.X; Y = value.Y; } }
     public Vector2 Size { readonly get => new(Width, Height); set { Width = value.X; Height = value.Y; } }
 
-    public readonly float Left => X;
-    public readonly float Top => Y;
-    public readonly float Right => X + Width;
-    public readonly float Bottom => Y + Height;
+    /// <summary>The edges; setting one moves that edge alone, the opposite edge stays.</summary>
+    public float Left { readonly get => X; set { Width += X - value; X = value; } }
+    public float Top { readonly get => Y; set { Height += Y - value; Y = value; } }
+    public float Right { readonly get => X + Width; set => Width = value - X; }
+    public float Bottom { readonly get => Y + Height; set => Height = value - Y; }
     public readonly float XMin => X;
     public readonly float YMin => Y;
     public readonly float XMax => X + Width;

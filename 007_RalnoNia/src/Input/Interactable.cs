@@ -260,6 +260,13 @@ public unsafe partial struct Interactable
         return true;
     }
 
+    /// <summary>While the element is dragged with the button.</summary>
+    public bool OnDrag(MouseButtons button = MouseButtons.Left)
+    {
+        var args = default(DragArgs);
+        return OnDrag(ref args, button);
+    }
+
     public bool OnDragEnd(MouseButtons button = MouseButtons.Left)
     {
         Ask(InteractionFlags.MouseDeltaPosition);

@@ -46,9 +46,9 @@ public unsafe struct LayoutSystem
 
     /// <summary>
     /// A new node, last child of parent. Its key is its place in the tree and the data scope it was
-    /// made in.
+    /// made in; keyIndex, when given, stands for its place among its siblings.
     /// </summary>
-    public LayoutNode CreateNode(LayoutNodeData* parent)
+    public LayoutNode CreateNode(LayoutNodeData* parent, int keyIndex = -1)
     {
         LayoutNodeData* node = currentArena.PushStruct(new LayoutNodeData());
         node->System = self;
@@ -57,7 +57,7 @@ public unsafe struct LayoutSystem
         node->StateAtCreation = Gui.State.GetState();
         int index = parent != null ? parent->ComputedHierarchy.ChildCount : 0;
         nint scope = (nint)Gui.InternalData.DataScopeSystem.CurrentScope;
-        node->Key = (ulong)HashCode.Combine(parent != null ? parent->Key : 0x5eedUL, index, scope) | 1UL;
+        node->Key = (ulong)HashCode.Combine(parent != null ? parent->Key : 0x5eedUL, keyIndex >= 0 ? keyIndex : index, scope) | 1UL;
         if (parent != null)
         {
             ref var h = ref parent->ComputedHierarchy;
