@@ -107,7 +107,7 @@ public sealed class CreationContext
     var groupLevel = set.ResultQuery.Groups[0];
     var setValue = group.Key;
     // A union group takes its first bucket value; an empty bucket leaves the context unchanged.
-    if (group.Kind == ObjectQueryGroupKind.Union)
+    if (group.Kind == ObjectQueryGroupKind.Bucket)
     {
       if (groupLevel.Buckets[group.Index].Values is [var first, ..])
       {

@@ -198,7 +198,7 @@ internal class FilterControl
         {
             TargetsCriterion { Match: TargetsCriterion.MatchType.Any } => 0,
             TargetsCriterion => 1,
-            AssocCriterion { Type: CritType.Empty } => 2,
+            AssocCriterion { Type: CritType.Null } => 2,
             _ => -1,
         };
         using (gui.Node().Width(Size.Expand()).Gap(8f).FlowX().Enter())
@@ -219,7 +219,7 @@ internal class FilterControl
                 {
                     condition = modeChoice.Value switch
                     {
-                        2 => new AssocCriterion { FieldId = reference.Id, Type = CritType.Empty },
+                        2 => new AssocCriterion { FieldId = reference.Id, Type = CritType.Null },
                         _ => new TargetsCriterion
                         {
                             FieldId = reference.Id,

@@ -35,7 +35,7 @@ public static class LocExtensions
 	/// The text of a validation message, with its <c>{field}</c> reference filled in with the
 	/// referenced field's display label (falling back to <see cref="UiText.ThisField"/> when unknown).
 	/// </summary>
-	public static Text Text(this ValidationMessage message, ModelCollection? model)
+	public static Text Text(this ValidationMessage message, ModelCollection? model = null)
 	{
 		// With no referenced field, the message is returned without its field reference filled in.
 		if (message.FieldGuid is not Guid guid)

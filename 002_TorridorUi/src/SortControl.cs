@@ -52,7 +52,7 @@ internal class SortControl
 
                 // The click is both the value and the Changed flag.
                 bool hook = input.OnClick();
-                return new Control<bool>(hook, hook) {
+                return new Control<bool> { Value = hook, Changed = hook,
                     ValueInteractable = input,
                     LayoutNode = gui.CurrentNode,
                 };

@@ -594,7 +594,7 @@ public static partial class GuiControls
         }
         AddTooltip(gui, gui.CurrentNode, tooltip);
         // A loading button reports no activation, just like a disabled one.
-        return new() { Value = !disabled && !loading && actable.OnInteract(), ValueInteractable = actable, LayoutNode = gui.CurrentNode};
+        return new() { Value = !disabled && !loading && actable.OnInteract(), Changed = false, ValueInteractable = actable, LayoutNode = gui.CurrentNode};
     }
 
     public static (bool changed, T selected) DropDownPopUp<T, TSource>(Gui gui, Popup popup, LayoutNode anchorNode,
@@ -1261,7 +1261,7 @@ public static partial class GuiControls
     public static Control<string> TextInput(this Gui gui, string textInput, TextInputOptions options = default)
         => gui.TextInput(textInput, [], options);
 
-    public static ValidationError[] GetErrorsForFld(ValidationError[]? errorsToDisplay, Guid obj, Guid fldId)
+    public static ValidationError[] GetErrorsForFld(this ValidationError[]? errorsToDisplay, Guid obj, Guid fldId)
     {
         List<ValidationError>? result = null;
         // A null error list is treated as empty; the result is a new array only when something
@@ -1557,7 +1557,7 @@ public static partial class GuiControls
     }
     
     public static ReadOnlySpan<byte> FrameUtf16(this DbSession session, scoped ReadOnlySpan<char> text)
-        => session.FrameArena.AllocateSlice(MemoryMarshal.AsBytes(text)).Span;
+        => session.FrameArena.AllocateSlice(MemoryMarshal.AsBytes(text));
 
     public static void DrawFrameText(this Gui gui, DbSession session, scoped ReadOnlySpan<char> text)
         => gui.DrawText(session.FrameUtf16(text), TextEncoding.Utf16);
@@ -1586,6 +1586,10 @@ public static partial class GuiControls
     /// </summary>
     public static bool TryParseNumber<T>(StringView text, out T result) where T : INumber<T>
         => TryParseNumber<T>(AsChars(text), out result);
+
+    /// <summary>Number parse of typed characters, in the culture numbers are shown in.</summary>
+    public static bool TryParseNumber<T>(ReadOnlySpan<char> text, out T result) where T : INumber<T>
+        => T.TryParse(text, null, out result!);
 
     /// <summary>
     /// The characters of a text view: without a copy when it is UTF-16, otherwise through a string.

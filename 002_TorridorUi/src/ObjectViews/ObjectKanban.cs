@@ -252,8 +252,8 @@ internal sealed class ObjectKanban {
     }
 
     static bool CanSetValue(ObjectSet set, ObjectQueryGroup group) =>
-        group.Kind == ObjectQueryGroupKind.SetValue ||
-        group.Kind == ObjectQueryGroupKind.Reference &&
+        group.Kind == ObjectQueryGroupKind.Value ||
+        group.Kind == ObjectQueryGroupKind.Bucket &&
             set.ResultQuery.Groups[0].Buckets[group.Index].Values is [_, ..];
 
     struct DragPayload { public Guid ObjId; }

@@ -388,7 +388,7 @@ internal sealed class ObjectOutline
                 gui.SetTextSize(13f);
                 gui.SetTextColor(row.Unreadable ? Colors.TextDisabled : Colors.TextTitle);
                 // item can't be null here, because the absent case returned earlier.
-                gui.DrawText(item!.DisplayName);
+                gui.DrawText(item!.Value.DisplayName);
             }
         }
     }

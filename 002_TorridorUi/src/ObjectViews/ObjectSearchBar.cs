@@ -72,7 +72,7 @@ internal sealed class ObjectSearchBar(Guid rootTypeId)
             Sources = [new TypeSource { TypId = _selectedTypeId }],
             Filter = new MultiCriterion
             {
-                Type = MultiCriterion.MultiType.And,
+                Type = MultiCriterion.MultiType.AND,
                 Criterions =
                 [
                     new FullTextCriterion { Value = _fulltext },

@@ -90,7 +90,7 @@ internal sealed class ObjectViewBlock
             // Kanban and gallery render cards, so their add menu offers the custom-class card editor;
             // grid and list render rows, to which a custom class is irrelevant.
             var hasList = _set.TryGetReference(session.ModelCollection, out var owner, out var field);
-            var hasCards = _kind is View.KindEnum.Kanban or View.KindEnum.Gallery;
+            var hasCards = _kind == View.KindEnum.Kanban || _kind == View.KindEnum.Gallery;
             // The more button appears only when its menu would have entries: reference-list
             // commands, the card editor, or both.
             if (hasList || hasCards)

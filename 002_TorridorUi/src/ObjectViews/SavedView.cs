@@ -43,7 +43,7 @@ internal sealed class SavedView(View.KindEnum kind)
     {
         gui.SetTextColor(Colors.TextSecondary);
         // With no ViewId the lookup counts as Missing, so an unsaved block offers Save View.
-        var saved = ViewId is { } id ? session.LookupObj<View>(id) : new(ObjPresence.Missing);
+        var saved = ViewId is { } id ? session.LookupObj<View>(id) : new(ObjPresence.Missing, default!);
         if (saved.Presence == ObjPresence.Loading)
         {
             // While the saved View is loading, nothing is drawn, so the save controls do not
