@@ -3,9 +3,7 @@ using System.Runtime.CompilerServices;
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.Data.DatabaseLayer;
-using Torridor.Data.Login;
 using Torridor.Data.Model;
-using Torridor.Data.Values;
 using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
 using Torridor.Ui.ObjectViews;
@@ -200,7 +198,7 @@ internal class FilterControl
         {
             TargetsCriterion { Match: TargetsCriterion.MatchType.Any } => 0,
             TargetsCriterion => 1,
-            AssocCriterion { Type: CritType.Empty } => 2,
+            AssocCriterion { Type: CritType.Null } => 2,
             _ => -1,
         };
         using (gui.Node().Width(Size.Expand()).Gap(8f).FlowX().Enter())
@@ -221,7 +219,7 @@ internal class FilterControl
                 {
                     condition = modeChoice.Value switch
                     {
-                        2 => new AssocCriterion { FieldId = reference.Id, Type = CritType.Empty },
+                        2 => new AssocCriterion { FieldId = reference.Id, Type = CritType.Null },
                         _ => new TargetsCriterion
                         {
                             FieldId = reference.Id,

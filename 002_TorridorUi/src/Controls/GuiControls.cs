@@ -3,21 +3,14 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using RalnoNia;
 using RalnoNia.Internal;
-using RalnoNia.Text;
 using Torridor.BaseModel.Entities;
 using Torridor.Data;
-using Torridor.Data.Crdt;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
-using Torridor.Data.Variables;
 using Torridor.Diagnostics;
-using Torridor.Diagnostics.Performance;
 using Torridor.Ui.Host;
-using Torridor.Ui.Host.Actions;
-using Torridor.Ui.Host.Content;
-using Motion = Torridor.Ui.Host.Motion;
 
 // ReSharper disable ConvertToExtensionMember
 
@@ -32,7 +25,7 @@ public static partial class GuiControls
     public const float DefaultIconButtonSize = 22f;
     private const float DefaultIconRatio = 0.72727275f;
 
-    internal static void AnimatePopup(Gui gui, LayoutNode node)
+    internal static void AnimatePopup(this Gui gui, LayoutNode node)
     {
         // The popup's ease value is kept in its own data scope so it survives between passes and
         // starts from 0 each time the popup appears.
@@ -495,7 +488,7 @@ public static partial class GuiControls
     /// Standard popup background: a drop shadow, the fill and a border, drawn behind the popup
     /// node so its content paints over it. Returns the popup's shape inset by one pixel.
     /// </summary>
-    public static SdShape DrawPopupBackgroundBorderAndShadow(Gui gui, LayoutNode layoutNode, bool grayBackground = false)
+    public static SdShape DrawPopupBackgroundBorderAndShadow(this Gui gui, LayoutNode layoutNode, bool grayBackground = false)
     {
         const int radius = 4 * 2;
         const float shadow = 0.14f;
@@ -601,7 +594,7 @@ public static partial class GuiControls
         }
         AddTooltip(gui, gui.CurrentNode, tooltip);
         // A loading button reports no activation, just like a disabled one.
-        return new() { Value = !disabled && !loading && actable.OnInteract(), ValueInteractable = actable, LayoutNode = gui.CurrentNode};
+        return new() { Value = !disabled && !loading && actable.OnInteract(), Changed = false, ValueInteractable = actable, LayoutNode = gui.CurrentNode};
     }
 
     public static (bool changed, T selected) DropDownPopUp<T, TSource>(Gui gui, Popup popup, LayoutNode anchorNode,
@@ -1268,7 +1261,7 @@ public static partial class GuiControls
     public static Control<string> TextInput(this Gui gui, string textInput, TextInputOptions options = default)
         => gui.TextInput(textInput, [], options);
 
-    public static ValidationError[] GetErrorsForFld(ValidationError[]? errorsToDisplay, Guid obj, Guid fldId)
+    public static ValidationError[] GetErrorsForFld(this ValidationError[]? errorsToDisplay, Guid obj, Guid fldId)
     {
         List<ValidationError>? result = null;
         // A null error list is treated as empty; the result is a new array only when something
@@ -1564,7 +1557,7 @@ public static partial class GuiControls
     }
     
     public static ReadOnlySpan<byte> FrameUtf16(this DbSession session, scoped ReadOnlySpan<char> text)
-        => session.FrameArena.AllocateSlice(MemoryMarshal.AsBytes(text)).Span;
+        => session.FrameArena.AllocateSlice(MemoryMarshal.AsBytes(text));
 
     public static void DrawFrameText(this Gui gui, DbSession session, scoped ReadOnlySpan<char> text)
         => gui.DrawText(session.FrameUtf16(text), TextEncoding.Utf16);
@@ -1593,6 +1586,10 @@ public static partial class GuiControls
     /// </summary>
     public static bool TryParseNumber<T>(StringView text, out T result) where T : INumber<T>
         => TryParseNumber<T>(AsChars(text), out result);
+
+    /// <summary>Number parse of typed characters, in the culture numbers are shown in.</summary>
+    public static bool TryParseNumber<T>(ReadOnlySpan<char> text, out T result) where T : INumber<T>
+        => T.TryParse(text, null, out result!);
 
     /// <summary>
     /// The characters of a text view: without a copy when it is UTF-16, otherwise through a string.
@@ -1640,6 +1637,18 @@ public static partial class GuiControls
         }
 
         public int this[int index] => index;
+    }
+
+    private readonly ref partial struct TextSource
+    {
+        public int Count => _labels.Length;
+        public DropDownItem Describe(int option) => new(_labels[option]);
+    }
+
+    private readonly ref partial struct ItemSource
+    {
+        public int Count => _items.Length;
+        public DropDownItem Describe(int option) => _items[option];
     }
 
     private struct SegmentIndicator

@@ -220,7 +220,7 @@ internal sealed class ObjectOutline
         // The add button sits beside the header text.
         if (AddToSection is not null &&
             GuiControls.IconButton(gui, Icons.Plus,
-                                   tooltip: default, buttonSize: 22f))
+                                   tooltip: default, size: 22f))
         {
             AddToSection(gui, objId);
         }
@@ -388,7 +388,7 @@ internal sealed class ObjectOutline
                 gui.SetTextSize(13f);
                 gui.SetTextColor(row.Unreadable ? Colors.TextDisabled : Colors.TextTitle);
                 // item can't be null here, because the absent case returned earlier.
-                gui.DrawText(item!.DisplayName);
+                gui.DrawText(item!.Value.DisplayName);
             }
         }
     }
