@@ -255,7 +255,7 @@ internal class FilterControl
                 if (chipInput.RemoveLast && crit.Targets.Length != 0)
                     removed = crit.Targets.Length - 1;
 
-                var suggestion = ScopedGui.Current.GetObj<ObjectSuggestions>().Draw(gui, session, reference.OtherEntity, inputInteractable, drawLayout, in chipInput, crit.Targets);
+                var suggestion = ScopedGui.Current.GetObj<ObjectSuggestions>().Draw(gui, session, reference.OtherEntity, inputInteractable, drawLayout, in chipInput, crit.Targets, canCreate: false);
                 if (suggestion.Action == SuggestionAction.Pick)
                 {
                     // Each change builds a new array rather than resizing the old one, so any

@@ -429,7 +429,7 @@ public static class Icons
 			gui.SetScale(size / 10.0f, center, true);
 
 			// Draw a cross in the middle.
-			PgRect crossRect = PgRect.FromCenterPoint(center, 10.0f);
+			PgRect crossRect = PgRect.FromCenterPoint(center, new Vector2(10.0f));
 			Vector2 from = crossRect.TopCenter;
 			Vector2 to = crossRect.BottomCenter;
 			// A 0.5 width is in the unscaled 10-unit space, so it thickens as the scale grows.

@@ -870,7 +870,7 @@ public static partial class GuiControls
         return row;
     }
 
-    internal static void DrawDropDownEntry(Gui gui, string text, string? icon, bool hasIcons, string? detail = null)
+    internal static void DrawDropDownEntry(Gui gui, string text, string? icon = null, bool hasIcons = false, string? detail = null)
     {
         using var _ = gui.Node().FlowX().Gap(6).ContentAlignY(0.5f).Enter();
         if (hasIcons)

@@ -173,7 +173,7 @@ internal sealed class CardEditor
                 Draft.Cover = (CardCover)cover.Value;
 
                 // Pick a file right away, so that the list is not shown empty
-                if (Draft.Cover == CardCover.File
+                if (Draft.Cover == CardCover.Field
                     && Draft.CoverFieldId == Guid.Empty
                     && _files.Length > 0)
                 {
@@ -186,7 +186,7 @@ internal sealed class CardEditor
             }
 
             // With no file fields there is nothing to pick; the cover stays File with no field.
-            if (Draft.Cover != CardCover.File || _files.Length == 0)
+            if (Draft.Cover != CardCover.Field || _files.Length == 0)
                 return;
 
             using (gui.EnterDataScope(1))
@@ -281,4 +281,11 @@ internal sealed class CardEditor
 
         return -1;
     }
+}
+
+/// <summary>What the object-layout editors share.</summary>
+internal static class ObjectLayoutActions
+{
+    /// <summary>The gap between a menu or popover and what opened it, as the layout editor's block popover has it.</summary>
+    public const float ContextMenuGap = 6f;
 }

@@ -135,7 +135,7 @@ internal sealed class ObjectKanban {
                         // The new object starts with this column's value, as well as whatever the
                         // query itself implies.
                         context.AddGroup(set, groupIndex, session.ModelCollection);
-                        _ = ClientData.Run(UiText.NewEntity(type.Label), () => ClientData.PickCreateObject(type, context));
+                        ClientData.Run(UiText.NewEntity(type.Label), () => ClientData.PickCreateObject(type, context));
                     }
                 }
             }

@@ -486,7 +486,7 @@ internal sealed class ObjectTreeEditor
             // each reference is used.
             foreach (ReferenceField reference in tree.References)
             {
-                Span<Guid> parents = session.GetAsoValues(objId, reference.OtherId, scope.Arena);
+                ReadOnlySpan<Guid> parents = session.GetAsoValues(objId, reference.OtherId, scope.Arena);
 
                 if (parents.Length > 0)
                 {
