@@ -85,6 +85,38 @@ public static partial class GuiControls
         return text;
     }
 
+    /// <summary>
+    /// An editable single text drawn in coloured runs (the text colour between them). While
+    /// focused, caret is the caret's character index (else -1); moveCaretTo, when not negative,
+    /// puts the caret there. When not editable the keys are left to others this frame.
+    /// </summary>
+    public static TextLayoutData DrawEditableRichText(this Gui gui, ref string text, LayoutNode node, Interactable actable,
+        ReadOnlySpan<TextRun> runs, out bool changed, out int caret, bool editable = true, int moveCaretTo = -1)
+    {
+        changed = false;
+        caret = -1;
+        var layout = gui.PrepareTextLayouted(text);
+        if (actable.HasFocus())
+        {
+            var editor = gui.GetTextEditor(actable, ref layout);
+            editor.cursorColor = gui.State.TextColor;
+            editor.selectionColor = Colors.Selection;
+            if (moveCaretTo >= 0)
+                editor.Select(moveCaretTo, moveCaretTo);
+            if (editable)
+                text = editor.ApplyTextEdit(editor.HandleTextEditing(), text, ref changed);
+            caret = editor.Caret;
+            if (changed)
+                gui.RequestPass("Rich text edited", true);
+        }
+        var colors = new PgColor[text.Length];
+        colors.AsSpan().Fill(gui.State.TextColor);
+        foreach (var run in runs)
+            if (run.Start + run.Length <= colors.Length)
+                colors.AsSpan(run.Start, run.Length).Fill(run.Color);
+        return gui.DrawText(ref layout.TextData, colors);
+    }
+
     /// <summary>A list of error messages in the error colour; nothing when there are none.</summary>
     public static void DrawErrors(this Gui gui, string[]? errors)
     {

@@ -126,6 +126,9 @@ public unsafe struct TextEditor
         return result;
     }
 
+    /// <summary>The caret's character index; -1 before the editor has handled this element.</summary>
+    public readonly int Caret => Gui.InternalData.TextEditState.Key == Interactable.DataPtr->Key ? Gui.InternalData.TextEditState.Caret : -1;
+
     /// <summary>Selects from anchor to caret (the caret alone when they are equal).</summary>
     public void Select(int anchor, int caret) =>
         State = new TextEditState { Key = Interactable.DataPtr->Key, Caret = caret, Anchor = anchor };

@@ -365,7 +365,10 @@ public static unsafe class GuiTextExtensions
     public static TextLayoutDataLayouted PrepareTextLayouted(this Gui gui, StorageString text) => gui.PrepareTextLayouted(text.AsStringView());
 
     /// <summary>Records the glyphs of a laid-out text, in its colour, at its bounds.</summary>
-    public static TextLayoutData DrawText(this Gui gui, ref TextLayoutData text)
+    public static TextLayoutData DrawText(this Gui gui, ref TextLayoutData text) => gui.DrawText(ref text, default);
+
+    /// <summary>Records the glyphs of a laid-out text, each in the colour of its character (the text's colour past the end).</summary>
+    public static TextLayoutData DrawText(this Gui gui, ref TextLayoutData text, ReadOnlySpan<PgColor> charColors)
     {
         var layout = text.TextLayout;
         if (layout == null) return text;
@@ -379,7 +382,7 @@ public static unsafe class GuiTextExtensions
             gui.CurrentUiMesh.Add(new DrawCommand
             {
                 Kind = DrawCommandKind.Glyph,
-                Quad = new PgVertexQuad(rect, text.Color),
+                Quad = new PgVertexQuad(rect, (uint)g.CharIndex < (uint)charColors.Length ? charColors[g.CharIndex] : text.Color),
                 Position = new Vector2(rect.X, origin.Y + g.Baseline),
                 Font = layout->Font,
                 GlyphIndex = g.GlyphIndex,
