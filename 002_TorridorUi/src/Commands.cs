@@ -4,6 +4,8 @@ using Torridor.Data.Model;
 using RalnoNia;
 using Torridor.Data.PluginInterfaces;
 
+using Torridor.Ui.ObjectViews;
+
 namespace Torridor.Ui;
 
 /// <summary>A command that runs on its own, without objects: from the palette, a shortcut or a button.</summary>

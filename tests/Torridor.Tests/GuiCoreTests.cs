@@ -1,5 +1,6 @@
 using System.Numerics;
 using RalnoNia;
+using RalnoNia.Memory;
 
 namespace Torridor.Tests;
 
@@ -148,5 +149,31 @@ public sealed class GuiCoreTests : IDisposable
         Assert.True(shapeCommand.Shape->ComputeSd(new Vector2(10, 10)) > 1f);
         Assert.Equal(0f, shapeCommand.Shape->ComputeSd(new Vector2(10, 0)), 3);
         Assert.Equal(-10f, shapeCommand.Shape->ComputeSd(Vector2.Zero), 3);
+    }
+
+    [Fact]
+    public unsafe void An_svg_becomes_triangles_of_its_filled_shapes_over_its_view_box()
+    {
+        var mesh = PgSvgMesh.FromString(AllocationContext.GlobalContext,
+            "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 20 10\"><path d=\"M0 0 h20 v10 h-20 z\" fill=\"#ff0000\"/>" +
+            "<circle cx=\"5\" cy=\"5\" r=\"2\" fill=\"none\"/><path d=\"M10 0 Q20 5 10 10 Z\" style=\"fill:#00f\"/></svg>");
+        try
+        {
+            Assert.Equal(new PgColor(1, 0, 0, 1), mesh.DataPtr->Colors[0]);
+            Assert.Equal(new PgColor(0, 0, 1, 1), mesh.DataPtr->Colors[mesh.TriangleCount - 1]);
+            // The rectangle's two triangles cover its area; the curved shape adds its own.
+            float area = 0;
+            for (int i = 0; i < 2; i++)
+            {
+                var (a, b, c) = (mesh.DataPtr->Positions[3 * i], mesh.DataPtr->Positions[3 * i + 1], mesh.DataPtr->Positions[3 * i + 2]);
+                area += MathF.Abs((b.X - a.X) * (c.Y - a.Y) - (c.X - a.X) * (b.Y - a.Y)) / 2;
+            }
+            Assert.Equal(1f, area, 3);
+            Assert.True(mesh.TriangleCount > 3);
+        }
+        finally
+        {
+            mesh.Dispose();
+        }
     }
 }
