@@ -3,21 +3,14 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using RalnoNia;
 using RalnoNia.Internal;
-using RalnoNia.Text;
 using Torridor.BaseModel.Entities;
 using Torridor.Data;
-using Torridor.Data.Crdt;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
-using Torridor.Data.Variables;
 using Torridor.Diagnostics;
-using Torridor.Diagnostics.Performance;
 using Torridor.Ui.Host;
-using Torridor.Ui.Host.Actions;
-using Torridor.Ui.Host.Content;
-using Motion = Torridor.Ui.Host.Motion;
 
 // ReSharper disable ConvertToExtensionMember
 
@@ -495,7 +488,7 @@ public static partial class GuiControls
     /// Standard popup background: a drop shadow, the fill and a border, drawn behind the popup
     /// node so its content paints over it. Returns the popup's shape inset by one pixel.
     /// </summary>
-    public static SdShape DrawPopupBackgroundBorderAndShadow(Gui gui, LayoutNode layoutNode, bool grayBackground = false)
+    public static SdShape DrawPopupBackgroundBorderAndShadow(this Gui gui, LayoutNode layoutNode, bool grayBackground = false)
     {
         const int radius = 4 * 2;
         const float shadow = 0.14f;
@@ -1640,6 +1633,18 @@ public static partial class GuiControls
         }
 
         public int this[int index] => index;
+    }
+
+    private readonly ref partial struct TextSource
+    {
+        public int Count => _labels.Length;
+        public DropDownItem Describe(int option) => new(_labels[option]);
+    }
+
+    private readonly ref partial struct ItemSource
+    {
+        public int Count => _items.Length;
+        public DropDownItem Describe(int option) => _items[option];
     }
 
     private struct SegmentIndicator
