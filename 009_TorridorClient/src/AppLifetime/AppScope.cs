@@ -10,11 +10,9 @@ using Torridor.BaseModel.Entities;
 using Torridor.Client.Shared;
 using Torridor.Client.Shared.Commands;
 using Torridor.DirectoryModel;
-using Torridor.DirectoryModel.Data;
 using Torridor.DirectoryModel.Entities;
 using Torridor.Ui;
 using Torridor.Ui.Host;
-using ICommand = Torridor.Client.Shared.Commands.ICommand;
 
 namespace Torridor.Client.AppLifetime;
 

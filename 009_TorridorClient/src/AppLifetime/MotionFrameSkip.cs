@@ -71,6 +71,35 @@ internal static class MotionFrameSkip
         return false;
     }
 
+    /// <summary>
+    /// Whether the input waiting starts with pointer moves that change no hover state, so the host
+    /// may take them without running a frame. A held button keeps frames running (a drag follows
+    /// the pointer), as does a GUI that has not completed a frame yet.
+    /// </summary>
+    public unsafe static bool CanSkipUserFrame(RalnoNia.InputRelay relay, RalnoNia.Gui gui)
+    {
+        if (!relay.TryPeek(out var first) || first.Kind != RalnoNia.InputEventKind.SetCursorPosition) return false;
+        ref var mouse = ref gui.InternalData.InputSystem.Devices.Mouse;
+        var root = gui.InternalData.ZIndexNodeSystem.Root;
+        var held = false;
+        for (var button = 0; button < 3; button++) held |= mouse.OnButtonHold(button);
+        // The position after the run of moves is the one the next frame would see.
+        var position = first.Position;
+        foreach (var e in relay)
+        {
+            if (e.Kind != RalnoNia.InputEventKind.SetCursorPosition) break;
+            position = e.Position;
+        }
+        var mouseOverUsed = false;
+        if (held || root == null || gui.State.CompletedPassCount == 0 || MouseOverChanges(root, gui, position, ref mouseOverUsed))
+        {
+            _motionFramesRun++;
+            return false;
+        }
+        _skippedFrames++;
+        return true;
+    }
+
     public static void CountFrame(RalnoNia.Gui gui, ulong passesBefore)
     {
         // One frame can run several GUI passes, so the pass delta is added, not 1.

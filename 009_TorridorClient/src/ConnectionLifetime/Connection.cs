@@ -6,6 +6,7 @@ using Torridor.Ui.Host;
 
 using Torridor.Core.Generated;
 using Torridor.Client.ProjectLifetime;
+using Torridor.Client.Shared;
 using Torridor.Core;
 
 namespace Torridor.Client.ConnectionLifetime;
@@ -38,6 +39,15 @@ sealed class Connection : IDisposable
         ServerProcedures = new GeneratedServerProcedures(RpcEndpoint);
         // This takes the sync's server procedures, not the ServerProcedures made just above.
         ClientObjStore = new ClientObjStore(Context, sync.ServerProcedures);
+    }
+
+    /// <summary>
+    /// <para>Connects to the project and runs the endpoint until the connection ends or is cancelled.</para>
+    /// </summary>
+    public async Task RunAsync(IProjectServer server, Guid projectId)
+    {
+        await using var transport = await server.Connect(projectId, Cancellation.Token);
+        await RpcEndpoint.RunAsync(transport, Cancellation.Token);
     }
 
     public void Dispose()

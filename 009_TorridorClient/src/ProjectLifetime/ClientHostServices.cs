@@ -1,6 +1,5 @@
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
-using Torridor.BaseModel.Rpc;
 using Torridor.BaseModel.Values;
 using Torridor.Client.PluginLifetime.Ui;
 using Torridor.Client.PluginLifetime.Ui.Panels;

@@ -1,4 +1,3 @@
-using Torridor.Client.Ui;
 
 namespace Torridor.Client.ProjectLifetime;
 

@@ -1,5 +1,4 @@
 using RalnoNia;
-using RalnoNia.Deferred;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Client.ProjectLifetime.Ui;
 using Torridor.Core;

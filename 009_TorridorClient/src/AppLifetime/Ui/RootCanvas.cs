@@ -254,7 +254,7 @@ internal sealed class SavedAccountList
             // account.
             using var __ = gui.EnterDataScope(account.AccountId.GetHashCode());
             var isCurrent = account.AccountId == current;
-            using var ___ = gui.Node
+            using var ___ = gui.Node()
                 .Width(Size.Expand())
                 .Height(44)
                 .PaddingX(8)
@@ -438,7 +438,7 @@ internal static class TitleBar
                    .Enter())
         {
             AppLogo.Draw(gui, 22);
-            node = gui.Node
+            node = gui.Node()
                 .Height(Size.Expand())
                 .Width(Size.Expand())
                 .FlowX()

@@ -1,12 +1,9 @@
 #region
 using System.Numerics;
 using RalnoNia;
-using RalnoNia.Components;
 using Torridor.BaseModel;
-using Torridor.Client.Model;
 using Torridor.Client.PluginLifetime;
 using Torridor.Client.PluginLifetime.Ui.Panels;
-using Torridor.Client.PluginLifetime.Ui.Panels.Code;
 using Torridor.Client.Shared.Ui;
 using Torridor.Core;
 using Torridor.Ui;

@@ -11,7 +11,6 @@ using Torridor.Client.PluginLifetime.Ui;
 using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.Shared.Commands;
 using Torridor.Client.Shared.Ui;
-using Torridor.Core.Extensions;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;

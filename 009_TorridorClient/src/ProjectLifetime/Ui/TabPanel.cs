@@ -5,6 +5,7 @@ using Torridor.Client.PluginLifetime;
 using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.Shared;
 using Torridor.Client.Shared.Ui;
+using Torridor.Client.Utility;
 using Torridor.Data;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Diagnostics;

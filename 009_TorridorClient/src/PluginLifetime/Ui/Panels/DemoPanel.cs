@@ -1,9 +1,7 @@
 using RalnoNia;
 using Torridor.BaseModel;
-using Torridor.BaseModel.Plugins;
 using Torridor.BaseModel.Routes;
 using Torridor.Client.ProjectLifetime;
-using Torridor.Data.Globalization.Strings;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Ui;
 using Torridor.Ui.Controls;

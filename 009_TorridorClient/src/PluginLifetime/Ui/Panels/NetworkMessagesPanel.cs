@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RalnoNia;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Routes;
-using Torridor.BaseModel.StateControllers;
 using Torridor.Client.AppLifetime;
 using Torridor.Client.AppLifetime.Ui.UserSettings;
 using Torridor.Client.ProjectLifetime;

@@ -2,7 +2,6 @@ using System;
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
-using Torridor.Client.BaseModel.Ui;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Client.PluginLifetime.Ui.Panels.Objects;
 using Torridor.Core;

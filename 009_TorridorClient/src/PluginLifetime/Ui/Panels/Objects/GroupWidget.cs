@@ -6,7 +6,6 @@ using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Widgets;
 using Torridor.Client.ProjectLifetime;
-using Torridor.Client.Services;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
