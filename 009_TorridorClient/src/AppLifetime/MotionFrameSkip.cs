@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using RalnoNia;
 
 namespace Torridor.Client.AppLifetime;
 

@@ -12,6 +12,26 @@ namespace Torridor.Client.AppLifetime.Ui;
 
 internal static class RootCanvas
 {
+    // The app has one root canvas, so its pan, zoom and tilt live here from frame to frame.
+    private static CanvasTransform _canvasTransform;
+
+    /// <summary>
+    /// The root canvas's transform, eased one step toward its target for this frame's
+    /// <paramref name="viewport"/>; callers change the target through the returned reference.
+    /// </summary>
+    public static ref CanvasTransform CreateCanvasTransform(Gui gui, PgRect viewport)
+    {
+        ref var transform = ref _canvasTransform;
+        if (!transform.IsInitialized)
+        {
+            transform.IsInitialized = true;
+            transform.TargetView = CanvasView.Default;
+            transform.SmoothSpeed = 30f;
+        }
+        transform.Update(gui, viewport);
+        return ref transform;
+    }
+
     // The grid is not a fixed model-space pattern. A fractal screen grid keeps line density roughly
     // constant while zooming.
     public static void DrawLogarithmicCanvasGrid(Gui gui, PgRect rect, Vector2 origin, float spacing = 5)
@@ -312,6 +332,21 @@ internal sealed class ThemeTransition
     public bool Capturing { get; private set; }
     private bool _registered;
     private PgTexture _snapshot;
+
+    /// <summary>
+    /// Starts a capture: the next frame is drawn into a texture and copied into a snapshot the size
+    /// of the window in pixels, which the reveal then uncovers.
+    /// </summary>
+    public void BeginCapture(Gui gui, float pixelsPerUnit)
+    {
+        // A snapshot left from an earlier reveal is retired before a new one is made.
+        Retire(gui);
+        var size = gui.Rect.Size * pixelsPerUnit;
+        _snapshot = PgTexture.Create(Math.Max(1, (int)MathF.Ceiling(size.X)), Math.Max(1, (int)MathF.Ceiling(size.Y)),
+            TextureFormat.Rgba, TextureFiltering.Linear);
+        _progress = -1;
+        Capturing = true;
+    }
 
     public void PresentCapture(Gui gui, PgRenderTarget target)
     {
