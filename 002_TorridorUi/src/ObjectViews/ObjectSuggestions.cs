@@ -22,7 +22,7 @@ namespace Torridor.Ui.ObjectViews
         /// as typed so far</summary>
         public Suggestion Draw(Gui gui, DbSession session, EntityDefinition entity,
             Interactable box, LayoutNode anchor, in ChipInput input, ReadOnlySpan<Guid> exclude,
-            bool canCreate)
+            bool canCreate = false)
         {
             var popup = gui.GetPopup();
 
