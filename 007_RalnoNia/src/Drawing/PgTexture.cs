@@ -24,7 +24,7 @@ public readonly record struct PgTextureHandle(int Value)
 /// An image that shapes are filled with (EffectBuilder.Texture). The renderer stand-in draws from
 /// the pixels kept here, RGBA rows top first; textures may be made and filled on any thread.
 /// </summary>
-public struct PgTexture : IDisposable
+public sealed class PgTexture : IDisposable
 {
     internal sealed class Pixels(int width, int height, TextureFiltering filtering)
     {

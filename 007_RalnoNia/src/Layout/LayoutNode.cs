@@ -19,7 +19,7 @@ public unsafe partial struct LayoutNode : IEquatable<LayoutNode>
     ref LayoutAxisProperties PY => ref DataPtr->Y.Properties;
 
     /// <summary>The node's rect: the previous pass's result until this pass ends.</summary>
-    public PgRect Rect => DataPtr->Rect;
+    public ref PgRect Rect => ref DataPtr->Rect;
 
     public LayoutNode Parent => new(DataPtr->ComputedHierarchy.Parent);
 
