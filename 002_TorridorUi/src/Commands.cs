@@ -23,7 +23,7 @@ public interface ICommand
 public interface IContextCommand<T> where T : struct, ITransactionObject
 {
     string GetTitle();
-    string? IconName { get; }
+    string? IconName => null;
     /// <summary>Whether an answer of <see cref="IsAvailable"/> for one object may be kept until the data changes.</summary>
     bool CacheableAvailability => true;
     Availability IsAvailable(T[] objs, CommandContext context);

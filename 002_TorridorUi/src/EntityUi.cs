@@ -38,6 +38,8 @@ public abstract class EntityUi<T> : EntityUi
   /// Resolves the typed object from the entity's own session; OrThrow throws if the object cannot
   /// be found.
   /// </summary>
+  internal sealed override Guid TypId => T.TypId;
+
   internal sealed override IRoute? OpenRouteOf(RootEntity obj) =>
     OpenRoute(obj.DbSession.GetObjFromGuid<T>(obj.ObjId).OrThrow());
 

@@ -13,6 +13,7 @@ using Torridor.DirectoryModel;
 using Torridor.DirectoryModel.Entities;
 using Torridor.Ui;
 using Torridor.Ui.Host;
+using User = Torridor.DirectoryModel.Entities.User;
 
 namespace Torridor.Client.AppLifetime;
 

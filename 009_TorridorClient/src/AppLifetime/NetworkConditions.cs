@@ -1,3 +1,4 @@
+using Torridor.Client.Shared;
 using System.Net.WebSockets;
 using Torridor.Rpc;
 using Torridor.Ui;

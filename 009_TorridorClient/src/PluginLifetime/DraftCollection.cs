@@ -5,7 +5,6 @@ using Torridor.Client.Shared.Ui;
 using Torridor.Data;
 using Torridor.Data.Model;
 using Torridor.Ui;
-using Torridor.Ui.Context;
 using Torridor.Ui.Controls;
 
 namespace Torridor.Client.PluginLifetime;

@@ -10,7 +10,6 @@ using Torridor.Data.Model;
 using Torridor.Data.Querying;
 using Torridor.Ui;
 using Torridor.Ui.Host;
-using Torridor.Ui.Widgets.Elements;
 
 namespace Torridor.Client.ProjectLifetime;
 

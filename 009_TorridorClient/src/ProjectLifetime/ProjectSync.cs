@@ -1,3 +1,4 @@
+using Torridor.BaseModel.Entities;
 using MessagePack;
 using Torridor.Client.AppLifetime;
 using Torridor.Client.ConnectionLifetime;

@@ -5,6 +5,7 @@ using Torridor.Data;
 using Torridor.Data.Model;
 using Torridor.Ui.Host;
 using Torridor.Ui;
+using File = Torridor.BaseModel.Entities.File;
 
 namespace Torridor.Client.PluginLifetime.Commands;
 

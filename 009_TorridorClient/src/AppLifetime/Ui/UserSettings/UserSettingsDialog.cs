@@ -7,7 +7,6 @@ using System.Numerics;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
-using Torridor.Ui.Plugins;
 using RalnoNia;
 using static Torridor.Ui.Controls.GuiControls;
 using System.Linq;

@@ -1,3 +1,4 @@
+using RalnoNia;
 using System;
 using System.Collections.Generic;
 using Torridor.Client.PluginLifetime.Ui.Panels.Objects;

@@ -3,7 +3,7 @@ using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Values;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
-using Torridor.Ui.Host.ClientData;
+using static Torridor.Ui.Host.ClientData;
 using File = Torridor.BaseModel.Entities.File;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels;

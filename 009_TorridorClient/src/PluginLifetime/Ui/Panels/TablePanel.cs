@@ -1,3 +1,4 @@
+using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.Client.ProjectLifetime;

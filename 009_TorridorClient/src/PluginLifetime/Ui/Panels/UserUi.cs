@@ -1,3 +1,4 @@
+using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;

@@ -14,7 +14,6 @@ using Torridor.Data.Model;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
-using Torridor.Ui.Primitives;
 using static Torridor.Ui.Controls.GuiControls;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Objects;
