@@ -412,7 +412,7 @@ internal sealed class ThemeTransition
     // A frame already being drawn may still reference this texture, so it outlives the swap.
     private void Retire(Gui gui)
     {
-        if (_snapshot.Handle.IsNotZero())
+        if (_snapshot?.Handle.IsNotZero() == true)
             _retired.Add((_snapshot, gui.State.CompletedFrameCount));
         _snapshot = default;
     }

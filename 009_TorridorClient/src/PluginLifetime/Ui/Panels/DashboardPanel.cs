@@ -47,6 +47,38 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
         public string GetIcon() => Icons.Layout;
         public string GetUri() => _link;
 
+        /// <summary>
+        /// The widget grid under a header row: Edit layout, or while editing the column switch with
+        /// Cancel and Done. The layout is shared by everyone, so the edit scope says so.
+        /// </summary>
+        public void DrawGui(Gui gui, bool focused)
+        {
+            using var margin = gui.Node(Size.Expand()).Padding(10).Enter();
+            if (Dashboard is not { Presence: ObjPresence.Present })
+            {
+                gui.DrawText(Absent(Dashboard.Presence));
+                return;
+            }
+
+            using (gui.Node().Width(Size.Expand()).FlowX().Gap(8).ContentAlignY().Enter())
+            {
+                gui.Node().Width(Size.Expand());
+                // Mode changes run after the frame, so edit controls are not drawn half-way through one.
+                if (_layout.IsEditMode)
+                {
+                    _layout.DrawEditHeader(gui, UiText.EditingLayoutForEveryone);
+                    if (gui.Button(UiText.Cancel))
+                        _projectScope.ManagedGui.RunAfterFrame(_layout.CancelEdit);
+                    if (gui.Button(UiText.Done, primary: true))
+                        _projectScope.ManagedGui.RunAfterFrame(_layout.CommitLayout);
+                }
+                else if (gui.Button(UiText.EditLayout, icon: Icons.Edit))
+                    _projectScope.ManagedGui.RunAfterFrame(EditNow);
+            }
+
+            _layout.Draw(gui);
+        }
+
         // ILayoutSource -- the widget grid is the model object's `JsonData`.
         public string Json => Dashboard is { Presence: ObjPresence.Present } lookup ? lookup.Value.JsonData : "";
         /// <summary>

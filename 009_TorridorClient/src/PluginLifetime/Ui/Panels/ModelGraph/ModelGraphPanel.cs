@@ -103,6 +103,17 @@ internal partial class ModelGraphPanel : IPanel
         private readonly ImmutableArray<Model> _models = models;
         public const int FixedCount = 4;
         public int this[int index] => index;
+        public int Count => FixedCount + _models.Length;
+
+        // The display toggles, then the models under a divider.
+        public DropDownItem Describe(int option) => option switch
+        {
+            0 => new(UiText.Inherited),
+            1 => new(UiText.References),
+            2 => new(UiText.Inheritance),
+            3 => new(UiText.RootEntity),
+            _ => new(_models[option - FixedCount].Label, Group: 1),
+        };
     }
 
     private readonly ref struct FieldTypeSource : IDropDownSource<FieldType>
@@ -113,6 +124,9 @@ internal partial class ModelGraphPanel : IPanel
         {
             _fieldTypes = fieldTypes;
         }
+
+        public int Count => _fieldTypes.Length;
+        public FieldType this[int index] => _fieldTypes[index];
 
         public DropDownItem Describe(FieldType option) => new(option.Label, option.Icon ?? Icons.Default);
     }
