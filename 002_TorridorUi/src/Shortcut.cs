@@ -14,6 +14,9 @@ public struct Shortcut : IEquatable<Shortcut>
         return new Shortcut { Key = key, Modifiers = modifiers };
     }
 
+    /// <summary>No key and no modifier.</summary>
+    public static readonly Shortcut None = default;
+
     /// <summary>Whether neither a <see cref="Key"/> nor any modifier is set.</summary>
     public bool IsNone() {
         return Key == Key.None && Modifiers == Modifiers.None;

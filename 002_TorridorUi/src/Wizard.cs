@@ -19,7 +19,7 @@ public ref struct Wizard
     /// Declare the next step. Returns whether it is the one to draw.
     public bool Step() => stepCounter++ == currentStep;
 
-    public LayoutNode? FooterLeft, FooterRight;
+    public LayoutNode FooterLeft, FooterRight;
 
     public Gui Gui;
     public bool Close;

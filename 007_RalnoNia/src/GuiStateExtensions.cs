@@ -64,7 +64,7 @@ namespace RalnoNia;
     }
     
     // convenience setter that maps the common [CSS `white-space`](https://developer.mozilla.org/en-US/docs/Web/CSS/white-space) wrapping modes onto the two text line mode states - useful when porting CSS text layouts or when you want a single line to extend past its box
-    public static void SetWordWrap(this Gui gui, in WordWrap value)
+    public static Gui SetWordWrap(this Gui gui, in WordWrap value)
     {
       (LineBreakMode breakMode, LineFeedMode feedMode) = (value) switch
       {
@@ -77,6 +77,7 @@ namespace RalnoNia;
       // arm. NoWrap still breaks at line feeds; NoWrapAndNoBreak keeps them inline as well.
       gui.SetTextLineBreakMode(breakMode);
       gui.SetTextLineFeedMode(feedMode);
+      return gui;
     }
 
     // replaces the alpha of the current BlendColor

@@ -521,9 +521,10 @@ public static partial class GuiControls
     }
 
     public static Control<bool> Button(this Gui gui, string text, bool primary = false, bool disabled = false,
-        string? icon = null, bool loading = false, bool danger = false, Tooltip tooltip = default)
+        string? icon = null, bool loading = false, bool danger = false, Tooltip tooltip = default,
+        bool widthExpand = false, string? leadingIcon = null)
     {
-        using var _ = gui.Node(Size.Fit, Size.Fit).Name("button").MinWidth(72).Height(28)
+        using var _ = gui.Node(widthExpand ? Size.Expand() : Size.Fit, Size.Fit).Name("button").MinWidth(72).Height(28)
             .FlowX().Gap(7).PaddingX(15).ContentAlign(0.5f, 0.5f).Enter();
         if (icon != null || loading)
         {
@@ -579,6 +580,8 @@ public static partial class GuiControls
             gui.SetTextColor(ref Colors.TextPlaceholder);
         }
         gui.DrawSdBackgroundRect(5).SolidColor(bg).AddEffect(effects);
+        if (leadingIcon != null)
+            Icons.DrawIcon(gui, leadingIcon, 14, primary ? Colors.OnAccent : null);
         using (gui.Node().Enter())
         {
             gui.SetTextSize(13);
@@ -980,10 +983,10 @@ public static partial class GuiControls
         return (actable, popup);
     }
 
-    public static Control<bool> DrawLabeledCheckbox(Gui gui, string label, bool value, bool disabled = false)
+    public static Control<bool> DrawLabeledCheckbox(this Gui gui, string label, bool value, bool readOnly = false)
     {
         using var _ = gui.Node().Name("labeled-field").Width(Size.Expand()).FlowX().Gap(8).ContentAlignY(0.5f).Enter();
-        var checkbox = gui.Checkbox(value, disabled);
+        var checkbox = gui.Checkbox(value, readOnly);
         gui.SetTextSize(12);
         gui.SetTextColor(ref Colors.TextSecondary);
         gui.DrawText(label);
@@ -1600,11 +1603,13 @@ public static partial class GuiControls
             : text.ToString().AsSpan();
 
     /// <summary>
-    /// Hint text below a field, wrapped to the field's width; draws nothing for null text.
+    /// Hint text below a field, wrapped to the field's width, in the hint colour unless given one;
+    /// draws nothing for null text.
     /// </summary>
-    public static void DrawHint(Gui gui, string? text, PgColor color)
+    public static void DrawHint(this Gui gui, string? text, PgColor? textColor = null)
     {
         if (text is null) return;
+        var color = textColor ?? Colors.TextHint;
         using var _ = gui.Node().Width(Size.Expand()).Enter();
         gui.SetTextSize(12);
         gui.SetTextColor(ref color);

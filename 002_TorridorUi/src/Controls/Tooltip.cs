@@ -14,6 +14,9 @@ public struct Tooltip
         Text = text;
     }
 
+    public static implicit operator Tooltip(string text) => new(text);
+    public static implicit operator Tooltip(Torridor.Data.Localization.Text text) => new(text);
+
     public bool IsEmpty()
     {
         // A tooltip with only a shortcut is still not empty; an empty string counts as text.

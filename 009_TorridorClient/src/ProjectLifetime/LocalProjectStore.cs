@@ -2,6 +2,7 @@ using System.Text.Json;
 using Torridor.Client.AppLifetime;
 using Torridor.Client.Shared;
 using Torridor.Ui;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.ProjectLifetime;
 

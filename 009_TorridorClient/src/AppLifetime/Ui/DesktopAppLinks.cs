@@ -15,7 +15,7 @@ internal static class DesktopAppLinks
         // app as the suggested answer.
         if (gui.Button(UiText.StayInBrowser))
             appScope.ChooseWhereLinksOpen(false);
-        if (gui.Button(UiText.OpenInDesktopApp, filled: true))
+        if (gui.Button(UiText.OpenInDesktopApp, primary: true))
             appScope.ChooseWhereLinksOpen(true);
     }
 
@@ -24,7 +24,7 @@ internal static class DesktopAppLinks
         // Empty body: only the title bar is wanted, with nothing added to it.
         using (TitleBar.Enter(gui, appScope)) { }
         using var page = MessagePage.Enter(gui, "handed-off", UiText.OpenedInDesktopApp, UiText.OpenedInDesktopAppHint);
-        if (gui.Button(UiText.ContinueInBrowser, filled: true))
+        if (gui.Button(UiText.ContinueInBrowser, primary: true))
             appScope.LinkHandedOff = false;
     }
 }

@@ -7,6 +7,7 @@ using Torridor.DirectoryModel;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.AppLifetime.Ui;
 

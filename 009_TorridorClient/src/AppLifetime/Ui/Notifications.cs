@@ -117,7 +117,7 @@ internal static class Notifications
                     // An expanding spacer pushes the link to the right edge of the row.
                     gui.Node().Width(Size.Expand());
                     var stopLink = latest.Kind == WaitKind.Cancellable ? UiText.Cancel : UiText.StopWaiting;
-                    if (gui.Link(stopLink,  normalColor: Colors.Text,  hoverColor: Colors.TextHint)) {
+                    if (gui.Link(stopLink,  color: Colors.Text,  hoverColor: Colors.TextHint)) {
                         activity.Cancel();
                         // Skipping a plain wait is a rare, low-stakes choice, so
                         // say what the skip means; canceling does its own work,
@@ -175,7 +175,7 @@ internal static class Notifications
 
             gui.Node().Width(Size.Expand());
             if (notification.Action is { } action) {
-                if (gui.Link(action.Label,  normalColor: Colors.Text,  hoverColor: Colors.TextHint)) {
+                if (gui.Link(action.Label,  color: Colors.Text,  hoverColor: Colors.TextHint)) {
                     action.Execute();
                     // Only the index is recorded; removing inside the loop would shift later rows
                     // while they are being drawn.

@@ -49,7 +49,7 @@ internal class ProjectsOverview
                         if (interactable.OnClick(MouseButtons.Left)) appScope.ShowProjectsOverview = false;
                         if (interactable.OnHover()) gui.DrawSdBackgroundRect(5).SolidColor(Colors.SurfaceHover);
 
-                        Icons.DrawIcon(gui, Icons.ArrowLeft, fontSize: 16);
+                        Icons.DrawIcon(gui, Icons.ArrowLeft, 16);
 
                         // Name lookup and formatting run only when the open project changes or the
                         // label was cleared. The label is kept if the project can't be found yet,
@@ -65,7 +65,7 @@ internal class ProjectsOverview
                     }
                 }
 
-                ConnectionIndicator.Draw(gui, appScope);
+                ConnectionIndicator.Draw(gui, appScope, null);
 
                 gui.Node().Width(Size.Expand());
                 MainChrome.DrawUserAvatar(gui, appScope);

@@ -40,7 +40,7 @@ internal static class RootCanvas
         gui.SetZIndex(ZIndexes.DebugOverlay);
 
         var inverse = gui.State.Transform.TransformInverse;
-        var srcInner = rect.Transform(inverse);
+        var srcInner = PgRect.Transform(rect, inverse);
 
         // Model-space length of one screen pixel, taken at the rect's center. Under tilt it
         // changes across the rect, so the center value stands for the whole view. The floor of

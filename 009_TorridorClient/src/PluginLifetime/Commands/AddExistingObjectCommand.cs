@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Torridor.BaseModel.Entities;
 using Torridor.Data.Model;
 using Torridor.Ui;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.PluginLifetime.Commands;
 

@@ -3,6 +3,7 @@ using Torridor.Client.AppLifetime;
 using Torridor.Client.PluginLifetime.Ui;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Ui;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.PluginLifetime.Commands;
 

@@ -11,6 +11,7 @@ using Torridor.Diagnostics;
 using Torridor.BaseModel.Entities;
 using Torridor.Ui;
 using System.Runtime.InteropServices;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.PluginLifetime.Commands;
 

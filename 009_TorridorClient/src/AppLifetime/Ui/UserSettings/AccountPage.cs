@@ -93,7 +93,7 @@ internal sealed class AccountPage
 
     public void Draw(Gui gui)
     {
-        using var scroll = gui.Node(Size.Expand()).Padding(2).EnterScrollView();
+        using var scroll = gui.EnterScrollView(gui.Node(Size.Expand()).Padding(2));
 
         using var _ = gui.Node()
             .Width(Size.Expand())

@@ -5,6 +5,7 @@ using Torridor.Client.Shared.Commands;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using static Torridor.Ui.UiText;
+using Key = RalnoNia.Key;
 
 namespace Torridor.Client.AppLifetime.Ui.UserSettings;
 

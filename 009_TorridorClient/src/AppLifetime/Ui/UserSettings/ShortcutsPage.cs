@@ -138,7 +138,7 @@ internal sealed class ShortcutsPage( AppScope appScope ) {
 				// type; changing "row" alone would not reach the array.
 				var copy = _scopeItems;
 				var row  = _scopeItems[i];
-				row.Label = ScopeOptions[i].Name;
+				row = row with { Label = ScopeOptions[i].Name };
 				copy[i]   = row;
 			}
 		}
@@ -163,14 +163,14 @@ internal sealed class ShortcutsPage( AppScope appScope ) {
 			_shownScopeCounts[i] = _scopeCounts[i];
 			var copy = _scopeItems;
 			var row  = _scopeItems[i];
-			row.Detail = _scopeCounts[i].ToString();
+			row = row with { Detail = _scopeCounts[i].ToString() };
 			copy[i]    = row;
 		}
 
 		var control = GuiControls.DropDown( gui,
 			_scopeItems,
 			_scope is null ? 0 : Array.IndexOf( ScopeOptions, _scope ),
-			new DropDownOptions { MinWidth = 140, Filter = DropDownFilterMode.Sorted } );
+			new DropDownOptions { MinWidth = 140, Filter = DropDownFilterMode.OnDemand } );
 
 		// Entry 0 is the "All" option, which is stored as null so no scope filter is applied.
 		if ( control.Changed ) _scope = control.Value == 0 ? null : ScopeOptions[control.Value];

@@ -61,14 +61,14 @@ internal sealed class UserSettingsDialog(AppScope appScope, UserSettingsPage pag
         // be recorded instead of closing the dialog.
         var popupBehavior = _shortcuts.IsRecording ?
             PopupBehavior.CloseOnClickOutside : PopupBehavior.CloseOnClickOutside | PopupBehavior.CloseOnEscape;
-        using var r = popup.Enter(gui.OnAppScreen(), Size.Pixels(720), Size.Pixels(560), popupBehavior);
+        using var r = popup.Enter(gui.OnAppScreen(0.5f, 0.5f, 0.5f, 0.5f), Size.Pixels(720), Size.Pixels(560), popupBehavior);
         // Capped at 90% of the screen height so the 560-pixel dialog still fits on short windows.
         r.Node.Name("user-settings-dialog").MaxHeight(gui.Rect.Height * 0.9f);
         gui.AnimatePopup(r.Node);
         // Drawn before clipping so the frame is not clipped.
         var popupShape = gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode);
         // Clipping to the popup's shape keeps the page contents inside the rounded frame.
-        gui.SetClipShape(gui.CurrentNode.Rect.Center, popupShape, antiAlias: false);
+        gui.SetClipShape(gui.CurrentNode.Rect.Center, popupShape);
         using (gui.Node(Size.Expand()).FlowX().Enter())
         {
             DrawPageList(gui);

@@ -11,6 +11,7 @@ using Torridor.Ui.Controls;
 using Torridor.Ui.Host;
 using static Torridor.Ui.UiText;
 using System.Collections.Generic;
+using Size = RalnoNia.Size;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels;
 

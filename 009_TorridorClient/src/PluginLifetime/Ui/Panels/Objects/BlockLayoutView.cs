@@ -14,6 +14,7 @@ using Torridor.Diagnostics;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
 using RalnoNia;
+using Host = Torridor.Ui.Host;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Objects;
 

@@ -14,6 +14,7 @@ using Torridor.Ui.Host;
 using static Torridor.BaseModel.BaseModelCommands;
 using static Torridor.Ui.Controls.GuiControls;
 using static Torridor.Ui.UiText;
+using Size = RalnoNia.Size;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Settings;
 

@@ -11,6 +11,7 @@ using Torridor.Ui.Host;
 using Torridor.BaseModel;
 using static Torridor.Ui.UiText;
 using static Torridor.Ui.Controls.GuiControls;
+using Size = RalnoNia.Size;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Settings;
 
