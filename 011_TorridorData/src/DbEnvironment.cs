@@ -71,7 +71,7 @@ internal sealed class DbEnvironment : IDisposable
     public LightningDatabase NonStringSearchIndex { get; }
 
     public CommitId LastCommitId { get; set; }
-    public Guid ServiceUserId { get; private set; }
+    public Guid ServiceUserId { get; internal set; }
 
     /// <summary>The version the data's shape is at; data migrations move it on.</summary>
     public int DataVersion =>

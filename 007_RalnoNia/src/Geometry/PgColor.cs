@@ -154,6 +154,9 @@ public struct PgColor : IEquatable<PgColor>
 
     public static implicit operator PgColor4B(PgColor c) => new(c);
     public static explicit operator PgColor(PgColor4B c) => new(c.R / 255f, c.G / 255f, c.B / 255f, c.A / 255f);
+    /// <summary>A colour written as 0xRRGGBBAA.</summary>
+    public static explicit operator PgColor(uint rgba) =>
+        new((rgba >> 24) / 255f, ((rgba >> 16) & 0xFF) / 255f, ((rgba >> 8) & 0xFF) / 255f, (rgba & 0xFF) / 255f);
     public static implicit operator Vector4(PgColor c) => new(c.R, c.G, c.B, c.A);
 
     public readonly bool Equals(PgColor other) => R == other.R && G == other.G && B == other.B && A == other.A;

@@ -159,7 +159,7 @@ internal sealed class ModelDraft(ProjectScope projectScope)
                 // An import edit carries a whole model as its payload, so only its import keys are
                 // taken and unioned in. Applying it like other edits would overwrite the other
                 // side's imports.
-                if (edit.Kind == ModelEditKind.AddModelImport && incoming.Any(x => x.Kind == ModelEditKind.AddModelImport))
+                if (edit.Kind == ModelEditKind.UpdateModel && incoming.Any(x => x.Kind == ModelEditKind.UpdateModel))
                 {
                     // Imports added on both sides are no conflict: both are kept.
                     var theirs = ModelJson.Deserialize<ModelData>(edit.Payload);

@@ -61,7 +61,8 @@ internal static class ProjectLoader
         projectScope.Files = new FileDownloads(appScope.BlobCache, projectScope.Sync.ServerProcedures, appScope.Directory, projectScope.Context);
         ClientData.Install(new ClientHostServices(projectScope,
         new ImageService(projectScope.Files, projectScope.Context),
-        new BlobService(projectScope.Files, projectScope.Context)));
+        // Blob bytes held in memory, up to 256 MB before the least recently used are dropped.
+        new BlobService(projectScope.Files, projectScope.Context, 256L << 20)));
 
         return projectScope;
     }
@@ -154,8 +155,8 @@ internal static class ProjectLoader
         {
             // Built apart from the live scope, so the old plugins keep serving until the model is
             // applied.
-            pluginScope = new PluginScope(projectScope, sync.Plugins);
-            using (var a = Systrace.BeginEvent("ApplyModel")) sync.ApplyModel(sync.Model, pluginScope.PluginHost.Resolver);
+            pluginScope = new PluginScope(projectScope, sync.Plugins!.Value);
+            using (var a = Systrace.BeginEvent("ApplyModel")) sync.ApplyModel(sync.Model!.Value, pluginScope.PluginHost.Resolver);
              // Swap the plugins, then the UI.
             projectScope.PluginScope?.Dispose();
             projectScope.PluginScope = pluginScope;

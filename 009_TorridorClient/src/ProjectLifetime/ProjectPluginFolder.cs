@@ -197,7 +197,7 @@ internal sealed class ProjectPluginFolder
 			.Where(x => !FromPackage(x)))
 			File.Copy(Path.Combine(AppContext.BaseDirectory, $"{assembly}.dll"), Path.Combine(api, $"{assembly}.dll"));
 
-		CompiledPlugin[] loaded = projectScope.Sync.Plugins.Plugins;
+		CompiledPlugin[] loaded = projectScope.Sync.Plugins!.Value.Plugins;
 		// First throws when the loaded build has no compiled plugin for the active key.
 		string[] imports = loaded.First(x => x.Key == key).Imports;
 		List<string> shared = [], client = [];

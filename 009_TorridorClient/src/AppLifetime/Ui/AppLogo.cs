@@ -33,7 +33,7 @@ internal static class AppLogo
         PgRect tile = Rect(3f, 3f, 42f, 42f);
         // The gradient runs over the tile's pixel height, so it scales with size.
         gui.DrawSdRect(tile, 13f * scale)
-            .LinearGradient((PgColor)0x4F8CFFFFu, (PgColor)0x2E55A3FFu, tile.Height, 0f, default);
+            .LinearGradient(new Vector2(0f, -tile.Height / 2), new Vector2(0f, tile.Height / 2), (PgColor)0x4F8CFFFFu, (PgColor)0x2E55A3FFu);
 
         // One shadow colour, offset and blur shared by all three panels, with offset and blur
         // scaled so the look is the same at every size.

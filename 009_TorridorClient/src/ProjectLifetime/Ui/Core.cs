@@ -171,7 +171,7 @@ internal sealed class Sidebar
             var reorderHandled = _reorder.Handle(gui, interactable, layout, entry.Key, barRect);
 
             gui.AnimateNode(
-                anim: _reorder.IsAnimating(gui) && !reorderHandled);
+                gui.CurrentNode, _reorder.IsAnimating(gui) && !reorderHandled);
 
             if (interactable.OnClick())
             {

@@ -34,7 +34,7 @@ internal static class MainChrome
 		// With no saved root split, the workspace opens with a single tab panel showing search.
 		SplitItem root = uiState?.Root is {} rootState
 			? UiStateFile.RestoreSplitItem( rootState, projectScope )
-			: SplitItem.ForTabPanel( new TabPanel( projectScope, SearchPanel.Uri ) );
+			: SplitItem.ForTabPanel( new TabPanel( projectScope, [SearchPanel.Uri] ) );
 		projectScope.Workspace = new Workspace( projectScope, root );
 		// The sidebar is created before its saved state is applied. Sidebar state is restored only
 		// when the file contains it.
@@ -580,7 +580,7 @@ internal static class MainChrome
 
 	private static void OpenProjectMenu( Gui gui, ProjectScope projectScope )
 	{
-		gui.OpenContextMenu( gui.CurrentNode, menu: menu =>
+		gui.OpenContextMenu( gui.CurrentNode, false, menu =>
 		{
 			menu.Add( UiText.ProjectSettings, Icons.Settings, () => projectScope.PluginScope.CommandRegistry.Run( "BaseModel::OpenSettings" ) );
 			menu.Separator();
@@ -646,7 +646,7 @@ internal static class MainChrome
 		{
 			// The name is read as a span for this frame. A new string is allocated only when it
 			// differs from the cached one, and the cached string serves as the tooltip text.
-			ReadOnlySpan<char> nameSpan = me.DbSession.GetStringFldValueForFrame( me.ObjId, User.Fields.Name );
+			ReadOnlySpan<char> nameSpan = me.DbSession.GetStringFldValueForFrame( me.ObjId, Torridor.DirectoryModel.Entities.User.Fields.Name );
 
 			Avatar avatar = ScopedGui.Current.GetObj < Avatar > ();
 			if ( !nameSpan.SequenceEqual( avatar.Name.AsSpan() ) )
@@ -691,7 +691,7 @@ internal static class MainChrome
 
 	private static void OpenAvatarMenu( Gui gui, AppScope appScope )
 	{
-		gui.OpenContextMenu( gui.CurrentNode, leftAlign: true, menu: menu =>
+		gui.OpenContextMenu( gui.CurrentNode, false, menu =>
 		{
 			Guid? currentAccountId = appScope.Directory.Account?.AccountId;
 

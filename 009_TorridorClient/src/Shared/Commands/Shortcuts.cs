@@ -149,7 +149,7 @@ internal sealed class ShortcutBindings {
             var parsed = new List<Shortcut>();
             var shortcut = default(Shortcut);
             foreach (var chord in chords)
-                if (Shortcut.TryParse(chord, ref shortcut)) parsed.Add(shortcut);
+                if (Shortcut.TryParse(chord, out shortcut)) parsed.Add(shortcut);
             _overrides[key] = parsed.ToArray();
         }
     }

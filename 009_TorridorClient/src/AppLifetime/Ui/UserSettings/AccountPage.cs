@@ -201,10 +201,10 @@ internal sealed class AccountPage
 
         using (gui.Node().FlowX().Gap(8).Enter())
         {
-            if (Button(gui, UiText.AddAccount, false, false, Icons.Plus))
-                _appScope.SwitchAccount();
+            if (gui.Button(UiText.AddAccount, false, false, Icons.Plus))
+                _appScope.SwitchAccount(null);
 
-            if (Button(gui, UiText.LogOut, false, false, Icons.Locked))
+            if (gui.Button(UiText.LogOut, false, false, Icons.Locked))
                 _appScope.Logout();
         }
     }
