@@ -1,5 +1,4 @@
 using RalnoNia;
-using RalnoNia.Effects;
 using Torridor.BaseModel.Files;
 using Torridor.BaseModel.FieldTypes;
 using Torridor.BaseModel.Values;
@@ -7,7 +6,7 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Ui;
 using Torridor.Ui.Files;
-using Torridor.Ui.Host.ClientData;
+using static Torridor.Ui.Host.ClientData;
 
 namespace Torridor.BaseModel.Ui.Controls;
 

@@ -1,4 +1,5 @@
 using RalnoNia;
+using Torridor.BaseModel.Values;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;

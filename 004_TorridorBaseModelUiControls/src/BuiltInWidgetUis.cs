@@ -48,12 +48,10 @@ internal sealed class BuiltInWidgetUis : IClientPlugin
 			Key = "DecimalControl",
 			Create = setup => new DecimalControl(setup)
 		});
-		// DropdownAso is the only widget built without the setup, so it holds no per-field state
-		// from it.
 		ctx.RegisterWidgetUi(new WidgetUiDefinition
 		{
 			Key = "DropdownAso",
-			Create = _ => new DropdownAso()
+			Create = setup => new DropdownAso(setup)
 		});
 		ctx.RegisterWidgetUi(new WidgetUiDefinition
 		{

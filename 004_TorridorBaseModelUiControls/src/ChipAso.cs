@@ -7,7 +7,7 @@ using Torridor.Data.Model;
 using Torridor.Data.Querying;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
-using Torridor.Ui.Host.ClientData;
+using static Torridor.Ui.Host.ClientData;
 using Torridor.Ui.ObjectViews;
 
 namespace Torridor.BaseModel.Ui.Controls;
@@ -45,7 +45,7 @@ internal class ChipAso : IWidget
 		// id list is not changed while it is being iterated.
 		Guid? removeId = null;
 		Interactable interactable = default;
-		using (Torridor.Ui.Controls.ChipBox.Enter(gui, context.ReadOnly, ref interactable))
+		using (Torridor.Ui.Controls.ChipBox.Enter(gui, context.ReadOnly, out interactable))
 		{
 			LayoutNode parent = gui.CurrentNode;
 			foreach (Guid id in _set.Ids)
@@ -79,12 +79,12 @@ internal class ChipAso : IWidget
 						input.Clear();
 						break;
 					}
-					case SuggestionAction.Open:
+					case SuggestionAction.Browse:
 					{
 						// OrThrow makes a missing owner object fail loudly instead of opening an
 						// editor with nothing.
 						RootEntity owner = _session.GetObjFromGuid<RootEntity>(_objId).OrThrow();
-						Host.ClientData.Run(UiText.EditReference(_asoFld.Label), () => Host.ClientData.EditReference(owner, _asoFld));
+						Run(UiText.EditReference(_asoFld.Label), () => EditReference(owner, _asoFld));
 						input.Clear();
 						break;
 					}

@@ -73,6 +73,10 @@ internal sealed class CommandRefControl : IWidget
 
         public Source(ReadOnlySpan<CommandDeclaration> commands) => _commands = commands;
 
+        /// <summary>The all-commands choice, then each command.</summary>
+        public int Count => _commands.Length + 1;
+        public Choice this[int index] => index == 0 ? new(null, true, false) : new(_commands[index - 1], false, false);
+
         /// <inheritdoc />
         public GuiControls.DropDownItem Describe(Choice option)
         {

@@ -71,7 +71,7 @@ internal sealed class CommandWidget : IWidget
                     {
                         if (button.CreateType is { } typ)
                         {
-                            Icons.DrawIcon(gui, Icons.Plus);
+                            Icons.DrawIcon(gui, Icons.Plus, 14);
                             gui.DrawText(_setup.Session.ModelCollection.TryGetById(typ, out EntityDefinition? def)
                                 ? def.Label : typ.ToString());
                         }
@@ -174,7 +174,7 @@ internal sealed class CommandWidget : IWidget
         }
         string? pickedKey = (await ClientData.PickFromList(BaseModelText.Command, items.ToArray(),
             x => x.Title, x => x.Icon)).Key;
-        return pickedKey is null ? null : new ActionButton(Command: pickedKey);
+        return pickedKey is null ? null : new ActionButton(Command: pickedKey, CreateType: null);
     }
 
     /// <summary>
@@ -187,7 +187,7 @@ internal sealed class CommandWidget : IWidget
             .Where(x => !x.IsAbstract).ToArray();
         EntityDefinition? entity = await ClientData.PickFromList(UiText.Create, entities,
             x => x.Label, x => x.Icon);
-        return entity is null ? null : new ActionButton(CreateType: entity.Id);
+        return entity is null ? null : new ActionButton(Command: null, CreateType: entity.Id);
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ internal class DateControl : IWidget
         if (context.ReadOnly)
         {
             gui.ParsedField(value, DateTexts.Format, DateTexts.TryParse, context.Errors,
-                    @readonly: true)
+                    readOnly: true)
                 .LayoutNode.Width(Size.Expand());
             return WidgetResult.None;
         }
@@ -44,9 +44,9 @@ internal class DateControl : IWidget
 
         // The popup is drawn after the text input so it can anchor to it; both paths may write in
         // one frame, the popup last.
-        var popupValue = DateTexts.DrawDatePopup(gui, dateInput, value);
-        if (popupValue.Changed)
-            BuiltInValueAccessors.SetDateFldValue(_session, _objId, _field.Id, popupValue.Value);
+        var (popupChanged, popupValue) = DateTexts.DrawDatePopup(gui, dateInput, value);
+        if (popupChanged)
+            BuiltInValueAccessors.SetDateFldValue(_session, _objId, _field.Id, popupValue);
 
         return WidgetResult.None;
     }

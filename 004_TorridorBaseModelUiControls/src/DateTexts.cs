@@ -195,7 +195,7 @@ internal static class DateTexts
     {
         // The stored UTC value is shown in local time, and default stays empty rather than
         // converting year 1.
-        var parsed = GuiControls.ParsedField(gui, utc == default ? null : utc.ToLocalTime(), Format, TryParse, [], 140);
+        var parsed = GuiControls.ParsedField(gui, utc == default ? (DateTime?)null : utc.ToLocalTime(), Format, TryParse, [], 140);
         return new Control<DateTime>
         {
             Value = parsed.Value is { } local ? local.ToUniversalTime() : default,

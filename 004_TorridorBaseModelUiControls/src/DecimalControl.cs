@@ -26,7 +26,7 @@ internal class DecimalControl : IWidget
         // The stored value is passed straight in each frame; the field itself handles parse errors
         // through context.Errors.
         var field = gui.NumberField(BuiltInValueAccessors.GetDecimalFldValue(_session, _objId, _field.Id), 
-            context.Errors, @readonly: context.ReadOnly);
+            context.Errors, readOnly: context.ReadOnly);
         // A zero minimum width lets the field shrink inside narrow form layouts.
         field.LayoutNode.MinWidth(0);
         

@@ -24,6 +24,6 @@ internal sealed class DecimalFieldUi : IFieldTypeUi
     public bool DrawSearchFilter(Gui gui, FieldDefinition field, ISearchFilter filter)
     {
         return SearchFilterControls.DrawRangeFilter(gui, (RangeSearchFilter<decimal>)filter,
-            (g, value) => g.NumberField(value, Array.Empty<ValidationError>(), 80f, @readonly: false));
+            (g, value) => g.NumberField(value, Array.Empty<ValidationError>(), 80f, readOnly: false));
     }
 }

@@ -181,7 +181,7 @@ internal sealed class EnumFieldUi : IFieldTypeUi
                 var interactable = gui.CurrentNode.GetInteractable();
                 if (interactable.OnClick())
                     popup.Open();
-                var (newOpen, newValueId) = gui.DropDownPopUp(popup, gui.CurrentNode, new EnumOptionSource(_field, f, false), valueId);
+                var (newOpen, newValueId) = GuiControls.DropDownPopUp<Guid, EnumOptionSource>(gui, popup, gui.CurrentNode, new EnumOptionSource(_field, f, false), valueId);
                 if (idx >= 0)
                     gui.DrawText(EnumOptionSource.Label(_field, f.Options[idx]));
                 // newOpen stands for a pick being made. The chosen id is written and the edit

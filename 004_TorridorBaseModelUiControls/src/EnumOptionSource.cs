@@ -6,6 +6,7 @@ using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.BaseModel.Ui.Controls;
 using Torridor.Data.Localization;
+using Torridor.Ui;
 using Torridor.Ui.Controls;
 
 namespace Torridor.BaseModel.Ui.Controls;

@@ -109,6 +109,10 @@ internal sealed class FieldRefControl : IWidget
             _fields = fields;
         }
 
+        /// <summary>The all-fields choice, then each field.</summary>
+        public int Count => _fields.Length + 1;
+        public Choice this[int index] => index == 0 ? new(null, false) : new(_fields[index - 1], false);
+
         public GuiControls.DropDownItem Describe(Choice option)
         {
             // A missing reference takes priority, showing an error item even though its Field is

@@ -158,7 +158,8 @@ sealed class ObjectsWidget : IWidget
             if (linkedView.Presence == ObjPresence.Present)
             {
                 // A view that is not present at this moment drops the edit silently.
-                linkedView.Value!.Query = authored.Encode();
+                View linked = linkedView.Value;
+                linked.Query = authored.Encode();
                 ClientData.TrySave();
             }
         }

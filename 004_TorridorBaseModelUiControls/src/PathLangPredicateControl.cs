@@ -374,7 +374,7 @@ internal class PathLangPredicateControl : IWidget
 
       PathCompletion? accepted = null;
       using var attachment = popup.Enter(PopupPlacement.Below(editorNode).Offset(0, 4));
-      using (var menu = gui.EnterDropDownFrame(editorNode))
+      using (var menu = GuiControls.EnterDropDownFrame(gui, editorNode))
       {
          var panel = gui.CurrentNode.Rect;
          // At most 12 entries are drawn; the arrow keys can still select entries beyond these,
@@ -382,7 +382,7 @@ internal class PathLangPredicateControl : IWidget
          for (int i = 0; i < items.Length && i < 12; i++)
          {
             using (gui.EnterDataScope(i))
-            using (var row = gui.EnterDropDownRow(gui.Node(), panel, i == _selected, hasBottomBorder: false, hasPaneEdge: false, out var rowActable))
+            using (var row = GuiControls.EnterDropDownRow(gui, gui.Node(), panel, i == _selected, selected: false, groupStart: false, out var rowActable))
             {
                // The selection follows the pointer only when the mouse actually moves, so a
                // resting pointer does not undo a selection made with the arrow keys.
@@ -391,7 +391,7 @@ internal class PathLangPredicateControl : IWidget
                   _selected = i;
                   gui.RequestPass("Completion hovered");
                }
-               gui.DrawDropDownEntry(items[i].Text, null, mono: false, detail: items[i].Detail);
+               GuiControls.DrawDropDownEntry(gui, items[i].Text, null, detail: items[i].Detail);
                if (rowActable.OnPointerDown(MouseButtons.Left))
                   accepted = items[i];
             }

@@ -70,7 +70,6 @@ class PluginOverviewWidget : IWidget
                 // names than it has references and, if all are missing, nothing at all.
                 switch (_session.LookupObj<RootEntity>(item).Presence)
                 {
-                    case ObjPresence.None:
                     case ObjPresence.NotFound:
                         continue;
                     case ObjPresence.Loading:

@@ -114,7 +114,7 @@ public class SearchResultCountWidget : IWidget
             Sources = [new TypeSource { TypId = _counterDefinition.EntityId }],
             Filter = new MultiCriterion
             {
-                Type = MultiCriterion.MultiType.And,
+                Type = MultiCriterion.MultiType.AND,
                 Criterions = _counterDefinition.Criteria,
             },
         });
@@ -138,7 +138,7 @@ public class SearchResultCountWidget : IWidget
         // Empty text or JSON that fails to deserialize both fall back to a fresh default
         // definition.
         var counterDefinition =
-            string.IsNullOrEmpty(data) ? null : SafeJson.Deserialize<CounterDefinition>(data, QueryJson.Options).value;
+            string.IsNullOrEmpty(data) ? null : SafeJson.Deserialize<CounterDefinition>(data, QueryJson.Options).Value;
         return counterDefinition ?? new CounterDefinition();
     }
 

@@ -18,7 +18,7 @@ sealed class StringFieldUi : IFieldTypeUi
     /// <inheritdoc/>
     public void DrawTableCellValue(Gui gui, DbSession session, Guid objId, FieldDefinition field)
     {
-        DrawFrameText(gui, session, BuiltInValueAccessors.GetStringFldValueForFrame(session, objId, field.Id));
+        gui.DrawFrameText(session, BuiltInValueAccessors.GetStringFldValueForFrame(session, objId, field.Id));
     }
 
     /// <inheritdoc/>
@@ -73,7 +73,7 @@ sealed class StringFieldUi : IFieldTypeUi
             // The value is read fresh each frame, so an edit written last frame is the text shown
             // now.
             var value = BuiltInValueAccessors.GetStringFldValue(_session, _objId, _field.Id);
-            var editedText = DrawEditableText2(gui, value,
+            var editedText = gui.DrawEditableText2(value,
                 gui.CurrentNode, interactable, out var editedTextChanged,
                 Interactions.None, true,
                 false, false, false, editContext.SelectAll);

@@ -32,7 +32,7 @@ class StringListControl : IWidget
         Interactable box = default;
         // The chip box must be entered before any chip is drawn so the chips and the input share
         // its layout.
-        using var scope = ChipBox.Enter(gui, context.ReadOnly, ref box);
+        using var scope = ChipBox.Enter(gui, context.ReadOnly, out box);
 
         // The per-frame copy is only read for drawing; writes below re-read the stored list so
         // they build on the current value.

@@ -27,7 +27,7 @@ internal class TimeControl : IWidget
         // Unlike DateControl there is no picker popup; read-only is passed through instead of
         // taking a separate branch.
         var field = gui.ParsedField(value, DateTexts.Format, DateTexts.TryParse, context.Errors, 0f,
-                @readonly: context.ReadOnly);
+                readOnly: context.ReadOnly);
         field.LayoutNode.Width(Size.Expand());
         if (context.Focus) field.ValueInteractable.RequestFocus(FocusReason.TabNavigation);
         // The read-only check guards the write even though the field itself is drawn read-only.

@@ -101,7 +101,7 @@ class TreeControl : IWidget
         // no tree is chosen.
         if (string.IsNullOrEmpty(data))
             return null;
-        var options = SafeJson.Deserialize<TreeOptions>(data, CompactJson.Options).value;
+        var options = SafeJson.Deserialize<TreeOptions>(data, CompactJson.Options).Value;
         if (options?.Tree.Key is not { Length: > 0 } key)
             return null;
         // The lookup is by the stored key; what it returns for a key no longer in the model
@@ -118,6 +118,9 @@ class TreeControl : IWidget
 
     private readonly struct TreeSource(ImmutableArray<TreeDefinition> trees) : IDropDownSource<TreeDefinition>
     {
+        public int Count => trees.Length;
+        public TreeDefinition this[int index] => trees[index];
+
         /// <inheritdoc/>
         public DropDownItem Describe(TreeDefinition option)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RalnoNia;
-using RalnoNia.PluginFramework;
 using Torridor.BaseModel.Entities;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;

@@ -23,4 +23,10 @@ internal sealed class FileTypeRegistry
         // Copied so later changes to the caller's dictionary don't affect the registry.
         _uis = new Dictionary<string, IFileTypeUi>(uis).GetAlternateLookup<ReadOnlySpan<char>>();
     }
+
+    /// <summary>The registered type of a media type; null for one no plugin registered.</summary>
+    public IFileType? Of(ReadOnlySpan<char> mediaType) => _byMediaType.TryGetValue(mediaType, out var type) ? type : null;
+
+    /// <summary>The preview UI of a media type; null when none is registered.</summary>
+    public IFileTypeUi? UiOf(ReadOnlySpan<char> mediaType) => _uis.TryGetValue(mediaType, out var ui) ? ui : null;
 }

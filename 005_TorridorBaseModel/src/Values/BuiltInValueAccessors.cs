@@ -409,6 +409,18 @@ internal static class StringListEncoding
         public ReadOnlySpan<byte> Current { readonly get; private set; }
 
         public Utf16Enumerator GetEnumerator() => this;
+
+        /// <summary>Steps to the next string: its 4-byte byte length, then its bytes.</summary>
+        public bool MoveNext()
+        {
+            if (_remaining <= 0)
+                return false;
+            var size = MemoryMarshal.Read<int>(_value.Slice(_pos));
+            Current = _value.Slice(_pos + 4, size);
+            _pos += 4 + size;
+            _remaining--;
+            return true;
+        }
     }
 
     public static byte[] Write(IReadOnlyList<string> tags)
