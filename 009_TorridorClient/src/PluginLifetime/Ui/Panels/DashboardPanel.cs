@@ -10,6 +10,7 @@ using Torridor.Data.Localization;
 using Torridor.Data.PluginInterfaces;
 using Torridor.BaseModel.Routes;
 using Torridor.Ui;
+using Torridor.Ui.Controls;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels
 {
