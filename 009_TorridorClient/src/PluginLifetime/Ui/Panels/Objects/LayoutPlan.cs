@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using RalnoNia;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
-using Torridor.BaseModel.Ui.Widgets;
+using Torridor.BaseModel.Ui.Controls;
 using Torridor.BaseModel.Widgets;
 using Torridor.Ui.Controls;
 using Torridor.Ui.ObjectViews;
