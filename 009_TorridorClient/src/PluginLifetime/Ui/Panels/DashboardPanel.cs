@@ -91,8 +91,8 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
         {
             // Edits made after the dashboard has gone are dropped rather than written to a missing
             // object.
-            if (Dashboard is not { Presence: ObjPresence.Present } lookup) return;
-            lookup.Value.JsonData = json;
+            if (Dashboard is not { Presence: ObjPresence.Present, Value: var dashboard }) return;
+            dashboard.JsonData = json;
             // Layout edits are saved at once instead of waiting for the autosave interval.
             _projectScope.Autosaver.SaveNow();
         }

@@ -161,7 +161,7 @@ internal class HistoryPanel : IPanel {
 		// The last loaded commit is the oldest, so it serves as the cursor for the next older
 		// page.
 		if (!_reachedEnd && _commits.Count > 0) {
-			if (gui.Button(LoadMore, busy: older.IsOpen())) {
+			if (gui.Button(LoadMore, loading: older.IsOpen())) {
 				older.Open(_projectScope.ServerProcedures.GetCommits(_commits[^1].CommitId, CommitPageSize));
 			}
 		}

@@ -53,7 +53,7 @@ internal class ImportDumpPanel(ProjectScope projectScope) : IPanel, IDisposable 
 			}
 		}
 
-		if (gui.Button($"{Save}", important: true, busy: _dbSession == null)) {
+		if (gui.Button($"{Save}", primary: true, loading: _dbSession == null)) {
 			Saver.StartSave(_dbSession, projectScope, isSuccess => {
 				if (isSuccess) {
 					// The panel closes only after a successful save; on failure it stays open with

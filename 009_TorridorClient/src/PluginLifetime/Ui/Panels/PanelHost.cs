@@ -69,7 +69,7 @@ internal static class PanelHost
 					});
 				}
 
-				if (GuiControls.Button(gui, UiText.Reload, isDefault: true))
+				if (GuiControls.Button(gui, UiText.Reload, primary: true))
 				{
 					// Dropping the failure causes the panel to be drawn once again
 					failure.Exception = null;

@@ -145,7 +145,7 @@ internal partial class ModelGraphPanel
             draft.RenameEntity(entity.Id, nameInput.Value);
 
         DrawLabelInput(gui, entity, entity.FullKey);
-        gui.DrawReadonlyLabeledInput((string)UiText.Key, entity.Key);
+        DrawReadonlyLabeledInput(gui, (string)UiText.Key, entity.Key);
 
         using (gui.ControlGrouping((string)UiText.Inheritance).Enter())
         {
@@ -262,7 +262,7 @@ internal partial class ModelGraphPanel
             draft.RenameField(field.Id, nameInput.Value);
 
         DrawLabelInput(gui, field, field.FullKey);
-        gui.DrawReadonlyLabeledInput((string)UiText.Key, field.Key);
+        DrawReadonlyLabeledInput(gui, (string)UiText.Key, field.Key);
 
         var typeInput = gui.DrawLabeledDropDown<FieldType, FieldTypeSource>(UiText.Type, new(CollectionsMarshal.AsSpan(_projectScope.PluginScope.DraftCollection.FieldTypes())),
             field.FieldType, new() { Readonly = !editable, HasIcons = true });
@@ -364,7 +364,7 @@ internal partial class ModelGraphPanel
             draft.RenameReferenceField(reference.Reference.Id, reference.IsSource, nameInput.Value);
 
         DrawLabelInput(gui, reference, reference.FullKey);
-        gui.DrawReadonlyLabeledInput((string)UiText.Key, reference.Key);
+        DrawReadonlyLabeledInput(gui, (string)UiText.Key, reference.Key);
 
         // The drop-down index maps through RefTypes, whose order must match _refTypeItems.
         var cardinalityInput = gui.DrawLabeledDropDown((string)UiText.Cardinality, _refTypeItems, Array.IndexOf(RefTypes, reference.RefType), new() { Readonly = !editable });

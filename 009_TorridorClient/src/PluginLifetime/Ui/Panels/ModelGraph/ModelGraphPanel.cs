@@ -426,7 +426,7 @@ internal partial class ModelGraphPanel : IPanel
         // when the draft is clean or fails to build.
         if (gui.Button(UiText.SaveModelChanges, true,
                 disabled: !draft.IsSaving && (!draft.IsDirty || _projectScope.PluginScope.DraftCollection.Error != null),
-                showSpinner: draft.IsSaving))
+                loading: draft.IsSaving))
             draft.Save();
     }
 
@@ -817,17 +817,17 @@ internal partial class ModelGraphPanel : IPanel
         gui.OpenContextMenu(menu =>
         {
             if (sourceFacesInput || targetFacesInput)
-                menu.AddDisabled(UiText.ReferencePartOfBoth(sourceName, targetName), disabledReason: UiText.InputNeverPartOfObject);
+                menu.AddDisabled(UiText.ReferencePartOfBoth(sourceName, targetName), Icons.None, reason: UiText.InputNeverPartOfObject);
             else
-                menu.Add(UiText.ReferencePartOfBoth(sourceName, targetName), action: () => draft.CreateReference(source, target, partOfSource: true, partOfTarget: true));
+                menu.Add(UiText.ReferencePartOfBoth(sourceName, targetName), Icons.None, execute: () => draft.CreateReference(source, target, partOfSource: true, partOfTarget: true));
             if (sourceFacesInput)
-                menu.AddDisabled(UiText.ReferencePartOfOnly(sourceName), disabledReason: UiText.InputNeverPartOfObject);
+                menu.AddDisabled(UiText.ReferencePartOfOnly(sourceName), Icons.None, reason: UiText.InputNeverPartOfObject);
             else
-                menu.Add(UiText.ReferencePartOfOnly(sourceName), action: () => draft.CreateReference(source, target, partOfSource: true, partOfTarget: false));
+                menu.Add(UiText.ReferencePartOfOnly(sourceName), Icons.None, execute: () => draft.CreateReference(source, target, partOfSource: true, partOfTarget: false));
             if (targetFacesInput)
-                menu.AddDisabled(UiText.ReferencePartOfOnly(targetName), disabledReason: UiText.InputNeverPartOfObject);
+                menu.AddDisabled(UiText.ReferencePartOfOnly(targetName), Icons.None, reason: UiText.InputNeverPartOfObject);
             else
-                menu.Add(UiText.ReferencePartOfOnly(targetName), action: () => draft.CreateReference(source, target, partOfSource: false, partOfTarget: true));
+                menu.Add(UiText.ReferencePartOfOnly(targetName), Icons.None, execute: () => draft.CreateReference(source, target, partOfSource: false, partOfTarget: true));
         });
     }
 
