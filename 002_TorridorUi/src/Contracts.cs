@@ -23,14 +23,14 @@ public sealed class WidgetDrawContext
     /// <summary>Whether the widget takes the focus this frame (the block was asked to focus its field).</summary>
     public bool Focus { get; init; }
     /// <summary>The block's height left for the widget.</summary>
-    public float AvailableHeight { get; init; }
-    public ValidationError[] Errors { get; init; } = [];
+    public float AvailableHeight { get; set; }
+    public ValidationError[] Errors { get; set; } = [];
     /// <summary>Whether the widget may only show its value.</summary>
-    public bool ReadOnly { get; init; }
+    public bool ReadOnly { get; set; }
     /// <summary>Whether the layout around the widget is being edited.</summary>
     public bool IsEditMode { get; init; }
-    /// <summary>The session the layout is edited in, while it is.</summary>
-    public DbSession? EditSession { get; init; }
+    /// <summary>The selection and drag of the layout edit, while the layout is edited.</summary>
+    internal LayoutEditSession? EditSession { get; init; }
     /// <summary>Whether the widget's block is selected in the layout editor.</summary>
     public bool Selected { get; init; }
     /// <summary>How many layout columns the block spans.</summary>

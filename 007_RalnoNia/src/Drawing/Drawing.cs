@@ -11,6 +11,8 @@ public static class Drawing
 
     public static void DrawRect(Gui gui, Vector2 center, float width, float height, in PgColor color) => gui.DrawRect(center, width, height, color);
 
+    public static void DrawRect(Gui gui, in PgRect rect, in PgColor color) => gui.DrawRect(rect, color);
+
     public static void DrawBackgroundRect(Gui gui, in PgColor color) => gui.DrawBackgroundRect(color);
 
     /// <summary>count dashes along x from start, spacing apart: each length long and thickness high.</summary>

@@ -249,7 +249,7 @@ internal class BlockLayoutView : IDisposable
         LayoutBlock found = default;
         // Fields already placed in the active variant are left out; fields placed only in other
         // variants are still offered.
-        return !_editLayout.Blocks.TryGetFirst(y => y.LayoutControl.FldId == x.Id, ref found);
+        return !_editLayout.Blocks.TryGetFirst(y => y.LayoutControl.FldId == x.Id, out found);
       })
       .ToArray();
     Host.ClientData.Run(UiText.AddField, Go, null);
