@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using RalnoNia;
+using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Data;
@@ -9,6 +10,7 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Ui;
 using Torridor.Ui.Controls;
+using Torridor.Ui.Host;
 using Torridor.Ui.ObjectViews;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels;
@@ -188,6 +190,41 @@ internal sealed partial class ReferencePickerPanel : IPanel, IDisposable
                     render = id;
         }
         return render;
+    }
+
+    /// The "New" button beside the search: creates an object of the searched type, then picks it, or for a link
+    /// adds it to the selection.
+    void DrawNew(Gui gui, EntityDefinition type)
+    {
+        var canCreate = Access.CanCreate(_projectScope.Session, type.Id);
+        if (!gui.IconButtonText(Icons.Plus, UiText.New,
+                canCreate ? default : new Tooltip(BaseModelText.MayNotCreateType), !canCreate))
+            return;
+        ClientData.Run(UiText.NewEntity(type.Label), async () =>
+        {
+            // A cancelled creation leaves the picker as it was.
+            if (await ClientData.PickCreateObject(type, new CreationContext()) is not { } created) return;
+            if (Multiple) _list.Selection.Selected.Add(created.ObjId);
+            else Pick(created.ObjId);
+        });
+    }
+
+    /// Sets the single reference to the target, Guid.Empty clearing it, and closes.
+    void Pick(Guid target)
+    {
+        _owner.DbSession.SetSingleAso(_owner.ObjId, _field.Id, target == Guid.Empty ? null : target, _field.OtherId);
+        Close();
+    }
+
+    /// Writes the link's changes against the stored links, one ASO entry per picked object, and closes.
+    void Save()
+    {
+        var selected = _list.Selection.Selected;
+        foreach (var id in selected)
+            if (!_linked.Contains(id)) _owner.DbSession.LinkAso(_owner.ObjId, _field.Id, id, _field.OtherId);
+        foreach (var id in _linked)
+            if (!selected.Contains(id)) _owner.DbSession.UnlinkAso(_owner.ObjId, _field.Id, id, _field.OtherId);
+        Close();
     }
 
     void Close()

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Numerics;
 using System.Text.Json.Nodes;
 using RalnoNia;
+using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Widgets;
 using Torridor.Client.ProjectLifetime;
@@ -170,8 +171,44 @@ internal partial class ObjDetailLayout : IDisposable
             _projectScope.ManagedGui.RunAfterFrame(() => _view.EnterEditMode(null));
         DrawPinnedActions(gui);
         if (gui.IconButton(Icons.ThreeDots))
-            gui.OpenContextMenu(b => _projectScope.PluginScope.Client.CommandRegistry
-                .BuildMenu(b, new CommandContext { Node = _rootEntity }, HeaderContext));
+            gui.OpenContextMenu(b => b.ObjectCommands(HeaderContext, _rootEntity.ObjId));
+    }
+
+    /// <summary>The object's icon and name, with the header actions at its far end.</summary>
+    private void DrawIdentityRow(Gui gui)
+    {
+        using EnteredLayoutNodeScope _ = gui.Node()
+            .Width(Size.Expand())
+            .PaddingX(16)
+            .FlowX()
+            .ContentAlignY()
+            .Gap(12)
+            .Enter();
+        // 16 padding, the 32 icon and the 12 gap line the name up with the meta row's 60 inset.
+        gui.DrawObjectIcon(_rootEntity, 32f);
+        using (gui.Node().Width(Size.Expand()).Enter())
+            gui.SetTextSize(20f).SetTextFont(Fonts.FontSemiBold).DrawText(_rootEntity.DisplayName);
+        DrawHeaderActions(gui);
+    }
+
+    /// <summary>
+    /// A button for each command pinned to object headers that can run on this object; one the
+    /// object cannot run now is greyed out with its reason as the tooltip.
+    /// </summary>
+    private void DrawPinnedActions(Gui gui)
+    {
+        string[] pinned = PinnedCommands.Get(BaseModelSettings.ObjectHeaderPins);
+        if (pinned.Length == 0) return;
+        ClientData.AskCommandAvailability([_rootEntity.ObjId], pinned);
+        foreach (string key in pinned)
+        {
+            if (!ClientData.Host.TryGetCommandOn(key, _rootEntity.ObjId, HeaderContext, out CommandButton button))
+                continue;
+            bool grey = button.Availability.AvailabilityType == AvailabilityType.GreyedOut;
+            if (gui.Button(button.Title, disabled: grey, icon: button.Icon,
+                    tooltip: grey ? new Tooltip(button.Availability.GreyedOutReason) : default))
+                ClientData.Host.RunCommandOn(key, _rootEntity.ObjId, HeaderContext);
+        }
     }
 
     /// <summary>The creation date, preceded by the modification date when it differs.</summary>
