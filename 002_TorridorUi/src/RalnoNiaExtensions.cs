@@ -147,6 +147,11 @@ public static class RalnoNiaExtensions
         return input.OnKeyHold(Key.LeftCtrl) || input.OnKeyHold(Key.RightCtrl);
     }
 
+    /// <summary>Whether a ctrl key is currently held down, asked from an interactable's gui.</summary>
+    public static bool OnControlHold(this Interactable interactable) {
+        return interactable.Gui.Input.OnControlHold();
+    }
+
     /// <summary>Whether a shift key is currently held down (as observed by pressing or releasing any shift key).</summary>
     public static bool OnShiftHold(this TransformedInput input) {
         return input.OnKeyHold(Key.LeftShift) || input.OnKeyHold(Key.RightShift);

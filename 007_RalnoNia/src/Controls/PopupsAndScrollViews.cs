@@ -62,13 +62,15 @@ public unsafe struct PopupData
     public Gui Gui;
     public bool IsOpen;
     public int Depth;
+    /// <summary>The popup's own interactable, as last entered.</summary>
+    public Interactable Self;
 }
 
 public unsafe partial struct Popup
 {
     PopupData* Data => (PopupData*)DataPtr;
 
-    public bool IsValid => DataPtr != null;
+    public bool IsValid() => DataPtr != null;
     public bool IsOpen() => DataPtr != null && Data->IsOpen;
 
     public void Open()
@@ -113,6 +115,7 @@ public unsafe partial struct Popup
         scope.NodeScope = node.Enter();
         scope.Node = node;
         scope.Interactable = node.GetInteractable();
+        Data->Self = scope.Interactable;
         bool inside = scope.Interactable.OnHover() || scope.Interactable.OnChildAny(Interactions.Hover);
         ref var devices = ref gui.InputSystem.Devices;
         bool press = devices.Mouse.OnButtonDown(0) || devices.Mouse.OnButtonDown(1);
@@ -303,7 +306,7 @@ public static unsafe class ControlCore
     {
         ref var data = ref gui.Storage.GetStruct<PopupData>();
         data.Gui = gui;
-        return new Popup { DataPtr = System.Runtime.CompilerServices.Unsafe.AsPointer(ref data) };
+        return new Popup { DataPtr = (PopupData*)System.Runtime.CompilerServices.Unsafe.AsPointer(ref data) };
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public unsafe partial struct ScrollView
 
 public unsafe partial struct Popup
 {
-    public void* DataPtr;
+    public PopupData* DataPtr;
 }
 
 public unsafe partial struct GuiState
