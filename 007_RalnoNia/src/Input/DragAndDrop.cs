@@ -60,6 +60,13 @@ public readonly unsafe struct GuiDragAndDrop
     public bool AcceptPayload<T>(string tag) =>
         HasActivePayload<T>(tag) && gui.InputSystem.Devices.Mouse.OnButtonUp(0) && gui.State.IsFirstPassThisFrame();
 
+    /// <summary>As <see cref="AcceptPayload{T}(string)"/>, handing out the accepted payload.</summary>
+    public bool AcceptPayload<T>(string tag, out T payload)
+    {
+        payload = default;
+        return PeekPayloadData(tag, ref payload) && AcceptPayload<T>(tag);
+    }
+
     public void DropPayload<T>()
     {
         lock (carried)

@@ -41,3 +41,11 @@ sealed class TabDrag
     /// </summary>
     public TabPanel.DropZone DropZone;
 }
+
+/// <summary>
+///     What a dragged tab carries under the "torridor-tab" tag, for drop targets outside the tab panels.
+/// </summary>
+struct TabDragPayload
+{
+    public Guid TabId;
+}

@@ -320,7 +320,7 @@ sealed class Workspace
             .SelfOffset(gui.Input.MousePosition - drag.GrabOffset)
             .Enter();
         TabPanel.DrawFloatingTabBackground(gui);
-        TabPanel.DrawTabLabel(gui, drag.Tab, _projectScope.Panels?.Find(drag.Tab.Id));
+        TabPanel.DrawTabLabel(gui, drag.Tab, _projectScope.Panels?.Find(drag.Tab.Id), true);
 
         // The close cross has nothing to act on while floating, but its slot is kept so the draw is the
         // same as on the bar.
