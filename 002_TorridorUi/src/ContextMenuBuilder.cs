@@ -45,6 +45,10 @@ public sealed class ContextMenuBuilder
       }
     );
 
+  /// <summary>An entry without a glyph; <paramref name="drawIcon"/>, when given, draws beside its title.</summary>
+  public ContextMenuBuilder Add(string title, Action onClick, DrawContextMenuEntry? drawIcon = null) =>
+    Add(new ContextMenuEntry { Title = title, Icon = Icons.None, Execute = onClick, Draw = drawIcon });
+
   /// <summary>Adds a (root) context menu entry to the <see cref="CurrentSection"/>.</summary>
   public ContextMenuBuilder Add(ContextMenuEntry entry)
   {

@@ -185,3 +185,10 @@ internal readonly struct ChangedObjIds
 		}
 	}
 }
+
+// One object id reported by `ChangedObjIds`; it reads as, and converts from, the plain `Guid`.
+internal readonly record struct ChangedObjId(Guid ObjId)
+{
+	public static implicit operator Guid(ChangedObjId id) => id.ObjId;
+	public static implicit operator ChangedObjId(Guid objId) => new(objId);
+}

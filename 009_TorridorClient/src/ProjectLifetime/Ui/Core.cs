@@ -129,6 +129,35 @@ internal sealed class Sidebar
         return visibleRect;
     }
 
+    /// <summary>
+    /// Draws the active entry's panel on one island with its bar button, at <paramref name="buttonRect"/>
+    /// (empty when the button is not drawn).
+    /// </summary>
+    public void DrawActivePanel(Gui gui, PgRect buttonRect, bool focused)
+    {
+        if (Active is not { } entry) return;
+
+        using (gui.Node(Size.Expand()).Name("sidebar-panel").Enter())
+        {
+            var bodyRect = gui.CurrentNode.Rect;
+            var island = SdShape.RectangleRounded(bodyRect.Size, PanelRadius).Move(bodyRect.Center);
+            if (buttonRect.Width > 0)
+                island = island.SmoothUnion(SdShape.RectangleRounded(buttonRect.Size, PanelRadius).Move(buttonRect.Center), PanelRadius);
+            gui.DrawUiIsland(island);
+
+            using (gui.EnterStateScope())
+            {
+                gui.SetClipShape(bodyRect.Center, SdShape.RectangleRounded(bodyRect.Size, PanelRadius));
+                if (_projectScope.Panels is null)
+                    PanelHost.DrawPlaceholder(gui, UiText.LoadingDots);
+                else
+                    PanelHost.Draw(gui, LivePanel(entry), focused, true, entry.Key);
+            }
+        }
+    }
+
+    const float PanelRadius = 10;
+
     private int IndexOfEntry(int key)
     {
         for (var i = 0; i < Entries.Count; i++)

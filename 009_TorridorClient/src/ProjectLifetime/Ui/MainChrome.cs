@@ -701,7 +701,7 @@ internal static class MainChrome
 				else
 					menu.Add( account.Name, Icons.None, () => appScope.SwitchAccount( account ) );
 
-			menu.Add( UiText.AddAccount, Icons.Plus, () => appScope.SwitchAccount() );
+			menu.Add( UiText.AddAccount, Icons.Plus, () => appScope.SwitchAccount( null ) );
 			menu.Separator();
 			menu.Add( UiText.Settings, Icons.Settings, () => UserSettingsDialog.Open( appScope, UserSettingsPage.General ) );
 			menu.Add( UiText.LogOut, Icons.Locked, appScope.Logout );
