@@ -78,7 +78,7 @@ internal class RootSearchDefinition : SearchDefinition
             // Requiring a slash keeps plain search words from being tried as panel routes; a
             // leading slash is stripped only for the lookup, so "/a/b" and "a/b" open the same
             // panel.
-            if (input.Contains('/') && PanelUri.Target(_projectScope.PluginScope.PanelRoutes, uri).Route != null)
+            if (input.Contains('/') && PanelUri.Target(_projectScope.PluginScope.PanelRoutes, uri).Kind != null)
             {
                 var results = new[]
                 {

@@ -115,7 +115,7 @@ internal class AccessPanel : IPanel, IDisposable
         DrawHeader(gui, session, roles.Length, _rules.Ids.Length);
         DrawColumnHeader(gui, session, roles);
 
-        using var _ = gui.EnterScrollView(gui.Node(Size.Expand()));
+        using var scroll = gui.EnterScrollView(gui.Node(Size.Expand()));
         using var a1 = gui.Node().Width(Size.Expand()).Enter();
 
         if (_allObjects is { } all)
@@ -160,7 +160,7 @@ internal class AccessPanel : IPanel, IDisposable
 
         using var outerNodeScopey = gui.Node().Width(380f).Height(Size.Expand()).Enter();
         DrawLeftLine(gui, Colors.DividerStrong);
-        using var _ = gui.EnterScrollView(gui.Node(Size.Expand()));
+        using var scroll = gui.EnterScrollView(gui.Node(Size.Expand()));
         using var node = gui.Node()
             .Width(Size.Expand()).Padding(16f).Gap(14f).Enter();
 
@@ -325,7 +325,7 @@ internal class AccessPanel : IPanel, IDisposable
             using (gui.Node(16f, 16f).ContentAlign(0.5f).Enter())
             {
                 var collapsed = _collapsed.Contains(group.TargetType);
-                Icons.DrawIcon(gui, collapsed ? Icons.ChevronRight : Icons.ChevronDown, iconSize: 12f);
+                Icons.DrawIcon(gui, collapsed ? Icons.ChevronRight : Icons.ChevronDown, size: 12f);
                 if (gui.CurrentNode.GetInteractable().OnClick(MouseButtons.Left))
                 {
                     // Remove returns false when the type was not collapsed, so one click toggles
@@ -337,7 +337,7 @@ internal class AccessPanel : IPanel, IDisposable
                 }
             }
 
-            Icons.DrawIcon(gui, group.Entity?.Icon ?? Icons.Default, iconSize: 14);
+            Icons.DrawIcon(gui, group.Entity?.Icon ?? Icons.Default, size: 14);
             using (gui.Node().Enter())
             {
                 gui.TextFont = Fonts.FontSemiBold;
@@ -354,7 +354,7 @@ internal class AccessPanel : IPanel, IDisposable
                     gui.DrawSdCircle(gui.CurrentNode.Rect.Center, 11f)
                         .SolidColor(Colors.SurfaceHover);
                 }
-                Icons.DrawIcon(gui, Icons.Plus, iconSize: 12);
+                Icons.DrawIcon(gui, Icons.Plus, size: 12);
                 gui.AddTooltip(gui.CurrentNode,
                     new Tooltip(UiText.AddRuleTo(GroupLabel(group))));
                 if (interactable.OnClick(MouseButtons.Left))
@@ -682,8 +682,8 @@ internal class AccessPanel : IPanel, IDisposable
 
         return link.Value.Level switch
         {
-            RoleFieldRulesLink.LevelEnum.Edit => 2,
-            RoleFieldRulesLink.LevelEnum.Read => 1,
+            var l when l == RoleFieldRulesLink.LevelEnum.Edit => 2,
+            var l when l == RoleFieldRulesLink.LevelEnum.Read => 1,
             _ => 0
         };
     }
@@ -748,9 +748,9 @@ internal class AccessPanel : IPanel, IDisposable
 
         return link.Value.Level switch
         {
-            RoleObjectRulesLink.LevelEnum.Full => 3,
-            RoleObjectRulesLink.LevelEnum.Edit => 2,
-            RoleObjectRulesLink.LevelEnum.Read => 1,
+            var l when l == RoleObjectRulesLink.LevelEnum.Full => 3,
+            var l when l == RoleObjectRulesLink.LevelEnum.Edit => 2,
+            var l when l == RoleObjectRulesLink.LevelEnum.Read => 1,
             _ => 0
         };
     }

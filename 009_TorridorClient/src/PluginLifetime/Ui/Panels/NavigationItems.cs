@@ -16,7 +16,7 @@ internal static class NavigationItems
 	/// <summary>A normal node without a URI.</summary>
 	public static bool IsFolder(DbSession session, Guid objId)
 	{
-		RootEntity item = session.LookupObj<RootEntity>(objId);
+		var item = session.LookupObj<RootEntity>(objId);
 		// Loading, tombstoned and other non-normal nodes never count as folders, even without a
 		// URI.
 		if (item.Presence != ObjPresence.Normal)

@@ -185,8 +185,7 @@ internal class NavigationPanel : IPanel, IDisposable
             if (gui.IconButton(
                     Icons.Plus,
                     new Tooltip(UiText.AddToFavorites),
-                    22,
-                    focusable: false))
+                    22))
             {
                 OpenAddMenu(gui, Guid.Empty);
             }
@@ -219,13 +218,13 @@ internal class NavigationPanel : IPanel, IDisposable
             {
                 gui.DrawSdRect(gui.CurrentNode.Rect, 4).Stroke(
                     Colors.Focus,
-                    strokeWidth: 2);
+                    width: 2);
                 // The target parent is the user's own id, which AddTab maps back to Guid.Empty. As
                 // a result, a drop on the empty placeholder lands at the root of the favorites
                 // tree.
                 AcceptTab(
                     gui,
-                    new ObjectTreeEditor.ForeignTarget(user.ObjId));
+                    new ObjectTreeEditor.ForeignTarget(user.ObjId, Guid.Empty, false));
             }
         }
     }
@@ -271,8 +270,7 @@ internal class NavigationPanel : IPanel, IDisposable
                     if (gui.IconButton(
                             Icons.Edit,
                             new Tooltip(UiText.EditSharedNavigation),
-                            22,
-                            focusable: false))
+                            22))
                     {
                         // Deferred until the frame is done laying the
                         // window out.
@@ -332,12 +330,12 @@ internal class NavigationPanel : IPanel, IDisposable
         {
             gui.DrawSdRect(gui.CurrentNode.Rect, 4).Stroke(
                 Colors.Focus,
-                strokeWidth: 2);
+                width: 2);
             // The target parent is the project root, which AcceptSharedTab maps to Guid.Empty. A
             // drop on the add bar therefore creates a top-level section entry.
             AcceptSharedTab(
                 gui,
-                new ObjectTreeEditor.ForeignTarget(BuiltInObjects.ProjectRoot));
+                new ObjectTreeEditor.ForeignTarget(BuiltInObjects.ProjectRoot, Guid.Empty, false));
         }
     }
 
