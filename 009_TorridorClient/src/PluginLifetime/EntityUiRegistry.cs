@@ -71,7 +71,7 @@ internal sealed class EntityUiRegistry
 
         // Uses the object's own type, not the last ancestor walked, so the declared glyph is the
         // most specific one.
-        GuiControls.DrawGlyphIcon(gui, Icons.Icon(type) ?? Icons.Default, size);
+        GuiControls.DrawGlyphIcon(gui, type.Icon ?? Icons.Default, size);
     }
 
     /// <summary>The type's flows, none if it's unregistered.</summary>

@@ -98,7 +98,7 @@ internal sealed class PluginScope : IDisposable
 
         // The model version captured here is the build number written into every plugin request
         // frame.
-        PluginRpc rpc = new(projectScope.Sync.WhenOpen, projectScope.Sync.Model.ModelVersion,
+        PluginRpc rpc = new(projectScope.Sync.WhenOpen, projectScope.Sync.Model!.Value.ModelVersion,
             projectScope.Sync.Session);
         // Each registered factory is invoked once, so every RPC client shares this single
         // PluginRpc.

@@ -44,7 +44,7 @@ internal class ChangeEmailCommand : IContextCommand<User> {
             projectScope.Notifications.Show(
                 MessageSeverity.Error,
                 title: UiText.EmailNotChanged,
-                message: error
+                description: error
             );
         }
     }

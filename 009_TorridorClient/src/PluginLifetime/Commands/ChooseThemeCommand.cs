@@ -29,7 +29,8 @@ internal sealed class ChooseThemeCommand : ICommand {
             projectScope,
             UiText.Theme,
             choices,
-            display: x => x == "System" ? UiText.FollowSystem : x);
+            toString: x => x == "System" ? UiText.FollowSystem : x,
+            toIcon: null);
         // Null means the picker was dismissed, leaving the current theme setting unchanged.
         if (theme is not null) {
             Host.ClientData.SetSetting(AppScope.ThemeSetting, new ThemeChoice(theme));

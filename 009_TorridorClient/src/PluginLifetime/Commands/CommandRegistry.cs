@@ -86,7 +86,7 @@ internal sealed class CommandRegistry
         // action id appears once.
         shortcutActions.AddRange(Commands
             .Where(x => !Shared.Commands.ShortcutActions.All.Any(action => action.Id == x.Key))
-            .Select(x => new ShortcutAction(x.Key, Text.Literal(x.Command.GetTitle()), ShortcutScope.General)));
+            .Select(x => new ShortcutAction(x.Key, Text.Literal(x.Command.GetTitle()), ShortcutScope.General, [])));
         ShortcutActions = shortcutActions.ToArray();
 
         // Submenus keep the keys they're registered under, so a command whose Parent names one lands in it.

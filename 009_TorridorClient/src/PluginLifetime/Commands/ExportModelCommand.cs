@@ -28,7 +28,7 @@ internal sealed class ExportModelCommand : ICommand
         // Every model in the collection is offered; an empty list still opens the picker.
         var all = _projectScope.Session.ModelCollection.Models.ToArray();
         var type = await Prompts.PickFromList(_projectScope, UiText.ExportModel, all,
-            x => x.Label);
+            x => x.Label, null);
         if (type is null)
             return;
         // The export is identified by the model's key, which is also shown in the success message.

@@ -14,7 +14,7 @@ internal class OpenObjectInNewTabCommand : IContextCommand<RootEntity>
     /// </summary>
     private readonly bool _background;
 
-    public OpenObjectInNewTabCommand(ProjectScope projectScope, bool background)
+    public OpenObjectInNewTabCommand(ProjectScope projectScope, bool background = false)
     {
         _projectScope = projectScope;
         _background = background;

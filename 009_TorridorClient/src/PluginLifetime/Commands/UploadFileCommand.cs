@@ -25,7 +25,7 @@ internal class UploadFileCommand : IListCommand<File>
         CommandContext context)
     {
         // A null result means the picker was cancelled, and then nothing is uploaded or created.
-        var file = await ClientData.Files.Open();
+        var file = await ClientData.Files.Open(null);
         if (file is null)
             return;
 

@@ -10,6 +10,7 @@ using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.Client.PluginLifetime.Ui.Panels.ModelGraph;
 using Torridor.Client.PluginLifetime.Ui.Panels.Settings;
+using Torridor.Client.PluginLifetime.Ui.Panels.Objects;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels
 {
@@ -44,7 +45,7 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
                     // The panel is returned before the user saves, so the follow-up runs detached:
                     // once a row is saved it opens in the workspace, and a null result from
                     // closing unsaved opens nothing.
-                    _ = projectScope.PluginScope.Context.RunAsync(async () =>
+                    projectScope.PluginScope.Context.RunAsync(async () =>
                     {
                         if (await panel.Result is { } obj)
                         {

@@ -7,6 +7,7 @@ using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.PluginLifetime.Commands;
+using Torridor.Client.PluginLifetime.Ui.Panels.Objects;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Ui;
 using Torridor.Ui.Controls;

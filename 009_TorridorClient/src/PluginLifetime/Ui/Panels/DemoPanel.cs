@@ -38,7 +38,7 @@ internal partial class DemoPanel(ProjectScope projectScope) : IPanel
 
     private readonly DropDownItem[] Views =
     [
-        new(BaseModelText.Grid, Icons.ViewGrid, Msg: UiText.Table),
+        new(BaseModelText.Grid, Icons.ViewGrid, Detail: UiText.Table),
         new(UiText.List, Icons.ViewList),
         new(BaseModelText.Kanban, Icons.ViewKanban),
         new(UiText.Gallery, Icons.ViewGallery),
@@ -83,7 +83,7 @@ internal partial class DemoPanel(ProjectScope projectScope) : IPanel
         });
         try
         {
-            DemoControls(gui);
+            DemoLayoutEditorControls(gui);
         }
         finally
         {

@@ -88,7 +88,7 @@ internal sealed class UserCreationFlow(ProjectScope projectScope) : CreationFlow
             gui.SetTextColor(Colors.TextHint);
             gui.DrawText(UiText.UserGetsCodeEmail);
         }
-        using (EnterPopupFooter(gui))
+        using (gui.EnterPopupFooter())
         {
             // While the request is pending the draft is marked as saving.
             draft.Saving = discover.IsOpen();
@@ -127,7 +127,7 @@ internal sealed class UserCreationFlow(ProjectScope projectScope) : CreationFlow
                 }
             }
         }
-        using (EnterPopupFooter(gui))
+        using (gui.EnterPopupFooter())
         {
             gui.Node().Width(Size.Expand());
             if (gui.Button(UiText.Done)) return CreationStep.Done;

@@ -110,7 +110,7 @@ internal sealed class ViewCreationFlow : CreationFlow
             }
         }
 
-        using (EnterPopupFooter(gui))
+        using (gui.EnterPopupFooter())
         {
             // Create is enabled only once a type is chosen.
             var step = CancelAndCreate(gui, draft, _type != null);

@@ -15,6 +15,8 @@ using static Torridor.BaseModel.BaseModelCommands;
 using static Torridor.Ui.Controls.GuiControls;
 using static Torridor.Ui.UiText;
 using Size = RalnoNia.Size;
+using Icons = Torridor.Ui.Icons;
+using Access = Torridor.BaseModel.Access;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Settings;
 
@@ -53,7 +55,7 @@ internal sealed class PluginsPage
 
             using (gui.Node().Width(Size.Expand()).Gap(12).FlowX().ContentAlignY().Enter())
             {
-                ProjectIcon.Draw(gui, "PR", TagHue.Red);
+                ProjectIcon.Draw(gui, "PR", TagHue.Red, 40);
                 using (gui.Node().Width(Size.Expand()).Gap(3).Enter())
                 {
                     gui.SetTextFont(Fonts.FontSemiBold);
@@ -94,7 +96,7 @@ internal sealed class PluginsPage
 
             using (gui.Node().Width(Size.Expand()).Gap(4).Enter())
             {
-                gui.DrawFieldLabel(Folder);
+                gui.DrawFieldLabel(UiText.Folder);
                 var folder = gui.FolderPicker(checkout.Location, UiText.ProjectPluginFolder);
                 folder.LayoutNode.Width(Size.Expand());
                 // Only a changed pick with a non-null path moves the checkout; cancelling the

@@ -12,6 +12,7 @@ using Torridor.BaseModel;
 using static Torridor.Ui.UiText;
 using static Torridor.Ui.Controls.GuiControls;
 using Size = RalnoNia.Size;
+using Icons = Torridor.Ui.Icons;
 
 namespace Torridor.Client.PluginLifetime.Ui.Panels.Settings;
 
