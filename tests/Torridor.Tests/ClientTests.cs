@@ -1,0 +1,157 @@
+using System.Diagnostics;
+using Microsoft.AspNetCore.Builder;
+using Torridor.BaseModel;
+using Torridor.BaseModel.Entities;
+using Torridor.Client.AppLifetime;
+using Torridor.Client.ProjectLifetime;
+using Torridor.Core;
+using Torridor.Core.Plugins;
+using Torridor.Data.Querying;
+using Torridor.Diagnostics;
+using Torridor.DirectoryModel;
+using Torridor.Ui;
+using Torridor.Ui.Host;
+
+namespace Torridor.Tests;
+
+/// The client's own directory client and project syncs against the server stand-in, on a main thread
+/// run as the desktop program runs it.
+[Collection(nameof(ProcessLog))]
+public sealed class ClientTests : IAsyncLifetime
+{
+    private WebApplication _server = null!;
+    private Uri _address = null!;
+    private string _folder = null!;
+    private AppScope? _app;
+    private readonly List<ProjectSync> _opened = [];
+
+    public async Task InitializeAsync()
+    {
+        _folder = TestModel.Folder();
+        Directory.CreateDirectory(_folder);
+        string settings = Path.Combine(_folder, "settings.json");
+        await System.IO.File.WriteAllTextAsync(settings, """
+            { "DataFolder": "data", "Accounts": [ { "Email": "ada@example.com", "Password": "lovelace-1843", "Name": "Ada" } ] }
+            """);
+        _server = TorridorServer.ServerApp.Build([settings, "--urls", "http://127.0.0.1:0"]);
+        await _server.StartAsync();
+        _address = new Uri(_server.Urls.First() + "/");
+    }
+
+    // Stopped first: the stand-in closes its databases when the application stops, not on dispose.
+    public async Task DisposeAsync()
+    {
+        await _server.StopAsync();
+        await _server.DisposeAsync();
+    }
+
+    [Fact]
+    public Task A_user_signs_in_stays_signed_in_on_the_device_and_creates_a_project_the_list_then_shows() => OnMainThread(async context =>
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Equal(UiText.WrongEmailOrPassword, await directory.Login("ada@example.com", "babbage"));
+        Assert.Null(directory.Token);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+
+        // The next start finds the account and its token on the device.
+        var reopened = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Equal("ada@example.com", reopened.Account?.Email);
+        Assert.Equal(directory.Token, reopened.Token);
+
+        var app = await Start(reopened, store, context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
+        Assert.Null(created.Error);
+        await Until(() => app.CurrentUser?.Projects.Any(project => project.ObjId == created.ProjectId) == true);
+        Assert.Equal("Garden shed", app.FindProject(created.ProjectId)?.Name);
+    });
+
+    [Fact]
+    public Task An_edit_the_autosaver_saves_reaches_another_client_that_has_the_project_open() => OnMainThread(async context =>
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        var app = await Start(directory, store, context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
+
+        var mine = await Open(app, created.ProjectId);
+        var theirs = await Open(app, created.ProjectId);
+        var tag = new Tag(mine.Session) { Name = "Tools" }.ObjId;
+        Assert.True(await new Autosaver(mine, app.Notifications).SavedAsync());
+        Assert.False(mine.HasUnsavedChanges());
+
+        await Until(() => theirs.Session.GetObjFromGuid<Tag>(tag) is not null);
+        Assert.Equal("Tools", theirs.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+    });
+
+    /// The app scope as the desktop program builds it, its settings installed, with the account's
+    /// meta project open.
+    private async Task<AppScope> Start(DirectoryClient directory, FileDeviceStore store, SynchronizationContext context)
+    {
+        var app = new AppScope(directory, new RemoteProjectServer(directory, _address, BuildVersion.Current), context, store);
+        ClientData.InstallSettings(_app = app);
+        app.UpdateMeta();
+        await Until(() => app.CurrentUser is not null);
+        return app;
+    }
+
+    /// What ProjectLoader.Start and Load do for a project short of its GUI: the sync with the
+    /// loader's queries, then the model applied through the plugin host.
+    private async Task<ProjectSync> Open(AppScope app, Guid projectId)
+    {
+        var sync = ProjectSync.Open(new ScopeSynchronizationContext(app.MainThread), app.Server, new SyncSpec
+        {
+            ProjectId = projectId,
+            Queries = [Query.OfType(ObjectLayout.TypId), Query.OfType(User.TypId), SettingsManager.MineOrShared],
+        }, app.BlobCache, app.LastOpenKey(projectId));
+        _opened.Add(sync);
+        await Until(() => sync.State == ConnectionState.Open);
+        var host = new PluginHost([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);
+        host.Load(sync.Plugins!.Value);
+        sync.ApplyModel(sync.Model!.Value, host.Resolver);
+        return sync;
+    }
+
+    // Gives up with the job, when the main thread's pump times out.
+    private static async Task Until(Func<bool> condition)
+    {
+        while (!condition())
+            await Task.Delay(10);
+    }
+
+    /// The client's startup on a thread of its own, then its context pumped until the job ends; the
+    /// projects close and the app quits, and the process-wide client state is put back.
+    private Task OnMainThread(Func<SynchronizationContext, Task> job)
+    {
+        var ended = new TaskCompletionSource();
+        new Thread(() =>
+        {
+            var flags = Logging.LogFlags;
+            var context = new RalnoNiaSynchronizationContext();
+            ClientStartup.InitializeApp(context);
+            try
+            {
+                var task = job(context);
+                var clock = Stopwatch.StartNew();
+                while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(30))
+                    if (!context.RunPendingWork()) Thread.Sleep(1);
+                Assert.True(task.IsCompleted, "Timed out waiting for the client.");
+                task.GetAwaiter().GetResult();
+                ended.SetResult();
+            }
+            catch (Exception e)
+            {
+                ended.SetException(e);
+            }
+            finally
+            {
+                _opened.ForEach(sync => sync.Dispose());
+                _app?.Quit();
+                Logging.LogFlags = flags;
+                ClientInstance.Current = new ClientInstance();
+            }
+        }).Start();
+        return ended.Task;
+    }
+}
