@@ -102,6 +102,21 @@ internal sealed partial class WindowsChrome : IWindowChrome {
 
     public bool IsMaximized => Native.IsZoomed(_hwnd) != 0;
 
+    /// <summary>
+    /// Takes over the window's procedure: SDL's own stays behind it for every message the drawn
+    /// caption doesn't concern.
+    /// </summary>
+    public unsafe WindowsChrome(PgSdlWindow window, PgSdlHost host) {
+        _host = host;
+        _hwnd = GetPointerProperty(GetWindowProperties(window.Handle), "SDL.window.win32.hwnd", 0);
+        _dpi = Native.GetDpiForWindow(_hwnd);
+        Native.SetPropW(_hwnd, "Torridor.WindowsChrome", GCHandle.ToIntPtr(GCHandle.Alloc(this)));
+        _sdlProc = Native.SetWindowLongPtrW(_hwnd, Native.GWLP_WNDPROC, (nint)(delegate* unmanaged[Stdcall]<nint, uint, nint, nint, nint>)&WndProc);
+        // The frame is recalculated at once so the system caption goes before the first frame.
+        Native.SetWindowPos(_hwnd, 0, 0, 0, 0, 0, Native.SWP_NOMOVE | Native.SWP_NOSIZE | Native.SWP_NOZORDER | Native.SWP_NOACTIVATE | Native.SWP_FRAMECHANGED);
+        StretchFramesWhileResizing(window);
+    }
+
     // Lets the D3D12 renderer stretch the last frame to the window while it is being resized
     public static void StretchFramesWhileResizing(PgSdlWindow window) => SetBooleanProperty(GetWindowProperties(window.Handle), "SDL.window.d3d12.scaling_stretch", true);
 
@@ -227,6 +242,82 @@ internal sealed partial class WindowsChrome : IWindowChrome {
         // Repaints so the GUI processes the queued input promptly.
         Native.InvalidateRect(_hwnd, 0, 0);
     }
+
+    private unsafe nint Handle(uint msg, nint wp, nint lp) {
+        switch (msg) {
+            case Native.WM_NCCALCSIZE when wp != 0: {
+                // The system frame stays on the sides and bottom; the top edge goes back to where
+                // it was, so the caption is client area. A maximized window overhangs the screen by
+                // its resize band, which is kept off.
+                var rect = (Native.RECT*)lp;
+                int top = rect->Top;
+                Native.CallWindowProcW(_sdlProc, _hwnd, msg, wp, lp);
+                rect->Top = top + (IsMaximized ? ResizeBand : 0);
+                return 0;
+            }
+            case Native.WM_NCHITTEST:
+                return HitTest(msg, wp, lp);
+            case Native.WM_ERASEBKGND:
+                return EraseBackground(wp);
+            case Native.WM_GETMINMAXINFO: {
+                Native.CallWindowProcW(_sdlProc, _hwnd, msg, wp, lp);
+                var info = (Native.MINMAXINFO*)lp;
+                info->ptMinTrackSize = new Native.POINT { X = Native.MulDiv(MinWidth, (int)_dpi, 96), Y = Native.MulDiv(MinHeight, (int)_dpi, 96) };
+                return 0;
+            }
+            case Native.WM_DPICHANGED:
+                _dpi = (uint)(wp & 0xFFFF);
+                break;
+            case Native.WM_GETDPISCALEDSIZE: {
+                // The client area scales with the DPI; the frame around it is the new DPI's own.
+                uint next = (uint)(wp & 0xFFFF);
+                Native.GetWindowRect(_hwnd, out Native.RECT window);
+                var (frameWidth, frameHeight) = FrameSize(_dpi);
+                var (nextWidth, nextHeight) = FrameSize(next);
+                var size = (Native.SIZE*)lp;
+                size->cx = Native.MulDiv(window.Right - window.Left - frameWidth, (int)next, (int)_dpi) + nextWidth;
+                size->cy = Native.MulDiv(window.Bottom - window.Top - frameHeight, (int)next, (int)_dpi) + nextHeight;
+                return 1;
+            }
+            case Native.WM_NCMOUSEMOVE: {
+                WindowButton over = ButtonFromHit(wp);
+                SetButtonState(over, Pressed == over ? Pressed : WindowButton.None);
+                var track = new Native.TRACKMOUSEEVENT { cbSize = (uint)sizeof(Native.TRACKMOUSEEVENT), dwFlags = Native.TME_LEAVE | Native.TME_NONCLIENT, hwndTrack = _hwnd };
+                Native.TrackMouseEvent(ref track);
+                if (over != WindowButton.None) return 0;
+                break;
+            }
+            case Native.WM_NCMOUSELEAVE:
+            case Native.WM_MOUSEMOVE:
+                SetButtonState(WindowButton.None, WindowButton.None);
+                break;
+            case Native.WM_NCLBUTTONUP when ButtonFromHit(wp) is var up and not WindowButton.None: {
+                // A click is a press and a release on the same button.
+                if (up == Pressed)
+                    Native.PostMessageW(_hwnd, Native.WM_SYSCOMMAND, up switch {
+                        WindowButton.Minimize => Native.SC_MINIMIZE,
+                        WindowButton.Maximize => IsMaximized ? Native.SC_RESTORE : Native.SC_MAXIMIZE,
+                        _ => Native.SC_CLOSE
+                    }, 0);
+                SetButtonState(up, WindowButton.None);
+                return 0;
+            }
+            case Native.WM_NCRBUTTONUP when wp == Native.HTCAPTION:
+                return ShowSystemMenu(lp);
+        }
+        // The GUI sees presses outside its area too, so it can close its popups.
+        if (PressedButton(msg) is { } button) {
+            ForwardPressToGui(button, lp);
+            if (ButtonFromHit(wp) is var down and not WindowButton.None) {
+                SetButtonState(down, button == MouseButtons.Left ? down : WindowButton.None);
+                return 0;
+            }
+        }
+        return Native.CallWindowProcW(_sdlProc, _hwnd, msg, wp, lp);
+    }
+
+    // The smallest window, in units at 96 DPI
+    private const int MinWidth = 480, MinHeight = 320;
 
     /// <summary>
     /// Called by the system as the window procedure, so it must be unmanaged-callable with the

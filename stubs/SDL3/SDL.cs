@@ -18,12 +18,16 @@ public enum WindowFlags : ulong
 
 public enum EventType : uint
 {
+    Quit = Native.SDL_EventType.SDL_EVENT_QUIT,
+    WindowCloseRequested = Native.SDL_EventType.SDL_EVENT_WINDOW_CLOSE_REQUESTED,
     WindowMoved = Native.SDL_EventType.SDL_EVENT_WINDOW_MOVED,
     WindowResized = Native.SDL_EventType.SDL_EVENT_WINDOW_RESIZED,
     WindowMaximized = Native.SDL_EventType.SDL_EVENT_WINDOW_MAXIMIZED,
     WindowRestored = Native.SDL_EventType.SDL_EVENT_WINDOW_RESTORED,
     WindowFocusLost = Native.SDL_EventType.SDL_EVENT_WINDOW_FOCUS_LOST,
 }
+
+public enum FileDialog { Open, Save, Folder }
 
 public struct Rect
 {
@@ -105,9 +109,84 @@ public static unsafe class SDL
     public static bool SetBooleanProperty(uint props, string name, bool value) =>
         SDL_SetBooleanProperty((Native.SDL_PropertiesID)props, name, value);
 
+    public static nint GetPointerProperty(uint props, string name, nint defaultValue) =>
+        SDL_GetPointerProperty((Native.SDL_PropertiesID)props, name, defaultValue);
+
     /// <summary>Takes the next event off SDL's queue; false when it is empty.</summary>
     public static bool PollEvent(out Event e)
     {
         fixed (Event* p = &e) return SDL_PollEvent((Native.SDL_Event*)p);
+    }
+
+    /// <summary>Waits up to timeoutMs (-1: without end) for the next event; false when none came.</summary>
+    public static bool WaitEventTimeout(out Event e, int timeoutMs)
+    {
+        fixed (Event* p = &e) return SDL_WaitEventTimeout((Native.SDL_Event*)p, timeoutMs);
+    }
+
+    /// <summary>Reserves event types of the program's own; the first one's number.</summary>
+    public static uint RegisterEvents(int count) => SDL_RegisterEvents(count);
+
+    /// <summary>Puts an event of the given type on SDL's queue, from any thread.</summary>
+    public static bool PushUserEvent(uint type)
+    {
+        Native.SDL_Event e = default;
+        e.type = type;
+        return SDL_PushEvent(&e);
+    }
+
+    public static string? GetClipboardText() => SDL_GetClipboardText();
+
+    public static bool SetClipboardText(string text) => SDL_SetClipboardText(text);
+
+    /// <summary>
+    /// Shows the system's dialog for a file to open or save, or a folder; the chosen path, or null
+    /// when the person cancels or the system has no dialog. SDL answers from its event loop.
+    /// </summary>
+    public static Task<string?> ShowFileDialog(nint window, FileDialog kind, string? extension, string? start)
+    {
+        // SDL reads the filter until it answers, so it lives in native memory until then.
+        var dialog = new Dialog(extension);
+        nint state = GCHandle.ToIntPtr(GCHandle.Alloc(dialog));
+        int count = extension is null ? 0 : 1;
+        switch (kind)
+        {
+            case FileDialog.Open: SDL_ShowOpenFileDialog(&FileChosen, state, W(window), dialog.Filter, count, start, false); break;
+            case FileDialog.Save: SDL_ShowSaveFileDialog(&FileChosen, state, W(window), dialog.Filter, count, start); break;
+            default: SDL_ShowOpenFolderDialog(&FileChosen, state, W(window), start, false); break;
+        }
+        return dialog.Done.Task;
+    }
+
+    sealed class Dialog
+    {
+        public readonly TaskCompletionSource<string?> Done = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public readonly Native.SDL_DialogFileFilter* Filter;
+
+        public Dialog(string? extension)
+        {
+            if (extension is null) return;
+            Filter = (Native.SDL_DialogFileFilter*)NativeMemory.Alloc((nuint)sizeof(Native.SDL_DialogFileFilter));
+            Filter->name = Filter->pattern = (byte*)Marshal.StringToCoTaskMemUTF8(extension);
+        }
+
+        public void Answer(string? path)
+        {
+            if (Filter != null)
+            {
+                Marshal.FreeCoTaskMem((nint)Filter->name);
+                NativeMemory.Free(Filter);
+            }
+            Done.SetResult(path);
+        }
+    }
+
+    [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
+    static void FileChosen(nint state, byte** files, int filter)
+    {
+        var handle = GCHandle.FromIntPtr(state);
+        var dialog = (Dialog)handle.Target!;
+        handle.Free();
+        dialog.Answer(files == null || files[0] == null ? null : Marshal.PtrToStringUTF8((nint)files[0]));
     }
 }
