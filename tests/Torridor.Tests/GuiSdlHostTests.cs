@@ -9,6 +9,7 @@ namespace Torridor.Tests;
 /// <summary>
 /// The SDL host in a window of SDL's offscreen video driver: no display or GPU needed.
 /// </summary>
+[Collection("SDL")]
 public sealed unsafe class GuiSdlHostTests : IDisposable
 {
     private readonly PgSdlHost host;
