@@ -37,7 +37,12 @@ public sealed class ServerTests : IAsyncLifetime
         _address = new Uri(_server.Urls.First() + "/");
     }
 
-    public async Task DisposeAsync() => await _server.DisposeAsync();
+    public async Task DisposeAsync()
+    {
+        // Stopping closes the server's databases; disposing alone leaves them to the finalizer.
+        await _server.StopAsync();
+        await _server.DisposeAsync();
+    }
 
     [Fact]
     public async Task A_signed_in_user_creates_a_project_saves_an_object_reads_it_back_and_another_connection_hears_of_it()
