@@ -142,6 +142,33 @@ public sealed class GuiInputTests : IDisposable
     }
 
     [Fact]
+    public void APopupEnteredOverAnOverlayIsDrawnAndHitAboveIt()
+    {
+        int overlayClicks = 0, popupClicks = 0;
+        int overlayZ = 0, contentZ = 0;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            var popup = gui.GetPopup();
+            if (!popup.IsOpen()) popup.Open();
+            // A modal dialog: a high level, a blocker and a dim rect over the screen, then the popup.
+            gui.SetZIndex(100_000);
+            if (gui.GetInteractable(gui.Rect).OnClick()) overlayClicks++;
+            overlayZ = gui.State.ZIndex;
+            using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
+            if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
+            contentZ = gui.State.ZIndex;
+        });
+
+        Frame();
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(110, 105)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.True(contentZ > overlayZ);
+        Assert.Equal((1, 0), (popupClicks, overlayClicks));
+    }
+
+    [Fact]
     public void ADraggedPayloadIsAcceptedWhereTheButtonIsReleased()
     {
         int accepted = -1;

@@ -104,7 +104,7 @@ public unsafe partial struct Popup
         var scope = new PopupScope { StateScope = gui.EnterStateScope(), Popup = this };
         int depth = gui.State.CurrentPopup.DataPtr != null ? ((PopupData*)gui.State.CurrentPopup.DataPtr)->Depth + 1 : 1;
         Data->Depth = depth;
-        gui.SetZIndex(PopupZIndex * depth);
+        gui.SetZIndex(gui.State.ZIndex + PopupZIndex * depth);
         gui.SetClipRect(gui.Rect, overrideClip: true);
         gui.State.CurrentPopup = this;
         gui.State.CurrentFocusNavigationScope = new FocusNavigationScope { DataPtr = DataPtr, Gui = gui };
