@@ -152,6 +152,23 @@ public sealed class GuiCoreTests : IDisposable
     }
 
     [Fact]
+    public unsafe void AClipShapeUnderAPerspectiveTransformClipsWhereItsPointsLand()
+    {
+        gui.RunFrame(0.016, () =>
+        {
+            // A projective matrix whose w divides back to the identity, as a perspective camera
+            // framing the screen gives.
+            gui.SetTransform(Matrix4x4.Identity * 2f);
+            gui.SetClipShape(new Vector2(50, 50), SdShape.RectangleRounded(new Vector2(100, 100), 10));
+            gui.DrawRect(new PgRect(40, 40, 20, 20), PgColor.Black);
+        });
+
+        var command = gui.CurrentUiMesh.Commands.Last;
+        Assert.Equal(-50f, command.ClipShape->ComputeSd(new Vector2(50, 50)), 3);
+        Assert.Equal(10f, command.ClipShape->ComputeSd(new Vector2(110, 50)), 3);
+    }
+
+    [Fact]
     public unsafe void An_svg_becomes_triangles_of_its_filled_shapes_over_its_view_box()
     {
         var mesh = PgSvgMesh.FromString(AllocationContext.GlobalContext,

@@ -156,9 +156,10 @@ public static class Colors
 /// <summary>The draw-order layers of the client's own surfaces; higher draws in front.</summary>
 public static class ZIndexes
 {
-    public static int TabContent = 0;
     public static int TabBar = 10;
     public static int TabBarActiveBackground = 11;
+    /// <summary>A tab's panel, drawn over the island of its active tab's background.</summary>
+    public static int TabContent = 12;
     public static int TabBarActive = 12;
     /// <summary>The first popup layer; each stacked popup sits a <see cref="PopUpBand"/> above the one below.</summary>
     public static int PopUp = 100_000;

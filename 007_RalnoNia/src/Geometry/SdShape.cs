@@ -239,12 +239,13 @@ public unsafe readonly struct SdShape
         New(new SdShapeData { Type = SdfShapeType.Transform, Left = Data, ToLocal = Matrix3x2.CreateTranslation(-offset), DistanceScale = 1f });
 
     /// <summary>
-    /// Applies the 2D affine part of the matrix. Distances are scaled by the mean axis scale, so
-    /// they stay close to screen distances under uniform scaling.
+    /// Applies the 2D affine part of the matrix, over its w at the origin as points are (a
+    /// perspective scope's matrix maps the plane through w). Distances are scaled by the mean axis
+    /// scale, so they stay close to screen distances under uniform scaling.
     /// </summary>
     public SdShape Transform(in Matrix4x4 m)
     {
-        var toParent = new Matrix3x2(m.M11, m.M12, m.M21, m.M22, m.M41, m.M42);
+        var toParent = new Matrix3x2(m.M11, m.M12, m.M21, m.M22, m.M41, m.M42) * (1f / m.M44);
         if (!Matrix3x2.Invert(toParent, out Matrix3x2 toLocal))
             toLocal = Matrix3x2.CreateTranslation(float.MaxValue, float.MaxValue);
         float scale = MathF.Sqrt(MathF.Abs(toParent.GetDeterminant()));
