@@ -28,7 +28,7 @@ internal static class Program
         var syncContext = new RalnoNiaSynchronizationContext();
         ClientStartup.InitializeApp(syncContext);
 
-        string localFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Torridor");
+        string localFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Torridor");
         var deviceStore = new FileDeviceStore(Path.Combine(localFolder, "Device"));
         using var host = new PgSdlHost();
         var placement = new WindowPlacement(deviceStore);
