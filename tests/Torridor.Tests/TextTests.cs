@@ -1,0 +1,17 @@
+using Torridor.Data.Localization;
+using Torridor.Ui;
+
+namespace Torridor.Tests;
+
+/// The program's texts as it loads them: the English files its parts ship, read through Loc.
+[Collection(nameof(ProcessLog))]
+public sealed class TextTests
+{
+    [Fact]
+    public void ACountedTextShowsItsCountInTheFormForThatCount()
+    {
+        Loc.Use("en", Loc.ResourcesOf(typeof(UiText).Assembly));
+        Assert.Equal("1 member", UiText.MemberCount(1).ToString());
+        Assert.Equal("3 members", UiText.MemberCount(3).ToString());
+    }
+}
