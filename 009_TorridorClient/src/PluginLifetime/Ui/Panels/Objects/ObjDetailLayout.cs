@@ -231,8 +231,9 @@ internal partial class ObjDetailLayout : IDisposable
         if (_rootEntity.CreatedAt != _rootEntity.UpdatedAt)
         {
             // Dates are shown in local time with a fixed "dd MMM yyyy" pattern, so no time of day
-            // appears.
-            DrawMetaEntry(gui, UiText.Modified, UiText.UpdatedBy(_rootEntity.UpdatedAt.ToLocalTime().ToString("dd MMM yyyy"), _rootEntity.UpdatedBy.Name));
+            // appears. The updater is looked up, so a user the client does not hold yet (the
+            // service user that stamps the seeded objects) is asked for and named once it comes.
+            DrawMetaEntry(gui, UiText.Modified, UiText.UpdatedBy(_rootEntity.UpdatedAt.ToLocalTime().ToString("dd MMM yyyy"), _rootEntity.DbSession.LookupObj<User>(_rootEntity.UpdatedBy.ObjId).IfPresent()?.Name));
             DrawMetaSeparator(gui);
         }
 
