@@ -34,6 +34,10 @@ sealed class RpcConnection : IAsyncDisposable
         {
             await _run;
         }
+        catch (OperationCanceledException) when (_cancellation.IsCancellationRequested)
+        {
+            // The loop was cancelled above: that is the dispose, not a fault.
+        }
         catch (Exception e)
         {
             Logging.LogException(e);

@@ -142,3 +142,26 @@ public sealed class RpcEndpointTests
         }
     }
 }
+
+[Collection(nameof(ProcessLog))]
+public sealed class RpcConnectionTests
+{
+    [Fact]
+    public async Task DisposingAConnectionLogsNoError()
+    {
+        TextWriter error = Console.Error;
+        StringWriter writer = new();
+        Console.SetError(writer);
+        try
+        {
+            var connection = new RpcConnection(new RpcEndpointTests.MemoryTransport(
+                Channel.CreateUnbounded<RpcFrame>(), Channel.CreateUnbounded<RpcFrame>()), NullRpcDispatcher.Instance);
+            await connection.DisposeAsync();
+        }
+        finally
+        {
+            Console.SetError(error);
+        }
+        Assert.Equal("", writer.ToString());
+    }
+}
