@@ -24,7 +24,7 @@ internal sealed class BlobFieldUi : IFieldTypeUi
 			IFileTypeUi? ui = Host.FileTypes.UiOf(BlobHandle.MediaTypeOf(bytes));
 			if (ui != null)
 			{
-				using (gui.CurrentNode.Width(Size.Expand()).Height(Size.Expand()).Enter())
+				using (gui.Node().Width(Size.Expand()).Height(Size.Expand()).Enter())
 				{
 					// Keying the data scope on the blob's Guid gives each distinct blob its own
 					// preview state, so a changed value does not reuse the previous one's.
@@ -38,7 +38,7 @@ internal sealed class BlobFieldUi : IFieldTypeUi
 			}
 		}
 
-		using (gui.CurrentNode.Height(18f).ContentAlignY(0.5f).FlowX().Gap(6f).Enter())
+		using (gui.Node().Height(18f).ContentAlignY(0.5f).FlowX().Gap(6f).Enter())
 		{
 			if (bytes.Length == 0)
 			{
@@ -46,7 +46,7 @@ internal sealed class BlobFieldUi : IFieldTypeUi
 				return;
 			}
 
-			using (gui.CurrentNode.Height(18f).ContentAlignY(0.5f).PaddingX(6f).Enter())
+			using (gui.Node().Height(18f).ContentAlignY(0.5f).PaddingX(6f).Enter())
 			{
 				gui.DrawSdBackgroundRect(3f).SolidColor(Colors.SurfaceHover);
 				gui.SetTextSize(11f);

@@ -15,7 +15,7 @@ internal sealed class BooleanFieldUi : IFieldTypeUi
 		if (session.GetBooleanFldValue(objId, field.Id))
 			Icons.DrawIcon(gui, Icons.Check, 14f, Colors.Accent);
 		else
-			using (gui.CurrentNode.Width(14f).Height(14f).Enter())
+			using (gui.Node().Width(14f).Height(14f).Enter())
 			{
 				PgRect rect = gui.CurrentNode.Rect;
 				// Draws a short dash centred in the 14 by 14 box (3 + 8 + 3 wide, 6.25 + 1.5 +

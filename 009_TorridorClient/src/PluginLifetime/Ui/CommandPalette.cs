@@ -187,12 +187,12 @@ internal class CommandPalette
         var close = CloseOption.DontClose;
 
 
-        using (gui.CurrentNode.Padding(11).MinHeight(Size.Expand()).MaxHeight(Size.Expand()).Width(Size.Expand())
+        using (gui.Node().Padding(11).MinHeight(Size.Expand()).MaxHeight(Size.Expand()).Width(Size.Expand())
                    .Enter())
         {
             gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode, false);
 
-            using (gui.CurrentNode.Width(Size.Expand()).Height(22).ContentAlignY(0.5f).FlowX().GapX(5)
+            using (gui.Node().Width(Size.Expand()).Height(22).ContentAlignY(0.5f).FlowX().GapX(5)
                        .Enter())
             {
                 using var _ = gui.EnterDataScope(ctx.GetHashCode());
@@ -203,7 +203,7 @@ internal class CommandPalette
                     {
                         var innerCtx = contexts[i];
                         gui.DrawIcon(Icons.ChevronRight, 10);
-                        using (gui.CurrentNode.Padding(5, 3).Enter())
+                        using (gui.Node().Padding(5, 3).Enter())
                         {
                             gui.DrawSdBackgroundRect(4).SolidColor(Colors.SurfaceHover);
                             gui.DrawText(innerCtx.SearchDefinition.Title);
@@ -265,7 +265,7 @@ internal class CommandPalette
                     return CloseOption.DontClose;
                 }
 
-                gui.CurrentNode.Width(Size.Expand());
+                gui.Node().Width(Size.Expand());
                 ctx.SearchDefinition.DrawCustomUi(gui);
             }
 
@@ -293,13 +293,13 @@ internal class CommandPalette
                     Math.Clamp(ctx.selectedEntry, 0, ctx.filteredSearchResults.Length - 1);
             }
 
-            using (gui.CurrentNode.Width(Size.Expand()).Height(1).MarginY(4).Enter())
+            using (gui.Node().Width(Size.Expand()).Height(1).MarginY(4).Enter())
             {
                 gui.DrawBackgroundRect(Colors.SurfaceHover);
             }
 
             {
-                var sizeNode = gui.CurrentNode.Width(Size.Expand()).MaxHeight(Size.Expand());
+                var sizeNode = gui.Node().Width(Size.Expand()).MaxHeight(Size.Expand());
                 using var scrollView = gui.EnterScrollView(sizeNode, new ScrollViewArgs
                     {VerticalBarVisibility = ScrollBarVisibility.Persistent, HorizontalBarVisibility = ScrollBarVisibility.Never});
                 // Undo the scroll translation while setting the clip rect, so the clip stays fixed
@@ -323,7 +323,7 @@ internal class CommandPalette
                 for (var i = 0; i < ctx.filteredSearchResults.Length; i++)
                 {
                     var entry = ctx.filteredSearchResults[i];
-                    using var _ = gui.CurrentNode.Name("palette-item").MinWidth(Size.Expand()).PaddingY(3)
+                    using var _ = gui.Node().Name("palette-item").MinWidth(Size.Expand()).PaddingY(3)
                         .ContentAlignY(0.5f).FlowX()
                         .GapX(5).Enter();
                     var interactable = gui.CurrentNode.GetInteractable("list item");
@@ -352,7 +352,7 @@ internal class CommandPalette
                     }
 
                     gui.DrawText(entry.Text);
-                    gui.CurrentNode.Width(Size.Expand());
+                    gui.Node().Width(Size.Expand());
                     if (entry.DisabledReason is { } disabled)
                     {
                         gui.DrawText(disabled);

@@ -105,10 +105,10 @@ internal sealed class PanelPopups : IDisposable
             gui.SetBlendColor(new PgColor(v, v, v, 1f));
             var shape = gui.DrawPopupBackgroundBorderAndShadow(gui.CurrentNode, popup.GrayBackground);
             if (popup.DrawHeader)
-                using (gui.CurrentNode.Height(52).PaddingLeft(20).PaddingRight(10).Width(Size.Expand()).Gap(10)
+                using (gui.Node().Height(52).PaddingLeft(20).PaddingRight(10).Width(Size.Expand()).Gap(10)
                            .FlowX().ContentAlignY(0.5f).Enter())
                 {
-                    using (gui.CurrentNode.Enter())
+                    using (gui.Node().Enter())
                     {
                         gui.SetTextColor(Colors.TextMuted);
                         popup.Panel.DrawIcon(gui, 18);
@@ -117,7 +117,7 @@ internal sealed class PanelPopups : IDisposable
                     gui.SetTextSize(15);
                     gui.SetTextFont(Fonts.FontSemiBold);
                     gui.DrawText(popup.Panel.GetTitle());
-                    gui.CurrentNode.Width(Size.Expand());
+                    gui.Node().Width(Size.Expand());
                     if (gui.IconButton(Icons.Cross, new Tooltip(UiText.Close)))
                     {
                         popupState.Close();
