@@ -54,11 +54,17 @@ internal sealed class ProjectHost : IDisposable
         // A new database starts from the built-in documents; an existing one runs on its stored
         // models, which SaveModel may have changed.
         ModelCollection? collection = Directory.Exists(folder) ? null
-            : ModelCollection.Create(meta ? [BaseModelPlugin.ReadModelDocument(), DirectoryDocument()] : [BaseModelPlugin.ReadModelDocument()], resolver);
+            : ModelCollection.Create(meta ? [BaseModelPlugin.ReadModelDocument(), DirectoryDocument()] : [BaseModelPlugin.ReadModelDocument(), LocalDocument()], resolver);
         var environment = BaseModelDatabase.CreateDatabase([], folder, dumpFile, overrideExisting: false,
             modelCollection: collection, fieldTypeResolver: resolver, meta: meta, blobs: blobs);
         return new ProjectHost(id, folder, environment, assemblies, blobs);
     }
+
+    /// <summary>The project's own model, empty at first and importing BaseModel, which the model graph edits (as a seeded database gets).</summary>
+    private static ModelData LocalDocument() => new()
+    {
+        Name = ModelCollection.DefaultActiveModelKey, Key = ModelCollection.DefaultActiveModelKey, Version = 1, ImportedModelKeys = ["BaseModel"],
+    };
 
     private static ModelData DirectoryDocument()
     {
