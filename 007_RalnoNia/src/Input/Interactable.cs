@@ -338,15 +338,6 @@ public unsafe partial struct Interactable
     public bool OnKeyDownWithRepeat(Key key, KeyPropagationSettings settings = KeyPropagationSettings.Default) =>
         ReceivesKeys(settings) && Gui.Input.OnKeyDownWithRepeat(key);
 
-    /// <summary>Any key pressed this frame while focused.</summary>
-    public bool OnKeyDown()
-    {
-        if (!ReceivesKeys(KeyPropagationSettings.Default)) return false;
-        for (Key key = Key.None + 1; key < Key.Count; key++)
-            if (Gui.Input.OnKeyDown(key)) return true;
-        return false;
-    }
-
     bool ReceivesKeys(KeyPropagationSettings settings)
     {
         Ask(InteractionFlags.Keyboard);

@@ -82,9 +82,9 @@ internal sealed class MembersPage
                 var clicked = GuiControls.Button(gui, UiText.Add, false,
                     address.Length == 0 || picker.IsOpen() || !canManage);
                 GuiControls.AddTooltip(gui, clicked.LayoutNode, blockedTip);
-                // The same conditions are checked again because a key press in the field bypasses
+                // The same conditions are checked again because Enter in the field bypasses
                 // the disabled button.
-                if ((clicked || email.ValueInteractable.OnKeyDown()) && address.Length > 0 && !picker.IsOpen() && canManage)
+                if ((clicked || email.ValueInteractable.OnKeyDown(Key.Enter)) && address.Length > 0 && !picker.IsOpen() && canManage)
                 {
                     _error = null;
                     // The field is cleared as soon as the request goes out, not when it answers.
