@@ -111,7 +111,7 @@ public sealed class GuiInputTests : IDisposable
     public void AnOpenPopupTakesTheInputOverItAndAPressOutsideClosesIt()
     {
         int behindClicks = 0, popupClicks = 0;
-        bool open = false;
+        bool open = false, focusScopeActive = false;
         void Frame(bool openIt = false) => gui.RunFrame(0.016, () =>
         {
             if (gui.Node().Width(400).Height(300).GetInteractable().OnClick()) behindClicks++;
@@ -120,10 +120,13 @@ public sealed class GuiInputTests : IDisposable
             open = popup.IsOpen();
             if (!open) return;
             using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
+            focusScopeActive = gui.State.CurrentFocusNavigationScope.IsActive();
             if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
         });
 
         Frame(openIt: true);
+        // A popup just opened is the active focus scope, so its content may ask for the focus.
+        Assert.True(focusScopeActive);
         Frame();
         Send(InputEvent.CreateSetCursorPosition(new Vector2(110, 105)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
             InputEvent.CreateMouseButtonUp(MouseButtons.Left));

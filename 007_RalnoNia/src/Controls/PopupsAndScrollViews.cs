@@ -73,9 +73,11 @@ public unsafe partial struct Popup
     public bool IsValid() => DataPtr != null;
     public bool IsOpen() => DataPtr != null && Data->IsOpen;
 
+    /// <summary>Opens the popup; its focus scope becomes the active one, so what it holds may take the focus.</summary>
     public void Open()
     {
         Data->IsOpen = true;
+        new FocusNavigationScope { DataPtr = DataPtr, Gui = Data->Gui }.SetActive();
         Data->Gui.RequestPass("popup opened");
     }
 
