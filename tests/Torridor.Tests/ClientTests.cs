@@ -54,7 +54,10 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Null(directory.Token);
         Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
 
-        // The next start finds the account and its token on the device.
+        // The next start finds the account and its token on the device, stored under the server key
+        // with its port ("127.0.0.1:port") in file names that every platform takes (Windows refuses ':').
+        Assert.DoesNotContain(Directory.EnumerateFileSystemEntries(Path.Combine(_folder, "device"), "*", SearchOption.AllDirectories),
+            path => Path.GetFileName(path).IndexOfAny(['<', '>', ':', '"', '\\', '|', '?', '*']) >= 0);
         var reopened = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
         Assert.Equal("ada@example.com", reopened.Account?.Email);
         Assert.Equal(directory.Token, reopened.Token);

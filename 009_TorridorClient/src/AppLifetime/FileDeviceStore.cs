@@ -5,14 +5,15 @@ namespace Torridor.Client.AppLifetime;
 
 /// <summary>
 /// The desktop's device store: one file per key under a folder, the key's '/' parts being
-/// subfolders ("Accounts/{directory}/{id}/token" is a file three folders down).
+/// subfolders ("Accounts/{directory}/{id}/token" is a file three folders down). Each part is
+/// escaped as in a URI ("127.0.0.1%3A5000"), so it is a file name on every platform and reads back.
 /// </summary>
 internal sealed class FileDeviceStore(string folder) : IDeviceStore
 {
     // Writes of one key happen one at a time, whether from the UI thread or in the background.
     private readonly Lock _lock = new();
 
-    private string PathOf(string key) => Path.Combine(folder, key.Replace('/', Path.DirectorySeparatorChar));
+    private string PathOf(string key) => Path.Combine([folder, .. key.Split('/').Select(Uri.EscapeDataString)]);
 
     public string? Read(string key)
     {
@@ -68,7 +69,7 @@ internal sealed class FileDeviceStore(string folder) : IDeviceStore
             return [];
         return Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
             .Where(path => !path.EndsWith(".tmp", StringComparison.Ordinal))
-            .Select(path => Path.GetRelativePath(folder, path).Replace(Path.DirectorySeparatorChar, '/'))
+            .Select(path => string.Join('/', Path.GetRelativePath(folder, path).Split(Path.DirectorySeparatorChar).Select(Uri.UnescapeDataString)))
             .Where(key => key.StartsWith(prefix, StringComparison.Ordinal))
             .ToArray();
     }
