@@ -26,7 +26,9 @@ internal sealed class DesktopFiles(nint window) : IUserFiles
 
     public async Task<bool> Save(string name, byte[] bytes)
     {
-        string? path = await ShowFileDialog(window, FileDialog.Save, Path.GetExtension(name).TrimStart('.'), name);
+        // A name with no extension gets no filter: SDL may refuse an empty one.
+        string extension = Path.GetExtension(name).TrimStart('.');
+        string? path = await ShowFileDialog(window, FileDialog.Save, extension is "" ? null : extension, name);
         if (path is null)
             return false;
         await File.WriteAllBytesAsync(path, bytes);

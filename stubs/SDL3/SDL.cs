@@ -187,6 +187,7 @@ public static unsafe class SDL
         var handle = GCHandle.FromIntPtr(state);
         var dialog = (Dialog)handle.Target!;
         handle.Free();
-        dialog.Answer(files == null || files[0] == null ? null : Marshal.PtrToStringUTF8((nint)files[0]));
+        // SDL answers a cancel with no file or, through zenity, an empty one.
+        dialog.Answer(files == null || files[0] == null || *files[0] == 0 ? null : Marshal.PtrToStringUTF8((nint)files[0]));
     }
 }
