@@ -1,4 +1,6 @@
 using SDL3;
+using Torridor.Client.AppLifetime;
+using Torridor.Ui;
 using Torridor.Ui.Host;
 using static SDL3.SDL;
 
@@ -36,4 +38,14 @@ internal sealed class DesktopFiles(nint window) : IUserFiles
     }
 
     public Task<string?> PickFolder(string title, string? start) => ShowFileDialog(window, FileDialog.Folder, null, start);
+}
+
+/// <summary>The other client from the desktop: the browser, which a web link opens in through SDL.</summary>
+internal sealed class DesktopBrowser : IOtherClient
+{
+    public string Name => UiText.Browser;
+    public string OpenTitle => UiText.OpenInBrowser;
+    public bool IsDesktopApp => false;
+
+    public void Open(string link) => OpenURL(link);
 }

@@ -43,6 +43,7 @@ internal static class Program
         {
             LocalFolder = localFolder,
             OpenBlobCache = accountId => DiskBlobCache.Open(Path.Combine(localFolder, "Blobs", accountId.ToString()), 512L * 1024 * 1024),
+            OtherClient = new DesktopBrowser(),
         };
         if (OperatingSystem.IsWindows())
             appScope.WindowChrome = new WindowsChrome(window, host);

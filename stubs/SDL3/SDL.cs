@@ -139,6 +139,9 @@ public static unsafe class SDL
 
     public static bool SetClipboardText(string text) => SDL_SetClipboardText(text);
 
+    /// <summary>Opens a link with the system's handler for it (a web link in the browser).</summary>
+    public static bool OpenURL(string url) => SDL_OpenURL(url);
+
     /// <summary>
     /// Shows the system's dialog for a file to open or save, or a folder; the chosen path, or null
     /// when the person cancels or the system has no dialog. SDL answers from its event loop.
