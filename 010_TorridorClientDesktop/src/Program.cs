@@ -44,6 +44,7 @@ internal static class Program
             LocalFolder = localFolder,
             OpenBlobCache = accountId => DiskBlobCache.Open(Path.Combine(localFolder, "Blobs", accountId.ToString()), 512L * 1024 * 1024),
             OtherClient = new DesktopBrowser(),
+            SystemTheme = SystemThemeKind(),
         };
         if (OperatingSystem.IsWindows())
             appScope.WindowChrome = new WindowsChrome(window, host);
@@ -63,7 +64,7 @@ internal static class Program
         while (running)
         {
             while (running && PollEvent(out var e))
-                running = Handle(e, host, placement);
+                running = Handle(e, host, placement, appScope);
             syncContext.RunPendingWork();
             host.UiScaleMultiplier = appScope.UiScaleMultiplier;
             scheduler.ProcessFramesAndPresent();
@@ -72,7 +73,7 @@ internal static class Program
             if (running && wait > 0 && !syncContext.HasPendingWork)
             {
                 if (WaitEventTimeout(out var e, double.IsPositiveInfinity(wait) ? -1 : (int)Math.Ceiling(wait)))
-                    running = Handle(e, host, placement);
+                    running = Handle(e, host, placement, appScope);
                 scheduler.WakeFromIdle();
             }
         }
@@ -82,15 +83,23 @@ internal static class Program
         return 0;
     }
 
-    /// <summary>Hands an event to the window placement and the host; false when the program is to end.</summary>
-    private static bool Handle(in SDL3.Event e, PgSdlHost host, WindowPlacement placement)
+    /// <summary>
+    /// Hands an event to the window placement and the host, and a change of the system's theme to
+    /// the app; false when the program is to end.
+    /// </summary>
+    private static bool Handle(in SDL3.Event e, PgSdlHost host, WindowPlacement placement, AppScope appScope)
     {
         if (e.Type is (uint)SDL3.EventType.Quit or (uint)SDL3.EventType.WindowCloseRequested)
             return false;
+        if (e.Type == (uint)SDL3.EventType.SystemThemeChanged)
+            appScope.SystemTheme = SystemThemeKind();
         placement.Track(e);
         host.HandleEvent(e);
         return true;
     }
+
+    /// <summary>The system's theme as SDL reads it; light when SDL can't tell.</summary>
+    private static Ui.ThemeKind SystemThemeKind() => GetSystemTheme() == SDL3.SystemTheme.Dark ? Ui.ThemeKind.Dark : Ui.ThemeKind.Light;
 
     /// <summary>The frame scheduler's view of the SDL host.</summary>
     private sealed class FrameHost(PgSdlHost host) : IFrameHost

@@ -25,6 +25,14 @@ public enum EventType : uint
     WindowMaximized = Native.SDL_EventType.SDL_EVENT_WINDOW_MAXIMIZED,
     WindowRestored = Native.SDL_EventType.SDL_EVENT_WINDOW_RESTORED,
     WindowFocusLost = Native.SDL_EventType.SDL_EVENT_WINDOW_FOCUS_LOST,
+    SystemThemeChanged = Native.SDL_EventType.SDL_EVENT_SYSTEM_THEME_CHANGED,
+}
+
+public enum SystemTheme
+{
+    Unknown = Native.SDL_SystemTheme.SDL_SYSTEM_THEME_UNKNOWN,
+    Light = Native.SDL_SystemTheme.SDL_SYSTEM_THEME_LIGHT,
+    Dark = Native.SDL_SystemTheme.SDL_SYSTEM_THEME_DARK,
 }
 
 public enum FileDialog { Open, Save, Folder }
@@ -141,6 +149,8 @@ public static unsafe class SDL
 
     /// <summary>Opens a link with the system's handler for it (a web link in the browser).</summary>
     public static bool OpenURL(string url) => SDL_OpenURL(url);
+
+    public static SystemTheme GetSystemTheme() => (SystemTheme)SDL_GetSystemTheme();
 
     /// <summary>
     /// Shows the system's dialog for a file to open or save, or a folder; the chosen path, or null
