@@ -44,6 +44,7 @@ internal static class Program
             LocalFolder = localFolder,
             OpenBlobCache = accountId => DiskBlobCache.Open(Path.Combine(localFolder, "Blobs", accountId.ToString()), 512L * 1024 * 1024),
             OtherClient = new DesktopBrowser(),
+            Updater = new DesktopUpdater(directory),
             SystemTheme = SystemThemeKind(),
         };
         if (OperatingSystem.IsWindows())
