@@ -108,6 +108,15 @@ internal sealed class DirectoryServer : IDisposable
         }, checkAccess: false);
     }
 
+    /// <summary>Stamps the member's last access to the project, which the overview's cards show.</summary>
+    public Task Accessed(Guid projectId, Guid accountId) => Meta.Write(Guid.Empty, session =>
+    {
+        var project = session.GetObjFromGuid<Project>(projectId)!.Value;
+        var link = project.MembersLink(session.GetObjFromGuid<Member>(accountId)!.Value);
+        link.LastAccessedAt = DateTime.UtcNow;
+        return 0;
+    }, checkAccess: false);
+
     /// <summary>A new project: its entry in Meta with its members, and its database, the creator its owner.</summary>
     public async Task<CreateProjectResult> CreateProject(Guid creator, string name, string shorthand, uint color, string[] memberEmails, string dumpFile = "")
     {

@@ -110,6 +110,7 @@ internal static class ServerApp
         {
             var host = directory.Open(projectId)!;
             await directory.EnsureUser(host, accountId);
+            if (projectId != ProjectIds.Meta) await directory.Accessed(projectId, accountId);
             await using var transport = new WebSocketFrameTransport(await context.WebSockets.AcceptWebSocketAsync());
             var connection = new ServerConnection(directory, host, accountId);
             host.Add(connection);

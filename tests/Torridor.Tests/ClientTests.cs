@@ -85,6 +85,22 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Equal("Tools", theirs.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
     });
 
+    [Fact]
+    public Task A_project_its_member_opens_shows_when_they_last_opened_it() => OnMainThread(async context =>
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        var app = await Start(directory, store, context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
+        DateTime LastAccess() => app.FindProject(created.ProjectId)?.MembersLink(app.CurrentUser!.Value).LastAccessedAt ?? default;
+        await Until(() => app.FindProject(created.ProjectId) is not null);
+        Assert.Equal(default, LastAccess());
+
+        await Open(app, created.ProjectId);
+        await Until(() => LastAccess() != default);
+    });
+
     /// The app scope as the desktop program builds it, its settings installed, with the account's
     /// meta project open.
     private async Task<AppScope> Start(DirectoryClient directory, FileDeviceStore store, SynchronizationContext context)
