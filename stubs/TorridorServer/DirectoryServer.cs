@@ -90,11 +90,11 @@ internal sealed class DirectoryServer : IDisposable
         return project.Members.Any(x => x.ObjId == accountId) ? null : "You are not a member of this project.";
     }
 
-    /// <summary>Makes sure the project's database knows the account as a user.</summary>
+    /// <summary>Makes sure the project's database knows the account as a user, not removed.</summary>
     public async Task EnsureUser(ProjectHost host, Guid accountId, bool owner = false)
     {
         using (var session = new DbSession(host.Environment, readOnly: true))
-            if (session.GetTypId(accountId) != Guid.Empty && !owner) return;
+            if (session.TryGetObjFromGuid<User>(accountId, out var known) && known.RemovedAt == default && !owner) return;
         var account = Accounts.ById(accountId);
         await host.Write(Guid.Empty, session =>
         {
@@ -104,6 +104,7 @@ internal sealed class DirectoryServer : IDisposable
                 (user.Name, user.Email) = (account.Name.Length > 0 ? account.Name : account.Email, account.Email);
             var owners = session.GetObjFromGuid<Role>(BuiltInRoles.Owner)!.Value;
             if (owner && !user.Roles.Contains(owners)) user.Roles.Add(owners);
+            user.RemovedAt = default;
             return 0;
         }, checkAccess: false);
     }
@@ -153,10 +154,20 @@ internal sealed class DirectoryServer : IDisposable
         return result;
     }
 
-    public Task<MembershipResult> RemoveMember(ServerConnection connection, Guid accountId) =>
-        connection.CanRun(Torridor.BaseModel.BaseModelCommands.ManageMembers.Key)
-            ? Members(connection.Host.Id, accountId, add: false)
-            : Task.FromResult(new MembershipResult { Error = Text.Literal("You may not manage this project's members.") });
+    /// <summary>Takes the account out of the project's members in Meta; the project's own user is kept, marked removed.</summary>
+    public async Task<MembershipResult> RemoveMember(ServerConnection connection, Guid accountId)
+    {
+        if (!connection.CanRun(Torridor.BaseModel.BaseModelCommands.ManageMembers.Key))
+            return new MembershipResult { Error = Text.Literal("You may not manage this project's members.") };
+        var result = await Members(connection.Host.Id, accountId, add: false);
+        if (result.Error is null)
+            await connection.Host.Write(connection.UserId, session =>
+            {
+                if (session.TryGetObjFromGuid<User>(accountId, out var user)) user.RemovedAt = DateTime.UtcNow;
+                return 0;
+            }, checkAccess: false);
+        return result;
+    }
 
     private async Task<MembershipResult> Members(Guid projectId, Guid accountId, bool add)
     {

@@ -31,7 +31,8 @@ public sealed class ClientTests : IAsyncLifetime
         Directory.CreateDirectory(_folder);
         string settings = Path.Combine(_folder, "settings.json");
         await System.IO.File.WriteAllTextAsync(settings, """
-            { "DataFolder": "data", "Accounts": [ { "Email": "ada@example.com", "Password": "lovelace-1843", "Name": "Ada" } ] }
+            { "DataFolder": "data", "Accounts": [ { "Email": "ada@example.com", "Password": "lovelace-1843", "Name": "Ada" },
+              { "Email": "bob@example.com", "Password": "bobbobbob", "Name": "Bob" } ] }
             """);
         _server = TorridorServer.ServerApp.Build([settings, "--urls", "http://127.0.0.1:0"]);
         await _server.StartAsync();
@@ -99,6 +100,26 @@ public sealed class ClientTests : IAsyncLifetime
 
         await Open(app, created.ProjectId);
         await Until(() => LastAccess() != default);
+    });
+
+    [Fact]
+    public Task A_member_removed_from_a_project_leaves_its_members_list_until_added_again() => OnMainThread(async context =>
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        var app = await Start(directory, store, context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
+        Guid bob = (await app.Meta.Sync.DirectoryProcedures.FindPerson("bob@example.com")).Found!.Value.UserId;
+        var sync = await Open(app, created.ProjectId);
+        // As the members page lists them: users that exist and were not removed.
+        bool Listed() => sync.Session.LookupObj<User>(bob) is { Presence: Torridor.Data.DatabaseLayer.ObjPresence.Exists } user && user.Value.RemovedAt == default;
+        await Until(Listed);
+
+        Assert.Null((await sync.ServerProcedures.RemoveMember(bob)).Error);
+        await Until(() => !Listed());
+        Assert.Null((await sync.ServerProcedures.AddMember("bob@example.com")).Error);
+        await Until(Listed);
     });
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
