@@ -42,7 +42,7 @@ internal sealed class DirectoryProcedures(DirectoryServer directory, ServerConne
         }
         catch (InvalidDataException e)
         {
-            return new CreateProjectResult { Error = Text.Literal(e.Message) };
+            return new CreateProjectResult { Error = Text.Literal(e.Message.Replace(dump, fileName)) };
         }
         finally
         {

@@ -125,6 +125,14 @@ internal sealed class DirectoryServer : IDisposable
         var members = memberEmails.Select(Accounts.ByEmail).ToArray();
         if (Array.IndexOf(members, null) is var missing and >= 0)
             return new CreateProjectResult { Error = Text.Literal($"No account has the address {memberEmails[missing]}.") };
+        // The database first, so a backup that can't be imported leaves no project behind.
+        ProjectHost host;
+        try { host = ProjectHost.Open(projectId, FolderOf(projectId), Blobs, dumpFile); }
+        catch
+        {
+            Discard(projectId);
+            throw;
+        }
         var created = await Meta.Write(creator, session =>
         {
             var project = session.GetObjFromGuid<Project>(session.CreateObj(Project.TypId, projectId))!.Value;
@@ -134,12 +142,20 @@ internal sealed class DirectoryServer : IDisposable
             return 0;
         }, checkAccess: false);
         if (!created.Success)
+        {
+            host.Dispose();
+            Discard(projectId);
             return new CreateProjectResult { Error = Text.Literal(string.Join("; ", created.Errors.Select(x => x.ToString()))) };
-        ProjectHost host;
-        lock (_open) host = _open[projectId] = ProjectHost.Open(projectId, FolderOf(projectId), Blobs, dumpFile);
+        }
+        lock (_open) _open[projectId] = host;
         await EnsureUser(host, creator, owner: true);
         foreach (var member in members) await EnsureUser(host, member!.Id);
         return new CreateProjectResult { ProjectId = projectId };
+    }
+
+    private void Discard(Guid projectId)
+    {
+        if (System.IO.Directory.Exists(FolderOf(projectId))) System.IO.Directory.Delete(FolderOf(projectId), true);
     }
 
     /// <summary>Puts the account into the project's members, in Meta and in the project's own users.</summary>
