@@ -30,9 +30,9 @@ internal sealed class ProjectHost : IDisposable
     private readonly List<ServerConnection> _connections = [];
     private (ModelCollection Collection, int Version, string Id, byte[] Bytes)? _model;
 
-    /// <summary>Projects run with the built-in models and no compiled plugins.</summary>
-    public static readonly byte[] Plugins = MessagePackSerializer.Serialize(new CompiledPluginSet { Plugins = [] }, TorridorSerializer.Options);
-    public static readonly string PluginsId = IdOf(Plugins);
+    /// <summary>The project's plugin set: an entry for each of its plugins, with no compiled images (there is no plugin compiler).</summary>
+    public readonly byte[] Plugins;
+    public readonly string PluginsId;
 
     private ProjectHost(Guid id, string folder, DbEnvironment environment, ModelAssembly[] assemblies, IBlobStore blobs)
     {
@@ -43,6 +43,14 @@ internal sealed class ProjectHost : IDisposable
         foreach (var assembly in assemblies)
             Hooks.Add(assembly.ModelKey, [assembly]);
         environment.Publish(new PublishedModel { Collection = environment.ModelCollection, Version = environment.ModelVersion, Hooks = Hooks });
+        using var session = new DbSession(environment, readOnly: true);
+        var plugins = session.Search<Plugin>().Select(x => new CompiledPlugin
+        {
+            Key = x.Key, Imports = environment.ModelCollection.TryGetModel(x.Key, out var model) ? [.. model.ImportedModelKeys] : [],
+            SharedImage = [], ClientImage = [], ServerImage = [], TextFiles = [], GuideFiles = [],
+        }).ToArray();
+        Plugins = MessagePackSerializer.Serialize(new CompiledPluginSet { Plugins = plugins }, TorridorSerializer.Options);
+        PluginsId = IdOf(Plugins);
     }
 
     /// <summary>Opens the project's database in its folder, creating it (with the built-in models) when there is none.</summary>
@@ -57,6 +65,7 @@ internal sealed class ProjectHost : IDisposable
             : ModelCollection.Create(meta ? [BaseModelPlugin.ReadModelDocument(), DirectoryDocument()] : [BaseModelPlugin.ReadModelDocument(), LocalDocument()], resolver);
         var environment = BaseModelDatabase.CreateDatabase([], folder, dumpFile, overrideExisting: false,
             modelCollection: collection, fieldTypeResolver: resolver, meta: meta, blobs: blobs);
+        if (collection is not null && !meta) AddPlugin(environment);
         return new ProjectHost(id, folder, environment, assemblies, blobs);
     }
 
@@ -65,6 +74,20 @@ internal sealed class ProjectHost : IDisposable
     {
         Name = ModelCollection.DefaultActiveModelKey, Key = ModelCollection.DefaultActiveModelKey, Version = 1, ImportedModelKeys = ["BaseModel"],
     };
+
+    /// <summary>A new project's plugin for its own model, with an empty source folder (as a project with an empty plugin has), unless its backup brought one.</summary>
+    private static void AddPlugin(DbEnvironment environment)
+    {
+        string key = ModelCollection.DefaultActiveModelKey;
+        using var session = new DbSession(environment);
+        if (session.Search<Plugin>().Any(x => x.Key == key)) return;
+        var service = session.GetObjFromGuid<User>(environment.ServiceUserId)!.Value;
+        var root = new Folder(session) { Name = key };
+        var plugin = new Plugin(session) { Key = key, Name = key, Root = root };
+        BaseModelDatabase.Stamp(root, service);
+        BaseModelDatabase.Stamp(plugin, service);
+        session.Commit();
+    }
 
     private static ModelData DirectoryDocument()
     {

@@ -70,8 +70,8 @@ internal sealed class ServerConnection : IServerProcedures
             ModelId = modelId,
             // The client keeps the build it names; only a different one is sent inline.
             Model = request.ModelId == modelId ? [] : model,
-            PluginsId = ProjectHost.PluginsId,
-            Plugins = request.PluginsId == ProjectHost.PluginsId ? [] : ProjectHost.Plugins,
+            PluginsId = Host.PluginsId,
+            Plugins = request.PluginsId == Host.PluginsId ? [] : Host.Plugins,
             Position = Host.Environment.LastCommitId,
             Queries = results,
         });
@@ -162,7 +162,7 @@ internal sealed class ServerConnection : IServerProcedures
         if (bucket == ContentBuckets.Models)
             return Host.Model() is var (id, bytes) && id == key ? new BlobResponse { Found = true, Data = bytes } : new BlobResponse();
         if (bucket == ContentBuckets.Plugins)
-            return key == ProjectHost.PluginsId ? new BlobResponse { Found = true, Data = ProjectHost.Plugins } : new BlobResponse();
+            return key == Host.PluginsId ? new BlobResponse { Found = true, Data = Host.Plugins } : new BlobResponse();
         return await Host.Blobs.GetAsync(new BlobKey(bucket, key)) is { } data ? new BlobResponse { Found = true, Data = data } : new BlobResponse();
     }
 
