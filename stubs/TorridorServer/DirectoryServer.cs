@@ -34,6 +34,18 @@ internal sealed class DirectoryServer : IDisposable
         _open[ProjectIds.Meta] = Meta;
         foreach (var configured in settings.Accounts)
             Accounts.Add(Register(configured.Email, configured.Name, configured.Password, configured.Owner));
+        // Meta's own entry among the projects, the directory's Owners its members, so they open it as any project.
+        Wait(Meta.Write(Guid.Empty, session =>
+        {
+            if (!session.TryGetObjFromGuid<Project>(ProjectIds.Meta, out var meta))
+            {
+                meta = session.GetObjFromGuid<Project>(session.CreateObj(Project.TypId, ProjectIds.Meta))!.Value;
+                meta.Name = "Meta";
+            }
+            foreach (var owner in session.GetObjFromGuid<Role>(BuiltInRoles.Owner)!.Value.Users.Select(x => session.GetObjFromGuid<Member>(x.ObjId)!.Value))
+                if (!meta.Members.Contains(owner)) meta.Members.Add(owner);
+            return 0;
+        }, checkAccess: false));
     }
 
     private string FolderOf(Guid projectId) => Path.Combine(_projects, projectId.ToString());
