@@ -34,6 +34,18 @@ internal sealed class DirectoryServer : IDisposable
         _open[ProjectIds.Meta] = Meta;
         foreach (var configured in settings.Accounts)
             Accounts.Add(Register(configured.Email, configured.Name, configured.Password, configured.Owner));
+        // Meta's own entry among the projects, the directory's Owners its members, so they open it as any project.
+        Wait(Meta.Write(Guid.Empty, session =>
+        {
+            if (!session.TryGetObjFromGuid<Project>(ProjectIds.Meta, out var meta))
+            {
+                meta = session.GetObjFromGuid<Project>(session.CreateObj(Project.TypId, ProjectIds.Meta))!.Value;
+                meta.Name = "Meta";
+            }
+            foreach (var owner in session.GetObjFromGuid<Role>(BuiltInRoles.Owner)!.Value.Users.Select(x => session.GetObjFromGuid<Member>(x.ObjId)!.Value))
+                if (!meta.Members.Contains(owner)) meta.Members.Add(owner);
+            return 0;
+        }, checkAccess: false));
     }
 
     private string FolderOf(Guid projectId) => Path.Combine(_projects, projectId.ToString());
@@ -90,11 +102,11 @@ internal sealed class DirectoryServer : IDisposable
         return project.Members.Any(x => x.ObjId == accountId) ? null : "You are not a member of this project.";
     }
 
-    /// <summary>Makes sure the project's database knows the account as a user.</summary>
+    /// <summary>Makes sure the project's database knows the account as a user, not removed.</summary>
     public async Task EnsureUser(ProjectHost host, Guid accountId, bool owner = false)
     {
         using (var session = new DbSession(host.Environment, readOnly: true))
-            if (session.GetTypId(accountId) != Guid.Empty && !owner) return;
+            if (session.TryGetObjFromGuid<User>(accountId, out var known) && known.RemovedAt == default && !owner) return;
         var account = Accounts.ById(accountId);
         await host.Write(Guid.Empty, session =>
         {
@@ -104,9 +116,19 @@ internal sealed class DirectoryServer : IDisposable
                 (user.Name, user.Email) = (account.Name.Length > 0 ? account.Name : account.Email, account.Email);
             var owners = session.GetObjFromGuid<Role>(BuiltInRoles.Owner)!.Value;
             if (owner && !user.Roles.Contains(owners)) user.Roles.Add(owners);
+            user.RemovedAt = default;
             return 0;
         }, checkAccess: false);
     }
+
+    /// <summary>Stamps the member's last access to the project, which the overview's cards show.</summary>
+    public Task Accessed(Guid projectId, Guid accountId) => Meta.Write(Guid.Empty, session =>
+    {
+        var project = session.GetObjFromGuid<Project>(projectId)!.Value;
+        var link = project.MembersLink(session.GetObjFromGuid<Member>(accountId)!.Value);
+        link.LastAccessedAt = DateTime.UtcNow;
+        return 0;
+    }, checkAccess: false);
 
     /// <summary>A new project: its entry in Meta with its members, and its database, the creator its owner.</summary>
     public async Task<CreateProjectResult> CreateProject(Guid creator, string name, string shorthand, uint color, string[] memberEmails, string dumpFile = "")
@@ -115,6 +137,14 @@ internal sealed class DirectoryServer : IDisposable
         var members = memberEmails.Select(Accounts.ByEmail).ToArray();
         if (Array.IndexOf(members, null) is var missing and >= 0)
             return new CreateProjectResult { Error = Text.Literal($"No account has the address {memberEmails[missing]}.") };
+        // The database first, so a backup that can't be imported leaves no project behind.
+        ProjectHost host;
+        try { host = ProjectHost.Open(projectId, FolderOf(projectId), Blobs, dumpFile); }
+        catch
+        {
+            Discard(projectId);
+            throw;
+        }
         var created = await Meta.Write(creator, session =>
         {
             var project = session.GetObjFromGuid<Project>(session.CreateObj(Project.TypId, projectId))!.Value;
@@ -124,12 +154,20 @@ internal sealed class DirectoryServer : IDisposable
             return 0;
         }, checkAccess: false);
         if (!created.Success)
+        {
+            host.Dispose();
+            Discard(projectId);
             return new CreateProjectResult { Error = Text.Literal(string.Join("; ", created.Errors.Select(x => x.ToString()))) };
-        ProjectHost host;
-        lock (_open) host = _open[projectId] = ProjectHost.Open(projectId, FolderOf(projectId), Blobs, dumpFile);
+        }
+        lock (_open) _open[projectId] = host;
         await EnsureUser(host, creator, owner: true);
         foreach (var member in members) await EnsureUser(host, member!.Id);
         return new CreateProjectResult { ProjectId = projectId };
+    }
+
+    private void Discard(Guid projectId)
+    {
+        if (System.IO.Directory.Exists(FolderOf(projectId))) System.IO.Directory.Delete(FolderOf(projectId), true);
     }
 
     /// <summary>Puts the account into the project's members, in Meta and in the project's own users.</summary>
@@ -144,10 +182,20 @@ internal sealed class DirectoryServer : IDisposable
         return result;
     }
 
-    public Task<MembershipResult> RemoveMember(ServerConnection connection, Guid accountId) =>
-        connection.CanRun(Torridor.BaseModel.BaseModelCommands.ManageMembers.Key)
-            ? Members(connection.Host.Id, accountId, add: false)
-            : Task.FromResult(new MembershipResult { Error = Text.Literal("You may not manage this project's members.") });
+    /// <summary>Takes the account out of the project's members in Meta; the project's own user is kept, marked removed.</summary>
+    public async Task<MembershipResult> RemoveMember(ServerConnection connection, Guid accountId)
+    {
+        if (!connection.CanRun(Torridor.BaseModel.BaseModelCommands.ManageMembers.Key))
+            return new MembershipResult { Error = Text.Literal("You may not manage this project's members.") };
+        var result = await Members(connection.Host.Id, accountId, add: false);
+        if (result.Error is null)
+            await connection.Host.Write(connection.UserId, session =>
+            {
+                if (session.TryGetObjFromGuid<User>(accountId, out var user)) user.RemovedAt = DateTime.UtcNow;
+                return 0;
+            }, checkAccess: false);
+        return result;
+    }
 
     private async Task<MembershipResult> Members(Guid projectId, Guid accountId, bool add)
     {
