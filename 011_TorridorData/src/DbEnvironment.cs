@@ -194,6 +194,13 @@ internal sealed class DbEnvironment : IDisposable
     {
         string path = Path.Combine(Path.GetTempPath(), $"torridor-client-{Guid.NewGuid():N}");
         var environment = new DbEnvironment(setup, path, 1024L * 1024 * 1024, isClientReplica: true, deleteOnDispose: true);
+        // The replica holds the server's data, which its opening migrated to the current version.
+        using (var transaction = environment.LightningEnvironment.BeginTransaction())
+        {
+            transaction.Put(environment.MetadataDb, Encoding.UTF8.GetBytes(Metadata.DataVersion),
+                Encoding.UTF8.GetBytes((setup.FirstDataVersion + setup.DataMigrations.Count).ToString())).ThrowOnError();
+            transaction.Commit().ThrowOnError();
+        }
         environment.AdoptModelCollection(modelCollection ?? ModelCollection.Create([], fieldTypeResolver
             ?? new AssemblyModelCodeResolver(setup.FieldTypeAssembly)), 0);
         return environment;

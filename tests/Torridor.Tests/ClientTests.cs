@@ -6,6 +6,7 @@ using Torridor.Client.AppLifetime;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
 using Torridor.Core.Plugins;
+using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Querying;
 using Torridor.Diagnostics;
 using Torridor.DirectoryModel;
@@ -84,6 +85,36 @@ public sealed class ClientTests : IAsyncLifetime
         await Until(() => theirs.Session.GetObjFromGuid<Tag>(tag) is not null);
         Assert.Equal("Tools", theirs.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
     });
+
+    /// <summary>
+    /// A dump downloaded from one project imports into another through the import panel's steps:
+    /// a working session of the sync, the dump imported into it, the session saved.
+    /// </summary>
+    [Fact]
+    public Task ADumpDownloadedFromOneProjectImportsIntoAnother() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var from = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        var into = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Allotment", "", 0, [], [])).ProjectId);
+        var tag = new Tag(from.Session) { Name = "Tools" }.ObjId;
+        Assert.True(await new Autosaver(from, app.Notifications).SavedAsync());
+
+        var edit = into.Edit();
+        var result = JsonDump.Import(edit, System.Text.Encoding.UTF8.GetString(await from.ServerProcedures.DownloadBackup()));
+        Assert.False(result.HasErrors, string.Join("\n", result.Issues));
+        Assert.True((await into.SaveAsync(edit)).Success);
+        await Until(() => into.Session.GetObjFromGuid<Tag>(tag) is not null);
+        Assert.Equal("Tools", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+    });
+
+    /// <summary>Signs in as the settings' account and starts the app on it.</summary>
+    private async Task<AppScope> SignIn(SynchronizationContext context)
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        return await Start(directory, store, context);
+    }
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
     /// meta project open.
