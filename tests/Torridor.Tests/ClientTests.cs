@@ -107,6 +107,26 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Equal("Tools", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
     });
 
+    /// <summary>
+    /// Exporting the project plugin when no plugin carries the active model's key ends in the code's
+    /// own message, not a null read: here the active model is the base model, which no project
+    /// plugin is for.
+    /// </summary>
+    [Fact]
+    public Task ExportingWithNoPluginForTheActiveModelSaysSo() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var sync = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        sync.ApplyModel(sync.Model!.Value with { ActiveModelKey = "BaseModel" }, new PluginHost([BaseModelPlugin.ModelAssembly]).Resolver);
+        var scope = new ProjectScope { ProjectId = sync.Spec.ProjectId, AppScope = app, Sync = sync };
+        scope.Local = new LocalProjectStore(scope, new FileDeviceStore(Path.Combine(_folder, "device")));
+        ClientData.InstallFiles(new PickedFolder(Directory.CreateDirectory(Path.Combine(_folder, "export")).FullName));
+
+        await new ProjectPluginFolder(scope, _folder).ExportAsync();
+        var notice = Assert.Single(app.Notifications.Items);
+        Assert.Equal((MessageSeverity.Error, UiText.ProjectHasNoPlugin("BaseModel").ToString()), (notice.Severity, notice.Description));
+    });
+
     /// <summary>Signs in as the settings' account and starts the app on it.</summary>
     private async Task<AppScope> SignIn(SynchronizationContext context)
     {
@@ -114,6 +134,14 @@ public sealed class ClientTests : IAsyncLifetime
         var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
         Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
         return await Start(directory, store, context);
+    }
+
+    /// <summary>The folder a person picks in the export's dialog.</summary>
+    private sealed class PickedFolder(string folder) : IUserFiles
+    {
+        public Task<UserFile?> Open(string? extension) => throw new NotSupportedException();
+        public Task<bool> Save(string name, byte[] bytes) => throw new NotSupportedException();
+        public Task<string?> PickFolder(string title, string? start) => Task.FromResult<string?>(folder);
     }
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's

@@ -58,9 +58,9 @@ internal sealed class ProjectPluginFolder
 		}
 
 		Plugin[] plugins = await QueryPluginsAsync(_projectScope);
-		// Plugin is a struct here, so FirstOrDefault yields a default value with a null Root when
-		// no plugin matches the active key.
-		if (plugins.FirstOrDefault(x => x.Key == _projectScope.ActiveModelKey).Root is not { } root)
+		// Plugin is a struct here, so the Root is read off a matching plugin only: a default one has
+		// no session to read it from. No match, or no Root, gives null.
+		if (plugins.Where(x => x.Key == _projectScope.ActiveModelKey).Select(x => x.Root).FirstOrDefault() is not { } root)
 		{
 			_projectScope.Notifications.Show(MessageSeverity.Error, UiText.ExportFailed, UiText.ProjectHasNoPlugin(_projectScope.ActiveModelKey));
 			return;
