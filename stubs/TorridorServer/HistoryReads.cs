@@ -10,12 +10,19 @@ namespace TorridorServer;
 
 internal static class HistoryReads
 {
-    /// <summary>Up to <paramref name="count"/> commits before <paramref name="before"/>, newest first.</summary>
-    public static HistoryCommitSummary[] Commits(DbEnvironment environment, CommitId before, int count)
+    /// <summary>
+    /// Up to <paramref name="count"/> commits before <paramref name="before"/>, newest first, each
+    /// counting the objects <see cref="CommitObjects"/> lists to the reader (the stored count holds
+    /// every object the commit wrote, those whose events the reader may not see too).
+    /// </summary>
+    public static HistoryCommitSummary[] Commits(DbSession session, IAccess reader, CommitId before, int count)
     {
         Span<byte> key = stackalloc byte[CommitId.KeySize];
         before.WriteKey(key);
-        return Backwards<HistoryCommitSummary>(environment, environment.CommitsDb, key, [], count);
+        var commits = Backwards<HistoryCommitSummary>(session.DbEnvironment, session.DbEnvironment.CommitsDb, key, [], count);
+        foreach (var commit in commits)
+            commit.ObjectCount = CommitObjects(session, reader, commit.CommitId, 0, int.MaxValue).Length;
+        return commits;
     }
 
     /// <summary>The objects a commit changed, each with the events the reader may see.</summary>

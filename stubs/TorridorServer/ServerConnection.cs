@@ -139,8 +139,11 @@ internal sealed class ServerConnection : IServerProcedures
     }
 
     /// <summary>The commits' summaries; what each changed is shown object by object, as the reader may see it.</summary>
-    public Task<HistoryCommitSummary[]> GetCommits(CommitId before, int count) =>
-        Task.FromResult(HistoryReads.Commits(Host.Environment, before, count));
+    public Task<HistoryCommitSummary[]> GetCommits(CommitId before, int count)
+    {
+        using var session = Read();
+        return Task.FromResult(HistoryReads.Commits(session, session.AccessOf(UserId), before, count));
+    }
 
     public Task<HistoryObjectChanges[]> GetCommitObjects(CommitId commitId, int start, int count)
     {

@@ -127,6 +127,26 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Equal((MessageSeverity.Error, UiText.ProjectHasNoPlugin("BaseModel").ToString()), (notice.Severity, notice.Description));
     });
 
+    /// <summary>
+    /// A commit that links two objects lists as many objects as its summary counts, so the
+    /// history panel's "Load more objects" goes once all have come. The commit also writes the
+    /// saver's created and updated ends, events no reader is shown.
+    /// </summary>
+    [Fact]
+    public Task ACommitWithALinkBetweenTwoObjectsListsAsManyObjectsAsItCounts() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var sync = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        var role = new Role(sync.Session) { Name = "Gardeners" };
+        var link = new ObjectRule(sync.Session) { Name = "Sheds", TargetType = Tag.TypId.ToString() }.RolesLink(role);
+        link.Level = RoleObjectRulesLink.LevelEnum.Edit;
+        Assert.True(await new Autosaver(sync, app.Notifications).SavedAsync());
+
+        var commit = Assert.Single(await sync.ServerProcedures.GetCommits(CommitId.Newest, 1));
+        var objects = await sync.ServerProcedures.GetCommitObjects(commit.CommitId, 0, 50);
+        Assert.Equal(commit.ObjectCount, objects.Length);
+    });
+
     /// <summary>Signs in as the settings' account and starts the app on it.</summary>
     private async Task<AppScope> SignIn(SynchronizationContext context)
     {
