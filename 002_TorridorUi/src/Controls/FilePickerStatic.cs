@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using RalnoNia;
 using Torridor.Ui.Host;
 
@@ -12,8 +13,10 @@ public static class FilePickerStatic
 		// rather than keep the value.
 		var picked = new FilePickerResult();
 		var picker = gui.GetPicker<UserFile?>();
+		// The picked file's name, kept for the box across frames.
+		var name = ScopedGui.Current.GetObj<StrongBox<string?>>();
 
-		var node = DrawPickerBox(gui, "", out var actable)
+		var node = DrawPickerBox(gui, name.Value ?? "", out var actable)
 			.MinWidth(200);
 
 		if (actable.OnInteract())
@@ -23,6 +26,7 @@ public static class FilePickerStatic
 		if (picker.TryGetPicked(out var pickedFile))
 		{
 			picked.File = pickedFile;
+			name.Value = pickedFile?.Name;
 			changed = true;
 		}
 
