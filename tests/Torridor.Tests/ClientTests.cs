@@ -6,6 +6,7 @@ using Torridor.Client.AppLifetime;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
 using Torridor.Core.Plugins;
+using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Querying;
 using Torridor.Diagnostics;
 using Torridor.DirectoryModel;
@@ -92,10 +93,7 @@ public sealed class ClientTests : IAsyncLifetime
     [Fact]
     public Task A_project_its_member_opens_shows_when_they_last_opened_it() => OnMainThread(async context =>
     {
-        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
-        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
-        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
-        var app = await Start(directory, store, context);
+        var app = await SignIn(context);
         var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
         DateTime LastAccess() => app.FindProject(created.ProjectId)?.MembersLink(app.CurrentUser!.Value).LastAccessedAt ?? default;
         await Until(() => app.FindProject(created.ProjectId) is not null);
@@ -108,10 +106,7 @@ public sealed class ClientTests : IAsyncLifetime
     [Fact]
     public Task A_member_removed_from_a_project_leaves_its_members_list_until_added_again() => OnMainThread(async context =>
     {
-        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
-        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
-        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
-        var app = await Start(directory, store, context);
+        var app = await SignIn(context);
         var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
         Guid bob = (await app.Meta.Sync.DirectoryProcedures.FindPerson("bob@example.com")).Found!.Value.UserId;
         var sync = await Open(app, created.ProjectId);
@@ -124,6 +119,84 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Null((await sync.ServerProcedures.AddMember("bob@example.com")).Error);
         await Until(Listed);
     });
+
+    /// <summary>
+    /// A dump downloaded from one project imports into another through the import panel's steps:
+    /// a working session of the sync, the dump imported into it, the session saved.
+    /// </summary>
+    [Fact]
+    public Task ADumpDownloadedFromOneProjectImportsIntoAnother() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var from = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        var into = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Allotment", "", 0, [], [])).ProjectId);
+        var tag = new Tag(from.Session) { Name = "Tools" }.ObjId;
+        Assert.True(await new Autosaver(from, app.Notifications).SavedAsync());
+
+        var edit = into.Edit();
+        var result = JsonDump.Import(edit, System.Text.Encoding.UTF8.GetString(await from.ServerProcedures.DownloadBackup()));
+        Assert.False(result.HasErrors, string.Join("\n", result.Issues));
+        Assert.True((await into.SaveAsync(edit)).Success);
+        await Until(() => into.Session.GetObjFromGuid<Tag>(tag) is not null);
+        Assert.Equal("Tools", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+    });
+
+    /// <summary>
+    /// Exporting the project plugin when no plugin carries the active model's key ends in the code's
+    /// own message, not a null read: here the active model is the base model, which no project
+    /// plugin is for.
+    /// </summary>
+    [Fact]
+    public Task ExportingWithNoPluginForTheActiveModelSaysSo() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var sync = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        sync.ApplyModel(sync.Model!.Value with { ActiveModelKey = "BaseModel" }, new PluginHost([BaseModelPlugin.ModelAssembly]).Resolver);
+        var scope = new ProjectScope { ProjectId = sync.Spec.ProjectId, AppScope = app, Sync = sync };
+        scope.Local = new LocalProjectStore(scope, new FileDeviceStore(Path.Combine(_folder, "device")));
+        ClientData.InstallFiles(new PickedFolder(Directory.CreateDirectory(Path.Combine(_folder, "export")).FullName));
+
+        await new ProjectPluginFolder(scope, _folder).ExportAsync();
+        var notice = Assert.Single(app.Notifications.Items);
+        Assert.Equal((MessageSeverity.Error, UiText.ProjectHasNoPlugin("BaseModel").ToString()), (notice.Severity, notice.Description));
+    });
+
+    /// <summary>
+    /// A commit that links two objects lists as many objects as its summary counts, so the
+    /// history panel's "Load more objects" goes once all have come. The commit also writes the
+    /// saver's created and updated ends, events no reader is shown.
+    /// </summary>
+    [Fact]
+    public Task ACommitWithALinkBetweenTwoObjectsListsAsManyObjectsAsItCounts() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        var sync = await Open(app, (await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).ProjectId);
+        var role = new Role(sync.Session) { Name = "Gardeners" };
+        var link = new ObjectRule(sync.Session) { Name = "Sheds", TargetType = Tag.TypId.ToString() }.RolesLink(role);
+        link.Level = RoleObjectRulesLink.LevelEnum.Edit;
+        Assert.True(await new Autosaver(sync, app.Notifications).SavedAsync());
+
+        var commit = Assert.Single(await sync.ServerProcedures.GetCommits(CommitId.Newest, 1));
+        var objects = await sync.ServerProcedures.GetCommitObjects(commit.CommitId, 0, 50);
+        Assert.Equal(commit.ObjectCount, objects.Length);
+    });
+
+    /// <summary>Signs in as the settings' account and starts the app on it.</summary>
+    private async Task<AppScope> SignIn(SynchronizationContext context)
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        return await Start(directory, store, context);
+    }
+
+    /// <summary>The folder a person picks in the export's dialog.</summary>
+    private sealed class PickedFolder(string folder) : IUserFiles
+    {
+        public Task<UserFile?> Open(string? extension) => throw new NotSupportedException();
+        public Task<bool> Save(string name, byte[] bytes) => throw new NotSupportedException();
+        public Task<string?> PickFolder(string title, string? start) => Task.FromResult<string?>(folder);
+    }
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
     /// meta project open.
