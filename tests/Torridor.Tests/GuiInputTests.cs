@@ -76,6 +76,33 @@ public sealed class GuiInputTests : IDisposable
         Assert.True(buttonFocused);
     }
 
+    /// <summary>
+    /// Keys a host queued before one frame reach the frames in order: a chord sees its modifier
+    /// held, each of two presses of one key counts once, and the frame ends on a pass that shows
+    /// what the key changed.
+    /// </summary>
+    [Fact]
+    public void KeysQueuedBeforeOneFrameAreEachSeenOnce()
+    {
+        var relay = new InputRelay();
+        foreach (var (key, down) in new[] { (Key.LeftCtrl, true), (Key.P, true), (Key.P, false), (Key.LeftCtrl, false),
+                     (Key.Backspace, true), (Key.Backspace, false), (Key.Backspace, true), (Key.Backspace, false) })
+            relay.Enqueue(down ? InputEvent.CreateKeyDown(key) : InputEvent.CreateKeyUp(key));
+        int chords = 0, backspaces = 0, shown = -1;
+        while (relay.HasPendingInput())
+        {
+            relay.ApplyFrame(ref gui.InputSystem.Devices);
+            gui.RunFrame(0.016, () =>
+            {
+                shown = chords + backspaces;
+                if (gui.Input.OnKeyHold(Key.LeftCtrl) && gui.Input.OnKeyDown(Key.P)) chords++;
+                if (gui.Input.OnKeyDown(Key.Backspace)) backspaces++;
+            });
+            Assert.Equal(chords + backspaces, shown);
+        }
+        Assert.Equal((1, 2), (chords, backspaces));
+    }
+
     [Fact]
     public void AScrollViewClipsAndScrollsItsContentWithinIt()
     {

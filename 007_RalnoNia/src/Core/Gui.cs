@@ -149,6 +149,13 @@ public unsafe partial struct Gui : IEquatable<Gui>
         InternalData.Events.EndPass.Invoke(this);
         InternalData.LayoutSystem.EndPass();
         ref var state = ref DataPtr->State;
+        // The input is handed out in the frame's first pass only, so what it does is done once; a
+        // pass after it draws what it changed, so the frame shown shows the change.
+        if (state.CompletedPassesThisFrame == 0)
+        {
+            if (InputSystem.Devices.HasEvents) RequestPass("input");
+            InputSystem.Devices.NewFrame();
+        }
         state.CompletedPassesThisFrame++;
         state.CompletedPassCount++;
     }
@@ -157,7 +164,6 @@ public unsafe partial struct Gui : IEquatable<Gui>
     {
         InternalData.Events.EndFrame.Invoke(this);
         InternalData.DataScopeSystem.Cleanup(Time.Elapsed);
-        InputSystem.Devices.NewFrame();
         DataPtr->State.CompletedFrameCount++;
     }
 

@@ -3,16 +3,20 @@ using System.Numerics;
 namespace RalnoNia;
 
 /// <summary>
-/// The keyboard and mouse as a host feeds them: Set* as events arrive, NewFrame once a frame.
-/// "Down" and "Up" hold for the one frame a change happened in; "Hold" while pressed.
+/// The keyboard and mouse as a host feeds them: Set* as events arrive, NewFrame after a frame's
+/// first pass. "Down" and "Up" hold for the first pass of the frame a change happened in; "Hold"
+/// while pressed.
 /// </summary>
 public partial struct InputDevices
 {
     public KeyboardDevice Keyboard;
     public MouseDevice Mouse;
+    /// <summary>Whether a key, button, scroll or typed text was applied since the last frame.</summary>
+    public bool HasEvents;
 
     public void NewFrame()
     {
+        HasEvents = false;
         Keyboard.NewFrame();
         Mouse.NewFrame();
     }
@@ -179,6 +183,7 @@ public partial struct InputDevices
     /// </summary>
     public unsafe void Apply(in InputEvent e)
     {
+        HasEvents |= e.Kind != InputEventKind.SetCursorPosition;
         switch (e.Kind)
         {
         case InputEventKind.SetCursorPosition:
@@ -204,4 +209,22 @@ public partial struct InputDevices
 public sealed class InputRelay : Queue<InputEvent>
 {
     public bool HasPendingInput() => Count > 0;
+
+    /// <summary>
+    /// Applies the input one frame takes: up to the next press or key release after a press (a
+    /// key or button going down), so that each press reaches a frame of its own, in order, with
+    /// the modifiers held when it was pressed; a button released in the frame it was pressed in
+    /// still counts as pressed there. The rest waits for the frames after it.
+    /// </summary>
+    public void ApplyFrame(ref InputDevices devices)
+    {
+        bool pressed = false;
+        while (TryPeek(out var e))
+        {
+            bool press = e.Kind is InputEventKind.KeyDown or InputEventKind.MouseButtonDown;
+            if (pressed && (press || e.Kind == InputEventKind.KeyUp)) break;
+            devices.Apply(Dequeue());
+            pressed |= press;
+        }
+    }
 }

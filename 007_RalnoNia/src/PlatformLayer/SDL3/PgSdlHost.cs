@@ -95,13 +95,12 @@ public sealed unsafe class PgSdlHost : IDisposable
     }
 
     /// <summary>
-    /// Applies the queued input and runs one frame of onGui over the window's area, with the time
-    /// since the last frame.
+    /// Applies the queued input one frame takes (InputRelay.ApplyFrame) and runs one frame of onGui
+    /// over the window's area, with the time since the last frame.
     /// </summary>
     public void RunUserFrame(Action onGui)
     {
-        while (InputRelay.TryDequeue(out var e))
-            UserGui.InputSystem.Devices.Apply(e);
+        InputRelay.ApplyFrame(ref UserGui.InputSystem.Devices);
         long now = Timestamp;
         double deltaTime = (now - LastFrameTimestamp) / (double)Stopwatch.Frequency;
         LastFrameTimestamp = now;
