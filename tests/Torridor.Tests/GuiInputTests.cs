@@ -34,7 +34,8 @@ public sealed class GuiInputTests : IDisposable
                 rowSawChildHover = row.OnChildAny(Interactions.Hover);
                 using (gui.Node(100, 30).Enter())
                 {
-                    var button = gui.CurrentNode.GetInteractable().MakeFocusable();
+                    // Focusable for the keys, as a number field or a drop-down is: a press focuses it.
+                    var button = gui.CurrentNode.GetInteractable().MakeFocusable(Interactions.Keyboard);
                     if (button.OnClick()) clicks++;
                     if (morePasses) gui.RequestPass("test");
                     buttonFocused = button.HasFocus();

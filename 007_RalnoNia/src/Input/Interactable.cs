@@ -149,7 +149,6 @@ public unsafe struct InteractableElementData
     public InteractionFlags RequestFlags;
     public PropagationSettings PropagationSettings;
     public bool Focusable;
-    public Interactions FocusOn;
     public FocusReason FocusReason;
     public void* FocusScope;
     public InteractableState State;
@@ -320,13 +319,12 @@ public unsafe partial struct Interactable
     }
 
     /// <summary>
-    /// The element can hold focus: Tab reaches it, and the interactions given (a press by
-    /// default) focus it.
+    /// The element can hold focus: a press on it or Tab focuses it, whatever it takes the focus
+    /// for (focusOn: the keys, typed text, a click).
     /// </summary>
     public Interactable MakeFocusable(Interactions focusOn = Interactions.None, FocusReason reason = FocusReason.Mouse)
     {
         DataPtr->Focusable = true;
-        DataPtr->FocusOn = focusOn == Interactions.None ? Interactions.PointerDown : focusOn;
         DataPtr->FocusReason = reason;
         System.AddFocusable(DataPtr);
         return this;

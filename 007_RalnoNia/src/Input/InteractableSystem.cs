@@ -187,8 +187,8 @@ public unsafe partial struct InteractableSystem
                 InteractableElementData* target = null;
                 for (var e = topmost; e != null && target == null; e = e->Parent)
                     if (e->Focusable) target = e;
-                if (target != null && (target->FocusOn & (Interactions.PointerDown | Interactions.Click)) != 0) SetFocus(target, target->FocusReason);
-                else if (target == null) FocusedKey = 0;
+                if (target != null) SetFocus(target, target->FocusReason);
+                else FocusedKey = 0;
             }
             if (keyboard.OnKeyDownWithRepeat(Key.Tab) && focusables.Count > 0)
                 MoveFocus(keyboard.OnKeyHold(Key.LeftShift) || keyboard.OnKeyHold(Key.RightShift) ? -1 : 1);
