@@ -172,6 +172,37 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal((1, 1, false), (popupClicks, behindClicks, open));
     }
 
+    /// <summary>A pick in a drop-down opened inside a dialog closes the drop-down, not the dialog.</summary>
+    [Fact]
+    public void APickInAPopupInsideAnotherLeavesTheOuterOneOpen()
+    {
+        bool dialogOpen = false, listOpen = false;
+        void Frame(bool open = false) => gui.RunFrame(0.016, () =>
+        {
+            var dialog = gui.GetPopup();
+            if (open) dialog.Open();
+            dialogOpen = dialog.IsOpen();
+            if (!dialogOpen) return;
+            using var dialogScope = dialog.Enter(PopupPlacement.AtPoint(new Vector2(50, 50)), Size.Pixels(200), Size.Pixels(60));
+            var box = gui.Node(100, 20);
+            var list = gui.GetPopup();
+            if (open) list.Open();
+            listOpen = list.IsOpen();
+            if (!listOpen) return;
+            // The list hangs below the dialog, outside it.
+            using var listScope = list.Enter(PopupPlacement.Below(box).Offset(0, 60), Size.Pixels(100), Size.Pixels(40));
+            if (gui.Node(100, 20).GetInteractable().OnClick()) list.Close();
+        });
+
+        Frame(open: true);
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(60, 135)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Frame();
+        Assert.Equal((false, true), (listOpen, dialogOpen));
+    }
+
     [Fact]
     public void APopupEnteredOverAnOverlayIsDrawnAndHitAboveIt()
     {

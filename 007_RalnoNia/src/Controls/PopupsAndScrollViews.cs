@@ -104,7 +104,8 @@ public unsafe partial struct Popup
     {
         var gui = Data->Gui;
         var scope = new PopupScope { StateScope = gui.EnterStateScope(), Popup = this };
-        int depth = gui.State.CurrentPopup.DataPtr != null ? ((PopupData*)gui.State.CurrentPopup.DataPtr)->Depth + 1 : 1;
+        var outer = (PopupData*)gui.State.CurrentPopup.DataPtr;
+        int depth = outer != null ? outer->Depth + 1 : 1;
         Data->Depth = depth;
         gui.SetZIndex(gui.State.ZIndex + PopupZIndex * depth);
         gui.SetClipRect(gui.Rect, overrideClip: true);
@@ -117,6 +118,8 @@ public unsafe partial struct Popup
         scope.NodeScope = node.Enter();
         scope.Node = node;
         scope.Interactable = node.GetInteractable();
+        // Inside the popup it is entered in, so a press in it is no press outside that one.
+        if (outer != null) scope.Interactable.SetParent(outer->Self);
         Data->Self = scope.Interactable;
         bool inside = scope.Interactable.OnHover() || scope.Interactable.OnChildAny(Interactions.Hover);
         ref var devices = ref gui.InputSystem.Devices;
