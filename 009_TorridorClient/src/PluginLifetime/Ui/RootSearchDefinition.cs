@@ -10,6 +10,7 @@ using Torridor.Client.ProjectLifetime;
 using Torridor.Data;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Diagnostics;
+using Torridor.DirectoryModel;
 using Torridor.Ui;
 using Torridor.Ui.Host;
 using Panels;
@@ -28,6 +29,9 @@ internal class RootSearchDefinition : SearchDefinition
     /// <summary>The <see cref="CommandRegistry.AnswersVersion"/> the current <see cref="_results"/> was built from.</summary>
     private int _answersVersion;
 
+    /// <summary>The stored shortcut overrides the current <see cref="_results"/> show.</summary>
+    private Dictionary<string, string[]>? _shortcuts;
+
     public RootSearchDefinition(ProjectScope projectScope) : base(UiText.CommandPalette)
     {
         _projectScope = projectScope;
@@ -39,9 +43,10 @@ internal class RootSearchDefinition : SearchDefinition
         // The availability request is issued on every draw; the answers it brings in are picked up
         // through the version check below.
         ClientData.AskCommandAvailability([Guid.Empty], null);
-        // The command list is rebuilt only when the registry's answers version moves, so an
-        // unchanged version keeps the same array across frames.
-        if (_answersVersion != _projectScope.PluginScope.CommandRegistry.AnswersVersion) _results = Results();
+        // The command list is rebuilt only when the registry's answers version moves or a
+        // shortcut is rebound, so an unchanged version keeps the same array across frames.
+        if (_answersVersion != _projectScope.PluginScope.CommandRegistry.AnswersVersion
+            || _shortcuts != ClientData.GetSetting(DirectoryModelSettings.Shortcuts)) _results = Results();
     }
 
     public override SearchResults GetSearchResults(string input)
@@ -115,6 +120,7 @@ internal class RootSearchDefinition : SearchDefinition
         // The version is read before the commands are walked, so answers that change during the
         // walk leave a stale version and cause another rebuild.
         _answersVersion = registry.AnswersVersion;
+        _shortcuts = ClientData.GetSetting(DirectoryModelSettings.Shortcuts);
         foreach (var command in registry.Commands)
         {
             var commandName = command.Key;
