@@ -19,7 +19,7 @@ public struct PgRect : IEquatable<PgRect>
 
     public PgRect(Vector2 position, Vector2 size) : this(position.X, position.Y, size.X, size.Y) { }
 
-    public PgRect(Vector2 position, float width, float height) : this(position.X, position.Y, width, height) { }
+    public PgRect(Vector2 center, float width, float height) : this(center.X - width * 0.5f, center.Y - height * 0.5f, width, height) { }
 
     public static PgRect FromCenterPoint(Vector2 center, Vector2 size) => new(center - size * 0.5f, size);
 

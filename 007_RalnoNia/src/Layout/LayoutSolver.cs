@@ -191,7 +191,7 @@ public unsafe struct LayoutSolver
             item.MarginEnd = Pixels(cm.MarginEnd, contentMain);
             item.CrossMarginStart = Pixels(cc.MarginStart, contentCross);
             item.CrossMarginEnd = Pixels(cc.MarginEnd, contentCross);
-            bool expands = cm.Size.Type is SizeMode.Expand or SizeMode.Ratio || cm.MinSize.Type == SizeMode.Expand;
+            bool expands = cm.Size.Type == SizeMode.Expand || cm.MinSize.Type == SizeMode.Expand;
             if (expands)
             {
                 item.Weight = cm.Size.Type == SizeMode.Expand ? MathF.Max(cm.Size.Value, 0f) : 1f;
@@ -200,7 +200,10 @@ public unsafe struct LayoutSolver
             }
             else
             {
-                item.Main = Clamp(child, main, Resolve(child, main, cm.Size, contentMain) + cm.AddSize, contentMain);
+                // A ratio on the flow axis is the cross size the node gets times the ratio.
+                float size = cm.Size.Type == SizeMode.Ratio ? CrossSize(ref item, cross, contentCross, contentCross, true) * cm.Size.Value
+                    : Resolve(child, main, cm.Size, contentMain);
+                item.Main = Clamp(child, main, size + cm.AddSize, contentMain);
                 item.Frozen = true;
             }
         }
