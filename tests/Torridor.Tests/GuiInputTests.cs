@@ -34,7 +34,8 @@ public sealed class GuiInputTests : IDisposable
                 rowSawChildHover = row.OnChildAny(Interactions.Hover);
                 using (gui.Node(100, 30).Enter())
                 {
-                    var button = gui.CurrentNode.GetInteractable().MakeFocusable();
+                    // Focusable for the keys, as a number field or a drop-down is: a press focuses it.
+                    var button = gui.CurrentNode.GetInteractable().MakeFocusable(Interactions.Keyboard);
                     if (button.OnClick()) clicks++;
                     if (morePasses) gui.RequestPass("test");
                     buttonFocused = button.HasFocus();
@@ -74,6 +75,33 @@ public sealed class GuiInputTests : IDisposable
         Send(InputEvent.CreateKeyDown(Key.Tab));
         Frame();
         Assert.True(buttonFocused);
+    }
+
+    /// <summary>
+    /// Keys a host queued before one frame reach the frames in order: a chord sees its modifier
+    /// held, each of two presses of one key counts once, and the frame ends on a pass that shows
+    /// what the key changed.
+    /// </summary>
+    [Fact]
+    public void KeysQueuedBeforeOneFrameAreEachSeenOnce()
+    {
+        var relay = new InputRelay();
+        foreach (var (key, down) in new[] { (Key.LeftCtrl, true), (Key.P, true), (Key.P, false), (Key.LeftCtrl, false),
+                     (Key.Backspace, true), (Key.Backspace, false), (Key.Backspace, true), (Key.Backspace, false) })
+            relay.Enqueue(down ? InputEvent.CreateKeyDown(key) : InputEvent.CreateKeyUp(key));
+        int chords = 0, backspaces = 0, shown = -1;
+        while (relay.HasPendingInput())
+        {
+            relay.ApplyFrame(ref gui.InputSystem.Devices);
+            gui.RunFrame(0.016, () =>
+            {
+                shown = chords + backspaces;
+                if (gui.Input.OnKeyHold(Key.LeftCtrl) && gui.Input.OnKeyDown(Key.P)) chords++;
+                if (gui.Input.OnKeyDown(Key.Backspace)) backspaces++;
+            });
+            Assert.Equal(chords + backspaces, shown);
+        }
+        Assert.Equal((1, 2), (chords, backspaces));
     }
 
     [Fact]
@@ -142,6 +170,37 @@ public sealed class GuiInputTests : IDisposable
         Frame();
         Frame();
         Assert.Equal((1, 1, false), (popupClicks, behindClicks, open));
+    }
+
+    /// <summary>A pick in a drop-down opened inside a dialog closes the drop-down, not the dialog.</summary>
+    [Fact]
+    public void APickInAPopupInsideAnotherLeavesTheOuterOneOpen()
+    {
+        bool dialogOpen = false, listOpen = false;
+        void Frame(bool open = false) => gui.RunFrame(0.016, () =>
+        {
+            var dialog = gui.GetPopup();
+            if (open) dialog.Open();
+            dialogOpen = dialog.IsOpen();
+            if (!dialogOpen) return;
+            using var dialogScope = dialog.Enter(PopupPlacement.AtPoint(new Vector2(50, 50)), Size.Pixels(200), Size.Pixels(60));
+            var box = gui.Node(100, 20);
+            var list = gui.GetPopup();
+            if (open) list.Open();
+            listOpen = list.IsOpen();
+            if (!listOpen) return;
+            // The list hangs below the dialog, outside it.
+            using var listScope = list.Enter(PopupPlacement.Below(box).Offset(0, 60), Size.Pixels(100), Size.Pixels(40));
+            if (gui.Node(100, 20).GetInteractable().OnClick()) list.Close();
+        });
+
+        Frame(open: true);
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(60, 135)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Frame();
+        Assert.Equal((false, true), (listOpen, dialogOpen));
     }
 
     [Fact]
