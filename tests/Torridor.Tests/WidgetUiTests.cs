@@ -29,7 +29,7 @@ public sealed class WidgetUiTests : IDisposable
     private static readonly ModelAssembly[] Assemblies = [BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly];
 
     /// <summary>Both models' client plugins configured and joined with their declarations, as PluginScope does.</summary>
-    private static WidgetRegistry Registry() => Registry(out _);
+    internal static WidgetRegistry Registry() => Registry(out _);
 
     private static WidgetRegistry Registry(out ClientConfigureContext registrations)
     {

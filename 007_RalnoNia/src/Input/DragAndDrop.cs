@@ -67,10 +67,14 @@ public readonly unsafe struct GuiDragAndDrop
         return PeekPayloadData(tag, ref payload) && AcceptPayload<T>(tag);
     }
 
+    /// <summary>
+    /// Ends the drag of a payload of the type. In the release frame the payload stays, so a target
+    /// drawn after the dragged element still accepts it; <see cref="Current"/> drops it after.
+    /// </summary>
     public void DropPayload<T>()
     {
         lock (carried)
-            if (carried.TryGetValue((nint)gui.DataPtr, out var c) && c.Payload is T)
+            if (carried.TryGetValue((nint)gui.DataPtr, out var c) && c.Payload is T && !gui.InputSystem.Devices.Mouse.OnButtonUp(0))
                 carried.Remove((nint)gui.DataPtr);
     }
 }
