@@ -35,7 +35,7 @@ internal static class DateTexts
         "H:mm",
         "H.mm",
         "HHmm",
-        "H",
+        "%H",
     ];
 
     /// <summary>Accepted date/time parse formats: a date alone, or a date followed by a time.</summary>

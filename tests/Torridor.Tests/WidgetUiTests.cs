@@ -2,6 +2,7 @@ using RalnoNia;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Ui.Controls;
+using Torridor.BaseModel.Values;
 using Torridor.Core;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
@@ -43,7 +44,8 @@ public sealed class WidgetUiTests : IDisposable
 
     /// <summary>The widget the registry picks for a field of an object, drawn with focus while the
     /// text is typed; returns it once the last frame is drawn.</summary>
-    private IWidget Edit(WidgetRegistry registry, DbSession session, Guid objId, Guid fieldId, string typed, bool replace)
+    private IWidget Edit(WidgetRegistry registry, DbSession session, Guid objId, Guid fieldId, string typed, bool replace,
+        bool keyByKey = false)
     {
         Assert.True(session.ModelCollection.TryGetById(fieldId, out FieldDefinition field));
         var (ui, data) = registry.For(field);
@@ -64,8 +66,13 @@ public sealed class WidgetUiTests : IDisposable
             Frame(InputEvent.CreateKeyDown(Key.LeftShift), InputEvent.CreateKeyDown(Key.Home));
             Frame(InputEvent.CreateKeyUp(Key.Home), InputEvent.CreateKeyUp(Key.LeftShift));
         }
-        // In one frame, as a paste arrives: the colour box shows each value it parses anew.
-        Frame(typed.Select(InputEvent.CreateText).ToArray());
+        // In one frame, as a paste arrives: the colour box shows each value it parses anew. Typed key by
+        // key, each frame parses what the box holds so far.
+        if (keyByKey)
+            foreach (var key in typed)
+                Frame(InputEvent.CreateText(key));
+        else
+            Frame(typed.Select(InputEvent.CreateText).ToArray());
         return widget;
     }
 
@@ -91,6 +98,19 @@ public sealed class WidgetUiTests : IDisposable
 
         Assert.IsType<TextControl>(widget);
         Assert.Equal("Pins.List2", session.GetObjFromGuid<Setting>(setting.ObjId)!.Value.Key);
+    }
+
+    [Fact]
+    public void A_time_field_takes_a_time_typed_key_by_key()
+    {
+        using var environment = ObjectViewTests.Tasks();
+        using var session = new DbSession(environment);
+        var task = session.CreateObj(ObjectViewTests.Task);
+
+        var widget = Edit(Registry(), session, task, ObjectViewTests.Due, "9:30", replace: true, keyByKey: true);
+
+        Assert.IsType<TimeControl>(widget);
+        Assert.Equal(new TimeOnly(9, 30), session.GetTimeFldValue(task, ObjectViewTests.Due));
     }
 
     [Fact]
