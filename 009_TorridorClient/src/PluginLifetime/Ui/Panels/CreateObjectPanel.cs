@@ -132,7 +132,9 @@ namespace Torridor.Client.PluginLifetime.Ui.Panels
         /// </summary>
         private void OnSaveComplete(bool success)
         {
-            _draft.Saving = false;
+            // A saved draft stays Saving: its popup closes only after the next frame, and a Create in
+            // that frame would send the draft again from the session the close disposes.
+            _draft.Saving = success;
             if (!success)
                 return;
 
