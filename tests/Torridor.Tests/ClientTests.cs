@@ -2,10 +2,14 @@ using System.Diagnostics;
 using Microsoft.AspNetCore.Builder;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
+using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
+using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
 using Torridor.Core.Plugins;
+using Torridor.Data.Model;
+using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
 using Torridor.Diagnostics;
 using Torridor.DirectoryModel;
@@ -84,6 +88,21 @@ public sealed class ClientTests : IAsyncLifetime
         await Until(() => theirs.Session.GetObjFromGuid<Tag>(tag) is not null);
         Assert.Equal("Tools", theirs.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
     });
+
+    /// <summary>Opening an object by its link (a favorite, Open, a search result) finds the tab that shows it
+    /// in its detail layout, with the routes joined to the client's panels as a plugin scope joins them.</summary>
+    [Fact]
+    public void AnObjectsLinkFindsTheTabShowingItsDetailPage()
+    {
+        var registrations = new ClientConfigureContext();
+        BuiltInPanels.Register(registrations, null!);
+        var routes = PanelRoute.Join([.. Code.Routes("BaseModel"), .. Code.Routes("Directory")], registrations.Panels);
+        var objId = Guid.NewGuid();
+
+        Assert.True(PanelUri.Shows(routes, PanelUri.Target(routes, PanelUri.ObjectUri(objId)), RouteLinks.Link(new DetailRoute(objId))));
+    }
+
+    private static readonly IModelCodeResolver Code = new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
     /// meta project open.

@@ -11,12 +11,13 @@ internal sealed class BuiltInRouteDeclarations : ISharedPlugin
 	public void Configure(SharedConfigureContext ctx)
 	{
 		ctx.RegisterRoute<DetailRoute>("Detail", "An object's detail page, always in its detail layout.");
-		// ObjectRoute picks a view, board or detail layout from the object's type, while
-		// DetailRoute always uses the detail layout.
+		// ObjectRoute is the only registration marked primary. It picks a view, board or detail
+		// layout from the object's type, while DetailRoute always uses the detail layout.
 		ctx.RegisterRoute<ObjectRoute>(
 			"Object",
 			"An object, opened however its type opens: a view as its list, a dashboard as its board, "
-			+ "anything else as its detail page.");
+			+ "anything else as its detail page.",
+			isPrimary: true);
 		ctx.RegisterRoute<ViewRoute>("View", "A saved view, shown as its kind (list, grid, kanban or gallery).");
 		ctx.RegisterRoute<DashboardRoute>("Dashboard", "A dashboard.");
 

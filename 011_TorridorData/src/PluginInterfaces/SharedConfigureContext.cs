@@ -65,8 +65,9 @@ public sealed class SharedConfigureContext
    /// The stable name peers reference the route by — <see cref="RouteDeclaration.Key" />.
    /// </param>
    /// <param name="description">A short admin-facing description of the request.</param>
-   /// <param name="anyView">Whether a guest with any view of something extra may make the request.</param>
-   public void RegisterRoute<T>(string key, string description, bool anyView = false) where T : IRoute
+   /// <param name="isPrimary">Whether the route is its object's primary page, which a tab showing the object under any
+   /// route already shows — <see cref="RouteDeclaration.AnyView" />.</param>
+   public void RegisterRoute<T>(string key, string description, bool isPrimary = false) where T : IRoute
    {
       // The template is taken from the request record type, so the route's shape follows T and is
       // never passed in as a separate string.
@@ -74,7 +75,7 @@ public sealed class SharedConfigureContext
          Key = key,
          Template = RouteRecord.Of(typeof(T)).Template,
          Description = description,
-         AnyView = anyView
+         AnyView = isPrimary
       });
    }
 
