@@ -53,4 +53,7 @@ internal class NewTabPanel : IPanel
 
 	public string GetTitle() => UiText.NewTabTitle;
 	public string GetUri() => Uri;
+
+	/// <summary>An empty tab gives way to whatever opens in it.</summary>
+	public bool ShowInPlace(string uri) => true;
 }
