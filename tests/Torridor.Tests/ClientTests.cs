@@ -4,6 +4,7 @@ using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
+using Torridor.Client.PluginLifetime.Commands;
 using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
@@ -102,7 +103,36 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.True(PanelUri.Shows(routes, PanelUri.Target(routes, PanelUri.ObjectUri(objId)), RouteLinks.Link(new DetailRoute(objId))));
     }
 
+    /// <summary>Every shortcut that runs a command, Ctrl+O's among them, names a command the project registers.</summary>
+    [Fact]
+    public Task EveryCommandShortcutNamesARegisteredCommand() => OnMainThread(async context =>
+    {
+        var (_, registry) = await OpenWithCommands(context);
+        Assert.All(registry.ShortcutActions.Where(action => action.IsCommand), action => Assert.NotNull(registry.GetCommand(action.Id)));
+    });
+
     private static readonly IModelCodeResolver Code = new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);
+
+    /// <summary>Ada signed in, as the desktop program starts.</summary>
+    private async Task<AppScope> SignedIn(SynchronizationContext context)
+    {
+        var store = new FileDeviceStore(Path.Combine(_folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(_address), _address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        return await Start(directory, store, context);
+    }
+
+    /// <summary>A new project open, with its commands registered as its plugin scope registers them: the
+    /// client's built-in ones joined with the models' declared ones.</summary>
+    private async Task<(ProjectScope Project, CommandRegistry Registry)> OpenWithCommands(SynchronizationContext context)
+    {
+        var app = await SignedIn(context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
+        var project = new ProjectScope { ProjectId = created.ProjectId, AppScope = app, Sync = await Open(app, created.ProjectId) };
+        var registrations = new ClientConfigureContext();
+        BuiltInCommands.Register(registrations, project);
+        return (project, new CommandRegistry(project, registrations, [.. Code.Commands("BaseModel"), .. Code.Commands("Directory")]));
+    }
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
     /// meta project open.

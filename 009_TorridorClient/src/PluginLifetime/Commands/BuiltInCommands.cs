@@ -150,7 +150,7 @@ internal static class BuiltInCommands {
         ctx.RegisterCommand("BaseModel::OpenModelGraph",
             OpenPanel(projectScope, ModelGraphPanel.Uri, UiText.ModelGraph, "Graph"));
         // Search reuses the "Graph" icon of the model graph panel.
-        ctx.RegisterCommand("BaseModel::Search",
+        ctx.RegisterCommand("BaseModel::SearchObjects",
             OpenPanel(projectScope, SearchPanel.Uri, UiText.SearchObjects, "Graph"));
         ctx.RegisterCommand("BaseModel::OpenSettings",
             OpenPanel(projectScope, SettingsPanel.Uri, UiText.ProjectSettings, "Settings"));
