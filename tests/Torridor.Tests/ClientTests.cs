@@ -9,6 +9,7 @@ using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
 using Torridor.Core.Plugins;
+using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
@@ -109,6 +110,25 @@ public sealed class ClientTests : IAsyncLifetime
     {
         var (_, registry) = await OpenWithCommands(context);
         Assert.All(registry.ShortcutActions.Where(action => action.IsCommand), action => Assert.NotNull(registry.GetCommand(action.Id)));
+    });
+
+    /// <summary>A tag's menu offers Rename and its list creates it inline; a user's offers the directory's rename,
+    /// email change and code, and no second Rename.</summary>
+    [Fact]
+    public Task NamedObjectsAreRenamedAndCreatedInlineAndUsersThroughTheDirectory() => OnMainThread(async context =>
+    {
+        var (project, registry) = await OpenWithCommands(context);
+        var session = project.Session;
+        var tag = new Tag(session) { Name = "Tools" }.ObjId;
+        await Until(() => session.LookupObj<User>(project.UserId).Presence == ObjPresence.Present);
+        string?[] Keys(Guid objId) => [.. registry.GetObjectContextCommands(CommandContext.Default, [objId]).Select(entry => entry.CommandKey)];
+
+        Assert.Contains("BaseModel::Rename", Keys(tag));
+        Assert.Equal(["BaseModel::RenameUser", "BaseModel::ChangeEmail", "BaseModel::SendCode"],
+            Keys(project.UserId).Where(key => key is "BaseModel::Rename" or "BaseModel::RenameUser" or "BaseModel::ChangeEmail" or "BaseModel::SendCode"));
+        var favorite = new Favorite(session) { Name = "Shed" };
+        Assert.True(session.ModelCollection.TryGetById(Favorite.Fields.Children, out ReferenceField children));
+        Assert.Contains((string)UiText.NewEntity(children.OtherEntity.Label), registry.GetListContextCommands(CommandContext.Default, favorite, children).Select(entry => entry.Title));
     });
 
     private static readonly IModelCodeResolver Code = new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);
