@@ -7,6 +7,7 @@ using Torridor.Client.AppLifetime;
 using Torridor.Client.PluginLifetime.Commands;
 using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
+using Torridor.Client.Shared.Commands;
 using Torridor.Core;
 using Torridor.Core.Plugins;
 using Torridor.Data.DatabaseLayer;
@@ -129,6 +130,16 @@ public sealed class ClientTests : IAsyncLifetime
         var favorite = new Favorite(session) { Name = "Shed" };
         Assert.True(session.ModelCollection.TryGetById(Favorite.Fields.Children, out ReferenceField children));
         Assert.Contains((string)UiText.NewEntity(children.OtherEntity.Label), registry.GetListContextCommands(CommandContext.Default, favorite, children).Select(entry => entry.Title));
+    });
+
+    /// <summary>With no project open, a shortcut rebound on the shortcuts page is saved in the store the page
+    /// waits on.</summary>
+    [Fact]
+    public Task WithNoProjectOpenTheShortcutsPagesStoreHoldsTheBindings() => OnMainThread(async context =>
+    {
+        var app = await SignedIn(context);
+        app.Shortcuts.Set(ShortcutActions.SearchObjects, [Shortcut.Create(RalnoNia.Modifiers.Control, RalnoNia.Key.K)]);
+        Assert.Contains(ShortcutActions.SearchObjects.Id, app.For(SettingScope.Session)?.Get(DirectoryModelSettings.Shortcuts.Key, true));
     });
 
     private static readonly IModelCodeResolver Code = new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);

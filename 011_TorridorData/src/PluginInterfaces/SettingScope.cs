@@ -14,5 +14,5 @@ public enum SettingScope
     Device,
 
     // Other names callers give the same values.
-    Account = User, Global = User, Model = Project, Shared = Project, Session = ProjectUser,
+    Account = User, Global = User, Model = Project, Shared = Project, Session = User,
 }
