@@ -138,8 +138,9 @@ public static class RalnoNiaExtensions
     /// use of the transform matrix and does not offset already drawn elements.
     /// </summary>
     public static void SetLocalTranslation(this Gui gui, Vector2 translation) {
+        // The product already holds the current transform, so SetTransform must not multiply it in again.
         gui.SetTransform(
-            Matrix4x4.CreateTranslation(new Vector3(translation, 0)) * gui.State.Transform.Transform);
+            Matrix4x4.CreateTranslation(new Vector3(translation, 0)) * gui.State.Transform.Transform, false);
     }
 
     /// <summary>Whether a ctrl key is currently held down (as observed by pressing or releasing any ctrl key).</summary>
