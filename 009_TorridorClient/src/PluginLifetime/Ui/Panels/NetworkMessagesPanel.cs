@@ -144,7 +144,7 @@ internal class NetworkMessagesPanel : IPanel
 							}
 
 							DrawCell(0, dataRow, entry.TimestampUtc.ToLocalTime().ToString("HH:mm:ss.fff"));
-							DrawCell(1, dataRow, entry.Connection);
+							DrawCell(1, dataRow, ConnectionName(entry));
 							DrawCell(2, dataRow, entry.IsOutgoing ? UiText.Outgoing : UiText.Incoming);
 							DrawCell(3, dataRow, DescribeRow(entry));
 							// The size column shows request plus response, so a pending exchange
@@ -168,11 +168,11 @@ internal class NetworkMessagesPanel : IPanel
 		}
 	}
 
-	private static void DrawDetails(Gui gui, RpcMessageEntry entry)
+	private void DrawDetails(Gui gui, RpcMessageEntry entry)
 	{
 		// Entries without a method name fall back to their kind, matching DescribeRow.
 		gui.DrawText(entry.MethodName.Length > 0 ? entry.MethodName : entry.Kind.ToString());
-		gui.DrawText(UiText.ConnectionDetail(entry.Connection));
+		gui.DrawText(UiText.ConnectionDetail(ConnectionName(entry)));
 		gui.DrawText(UiText.KindDetail(entry.Kind));
 		gui.DrawText(UiText.TimeDetail(entry.TimestampUtc.ToLocalTime().ToString("HH:mm:ss.fff")));
 		if (entry.RequestId != Guid.Empty)
@@ -219,6 +219,14 @@ internal class NetworkMessagesPanel : IPanel
 			}
 		}
 	}
+
+	/// <summary>The connection's name. A project opened before the account's projects arrived (the last project, at
+	/// the start) is logged under its id, as <see cref="ProjectLoader.Start"/> found no name yet; it is named here once
+	/// it is known.</summary>
+	private string ConnectionName(RpcMessageEntry entry) =>
+		Guid.TryParse(entry.Connection, out var projectId) && _projectScope.AppScope.FindProject(projectId) is { } project
+			? project.Name
+			: entry.Connection;
 
 	private static string DescribeRow(RpcMessageEntry entry)
 	{
