@@ -361,8 +361,8 @@ internal class ProjectsOverview
             using (gui.Node().Width(Size.Expand()).Padding(16).Gap(10).Enter())
             {
                 gui.DrawSdBackgroundRect(10).Stroke(Colors.BorderSubtle, 1);
-                // With no signed-in user, an empty account name is shown and copied.
-                var account = appScope.CurrentUser?.Name ?? "";
+                // With no signed-in user, an empty email is shown and copied.
+                var account = appScope.CurrentUser?.Email ?? "";
                 gui.SetTextFont(FontSemiBold).DrawText(UiText.JoinAProject);
                 gui.SetTextFont(FontRegular).SetTextColor(Colors.TextLabel)
                     .DrawText(UiText.AskOwnerToInvite(account));
