@@ -95,6 +95,7 @@ internal sealed class MembersPage
 
             if (_error != null)
             {
+                using var errorScope = gui.EnterStateScope();
                 gui.SetTextSize(12);
                 gui.SetTextColor(Colors.Error);
                 gui.DrawText(_error.Value);
