@@ -2,11 +2,17 @@ using System.Diagnostics;
 using Microsoft.AspNetCore.Builder;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
+using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
+using Torridor.Client.PluginLifetime.Commands;
+using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
+using Torridor.Client.Shared.Commands;
 using Torridor.Core;
 using Torridor.Core.Plugins;
 using Torridor.Data.DatabaseLayer;
+using Torridor.Data.Model;
+using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
 using Torridor.Diagnostics;
 using Torridor.DirectoryModel;
@@ -181,6 +187,58 @@ public sealed class ClientTests : IAsyncLifetime
         Assert.Equal(commit.ObjectCount, objects.Length);
     });
 
+    /// <summary>Opening an object by its link (a favorite, Open, a search result) finds the tab that shows it
+    /// in its detail layout, with the routes joined to the client's panels as a plugin scope joins them.</summary>
+    [Fact]
+    public void AnObjectsLinkFindsTheTabShowingItsDetailPage()
+    {
+        var registrations = new ClientConfigureContext();
+        BuiltInPanels.Register(registrations, null!);
+        var routes = PanelRoute.Join([.. Code.Routes("BaseModel"), .. Code.Routes("Directory")], registrations.Panels);
+        var objId = Guid.NewGuid();
+
+        Assert.True(PanelUri.Shows(routes, PanelUri.Target(routes, PanelUri.ObjectUri(objId)), RouteLinks.Link(new DetailRoute(objId))));
+    }
+
+    /// <summary>Every shortcut that runs a command, Ctrl+O's among them, names a command the project registers.</summary>
+    [Fact]
+    public Task EveryCommandShortcutNamesARegisteredCommand() => OnMainThread(async context =>
+    {
+        var (_, registry) = await OpenWithCommands(context);
+        Assert.All(registry.ShortcutActions.Where(action => action.IsCommand), action => Assert.NotNull(registry.GetCommand(action.Id)));
+    });
+
+    /// <summary>A tag's menu offers Rename and its list creates it inline; a user's offers the directory's rename,
+    /// email change and code, and no second Rename.</summary>
+    [Fact]
+    public Task NamedObjectsAreRenamedAndCreatedInlineAndUsersThroughTheDirectory() => OnMainThread(async context =>
+    {
+        var (project, registry) = await OpenWithCommands(context);
+        var session = project.Session;
+        var tag = new Tag(session) { Name = "Tools" }.ObjId;
+        await Until(() => session.LookupObj<User>(project.UserId).Presence == ObjPresence.Present);
+        string?[] Keys(Guid objId) => [.. registry.GetObjectContextCommands(CommandContext.Default, [objId]).Select(entry => entry.CommandKey)];
+
+        Assert.Contains("BaseModel::Rename", Keys(tag));
+        Assert.Equal(["BaseModel::RenameUser", "BaseModel::ChangeEmail", "BaseModel::SendCode"],
+            Keys(project.UserId).Where(key => key is "BaseModel::Rename" or "BaseModel::RenameUser" or "BaseModel::ChangeEmail" or "BaseModel::SendCode"));
+        var favorite = new Favorite(session) { Name = "Shed" };
+        Assert.True(session.ModelCollection.TryGetById(Favorite.Fields.Children, out ReferenceField children));
+        Assert.Contains((string)UiText.NewEntity(children.OtherEntity.Label), registry.GetListContextCommands(CommandContext.Default, favorite, children).Select(entry => entry.Title));
+    });
+
+    /// <summary>With no project open, a shortcut rebound on the shortcuts page is saved in the store the page
+    /// waits on.</summary>
+    [Fact]
+    public Task WithNoProjectOpenTheShortcutsPagesStoreHoldsTheBindings() => OnMainThread(async context =>
+    {
+        var app = await SignIn(context);
+        app.Shortcuts.Set(ShortcutActions.SearchObjects, [Shortcut.Create(RalnoNia.Modifiers.Control, RalnoNia.Key.K)]);
+        Assert.Contains(ShortcutActions.SearchObjects.Id, app.For(SettingScope.Session)?.Get(DirectoryModelSettings.Shortcuts.Key, true));
+    });
+
+    private static readonly IModelCodeResolver Code = new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly]);
+
     /// <summary>Signs in as the settings' account and starts the app on it.</summary>
     private async Task<AppScope> SignIn(SynchronizationContext context)
     {
@@ -196,6 +254,18 @@ public sealed class ClientTests : IAsyncLifetime
         public Task<UserFile?> Open(string? extension) => throw new NotSupportedException();
         public Task<bool> Save(string name, byte[] bytes) => throw new NotSupportedException();
         public Task<string?> PickFolder(string title, string? start) => Task.FromResult<string?>(folder);
+    }
+
+    /// <summary>A new project open, with its commands registered as its plugin scope registers them: the
+    /// client's built-in ones joined with the models' declared ones.</summary>
+    private async Task<(ProjectScope Project, CommandRegistry Registry)> OpenWithCommands(SynchronizationContext context)
+    {
+        var app = await SignIn(context);
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
+        var project = new ProjectScope { ProjectId = created.ProjectId, AppScope = app, Sync = await Open(app, created.ProjectId) };
+        var registrations = new ClientConfigureContext();
+        BuiltInCommands.Register(registrations, project);
+        return (project, new CommandRegistry(project, registrations, [.. Code.Commands("BaseModel"), .. Code.Commands("Directory")]));
     }
 
     /// The app scope as the desktop program builds it, its settings installed, with the account's
