@@ -1,0 +1,174 @@
+using System.Diagnostics;
+using Microsoft.AspNetCore.Builder;
+using RalnoNia;
+using Torridor.Client.AppLifetime;
+using Torridor.Client.AppLifetime.Ui;
+using Torridor.Client.ProjectLifetime;
+using Torridor.Client.Shared;
+using Torridor.Core;
+using Torridor.Data;
+using Torridor.Diagnostics;
+using Torridor.Ui.Host;
+
+namespace Torridor.Tests;
+
+/// <summary>
+/// The client as the desktop program joins it, with no window, against the server stand-in: the client's
+/// startup on a main thread of its own, the app scope with its settings, and frames of the app's GUI
+/// (<see cref="AppRoot"/>) run between the posted work, so projects open through
+/// <see cref="ProjectLoader"/> and the panels, commands and autosaver run as they do in the window.
+/// </summary>
+[Collection(nameof(ProcessLog))]
+public abstract class ClientHarness : IAsyncLifetime
+{
+    protected WebApplication Server = null!;
+    protected Uri Address = null!;
+    protected string Folder = null!;
+    /// <summary>The app whose frames run; the first app <see cref="Start"/>s.</summary>
+    private protected AppScope? App;
+    private readonly List<AppScope> _apps = [];
+    private readonly List<ProjectScope> _loaded = [];
+
+    public async Task InitializeAsync()
+    {
+        Folder = TestModel.Folder();
+        Directory.CreateDirectory(Folder);
+        string settings = Path.Combine(Folder, "settings.json");
+        await System.IO.File.WriteAllTextAsync(settings, """
+            { "DataFolder": "data", "Accounts": [ { "Email": "ada@example.com", "Password": "lovelace-1843", "Name": "Ada", "Owner": true },
+              { "Email": "bob@example.com", "Password": "bobbobbob", "Name": "Bob" } ] }
+            """);
+        Server = TorridorServer.ServerApp.Build([settings, "--urls", "http://127.0.0.1:0"]);
+        await Server.StartAsync();
+        Address = new Uri(Server.Urls.First() + "/");
+    }
+
+    // Stopped first: the stand-in closes its databases when the application stops, not on dispose.
+    public async Task DisposeAsync()
+    {
+        await Server.StopAsync();
+        await Server.DisposeAsync();
+    }
+
+    /// <summary>Signs in on a device of this name (Ada unless told) and starts the app on it.</summary>
+    private protected async Task<AppScope> SignIn(string email = "ada@example.com", string password = "lovelace-1843", string device = "device")
+    {
+        var store = new FileDeviceStore(Path.Combine(Folder, device));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store);
+        Assert.Null(await directory.Login(email, password));
+        return await Start(directory, store);
+    }
+
+    /// <summary>
+    /// The app scope as the desktop program builds it, with the account's meta project open. The first
+    /// is the app the frames draw, with its settings installed; a later one is another device's, whose
+    /// projects <see cref="Load"/> opens.
+    /// </summary>
+    private protected async Task<AppScope> Start(DirectoryClient directory, IDeviceStore store)
+    {
+        var app = new AppScope(directory, new RemoteProjectServer(directory, Address, BuildVersion.Current),
+            SynchronizationContext.Current!, store) { LocalFolder = Path.Combine(Folder, "local") };
+        _apps.Add(app);
+        if (App is null)
+        {
+            ClientData.InstallSettings(App = app);
+            ProcessErrors.Install(app);
+        }
+        app.UpdateMeta();
+        await Until(() => app.CurrentUser is not null);
+        return app;
+    }
+
+    /// <summary>Creates a project through the meta project, as the new-project wizard does, and opens it.</summary>
+    private protected async Task<ProjectScope> NewProject(AppScope app, string name = "Garden shed", params string[] members)
+    {
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject(name, "", 0, [], members);
+        Assert.Null(created.Error);
+        await Until(() => app.FindProject(created.ProjectId) is not null);
+        return await Open(app, created.ProjectId);
+    }
+
+    /// <summary>Opens a project in the app the frames draw, as a project card does, until it is loaded.</summary>
+    private protected static async Task<ProjectScope> Open(AppScope app, Guid projectId)
+    {
+        app.OpenProject(projectId);
+        await Until(() => app.Project is { IsLoaded: true } project && project.ProjectId == projectId);
+        return app.Project!;
+    }
+
+    /// <summary>
+    /// Opens a project on another device's app: <see cref="ProjectLoader"/> starts and loads it as the
+    /// program's frames do. It takes the process-wide host, so a test loads it before it opens the
+    /// project it draws.
+    /// </summary>
+    private protected async Task<ProjectScope> Load(AppScope app, Guid projectId)
+    {
+        var project = ProjectLoader.Start(app, projectId);
+        _loaded.Add(project);
+        await Until(() =>
+        {
+            ProjectLoader.Update(project);
+            return project.IsLoaded;
+        });
+        return project;
+    }
+
+    // Gives up with the job, when the main thread's pump times out.
+    protected static async Task Until(Func<bool> condition)
+    {
+        while (!condition())
+            await Task.Delay(10);
+    }
+
+    /// <summary>
+    /// The client's startup on a thread of its own, then its context pumped and the app's frames drawn
+    /// until the job ends; the projects close and the apps quit, and the process-wide client state is put
+    /// back.
+    /// </summary>
+    protected Task OnMainThread(Func<Task> job)
+    {
+        var ended = new TaskCompletionSource();
+        new Thread(() =>
+        {
+            var flags = Logging.LogFlags;
+            var context = new RalnoNiaSynchronizationContext();
+            ClientStartup.InitializeApp(context);
+            var gui = Gui.Create();
+            gui.Rect = new PgRect(0, 0, 1280, 800);
+            GuiRoot.InitializeGui(gui);
+            try
+            {
+                var task = job();
+                var clock = Stopwatch.StartNew();
+                var last = clock.Elapsed;
+                while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    context.RunPendingWork();
+                    if (App is { } app)
+                    {
+                        gui.RunFrame((clock.Elapsed - last).TotalSeconds, () => AppRoot.OnGui(gui, app));
+                        GuiRoot.AfterFrame();
+                        last = clock.Elapsed;
+                    }
+                    Thread.Sleep(1);
+                }
+                Assert.True(task.IsCompleted, "Timed out waiting for the client.");
+                task.GetAwaiter().GetResult();
+                ended.SetResult();
+            }
+            catch (Exception e)
+            {
+                ended.SetException(e);
+            }
+            finally
+            {
+                _loaded.ForEach(ProjectLoader.Close);
+                _apps.ForEach(app => app.Quit());
+                gui.Dispose();
+                Logging.LogFlags = flags;
+                ClientInstance.Current = new ClientInstance();
+            }
+        }).Start();
+        return ended.Task;
+    }
+}
