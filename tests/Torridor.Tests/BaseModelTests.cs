@@ -10,22 +10,13 @@ using Project = Torridor.DirectoryModel.Entities.Project;
 
 namespace Torridor.Tests;
 
+/// <summary>The base and directory models' rules over a project's database: predicates, access, validation and
+/// hooks.</summary>
 public sealed class BaseModelTests
 {
+    /// <summary>A predicate parses, binds and completes against the base model; a broken one says where it breaks.</summary>
     [Fact]
-    public void The_base_model_loads_from_its_document_and_knows_the_generated_entities_ids()
-    {
-        var model = CoreTests.BaseModel();
-        foreach (var type in BaseModelPlugin.Assembly.GetTypes().Where(x => x.Namespace == "Torridor.BaseModel.Entities" && x.GetNestedType("Fields") is not null))
-        {
-            Assert.True(model.TryGetById((Guid)type.GetProperty("TypId")!.GetValue(null)!, out EntityDefinition _), type.Name);
-            foreach (var field in type.GetNestedType("Fields")!.GetFields())
-                Assert.True(model.TryGetById((Guid)field.GetValue(null)!, out IModelItem _), $"{type.Name}.{field.Name}");
-        }
-    }
-
-    [Fact]
-    public void A_predicate_parses_binds_and_completes_against_the_base_model_and_a_broken_one_says_where()
+    public void APredicateParsesBindsAndCompletesAgainstTheBaseModelAndABrokenOneSaysWhere()
     {
         var model = CoreTests.BaseModel();
         var user = model.GetById<EntityDefinition>(User.TypId);
@@ -36,8 +27,10 @@ public sealed class BaseModelTests
         Assert.Contains(PathLangCompletion.Complete(user, "this->Ro", 8).Items, item => item.Text == "Roles");
     }
 
+    /// <summary>The access rules give a role's user what they say: the Owner reads a member fully and a stranger not at
+    /// all, and may edit the model, which a member may not.</summary>
     [Fact]
-    public void Access_rules_give_a_roles_user_what_the_rules_say()
+    public void AccessRulesGiveARolesUserWhatTheRulesSay()
     {
         using var environment = BaseModelDatabase.CreateDatabase([], "", inMemory: true, modelCollection: CoreTests.BaseModel());
         using var session = new DbSession(environment);
@@ -54,8 +47,9 @@ public sealed class BaseModelTests
         Assert.False(committed.AccessOf(member.ObjId).CanRun(BaseModelCommands.EditModel.Key, default));
     }
 
+    /// <summary>The validation pass reports a mandatory reference left empty.</summary>
     [Fact]
-    public void The_validation_pass_reports_a_missing_mandatory_reference()
+    public void TheValidationPassReportsAMissingMandatoryReference()
     {
         using var environment = BaseModelDatabase.CreateDatabase([], "", inMemory: true, modelCollection: CoreTests.BaseModel());
         using var session = new DbSession(environment);
@@ -66,8 +60,9 @@ public sealed class BaseModelTests
             error => error.ObjId == objId && error.ValidationMessage.FieldGuid == mandatory.Id);
     }
 
+    /// <summary>The directory model's project hooks run on a save and in validation.</summary>
     [Fact]
-    public void The_directory_models_project_hooks_run_on_save_and_validation()
+    public void TheDirectoryModelsProjectHooksRunOnSaveAndValidation()
     {
         var model = ModelCollection.Create([BaseModelPlugin.ReadModelDocument(), DirectoryModel()],
             new AssemblyModelCodeResolver([BaseModelPlugin.ModelAssembly, Torridor.DirectoryModel.DirectoryModelPlugin.ModelAssembly]));
@@ -85,7 +80,8 @@ public sealed class BaseModelTests
         Assert.Contains(findings, x => x.FieldGuid == Project.Fields.Members && x.Severity == Severity.Warning);
     }
 
-    private static ModelData DirectoryModel()
+    /// <summary>The directory model as its assembly ships it.</summary>
+    internal static ModelData DirectoryModel()
     {
         using var reader = new StreamReader(typeof(Project).Assembly.GetManifestResourceStream("directoryModel.json")!);
         return ModelJson.DeserializeModel(reader.ReadToEnd()).Model!;

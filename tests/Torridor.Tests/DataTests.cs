@@ -8,10 +8,12 @@ using static Torridor.Tests.TestModel;
 
 namespace Torridor.Tests;
 
+/// <summary>The database layer over the tests' own model: objects, queries, history and a client's replica.</summary>
 public sealed class DataTests
 {
+    /// <summary>Objects, their fields and references survive a commit and the database's reopening.</summary>
     [Fact]
-    public void Objects_fields_and_references_survive_a_commit_and_a_reopen()
+    public void ObjectsFieldsAndReferencesSurviveACommitAndAReopen()
     {
         string folder = Folder();
         Guid project, task;
@@ -36,8 +38,9 @@ public sealed class DataTests
         }
     }
 
+    /// <summary>A query filters and sorts committed and uncommitted objects alike.</summary>
     [Fact]
-    public void A_query_filters_and_sorts_committed_and_uncommitted_objects()
+    public void AQueryFiltersAndSortsCommittedAndUncommittedObjects()
     {
         using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
         using var session = new DbSession(environment);
@@ -61,8 +64,10 @@ public sealed class DataTests
         Assert.Equal(3, Searcher.Search(session, TaskType).Length);
     }
 
+    /// <summary>A commit writes an object's history: the change of its field, with the old and new values and who made
+    /// it.</summary>
     [Fact]
-    public void A_commit_writes_its_history()
+    public void ACommitWritesItsHistory()
     {
         using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
         Guid task;
@@ -87,8 +92,9 @@ public sealed class DataTests
         Assert.Equal(ServiceUser, entry.UserId);
     }
 
+    /// <summary>A client's replica applies a change set the server sends, a deletion included.</summary>
     [Fact]
-    public void A_client_replica_applies_a_received_change_set()
+    public void AClientReplicaAppliesAReceivedChangeSet()
     {
         using var server = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
         using var serverSession = new DbSession(server);
@@ -109,8 +115,10 @@ public sealed class DataTests
         Assert.Equal(ObjPresence.NotFound, replica.LookupObj<TaskObject>(task).Presence);
     }
 
+    /// <summary>Discarded changes are gone; on a replica, an object the server withholds reads as unreadable and an
+    /// unknown one is fetched.</summary>
     [Fact]
-    public void Discarded_changes_are_gone_and_unreadable_objects_read_as_such()
+    public void DiscardedChangesAreGoneAndUnreadableObjectsReadAsSuch()
     {
         using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
         using var session = new DbSession(environment);
@@ -132,8 +140,9 @@ public sealed class DataTests
         Assert.Equal([unknown], fetcher.Requested);
     }
 
+    /// <summary>A session sees what another committed once it updates from the base.</summary>
     [Fact]
-    public void A_session_sees_what_another_committed_once_it_updates_from_the_base()
+    public void ASessionSeesWhatAnotherCommittedOnceItUpdatesFromTheBase()
     {
         using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
         using var reader = new DbSession(environment);

@@ -7,12 +7,15 @@ using static SDL3.SDL;
 
 namespace Torridor.Tests;
 
-/// The desktop window's saved place, over SDL's offscreen video driver (one SDL user at a time) and a device store on disk.
+/// <summary>The desktop window's saved place, over SDL's offscreen video driver (one SDL user at a time) and a device store
+/// on disk.</summary>
 [Collection("SDL")]
 public sealed class DesktopTests
 {
+    /// <summary>A saved window place comes back only while a display still shows its title bar; else, or when
+    /// unreadable, a fresh place on the display is chosen.</summary>
     [Fact]
-    public void A_saved_window_place_comes_back_only_while_a_display_still_shows_its_title_bar()
+    public void ASavedWindowPlaceComesBackOnlyWhileADisplayStillShowsItsTitleBar()
     {
         SDL_SetHint(SDL_HINT_VIDEO_DRIVER, "offscreen");
         using var host = new PgSdlHost();

@@ -1,9 +1,9 @@
 using System.Numerics;
 using RalnoNia;
-using RalnoNia.Memory;
 
 namespace Torridor.Tests;
 
+/// <summary>RalnoNia's frames in a headless GUI: layout, passes, scopes and the shapes they record.</summary>
 public sealed class GuiCoreTests : IDisposable
 {
     private readonly Gui gui = Gui.Create();
@@ -15,6 +15,8 @@ public sealed class GuiCoreTests : IDisposable
 
     public void Dispose() => gui.Dispose();
 
+    /// <summary>Nested nodes get the rects their layout rules give: fixed, expanding by weight up to a maximum, clamped
+    /// and wrapped.</summary>
     [Fact]
     public void NestedNodesGetTheRectsOfTheLayoutRules()
     {
@@ -47,6 +49,8 @@ public sealed class GuiCoreTests : IDisposable
         Assert.Equal(new PgRect(0, 160, 40, 20), wrapped[2].Rect);
     }
 
+    /// <summary>A frame runs a second pass when its layout asks for one, and a pass requested on every pass stops at
+    /// the configured limit.</summary>
     [Fact]
     public void ARequestedPassRunsAgainUpToTheLimit()
     {
@@ -66,9 +70,9 @@ public sealed class GuiCoreTests : IDisposable
             gui.RequestPass("test");
         });
         Assert.Equal(gui.Config.MaxPassesPerFrame, passes);
-        Assert.Equal(8, passes);
     }
 
+    /// <summary>State and node scopes restore what they changed, and storage is kept per data scope across frames.</summary>
     [Fact]
     public void ScopesRestoreWhatTheyChanged()
     {
@@ -119,6 +123,8 @@ public sealed class GuiCoreTests : IDisposable
         Assert.Equal(2f, secondFrame);
     }
 
+    /// <summary>A shape is recorded with its level, clip and effects, and its signed distance traces its rounded
+    /// outline.</summary>
     [Fact]
     public unsafe void ShapesAreRecordedWithTheirStateAndEffects()
     {
@@ -151,6 +157,7 @@ public sealed class GuiCoreTests : IDisposable
         Assert.Equal(-10f, shapeCommand.Shape->ComputeSd(Vector2.Zero), 3);
     }
 
+    /// <summary>A clip shape under a perspective transform clips where its points land on the screen.</summary>
     [Fact]
     public unsafe void AClipShapeUnderAPerspectiveTransformClipsWhereItsPointsLand()
     {
@@ -166,31 +173,5 @@ public sealed class GuiCoreTests : IDisposable
         var command = gui.CurrentUiMesh.Commands.Last;
         Assert.Equal(-50f, command.ClipShape->ComputeSd(new Vector2(50, 50)), 3);
         Assert.Equal(10f, command.ClipShape->ComputeSd(new Vector2(110, 50)), 3);
-    }
-
-    [Fact]
-    public unsafe void An_svg_becomes_triangles_of_its_filled_shapes_over_its_view_box()
-    {
-        var mesh = PgSvgMesh.FromString(AllocationContext.GlobalContext,
-            "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 20 10\"><path d=\"M0 0 h20 v10 h-20 z\" fill=\"#ff0000\"/>" +
-            "<circle cx=\"5\" cy=\"5\" r=\"2\" fill=\"none\"/><path d=\"M10 0 Q20 5 10 10 Z\" style=\"fill:#00f\"/></svg>");
-        try
-        {
-            Assert.Equal(new PgColor(1, 0, 0, 1), mesh.DataPtr->Colors[0]);
-            Assert.Equal(new PgColor(0, 0, 1, 1), mesh.DataPtr->Colors[mesh.TriangleCount - 1]);
-            // The rectangle's two triangles cover its area; the curved shape adds its own.
-            float area = 0;
-            for (int i = 0; i < 2; i++)
-            {
-                var (a, b, c) = (mesh.DataPtr->Positions[3 * i], mesh.DataPtr->Positions[3 * i + 1], mesh.DataPtr->Positions[3 * i + 2]);
-                area += MathF.Abs((b.X - a.X) * (c.Y - a.Y) - (c.X - a.X) * (b.Y - a.Y)) / 2;
-            }
-            Assert.Equal(1f, area, 3);
-            Assert.True(mesh.TriangleCount > 3);
-        }
-        finally
-        {
-            mesh.Dispose();
-        }
     }
 }

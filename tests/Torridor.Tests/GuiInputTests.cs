@@ -3,6 +3,7 @@ using RalnoNia;
 
 namespace Torridor.Tests;
 
+/// <summary>Input applied to a headless GUI's frames reaching the elements, popups and drags it is meant for.</summary>
 public sealed class GuiInputTests : IDisposable
 {
     private readonly Gui gui = Gui.Create();
@@ -20,6 +21,8 @@ public sealed class GuiInputTests : IDisposable
             gui.InputSystem.Devices.Apply(e);
     }
 
+    /// <summary>A click goes once to the topmost element under it, however many passes the frame runs, and focuses it;
+    /// a press on nothing focusable takes the focus away and Tab brings it back.</summary>
     [Fact]
     public void AClickGoesToTheTopmostElementOnceAndFocusesIt()
     {
@@ -104,6 +107,7 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal((1, 2), (chords, backspaces));
     }
 
+    /// <summary>A scroll view clips its content to itself and scrolls it, stopping at its end.</summary>
     [Fact]
     public void AScrollViewClipsAndScrollsItsContentWithinIt()
     {
@@ -135,13 +139,17 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal(new PgRect(0, 50, 100, 50), rows[4].Rect);
     }
 
+    /// <summary>An open popup, entered from a modal level, is drawn and takes the input above it; a press outside it
+    /// closes it.</summary>
     [Fact]
     public void AnOpenPopupTakesTheInputOverItAndAPressOutsideClosesIt()
     {
-        int behindClicks = 0, popupClicks = 0;
+        int behindClicks = 0, popupClicks = 0, contentZ = 0;
         bool open = false, focusScopeActive = false;
         void Frame(bool openIt = false) => gui.RunFrame(0.016, () =>
         {
+            // As a modal dialog's: a high level and a blocker over the screen, then the popup entered from it.
+            gui.SetZIndex(100_000);
             if (gui.Node().Width(400).Height(300).GetInteractable().OnClick()) behindClicks++;
             var popup = gui.GetPopup();
             if (openIt) popup.Open();
@@ -149,6 +157,7 @@ public sealed class GuiInputTests : IDisposable
             if (!open) return;
             using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
             focusScopeActive = gui.State.CurrentFocusNavigationScope.IsActive();
+            contentZ = gui.State.ZIndex;
             if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
         });
 
@@ -160,6 +169,7 @@ public sealed class GuiInputTests : IDisposable
             InputEvent.CreateMouseButtonUp(MouseButtons.Left));
         Frame();
         Assert.Equal((1, 0, true), (popupClicks, behindClicks, open));
+        Assert.True(contentZ > 100_000);
         // Over the popup but beside its button: the popup still keeps it from what is behind.
         Send(InputEvent.CreateSetCursorPosition(new Vector2(170, 150)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
             InputEvent.CreateMouseButtonUp(MouseButtons.Left));
@@ -203,33 +213,7 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal((false, true), (listOpen, dialogOpen));
     }
 
-    [Fact]
-    public void APopupEnteredOverAnOverlayIsDrawnAndHitAboveIt()
-    {
-        int overlayClicks = 0, popupClicks = 0;
-        int overlayZ = 0, contentZ = 0;
-        void Frame() => gui.RunFrame(0.016, () =>
-        {
-            var popup = gui.GetPopup();
-            if (!popup.IsOpen()) popup.Open();
-            // A modal dialog: a high level, a blocker and a dim rect over the screen, then the popup.
-            gui.SetZIndex(100_000);
-            if (gui.GetInteractable(gui.Rect).OnClick()) overlayClicks++;
-            overlayZ = gui.State.ZIndex;
-            using var scope = popup.Enter(PopupPlacement.AtPoint(new Vector2(100, 100)), Size.Pixels(80), Size.Pixels(60));
-            if (gui.Node(40, 20).GetInteractable().OnClick()) popupClicks++;
-            contentZ = gui.State.ZIndex;
-        });
-
-        Frame();
-        Frame();
-        Send(InputEvent.CreateSetCursorPosition(new Vector2(110, 105)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
-            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
-        Frame();
-        Assert.True(contentZ > overlayZ);
-        Assert.Equal((1, 0), (popupClicks, overlayClicks));
-    }
-
+    /// <summary>A dragged payload is accepted by the element under the pointer where the button is released.</summary>
     [Fact]
     public void ADraggedPayloadIsAcceptedWhereTheButtonIsReleased()
     {
@@ -261,6 +245,7 @@ public sealed class GuiInputTests : IDisposable
         Assert.False(gui.DragAndDrop.HasActivePayload());
     }
 
+    /// <summary>A host finds the element that takes the pointer at a point, past one that lets it through.</summary>
     [Fact]
     public unsafe void AHostFindsTheElementThatTakesThePointerAtAPoint()
     {

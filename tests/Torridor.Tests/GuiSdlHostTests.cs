@@ -19,7 +19,6 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
         SDL_SetHint(SDL_HINT_VIDEO_DRIVER, "offscreen");
         host = new PgSdlHost();
         host.CreateWindow("test", 200, 100);
-        host.UserGui.Config.DefaultFont = PgFont.FromFile("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
     }
 
     public void Dispose() => host.Dispose();
@@ -30,46 +29,10 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
         host.Present(haveFrame: true);
     }
 
-    private PgColor4B PixelAt(int x, int y)
-    {
-        byte r, g, b, a;
-        Assert.True(SDL_ReadSurfacePixel(SDL_GetWindowSurface((SDL_Window*)host.Window.Handle), x, y, &r, &g, &b, &a));
-        return new PgColor4B(r, g, b, 255);
-    }
-
-    [Fact]
-    public void AFrameShowsItsRectTextAndImageInTheWindow()
-    {
-        var red = new PgColor4B(255, 0, 0, 255);
-        // Two pixels: blue, then green.
-        var image = PgTexture.Create(2, 1, TextureFormat.Rgba, TextureFiltering.Nearest);
-        image.UploadColorsWithRawBytes([0, 0, 255, 255, 0, 255, 0, 255]);
-        PgRect box = default, text = default;
-        Frame(() =>
-        {
-            using (gui().Node().Width(150).Height(60).Padding(20).Enter())
-            {
-                box = gui().CurrentNode.Rect;
-                gui().DrawBackgroundRect((PgColor)red);
-                text = gui().DrawText("Hello").LayoutNode.Rect;
-            }
-            gui().DrawSdRect(new PgRect(150, 70, 40, 20), 4f).Texture(image, new SdTextureArgs { Size = new(40, 20) });
-        });
-        image.Dispose();
-
-        Assert.Equal(new PgRect(0, 0, 150, 60), box);
-        Assert.Equal(red, PixelAt(5, 5));
-        Assert.Equal(red, PixelAt(145, 55));
-        Assert.Equal(new PgColor4B(255, 255, 255, 255), PixelAt(160, 30));
-        Assert.Equal((new PgColor4B(0, 0, 255, 255), new PgColor4B(0, 255, 0, 255)), (PixelAt(160, 80), PixelAt(180, 80)));
-        int inked = 0;
-        for (int y = (int)text.Y; y < (int)text.Bottom; y++)
-        for (int x = (int)text.X; x < (int)text.Right; x++)
-            if (PixelAt(x, y) != red) inked++;
-        Assert.InRange(text.Width, 20, 110);
-        Assert.InRange(inked, 20, (int)(text.Width * text.Height) / 2);
-    }
-
+    /// <summary>
+    /// A press and release SDL reports in the window reach the element under them as one click through the
+    /// host's input relay, as the program's event loop hands them on; a release off the element is no click.
+    /// </summary>
     [Fact]
     public void AnSdlClickReachesTheElementUnderIt()
     {

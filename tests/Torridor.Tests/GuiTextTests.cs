@@ -2,6 +2,7 @@ using RalnoNia;
 
 namespace Torridor.Tests;
 
+/// <summary>Text in a headless GUI's frames: its layout and its editing.</summary>
 public sealed class GuiTextTests : IDisposable
 {
     private const string FontPath = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
@@ -15,6 +16,7 @@ public sealed class GuiTextTests : IDisposable
 
     public void Dispose() => gui.Dispose();
 
+    /// <summary>A text node is sized to its text, and wraps or is cut with an ellipsis to its parent's width.</summary>
     [Fact]
     public unsafe void ATextNodeIsSizedToItsTextAndWrapsOrIsCutToItsParent()
     {
@@ -52,6 +54,7 @@ public sealed class GuiTextTests : IDisposable
         Assert.Equal(22 + cutGlyphs, glyphs);
     }
 
+    /// <summary>A focused editor takes typed text, moves the caret, deletes, and replaces a selection.</summary>
     [Fact]
     public void AFocusedEditorTypesMovesTheCaretAndDeletes()
     {

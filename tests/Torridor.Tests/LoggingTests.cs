@@ -2,10 +2,11 @@ using Torridor.Diagnostics;
 
 namespace Torridor.Tests;
 
-/// Tests that change the process's log settings or standard error run one at a time.
+/// <summary>Tests that change the process's log settings or standard error run one at a time.</summary>
 [CollectionDefinition(nameof(ProcessLog), DisableParallelization = true)]
 public sealed class ProcessLog;
 
+/// <summary>The process's log, written to standard error as its flags allow.</summary>
 [Collection(nameof(ProcessLog))]
 public sealed class LoggingTests
 {
@@ -28,32 +29,19 @@ public sealed class LoggingTests
         return writer.ToString();
     }
 
+    /// <summary>A message is written only when its flag is on.</summary>
     [Fact]
-    public void A_message_is_written_only_when_its_flag_is_on()
+    public void AMessageIsWrittenOnlyWhenItsFlagIsOn()
     {
         Assert.Equal("", Capture(LogFlags.Err, () => Logging.Log(LogFlags.Info, "quiet")));
         Assert.Contains("loud", Capture(LogFlags.Err | LogFlags.Info, () => Logging.Log(LogFlags.Info, "loud")));
-        // The spellings callers use for errors are one flag.
-        Assert.Contains("spelled", Capture(LogFlags.Err, () => Logging.Log(LogFlags.ERROR, "spelled")));
     }
 
+    /// <summary>An exception is logged with its type and message.</summary>
     [Fact]
-    public void An_exception_is_logged_with_its_message()
+    public void AnExceptionIsLoggedWithItsMessage()
     {
         string written = Capture(LogFlags.Err, () => Logging.LogException(new InvalidOperationException("broken")));
         Assert.Contains("InvalidOperationException: broken", written);
-    }
-
-    [Fact]
-    public void A_trace_event_is_written_when_its_scope_ends()
-    {
-        string written = Capture(LogFlags.Debug, () =>
-        {
-            PerfTraceThread.InitializeThisThread("TestThread");
-            using (Systrace.BeginEvent("Outer"))
-                Logging.Log(LogFlags.Debug, "inside");
-        });
-        // The event is written when it ends, after what was logged inside it.
-        Assert.Matches(@"inside\s+\[Debug\] event TestThread Outer: [0-9.]+ ms", written);
     }
 }

@@ -96,8 +96,9 @@ public sealed class ObjectViewTests : IDisposable
         gui.Dispose();
     }
 
+    /// <summary>A kanban card dragged to the column right of its own takes that column's value.</summary>
     [Fact]
-    public void A_card_dropped_on_the_column_right_of_its_own_takes_that_columns_value()
+    public void ACardDroppedOnTheColumnRightOfItsOwnTakesThatColumnsValue()
     {
         using var environment = Tasks();
         using var session = new DbSession(environment);

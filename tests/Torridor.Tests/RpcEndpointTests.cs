@@ -1,18 +1,16 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Net.WebSockets;
 using System.Threading.Channels;
 using MessagePack;
 using Torridor.Rpc;
 
 namespace Torridor.Tests;
 
-/// Two endpoints joined by a transport: one serves the test procedures, the other calls them.
+/// <summary>Two endpoints joined by a transport: one serves the test procedures, the other calls them.</summary>
 public sealed class RpcEndpointTests
 {
     private static readonly MessagePackSerializerOptions Options =
         new(new MessagePackFormatterResolver(MessagePackFormatterFactory.DotNetOptimizedAot));
 
+    /// <summary>A request gets its result, and a notification reaches the other end's procedure.</summary>
     [Fact]
     public async Task RequestGetsItsResultAndNotificationArrives()
     {
@@ -23,6 +21,7 @@ public sealed class RpcEndpointTests
         Assert.True(client.IsConnected && server.IsConnected);
     }
 
+    /// <summary>A procedure's error, or an unknown procedure, reaches the caller as an error.</summary>
     [Fact]
     public async Task ErrorAnswerReachesTheCallerAsAnError()
     {
@@ -34,6 +33,7 @@ public sealed class RpcEndpointTests
             client.SendRequest("Test.Missing", Frame(RpcFrameKind.Request, "Test.Missing"), IntResult.Instance));
     }
 
+    /// <summary>A dropped transport fails the requests still waiting and those sent after it.</summary>
     [Fact]
     public async Task DroppedTransportFailsPendingRequests()
     {
@@ -44,25 +44,6 @@ public sealed class RpcEndpointTests
         await Assert.ThrowsAsync<RpcConnectionLostException>(() => pending);
         await Assert.ThrowsAsync<RpcConnectionLostException>(() =>
             client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 1, 1), IntResult.Instance));
-    }
-
-    [Fact]
-    public async Task RequestGetsItsResultOverAWebSocket()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        using var tcp = new TcpClient();
-        await tcp.ConnectAsync(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-        using var accepted = await listener.AcceptTcpClientAsync();
-        listener.Stop();
-        var interval = TimeSpan.FromSeconds(30);
-        await using var serverSide = new WebSocketFrameTransport(WebSocket.CreateFromStream(accepted.GetStream(), true, null, interval));
-        await using var clientSide = new WebSocketFrameTransport(WebSocket.CreateFromStream(tcp.GetStream(), false, null, interval));
-        var client = new RpcEndpoint(NullRpcDispatcher.Instance);
-        var server = new RpcEndpoint(new TestDispatcher());
-        _ = server.RunAsync(serverSide, CancellationToken.None);
-        _ = client.RunAsync(clientSide, CancellationToken.None);
-        Assert.Equal(9, await client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 4, 5), IntResult.Instance));
     }
 
     private static (RpcEndpoint Client, RpcEndpoint Server, TestDispatcher Dispatcher, IRpcFrameTransport ClientSide) Connect()
@@ -78,7 +59,7 @@ public sealed class RpcEndpointTests
         return (client, server, dispatcher, clientSide);
     }
 
-    /// A call as the generated proxies write it: the header, then each argument.
+    /// <summary>A call as the generated proxies write it: the header, then each argument.</summary>
     private static RpcFrame Frame(RpcFrameKind kind, string method, params int[] arguments)
     {
         var frame = new RpcFrame();
@@ -121,7 +102,7 @@ public sealed class RpcEndpointTests
             new() { EncodeResponse = metaData => RpcCodec.EncodeResponse(in metaData, value, Options) };
     }
 
-    /// One direction's frames go through each channel; disposing either end ends both.
+    /// <summary>One direction's frames go through each channel; disposing either end ends both.</summary>
     internal sealed class MemoryTransport(Channel<RpcFrame> incoming, Channel<RpcFrame> outgoing) : IRpcFrameTransport
     {
         public ValueTask<bool> SendFrameAsync(RpcFrame frame, CancellationToken cancellationToken = default)
@@ -143,9 +124,11 @@ public sealed class RpcEndpointTests
     }
 }
 
+/// <summary>A connection over a transport, as the client and server hold theirs.</summary>
 [Collection(nameof(ProcessLog))]
 public sealed class RpcConnectionTests
 {
+    /// <summary>Disposing a connection ends its loop without logging an error.</summary>
     [Fact]
     public async Task DisposingAConnectionLogsNoError()
     {

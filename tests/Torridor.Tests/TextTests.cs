@@ -3,10 +3,11 @@ using Torridor.Ui;
 
 namespace Torridor.Tests;
 
-/// The program's texts as it loads them: the English files its parts ship, read through Loc.
+/// <summary>The program's texts as it loads them: the English files its parts ship, read through Loc.</summary>
 [Collection(nameof(ProcessLog))]
 public sealed class TextTests
 {
+    /// <summary>A counted text shows its count in the form for that count.</summary>
     [Fact]
     public void ACountedTextShowsItsCountInTheFormForThatCount()
     {

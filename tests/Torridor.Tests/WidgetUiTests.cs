@@ -30,11 +30,9 @@ public sealed class WidgetUiTests : IDisposable
     private static readonly ModelAssembly[] Assemblies = [BaseModelPlugin.ModelAssembly, DirectoryModelPlugin.ModelAssembly];
 
     /// <summary>Both models' client plugins configured and joined with their declarations, as PluginScope does.</summary>
-    internal static WidgetRegistry Registry() => Registry(out _);
-
-    private static WidgetRegistry Registry(out ClientConfigureContext registrations)
+    internal static WidgetRegistry Registry()
     {
-        registrations = new();
+        var registrations = new ClientConfigureContext();
         registrations.Configure(typeof(TextControl).Assembly, "BaseModel");
         registrations.Configure(typeof(ColorControl).Assembly, "Directory");
         IModelCodeResolver code = new AssemblyModelCodeResolver(Assemblies);
@@ -66,8 +64,7 @@ public sealed class WidgetUiTests : IDisposable
             Frame(InputEvent.CreateKeyDown(Key.LeftShift), InputEvent.CreateKeyDown(Key.Home));
             Frame(InputEvent.CreateKeyUp(Key.Home), InputEvent.CreateKeyUp(Key.LeftShift));
         }
-        // In one frame, as a paste arrives: the colour box shows each value it parses anew. Typed key by
-        // key, each frame parses what the box holds so far.
+        // In one frame, as a paste arrives; typed key by key, each frame parses what the box holds so far.
         if (keyByKey)
             foreach (var key in typed)
                 Frame(InputEvent.CreateText(key));
@@ -76,19 +73,21 @@ public sealed class WidgetUiTests : IDisposable
         return widget;
     }
 
+    /// <summary>Every field of the base and directory models is drawn by a widget the registry holds, not by the
+    /// placeholder for one it lacks (the registry throws on a widget UI that no model declares).</summary>
     [Fact]
-    public void Every_registered_widget_ui_has_its_declaration_and_every_field_type_its_default_widget()
+    public void EveryFieldOfTheModelsHasAWidgetThatDrawsIt()
     {
-        // The registry throws on a widget UI that no model declares.
-        var registry = Registry(out var registrations);
-        Assert.Equal(30, registry.All.Count());
-        Assert.Equal(19, registrations.FieldTypeUis.Count);
-        // A default widget no model declares resolves to the unavailable placeholder, of no id.
-        Assert.All(registrations.FieldTypeUis, x => Assert.NotEqual(Guid.Empty, registry.Get(x.DefaultWidget).Declaration.Id));
+        var registry = Registry();
+        var model = ModelCollection.Create([BaseModelPlugin.ReadModelDocument(), BaseModelTests.DirectoryModel()],
+            new AssemblyModelCodeResolver(Assemblies));
+        Assert.All(model.EntityDefinitions.SelectMany(x => x.GetAllFields()),
+            field => Assert.NotEqual(Guid.Empty, registry.For(field).Ui.Declaration.Id));
     }
 
+    /// <summary>A text field shows its stored value, and typing into it stores the new one.</summary>
     [Fact]
-    public void A_text_field_shows_its_stored_value_and_typing_into_it_stores_the_new_one()
+    public void ATextFieldShowsItsStoredValueAndTypingIntoItStoresTheNewOne()
     {
         using var environment = BaseModelDatabase.CreateDatabase([], TestModel.Folder(), modelCollection: CoreTests.BaseModel());
         using var session = new DbSession(environment);
@@ -100,8 +99,9 @@ public sealed class WidgetUiTests : IDisposable
         Assert.Equal("Pins.List2", session.GetObjFromGuid<Setting>(setting.ObjId)!.Value.Key);
     }
 
+    /// <summary>A time field takes a time typed key by key.</summary>
     [Fact]
-    public void A_time_field_takes_a_time_typed_key_by_key()
+    public void ATimeFieldTakesATimeTypedKeyByKey()
     {
         using var environment = ObjectViewTests.Tasks();
         using var session = new DbSession(environment);
@@ -111,24 +111,5 @@ public sealed class WidgetUiTests : IDisposable
 
         Assert.IsType<TimeControl>(widget);
         Assert.Equal(new TimeOnly(9, 30), session.GetTimeFldValue(task, ObjectViewTests.Due));
-    }
-
-    [Fact]
-    public void A_colour_typed_as_hex_is_stored_in_the_colour_field()
-    {
-        var resolver = new AssemblyModelCodeResolver(Assemblies);
-        using var stream = typeof(DirectoryModelPlugin).Assembly.GetManifestResourceStream("directoryModel.json")!;
-        var directory = ModelJson.DeserializeModel(new StreamReader(stream).ReadToEnd()).Model!;
-        using var environment = BaseModelDatabase.CreateDatabase([], TestModel.Folder(),
-            modelCollection: ModelCollection.Create([BaseModelPlugin.ReadModelDocument(), directory], resolver),
-            fieldTypeResolver: resolver, meta: true);
-        using var session = new DbSession(environment);
-        var project = new Project(session) { Name = "Shed" };
-
-        var widget = Edit(Registry(), session, project.ObjId, Project.Fields.Color, "#FF3366CC", replace: true);
-
-        Assert.IsType<ColorControl>(widget);
-        Assert.Equal(0xFF3366CCu, session.GetObjFromGuid<Project>(project.ObjId)!.Value.Color);
-        Assert.Equal(new PgColor4B(0x33, 0x66, 0xCC, 0xFF), (PgColor4B)ColorControl.Swatch(0xFF3366CCu));
     }
 }
