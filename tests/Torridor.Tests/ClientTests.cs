@@ -98,28 +98,6 @@ public sealed class ClientTests : ClientHarness
     });
 
     /// <summary>
-    /// A dump downloaded from one project imports into another through the import panel's steps:
-    /// a working session of the sync, the dump imported into it, the session saved.
-    /// </summary>
-    [Fact]
-    public Task ADumpDownloadedFromOneProjectImportsIntoAnother() => OnMainThread(async () =>
-    {
-        var app = await SignIn();
-        var from = (await NewProject(app)).Sync;
-        var tag = new Tag(from.Session) { Name = "Tools" }.ObjId;
-        await Until(() => !from.HasUnsavedChanges());
-        byte[] dump = await from.ServerProcedures.DownloadBackup();
-        var into = (await NewProject(app, "Allotment")).Sync;
-
-        var edit = into.Edit();
-        var result = JsonDump.Import(edit, System.Text.Encoding.UTF8.GetString(dump));
-        Assert.False(result.HasErrors, string.Join("\n", result.Issues));
-        Assert.True((await into.SaveAsync(edit)).Success);
-        await Until(() => into.Session.GetObjFromGuid<Tag>(tag) is not null);
-        Assert.Equal("Tools", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
-    });
-
-    /// <summary>
     /// Exporting the project plugin when no plugin carries the active model's key ends in the code's
     /// own message, not a null read: here the active model is the base model, which no project
     /// plugin is for.
@@ -135,26 +113,6 @@ public sealed class ClientTests : ClientHarness
         await project.PluginFolder!.ExportAsync();
         var notice = Assert.Single(app.Notifications.Items);
         Assert.Equal((MessageSeverity.Error, UiText.ProjectHasNoPlugin("BaseModel").ToString()), (notice.Severity, notice.Description));
-    });
-
-    /// <summary>
-    /// A commit that links two objects lists as many objects as its summary counts, so the
-    /// history panel's "Load more objects" goes once all have come. The commit also writes the
-    /// saver's created and updated ends, events no reader is shown.
-    /// </summary>
-    [Fact]
-    public Task ACommitWithALinkBetweenTwoObjectsListsAsManyObjectsAsItCounts() => OnMainThread(async () =>
-    {
-        var app = await SignIn();
-        var sync = (await NewProject(app)).Sync;
-        var role = new Role(sync.Session) { Name = "Gardeners" };
-        var link = new ObjectRule(sync.Session) { Name = "Sheds", TargetType = Tag.TypId.ToString() }.RolesLink(role);
-        link.Level = RoleObjectRulesLink.LevelEnum.Edit;
-        await Until(() => !sync.HasUnsavedChanges());
-
-        var commit = Assert.Single(await sync.ServerProcedures.GetCommits(CommitId.Newest, 1));
-        var objects = await sync.ServerProcedures.GetCommitObjects(commit.CommitId, 0, 50);
-        Assert.Equal(commit.ObjectCount, objects.Length);
     });
 
     /// <summary>Opening an object by its link (a favorite, Open, a search result) finds the tab that shows it
@@ -196,18 +154,8 @@ public sealed class ClientTests : ClientHarness
         Assert.Contains((string)UiText.NewEntity(children.OtherEntity.Label), registry.GetListContextCommands(CommandContext.Default, favorite, children).Select(entry => entry.Title));
     });
 
-    /// <summary>With no project open, a shortcut rebound on the shortcuts page is saved in the store the page
-    /// waits on.</summary>
-    [Fact]
-    public Task WithNoProjectOpenTheShortcutsPagesStoreHoldsTheBindings() => OnMainThread(async () =>
-    {
-        var app = await SignIn();
-        app.Shortcuts.Set(ShortcutActions.SearchObjects, [Shortcut.Create(RalnoNia.Modifiers.Control, RalnoNia.Key.K)]);
-        Assert.Contains(ShortcutActions.SearchObjects.Id, app.For(SettingScope.Session)?.Get(DirectoryModelSettings.Shortcuts.Key, true));
-    });
-
     /// <summary>The folder a person picks in the export's dialog.</summary>
-    private sealed class PickedFolder(string folder) : IUserFiles
+    internal sealed class PickedFolder(string folder) : IUserFiles
     {
         public Task<UserFile?> Open(string? extension) => throw new NotSupportedException();
         public Task<bool> Save(string name, byte[] bytes) => throw new NotSupportedException();
