@@ -2,10 +2,8 @@ using System.Diagnostics;
 using Microsoft.AspNetCore.Builder;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
-using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
 using Torridor.Client.PluginLifetime.Commands;
-using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Client.Shared.Commands;
 using Torridor.Core;
@@ -155,17 +153,6 @@ public sealed class ClientTests : ClientHarness
         var commit = Assert.Single(await sync.ServerProcedures.GetCommits(CommitId.Newest, 1));
         var objects = await sync.ServerProcedures.GetCommitObjects(commit.CommitId, 0, 50);
         Assert.Equal(commit.ObjectCount, objects.Length);
-    });
-
-    /// <summary>Opening an object by its link (a favorite, Open, a search result) finds the tab that shows it
-    /// in its detail layout, with the routes joined to the client's panels as a plugin scope joins them.</summary>
-    [Fact]
-    public Task AnObjectsLinkFindsTheTabShowingItsDetailPage() => OnMainThread(async () =>
-    {
-        var routes = (await NewProject(await SignIn())).PluginScope.PanelRoutes;
-        var objId = Guid.NewGuid();
-
-        Assert.True(PanelUri.Shows(routes, PanelUri.Target(routes, PanelUri.ObjectUri(objId)), RouteLinks.Link(new DetailRoute(objId))));
     });
 
     /// <summary>Every shortcut that runs a command, Ctrl+O's among them, names a command the project registers.</summary>

@@ -1,0 +1,146 @@
+using RalnoNia;
+using Torridor.BaseModel.Entities;
+using Torridor.BaseModel.Routes;
+using Torridor.Client.AppLifetime;
+using Torridor.Client.AppLifetime.Ui;
+using Torridor.Client.PluginLifetime.Ui.Panels.Settings;
+using Torridor.Client.ProjectLifetime;
+using Torridor.Client.ProjectLifetime.Ui;
+using Torridor.Data.PluginInterfaces;
+using Torridor.Ui;
+using Torridor.Ui.Host;
+
+namespace Torridor.Tests;
+
+/// <summary>The workspace, its search, favorites and command palette, and what the app shows around it, as the
+/// desktop program runs them against the server stand-in, with keys and text given to the window as a person types them.</summary>
+public sealed class WorkspaceTests : ClientHarness
+{
+    /// <summary>An object opened in a tab beside the search, and a split with a new tab in it, are the layout the
+    /// project opens with again after it is closed.</summary>
+    [Fact]
+    public Task TabsAndASplitAreKeptAcrossARestart() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        var project = await NewProject(app);
+        var tag = new Tag(project.Session) { Name = "Tools" };
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        var workspace = project.Workspace!;
+        workspace.Open(tag);
+        await Until(() => workspace.Focused.TabCount == 2);
+        workspace.Split(workspace.Focused, Axis.X);
+        var layout = Layout(workspace);
+
+        app.ShowAllProjects();
+        await Until(() => app.Project is null);
+        // The layout file is written in the background.
+        await Until(() => UiStateFile.Read(project)?.Root?.Split is not null);
+        var reopened = (await Open(app, project.ProjectId)).Workspace!;
+        Assert.Equal(Axis.X, reopened.Root.Split?.Axis);
+        Assert.Equal(layout, Layout(reopened));
+    });
+
+    /// <summary>
+    /// Text typed into the search tab finds an object and Ctrl+Enter opens its result in a tab; the object added to
+    /// the favorites from its menu is saved in the user's favorites, and opening the favorite, by its obj/ link,
+    /// finds the tab that shows the object's detail page rather than opening another.
+    /// </summary>
+    [Fact]
+    public Task SearchOpensAnObjectAndItsFavoriteFindsItsTab() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var tag = new Tag(project.Session) { Name = "Tools" }.ObjId;
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        var tabs = project.Workspace!.Focused;
+
+        await Press(Key.LeftCtrl, Key.F);
+        await Type("Tools");
+        // F3 selects the first result once the server's results have come.
+        while (tabs.TabCount == 1)
+        {
+            await Press(Key.F3);
+            await Press(Key.LeftCtrl, Key.Enter);
+        }
+        Assert.Equal(RouteLinks.Link(new DetailRoute(tag)), tabs.CaptureState().OpenTabsInOrder[^1]);
+
+        project.PluginScope!.CommandRegistry.RunCommandOn("BaseModel::AddToFavorites", tag, CommandContext.Default);
+        Favorite? favorite = null;
+        await Until(() => project.Session.GetObjFromGuid<User>(project.UserId)!.Value.Favorites.Ids is [var id]
+            && (favorite = project.Session.GetObjFromGuid<Favorite>(id)) is not null && !project.Sync.HasUnsavedChanges());
+        var count = tabs.TabCount;
+        project.Workspace.Open(favorite!.Value.Uri);
+        await Frame();
+        Assert.Equal(count, tabs.TabCount);
+    });
+
+    /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it.</summary>
+    [Fact]
+    public Task ACommandTypedIntoThePaletteRuns() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        await Press(Key.LeftCtrl, Key.P);
+        await Type(UiText.ProjectSettings);
+        await Press(Key.Enter);
+        await Until(() => project.Panels!.Find(project.Workspace!.Focused.CurrentLocation()!.Value.TabId) is SettingsPanel);
+    });
+
+    /// <summary>A save the server refuses, here a rule for a type that doesn't exist, saved as the create panel saves
+    /// its draft, is reported in the app's notifications.</summary>
+    [Fact]
+    public Task ASaveTheServerRefusesRaisesANotification() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        var project = await NewProject(app);
+        var draft = project.Sync.Edit();
+        new ObjectRule(draft) { Name = "Sheds", TargetType = "no such type" };
+        bool? saved = null;
+        Saver.StartSave(draft, project, success => saved = success);
+
+        await Until(() => saved is not null);
+        Assert.False(saved);
+        var notice = Assert.Single(app.Notifications.Items);
+        Assert.Equal((MessageSeverity.Error, (string)UiText.ErrorDuringSaving), (notice.Severity, notice.Title));
+    });
+
+    /// <summary>A theme file put in the app's theme folder is offered, applies once chosen, and an edit to it while the
+    /// app runs applies at once.</summary>
+    [Fact]
+    public Task AThemeFileIsOfferedAppliedAndFollowedWhenEdited() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        await Until(() => app.ThemeFiles is not null);
+        var file = Path.Combine(app.ThemeFiles!.Folder, "Sepia.json");
+        Task Write(byte red) => System.IO.File.WriteAllTextAsync(file, $$"""{ "kind": "Light", "colors": { "Surface": "#{{red:X2}}ECD8" } }""");
+        Func<bool> Applied(byte red) => () => Colors.Surface == (PgColor)new PgColor4B(red, 0xEC, 0xD8, 0xFF);
+
+        await Write(0xF4);
+        await Until(() => app.ThemeNames().Contains("Sepia"));
+        ClientData.SetSetting(AppScope.ThemeSetting, new ThemeChoice("Sepia"));
+        await Until(Applied(0xF4));
+        await Write(0xE0);
+        await Until(Applied(0xE0));
+    });
+
+    /// <summary>The tabs of each panel of the workspace, in order.</summary>
+    private static string[][] Layout(Workspace workspace) => [.. workspace.TabPanels().Select(panel => panel.CaptureState().OpenTabsInOrder)];
+
+    /// <summary>Presses the keys together for a frame, then lets them go for the next.</summary>
+    private static async Task Press(params Key[] keys)
+    {
+        await Frame([.. keys.Select(key => InputEvent.CreateKeyDown(key))]);
+        await Frame([.. keys.Select(InputEvent.CreateKeyUp)]);
+    }
+
+    /// <summary>Types the text in one frame.</summary>
+    private static Task Type(string text) => Frame([.. text.Select(InputEvent.CreateText)]);
+
+    /// <summary>Gives the window these events and waits for a frame to take them.</summary>
+    private static async Task Frame(params InputEvent[] events)
+    {
+        var gui = GuiRoot.ManagedGui.gui;
+        foreach (var e in events)
+            gui.InputSystem.Devices.Apply(e);
+        var frame = gui.State.CompletedFrameCount;
+        await Until(() => gui.State.CompletedFrameCount > frame);
+    }
+}
