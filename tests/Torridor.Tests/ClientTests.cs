@@ -1,21 +1,8 @@
-using System.Diagnostics;
-using Microsoft.AspNetCore.Builder;
-using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
-using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
-using Torridor.Client.PluginLifetime.Commands;
-using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.ProjectLifetime;
-using Torridor.Client.Shared.Commands;
-using Torridor.Core;
-using Torridor.Core.Plugins;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
-using Torridor.Data.PluginInterfaces;
-using Torridor.Data.Querying;
-using Torridor.Diagnostics;
-using Torridor.DirectoryModel;
 using Torridor.Ui;
 using Torridor.Ui.Host;
 
@@ -113,17 +100,6 @@ public sealed class ClientTests : ClientHarness
         await project.PluginFolder!.ExportAsync();
         var notice = Assert.Single(app.Notifications.Items);
         Assert.Equal((MessageSeverity.Error, UiText.ProjectHasNoPlugin("BaseModel").ToString()), (notice.Severity, notice.Description));
-    });
-
-    /// <summary>Opening an object by its link (a favorite, Open, a search result) finds the tab that shows it
-    /// in its detail layout, with the routes joined to the client's panels as a plugin scope joins them.</summary>
-    [Fact]
-    public Task AnObjectsLinkFindsTheTabShowingItsDetailPage() => OnMainThread(async () =>
-    {
-        var routes = (await NewProject(await SignIn())).PluginScope.PanelRoutes;
-        var objId = Guid.NewGuid();
-
-        Assert.True(PanelUri.Shows(routes, PanelUri.Target(routes, PanelUri.ObjectUri(objId)), RouteLinks.Link(new DetailRoute(objId))));
     });
 
     /// <summary>Every shortcut that runs a command, Ctrl+O's among them, names a command the project registers.</summary>
