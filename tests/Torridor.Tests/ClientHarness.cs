@@ -113,6 +113,38 @@ public abstract class ClientHarness : IAsyncLifetime
         return project;
     }
 
+    /// <summary>
+    /// A new project open in the app the frames draw, and loaded on another device: Ada's own, or that of the
+    /// account given, which the project takes as a member.
+    /// </summary>
+    private protected async Task<(ProjectScope Mine, ProjectScope Theirs)> OpenOnTwoDevices(string email = "ada@example.com", string password = "lovelace-1843")
+    {
+        var app = await SignIn();
+        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], email == "ada@example.com" ? [] : [email]);
+        var theirs = await Load(await SignIn(email, password, "laptop"), created.ProjectId);
+        return (await Open(app, created.ProjectId), theirs);
+    }
+
+    /// <summary>Presses the keys together for a frame, then lets them go for the next.</summary>
+    private protected static async Task Press(params Key[] keys)
+    {
+        await Frame([.. keys.Select(key => InputEvent.CreateKeyDown(key))]);
+        await Frame([.. keys.Select(InputEvent.CreateKeyUp)]);
+    }
+
+    /// <summary>Types the text in one frame.</summary>
+    private protected static Task Type(string text) => Frame([.. text.Select(InputEvent.CreateText)]);
+
+    /// <summary>Gives the window these events and waits for a frame to take them.</summary>
+    private protected static async Task Frame(params InputEvent[] events)
+    {
+        var gui = GuiRoot.ManagedGui.gui;
+        foreach (var e in events)
+            gui.InputSystem.Devices.Apply(e);
+        var frame = gui.State.CompletedFrameCount;
+        await Until(() => gui.State.CompletedFrameCount > frame);
+    }
+
     // Gives up with the job, when the main thread's pump times out.
     protected static async Task Until(Func<bool> condition)
     {

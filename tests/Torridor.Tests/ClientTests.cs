@@ -41,10 +41,7 @@ public sealed class ClientTests : ClientHarness
     [Fact]
     public Task AnEditTheAutosaverSavesReachesAnotherClientThatHasTheProjectOpen() => OnMainThread(async () =>
     {
-        var app = await SignIn();
-        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
-        var theirs = await Load(await SignIn(device: "laptop"), created.ProjectId);
-        var mine = await Open(app, created.ProjectId);
+        var (mine, theirs) = await OpenOnTwoDevices();
 
         var tag = new Tag(mine.Session) { Name = "Tools" }.ObjId;
         await Until(() => !mine.Sync.HasUnsavedChanges());

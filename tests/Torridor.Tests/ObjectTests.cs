@@ -134,15 +134,6 @@ public sealed class ObjectTests : ClientHarness
         Assert.Equal(bytes, await theirs.Files!.GetAsync(new HeldBlob(file, File.Fields.Content, content.Guid)));
     });
 
-    /// <summary>A new project open on this device, the one the frames draw, and loaded on another of Ada's.</summary>
-    private async Task<(ProjectScope Mine, ProjectScope Theirs)> OpenOnTwoDevices()
-    {
-        var app = await SignIn();
-        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
-        var theirs = await Load(await SignIn(device: "laptop"), created.ProjectId);
-        return (await Open(app, created.ProjectId), theirs);
-    }
-
     /// <summary>Until the set lists the server's answer to its query, as a view's frames update it.</summary>
     private static Task Listed(ObjectSet set, DbSession session) => Until(() =>
     {

@@ -57,10 +57,7 @@ public sealed class ProjectTests : ClientHarness
     [Fact]
     public Task AnAccessRuleThatGivesAMemberReadOnlyRefusesHisSave() => OnMainThread(async () =>
     {
-        var app = await SignIn();
-        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
-        var bobs = await Load(await SignIn("bob@example.com", "bobbobbob", "laptop"), created.ProjectId);
-        var project = await Open(app, created.ProjectId);
+        var (project, bobs) = await OpenOnTwoDevices("bob@example.com", "bobbobbob");
         var session = project.Session;
         var tag = new Tag(session) { Name = "Tools" }.ObjId;
         // As the access panel's cell sets it: Everyone's level on the rule for all objects.
@@ -84,10 +81,7 @@ public sealed class ProjectTests : ClientHarness
     [Fact]
     public Task ADashboardsWidgetsAreKeptAfterReopening() => OnMainThread(async () =>
     {
-        var app = await SignIn();
-        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
-        var theirs = await Load(await SignIn(device: "laptop"), created.ProjectId);
-        var project = await Open(app, created.ProjectId);
+        var (project, theirs) = await OpenOnTwoDevices();
         var dashboard = new Dashboard(project.Session) { Name = "Shed" }.ObjId;
         string link = RouteLinks.Link(new DashboardRoute(dashboard));
         var widget = project.PluginScope.Widgets.All.First(x => x.Declaration.Key == "BaseModel::SearchResultCountWidget");
@@ -134,7 +128,7 @@ public sealed class ProjectTests : ClientHarness
         registry.Run("BaseModel::GenerateTestData");
         await Until(() => Shown(UiText.NoTestDataGenerators));
         registry.Run("BaseModel::ExportModel");
-        await Pick(into, "LocalModel");
+        await Pick("LocalModel");
         await Until(() => Shown(UiText.ModelExported));
         Assert.Single(Directory.GetFiles(Folder, "LocalModel.json", SearchOption.AllDirectories));
     });
@@ -218,20 +212,12 @@ public sealed class ProjectTests : ClientHarness
     }
 
     /// <summary>Picks an entry of the list the command palette shows, as a person types its name and presses Enter.</summary>
-    private static async Task Pick(ProjectScope project, string entry)
+    private static async Task Pick(string entry)
     {
-        var gui = project.ManagedGui.gui;
-        async Task Frames(int count)
-        {
-            ulong end = gui.State.CompletedFrameCount + (ulong)count;
-            await Until(() => gui.State.CompletedFrameCount >= end);
-        }
-        await Frames(3);
-        foreach (char c in entry)
-            gui.InputSystem.Devices.Apply(InputEvent.CreateText(c));
-        await Frames(2);
-        gui.InputSystem.Devices.Apply(InputEvent.CreateKeyDown(Key.Enter));
-        await Frames(1);
-        gui.InputSystem.Devices.Apply(InputEvent.CreateKeyUp(Key.Enter));
+        for (int i = 0; i < 3; i++)
+            await Frame();
+        await Type(entry);
+        await Frame();
+        await Press(Key.Enter);
     }
 }

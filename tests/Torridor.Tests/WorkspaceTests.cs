@@ -2,7 +2,6 @@ using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.Client.AppLifetime;
-using Torridor.Client.AppLifetime.Ui;
 using Torridor.Client.PluginLifetime.Ui.Panels.Settings;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Client.ProjectLifetime.Ui;
@@ -123,24 +122,4 @@ public sealed class WorkspaceTests : ClientHarness
 
     /// <summary>The tabs of each panel of the workspace, in order.</summary>
     private static string[][] Layout(Workspace workspace) => [.. workspace.TabPanels().Select(panel => panel.CaptureState().OpenTabsInOrder)];
-
-    /// <summary>Presses the keys together for a frame, then lets them go for the next.</summary>
-    private static async Task Press(params Key[] keys)
-    {
-        await Frame([.. keys.Select(key => InputEvent.CreateKeyDown(key))]);
-        await Frame([.. keys.Select(InputEvent.CreateKeyUp)]);
-    }
-
-    /// <summary>Types the text in one frame.</summary>
-    private static Task Type(string text) => Frame([.. text.Select(InputEvent.CreateText)]);
-
-    /// <summary>Gives the window these events and waits for a frame to take them.</summary>
-    private static async Task Frame(params InputEvent[] events)
-    {
-        var gui = GuiRoot.ManagedGui.gui;
-        foreach (var e in events)
-            gui.InputSystem.Devices.Apply(e);
-        var frame = gui.State.CompletedFrameCount;
-        await Until(() => gui.State.CompletedFrameCount > frame);
-    }
 }
