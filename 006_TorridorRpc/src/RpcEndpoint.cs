@@ -57,7 +57,9 @@ sealed class RpcEndpoint : IRpcSender
         try
         {
             if (!await SendAsync(RpcCodec.EncodeInitVersion(_version), cancellationToken)) return;
-            while (await transport.ReceiveFrameAsync(cancellationToken).ConfigureAwait(false) is { } frame)
+            // Frames are taken on the context the loop was started on: a client's connection applies
+            // what arrives there, and stops taking frames once that context has ended.
+            while (await transport.ReceiveFrameAsync(cancellationToken) is { } frame)
             {
                 using (frame)
                     Receive(frame);

@@ -72,6 +72,7 @@ public sealed class ObjectTests : ClientHarness
         // Typed into the inline edit, as its editor writes the field.
         session.SetStringFldValue(edit!.ObjId, edit.FldId, "Gardeners");
         var role = session.GetObjFromGuid<RootEntity>(edit.ObjId)!.Value;
+        await Until(() => !mine.Sync.HasUnsavedChanges());
 
         registry.GetListContextCommands(CommandContext.Default, role, rules)
             .Single(entry => entry.Title == UiText.AddEntityEllipsis(rules.OtherEntity.Label)).Execute();
@@ -86,7 +87,9 @@ public sealed class ObjectTests : ClientHarness
         picker.GetType().GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(picker, null);
         await Until(() => !mine.PluginScope.Popups.HasOpen && !mine.Sync.HasUnsavedChanges());
 
-        await Until(() => theirs.Session.LookupObj<Role>(edit.ObjId).Presence == ObjPresence.Present);
+        // The role comes in a save of its own before the picker's.
+        await Until(() => theirs.Session.LookupObj<Role>(edit.ObjId).Presence == ObjPresence.Present
+            && theirs.Session.GetAsoValues(edit.ObjId, Role.Fields.ObjectRules).SequenceEqual([beds]));
         var theirRole = theirs.Session.GetObjFromGuid<Role>(edit.ObjId)!.Value;
         Assert.Equal("Gardeners", theirRole.Name);
         Assert.Equal([beds], theirs.Session.GetAsoValues(edit.ObjId, Role.Fields.ObjectRules));
