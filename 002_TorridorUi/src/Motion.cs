@@ -53,9 +53,12 @@ public static class Motion
 		// A factor of 0 snaps straight to the target; that is how transitions are switched off.
 		current = target + (current - target) * gui.EaseFactor(rate);
 
-		// Snapping stops the value creeping asymptotically, so equality checks settle.
+		// Snapping stops the value creeping asymptotically, so equality checks settle; until then
+		// the next frame is asked for, so the motion goes on without input.
 		if (MathF.Abs(current - target) < Motion.Epsilon)
 			current = target;
+		else
+			gui.RequestFrameIn(0);
 	}
 
 	/// <summary>
@@ -89,6 +92,8 @@ public static class Motion
 
 		if (Vector2.Distance(current, target) < Motion.Epsilon)
 			current = target;
+		else
+			gui.RequestFrameIn(0);
 	}
 
 	/// <summary>
@@ -118,6 +123,8 @@ public static class Motion
 		// Arrival is judged from the x and y translation entries alone.
 		if (MathF.Abs(current.M41 - target.M41) < Motion.Epsilon && MathF.Abs(current.M42 - target.M42) < Motion.Epsilon)
 			current = target;
+		else
+			gui.RequestFrameIn(0);
 
 		return current;
 	}
@@ -138,6 +145,9 @@ public static class Motion
 		if (MathF.Abs(target - t) <= step)
 			t = target;
 		else
+		{
 			t += MathF.Sign(target - t) * step;
+			gui.RequestFrameIn(0);
+		}
 	}
 }

@@ -66,7 +66,10 @@ internal static class Program
         {
             while (running && PollEvent(out var e))
                 running = Handle(e, host, placement, appScope);
-            syncContext.RunPendingWork();
+            // Work that ran may have changed what is shown, so a frame is due even if only pointer
+            // moves wait.
+            if (syncContext.RunPendingWork())
+                scheduler.WakeFromIdle();
             host.UiScaleMultiplier = appScope.UiScaleMultiplier;
             scheduler.ProcessFramesAndPresent();
 

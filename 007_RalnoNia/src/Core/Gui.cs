@@ -162,6 +162,8 @@ public unsafe partial struct Gui : IEquatable<Gui>
 
     void EndFrame()
     {
+        // A pass still asked for when the frame's passes ran out is taken by the next frame.
+        if (DataPtr->State.PassRequested) RequestFrameIn(0f);
         InternalData.Events.EndFrame.Invoke(this);
         InternalData.DataScopeSystem.Cleanup(Time.Elapsed);
         DataPtr->State.CompletedFrameCount++;
