@@ -107,6 +107,31 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal((1, 2), (chords, backspaces));
     }
 
+    /// <summary>A press followed by pointer moves queued before one frame is seen where it happened: the element
+    /// under the press takes it, not the one the pointer ended on.</summary>
+    [Fact]
+    public void APressIsSeenWhereItHappenedThoughMovesFollowItBeforeAFrame()
+    {
+        var relay = new InputRelay();
+        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)));
+        relay.Enqueue(InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(150, 10)));
+        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(250, 10)));
+        int leftPresses = 0, rightPresses = 0;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            if (gui.GetInteractable(new PgRect(0, 0, 100, 50)).OnPointerDown()) leftPresses++;
+            if (gui.GetInteractable(new PgRect(200, 0, 100, 50)).OnPointerDown()) rightPresses++;
+        });
+        Frame();
+        while (relay.HasPendingInput())
+        {
+            relay.ApplyFrame(ref gui.InputSystem.Devices);
+            Frame();
+        }
+        Assert.Equal((1, 0), (leftPresses, rightPresses));
+    }
+
     /// <summary>A scroll view clips its content to itself and scrolls it, stopping at its end.</summary>
     [Fact]
     public void AScrollViewClipsAndScrollsItsContentWithinIt()

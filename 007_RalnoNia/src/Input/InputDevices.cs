@@ -211,10 +211,11 @@ public sealed class InputRelay : Queue<InputEvent>
     public bool HasPendingInput() => Count > 0;
 
     /// <summary>
-    /// Applies the input one frame takes: up to the next press or key release after a press (a
-    /// key or button going down), so that each press reaches a frame of its own, in order, with
-    /// the modifiers held when it was pressed; a button released in the frame it was pressed in
-    /// still counts as pressed there. The rest waits for the frames after it.
+    /// Applies the input one frame takes: up to the next press, key release or pointer move after
+    /// a press (a key or button going down), so that each press reaches a frame of its own, in
+    /// order, with the modifiers held and at the pointer position where it was pressed; a button
+    /// released in the frame it was pressed in still counts as pressed there. The rest waits for
+    /// the frames after it.
     /// </summary>
     public void ApplyFrame(ref InputDevices devices)
     {
@@ -222,7 +223,7 @@ public sealed class InputRelay : Queue<InputEvent>
         while (TryPeek(out var e))
         {
             bool press = e.Kind is InputEventKind.KeyDown or InputEventKind.MouseButtonDown;
-            if (pressed && (press || e.Kind == InputEventKind.KeyUp)) break;
+            if (pressed && (press || e.Kind == InputEventKind.KeyUp || e.Kind == InputEventKind.SetCursorPosition && e.Position != devices.Mouse.Position)) break;
             devices.Apply(Dequeue());
             pressed |= press;
         }
