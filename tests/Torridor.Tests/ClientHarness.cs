@@ -145,6 +145,40 @@ public abstract class ClientHarness : IAsyncLifetime
         await Until(() => gui.State.CompletedFrameCount > frame);
     }
 
+    /// <summary>
+    /// The screen rects of the elements taking input that the last frame laid out under this node name, in the
+    /// order they were drawn.
+    /// </summary>
+    private protected static unsafe List<PgRect> Find(string name)
+    {
+        var gui = GuiRoot.ManagedGui.gui;
+        TagId tag = name;
+        var found = new List<PgRect>();
+        void Visit(RalnoNia.Internal.ZIndexNode* node)
+        {
+            for (var child = node->LastChild; child != null; child = child->Previous)
+                Visit(child);
+            for (var i = (int)node->Interactables.Count - 1; i >= 0; i--)
+            {
+                var data = node->Interactables[i].DataPtr;
+                if (data is null || data->LayoutNodePtr is null || !data->LayoutNodePtr->Name.Equals(tag)) continue;
+                ref var transform = ref new GuiStateReference(data->StateIndex).GetTransform(gui);
+                found.Add(PgRect.Transform(data->LayoutNodePtr->Rect, transform.Transform));
+            }
+        }
+        if (gui.InternalData.ZIndexNodeSystem.Root is not null)
+            Visit(gui.InternalData.ZIndexNodeSystem.Root);
+        found.Reverse();
+        return found;
+    }
+
+    /// <summary>Clicks the middle of a rect with the button, pressed in one frame and let go in the next.</summary>
+    private protected static async Task Click(PgRect rect, MouseButtons button = MouseButtons.Left)
+    {
+        await Frame(InputEvent.CreateSetCursorPosition(rect.Center), InputEvent.CreateMouseButtonDown(button));
+        await Frame(InputEvent.CreateMouseButtonUp(button));
+    }
+
     // Gives up with the job, when the main thread's pump times out.
     protected static async Task Until(Func<bool> condition)
     {

@@ -107,8 +107,8 @@ public sealed class ClientTests : ClientHarness
         Assert.All(registry.ShortcutActions.Where(action => action.IsCommand), action => Assert.NotNull(registry.GetCommand(action.Id)));
     });
 
-    /// <summary>A tag's menu offers Rename and its list creates it inline; a user's offers the directory's rename,
-    /// email change and code, and no second Rename.</summary>
+    /// <summary>A tag's menu in a list offers Rename, not where no view edits it in place, and its list creates it
+    /// inline; a user's offers the directory's rename, email change and code, and no second Rename.</summary>
     [Fact]
     public Task NamedObjectsAreRenamedAndCreatedInlineAndUsersThroughTheDirectory() => OnMainThread(async () =>
     {
@@ -117,9 +117,12 @@ public sealed class ClientTests : ClientHarness
         var session = project.Session;
         var tag = new Tag(session) { Name = "Tools" }.ObjId;
         await Until(() => session.LookupObj<User>(project.UserId).Presence == ObjPresence.Present);
-        string?[] Keys(Guid objId) => [.. registry.GetObjectContextCommands(CommandContext.Default, [objId]).Select(entry => entry.CommandKey)];
+        // A list's row edits the name in place; a tab's menu or an object's header has no place to.
+        var inList = new CommandContext { OnInlineEdit = _ => { } };
+        string?[] Keys(Guid objId, CommandContext? context = null) => [.. registry.GetObjectContextCommands(context ?? inList, [objId]).Select(entry => entry.CommandKey)];
 
         Assert.Contains("BaseModel::Rename", Keys(tag));
+        Assert.DoesNotContain("BaseModel::Rename", Keys(tag, CommandContext.Default));
         Assert.Equal(["BaseModel::RenameUser", "BaseModel::ChangeEmail", "BaseModel::SendCode"],
             Keys(project.UserId).Where(key => key is "BaseModel::Rename" or "BaseModel::RenameUser" or "BaseModel::ChangeEmail" or "BaseModel::SendCode"));
         var favorite = new Favorite(session) { Name = "Shed" };

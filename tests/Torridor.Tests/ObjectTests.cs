@@ -1,3 +1,4 @@
+using RalnoNia;
 using System.Reflection;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
@@ -49,6 +50,43 @@ public sealed class ObjectTests : ClientHarness
         await Listed(set, session);
         Assert.Equal(["List: Beds", "Grid: Weeds, Sheds", "Kanban: ", "Gallery: "], set.Groups.Select((group, i) =>
             $"{set.GroupLabel(session, i, out _)}: {string.Join(", ", set.Ids[group.Start..(group.Start + group.Count)].Select(id => session.GetStringFldValue(id, View.Fields.Name)))}"));
+    });
+
+    /// <summary>
+    /// Rename on a search result's menu edits its name in place; Escape puts the old name back and saves nothing, and a
+    /// name typed and kept with Enter is saved.
+    /// </summary>
+    [Fact]
+    public Task EscapeInAnInlineRenameKeepsTheOldName() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var tag = new Tag(project.Session) { Name = "Tools" }.ObjId;
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        string Name() => project.Session.GetObjFromGuid<Tag>(tag)!.Value.Name;
+
+        await Press(Key.LeftCtrl, Key.F);
+        await Type("Tools");
+        await Until(() => Find("row").Count == 1);
+        // Rename on the row's menu, where the registry lists it.
+        var rename = project.PluginScope.CommandRegistry.GetObjectContextCommands(new CommandContext { OnInlineEdit = _ => { } }, [tag])
+            .ToList().FindIndex(entry => entry.CommandKey == "BaseModel::Rename");
+        await Click(Find("row")[0], MouseButtons.Right);
+        await Until(() => Find("menu-item").Count > rename);
+        await Click(Find("menu-item")[rename]);
+        await Type(" old");
+        Assert.Equal("Tools old", Name());
+        await Press(Key.Escape);
+        await Frame();
+        Assert.Equal("Tools", Name());
+        Assert.False(project.Sync.HasUnsavedChanges());
+
+        await Click(Find("row")[0], MouseButtons.Right);
+        await Until(() => Find("menu-item").Count > rename);
+        await Click(Find("menu-item")[rename]);
+        await Type(" and pots");
+        await Press(Key.Enter);
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        Assert.Equal("Tools and pots", Name());
     });
 
     /// <summary>

@@ -70,7 +70,8 @@ internal sealed class InlineEditor
             session.SetStringFldValue(edit.ObjId, edit.FldId, _text);
         }
 
-        if (actable.OnKeyDown(Key.Escape, KeyPropagationSettings.WhenBoxing))
+        // The text box gives up its focus on Escape, so an Escape it lost the focus to counts too.
+        if (actable.OnKeyDown(Key.Escape, KeyPropagationSettings.WhenBoxing) || actable.OnLostFocus() && gui.Input.OnKeyDown(Key.Escape))
         {
             session.SetStringFldValue(edit.ObjId, edit.FldId, _original);
             End();

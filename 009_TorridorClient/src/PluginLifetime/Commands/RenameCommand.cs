@@ -17,10 +17,14 @@ internal class RenameCommand : IContextCommand<RootEntity>
 
     public string IconName => "Edit";
 
+    /// <summary>The answer depends on the place the menu opened in, not on the object alone.</summary>
+    public bool CacheableAvailability => false;
+
     public Availability IsAvailable(RootEntity[] objs, CommandContext context)
     {
-        // Only for a single selection whose primary name field isn't server-owned.
-        if (objs.Length != 1)
+        // Only for a single selection whose primary name field isn't server-owned, in a view that
+        // edits the name where it stands.
+        if (objs.Length != 1 || context.OnInlineEdit is null)
             return Availability.Hidden;
         // Read from the entity definition, so every object of the same type offers or hides rename
         // together, unless its session owns the field on the server.
