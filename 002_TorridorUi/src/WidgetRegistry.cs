@@ -162,7 +162,7 @@ public sealed class WidgetRegistry
         FieldDefinition f => DefaultWidget(f.FieldType),
         // Reference columns have no declared FieldType (DefaultFieldType = Default), so
         // DefaultFieldType() would hit the Assert(false) and reference columns would vanish.
-        ReferenceField { RefType: RefType.Object } => GridAso,
+        ReferenceField { RefType: RefType.Multiple } => GridAso,
         _ => PickerAso,
     };
 

@@ -242,8 +242,8 @@ internal static class ValidationPass
         // Mandatory references
         foreach (var referenceField in entityDefinition.GetAllReferenceFields())
         {
-            // Every many-to-one reference must be set, whether or not it is marked mandatory.
-            if (referenceField.RefType == RefType.ManyToOne)
+            // Every single mandatory reference must be set.
+            if (referenceField.RefType == RefType.SingleMandatory)
             {
                 var val = session.GetSingleAsoValue(obj.ObjId, referenceField.Id);
                 if (val is null)

@@ -12,11 +12,5 @@ public enum RefType
 
     SingleOptional,
 
-    Multiple,
-
-    // Other names callers give the same values.
-    ExactlyOne = SingleMandatory, One = SingleMandatory, Strong = SingleMandatory, ManyToOne = SingleMandatory,
-    OneOrNone = SingleOptional, OptionalOne = SingleOptional,
-    Many = Multiple, Multi = Multiple, Asoc = Multiple, LINK = Multiple, ListLink = Multiple, Mixed = Multiple, Object = Multiple,
-    DeleteCrossDataset = Multiple,
+    Multiple
 }

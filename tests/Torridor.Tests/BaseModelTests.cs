@@ -60,6 +60,15 @@ public sealed class BaseModelTests
             error => error.ObjId == objId && error.ValidationMessage.FieldGuid == mandatory.Id);
     }
 
+    /// <summary>The base model as Export model writes it names its reference kinds as the model does.</summary>
+    [Fact]
+    public void TheExportedBaseModelNamesItsReferenceKindsAsTheModelDoes()
+    {
+        string json = ModelJson.SerializeModel(BaseModelPlugin.ReadModelDocument());
+        var kinds = System.Text.RegularExpressions.Regex.Matches(json, "\"RefType\": \"(\\w+)\"").Select(x => x.Groups[1].Value);
+        Assert.Equal(["Multiple", "SingleMandatory", "SingleOptional"], kinds.Distinct().Order());
+    }
+
     /// <summary>The directory model's project hooks run on a save and in validation.</summary>
     [Fact]
     public void TheDirectoryModelsProjectHooksRunOnSaveAndValidation()

@@ -75,8 +75,8 @@ internal sealed class KanbanColumns
     {
         FieldDefinition { FieldTypeInstance: var type } => type.GetDomain().IsClosed,
 
-        // A cross-dataset field cannot group a board of these objects
-        ReferenceField { RefType: not RefType.DeleteCrossDataset } reference => true,
+        // A multiple reference cannot group a board of these objects
+        ReferenceField { RefType: not RefType.Multiple } reference => true,
 
         _ => false,
     };

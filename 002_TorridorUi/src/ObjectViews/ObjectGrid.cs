@@ -526,7 +526,7 @@ internal sealed class ObjectGrid
 
             case ReferenceField rfd:
             {
-                if (rfd.RefType is RefType.One or RefType.OptionalOne)
+                if (rfd.RefType is RefType.SingleMandatory or RefType.SingleOptional)
                 {
                     // Single references open the picker on Enter, a click or child hover.
                     // Multi-valued references are display only here.
@@ -556,7 +556,7 @@ internal sealed class ObjectGrid
 
     private static void DrawReferenceCell(Gui gui, Guid objId, ReferenceField rfd, DbSession session, bool usePreferredWidth)
     {
-        if (rfd.RefType is RefType.One or RefType.OptionalOne)
+        if (rfd.RefType is RefType.SingleMandatory or RefType.SingleOptional)
         {
             if (session.GetSingleAsoValue(objId, rfd.Id) is not {} relTo) return;
             DrawObjPill(gui, session, relTo);

@@ -72,7 +72,7 @@ internal sealed class ObjectGrouping {
     /// Plain fields and references to at most one object can be grouped by.
     /// </summary>
     public static bool CanGroupBy(IField field) =>
-        field is FieldDefinition or ReferenceField { RefType: not RefType.Multi };
+        field is FieldDefinition or ReferenceField { RefType: not RefType.Multiple };
 
     /// <summary>
     /// Draws a cluster's header, shared by every view that can be showing one.

@@ -243,7 +243,7 @@ public static class PathLangCompletion
 	}
 
 	private static string Describe(ReferenceField reference) =>
-		reference.RefType == RefType.Many
+		reference.RefType == RefType.Multiple
 			? reference.OtherEntity.DefaultName + ", many"
 			: reference.OtherEntity.DefaultName;
 

@@ -594,7 +594,7 @@ internal sealed class ModelDraft(ProjectScope projectScope)
                     Name = target.DefaultName,
                     Key = sourceKey,
                     EntityRef = new ModelItemRef<EntityDefinition>(source.FullKey),
-                    RefType = RefType.Many,
+                    RefType = RefType.Multiple,
                     IsPartOfObject = partOfSource
                 },
                 Target = new ReferenceFieldData
@@ -603,7 +603,7 @@ internal sealed class ModelDraft(ProjectScope projectScope)
                     Name = source == target ? targetKey : source.DefaultName,
                     Key = targetKey,
                     EntityRef = new ModelItemRef<EntityDefinition>(target.FullKey),
-                    RefType = RefType.One,
+                    RefType = RefType.SingleMandatory,
                     IsPartOfObject = partOfTarget
                 },
             });

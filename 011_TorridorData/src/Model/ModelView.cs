@@ -188,12 +188,12 @@ public readonly struct FieldInfo
 
 	/// <summary>
 	/// Whether the field is mandatory - see <see cref="FieldDefinition.IsMandatory"/>:
-	/// of a reference, whether it is a strong reference.
+	/// of a reference, whether it is a single mandatory one.
 	/// </summary>
 	public bool IsMandatory => _field switch
 	{
 		FieldDefinition definition => definition.IsMandatory,
-		ReferenceField { RefType: RefType.Strong } => true,
+		ReferenceField { RefType: RefType.SingleMandatory } => true,
 		_ => false,
 	};
 

@@ -39,7 +39,7 @@ internal sealed partial class ReferencePickerPanel : IPanel, IDisposable
         _owner = owner;
         _field = field;
         _search = new ObjectSearchBar(type.Id);
-        if (field.RefType == RefType.LINK)
+        if (field.RefType == RefType.Multiple)
         {
             _title = UiText.EditReference(field.Label);
             _list.Mode = ObjectListMode.Multi;

@@ -124,7 +124,7 @@ internal sealed class TablePanel : IPanel
                                         {
                                             // An association field opens a nested table over that
                                             // owner's associated objects.
-                                            if (reference.RefType == RefType.Asoc)
+                                            if (reference.RefType == RefType.Multiple)
                                                 sidecarPanel = new TablePanel(_projectScope, _dbSession, new ObjectQuery
                                                 {
                                                     Sources = [new AssocSource

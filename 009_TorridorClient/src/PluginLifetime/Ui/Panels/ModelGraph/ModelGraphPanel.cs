@@ -92,7 +92,7 @@ internal partial class ModelGraphPanel : IPanel
     ];
     private static readonly DropDownItem[] IconItems =
         Icons.All.Select(x => new DropDownItem(x.Name, x.Glyph)).ToArray();
-    private static readonly RefType[] RefTypes = [RefType.ExactlyOne, RefType.OneOrNone, RefType.Many];
+    private static readonly RefType[] RefTypes = [RefType.SingleMandatory, RefType.SingleOptional, RefType.Multiple];
 
     /// <summary>
     /// Options for the View drop-down. Indices 0 to 3 are the fixed display toggles, and each model
@@ -974,7 +974,7 @@ internal partial class ModelGraphPanel : IPanel
             gui.SetTextFont(Fonts.FontSemiBold);
             gui.SetTextSize(9);
             gui.SetTextColor(Colors.AccentText);
-            gui.DrawText(refType == RefType.Many ? "N" : "1");
+            gui.DrawText(refType == RefType.Multiple ? "N" : "1");
         }
     }
 

@@ -683,7 +683,7 @@ internal class BlockLayoutView : IDisposable
                 gui.DrawText(fieldDefinition.FieldType.Label);
                 break;
               case ReferenceField reference:
-                gui.DrawText(reference.RefType == RefType.Mixed
+                gui.DrawText(reference.RefType == RefType.Multiple
                   ? UiText.ReferencesTo
                   : UiText.ReferenceTo);
                 gui.DrawText(reference.OtherEntity.Label);

@@ -144,5 +144,5 @@ internal static class DefaultLayouts
     }
 
     private static bool IsList(IField field)
-        => field is ReferenceField { RefType: RefType.ListLink };
+        => field is ReferenceField { RefType: RefType.Multiple };
 }
