@@ -160,6 +160,14 @@ internal sealed class DirectoryServer : IDisposable
             return new CreateProjectResult { Error = Text.Literal(string.Join("; ", created.Errors.Select(x => x.ToString()))) };
         }
         lock (_open) _open[projectId] = host;
+        // A backup's users are marked removed, as RemoveMember marks them; the members' users are then restored.
+        if (dumpFile.Length > 0)
+            await host.Write(Guid.Empty, session =>
+            {
+                var users = session.Search<User>().Where(x => x.ObjId != host.Environment.ServiceUserId && x.RemovedAt == default).ToArray();
+                for (int i = 0; i < users.Length; i++) users[i].RemovedAt = DateTime.UtcNow;
+                return 0;
+            }, checkAccess: false);
         await EnsureUser(host, creator, owner: true);
         foreach (var member in members) await EnsureUser(host, member!.Id);
         return new CreateProjectResult { ProjectId = projectId };

@@ -133,6 +133,19 @@ public sealed class ProjectTests : ClientHarness
         Assert.Single(Directory.GetFiles(Folder, "LocalModel.json", SearchOption.AllDirectories));
     });
 
+    /// <summary>A project uploaded from a backup keeps the backup's users removed, so its uploader is its one member
+    /// as its card counts.</summary>
+    [Fact]
+    public Task AnUploadedBackupsUsersAreRemovedFromTheNewProject() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        var from = await NewProject(app, "Garden shed", "bob@example.com");
+        var uploaded = await app.Meta!.Sync.DirectoryProcedures.UploadProject(await from.ServerProcedures.DownloadBackup(), "Allotment");
+        var session = (await Open(app, uploaded.ProjectId)).Session;
+        var users = session.Search<User>().Where(x => x.RemovedAt == default && x.ObjId != session.DbEnvironment.ServiceUserId);
+        Assert.Equal(app.CurrentUser!.Value.ObjId, Assert.Single(users).ObjId);
+    });
+
     /// <summary>
     /// A new project's plugin exports into the picked folder with the tooling to build it, and a refresh after a
     /// model edit writes the edited model's generated sources, carrying the new type's id.
