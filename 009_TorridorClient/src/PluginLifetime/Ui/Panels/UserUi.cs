@@ -74,6 +74,7 @@ internal sealed class UserCreationFlow(ProjectScope projectScope) : CreationFlow
             }
             if (_error is { } error)
             {
+                using var errorScope = gui.EnterStateScope();
                 gui.SetTextSize(12f);
                 gui.SetTextColor(Colors.Error);
                 gui.DrawText(error);
