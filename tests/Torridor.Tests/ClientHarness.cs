@@ -15,7 +15,8 @@ namespace Torridor.Tests;
 /// <summary>
 /// The client as the desktop program joins it, with no window, against the server stand-in: the client's
 /// startup on a main thread of its own, the app scope with its settings, and frames of the app's GUI
-/// (<see cref="AppRoot"/>) run between the posted work, so projects open through
+/// (<see cref="AppRoot"/>) run between the posted work, taking the input queued for them as the desktop host's
+/// frames do (<see cref="InputRelay.ApplyFrame"/>), so projects open through
 /// <see cref="ProjectLoader"/> and the panels, commands and autosaver run as they do in the window.
 /// </summary>
 [Collection(nameof(ProcessLog))]
@@ -135,14 +136,17 @@ public abstract class ClientHarness : IAsyncLifetime
     /// <summary>Types the text in one frame.</summary>
     private protected static Task Type(string text) => Frame([.. text.Select(InputEvent.CreateText)]);
 
-    /// <summary>Gives the window these events and waits for a frame to take them.</summary>
+    /// <summary>The input the window received that no frame has applied yet, as the desktop host queues it.</summary>
+    private static readonly InputRelay Input = new();
+
+    /// <summary>Gives the window these events and waits until the frames have taken them.</summary>
     private protected static async Task Frame(params InputEvent[] events)
     {
         var gui = GuiRoot.ManagedGui.gui;
         foreach (var e in events)
-            gui.InputSystem.Devices.Apply(e);
+            Input.Enqueue(e);
         var frame = gui.State.CompletedFrameCount;
-        await Until(() => gui.State.CompletedFrameCount > frame);
+        await Until(() => !Input.HasPendingInput() && gui.State.CompletedFrameCount > frame);
     }
 
     /// <summary>
@@ -212,6 +216,8 @@ public abstract class ClientHarness : IAsyncLifetime
                     context.RunPendingWork();
                     if (App is { } app)
                     {
+                        // As the desktop host's user frame: the input one frame takes, then the frame.
+                        Input.ApplyFrame(ref gui.InputSystem.Devices);
                         gui.RunFrame((clock.Elapsed - last).TotalSeconds, () => AppRoot.OnGui(gui, app));
                         GuiRoot.AfterFrame();
                         last = clock.Elapsed;
@@ -230,6 +236,7 @@ public abstract class ClientHarness : IAsyncLifetime
             {
                 _loaded.ForEach(ProjectLoader.Close);
                 _apps.ForEach(app => app.Quit());
+                Input.Clear();
                 gui.Dispose();
                 Logging.LogFlags = flags;
                 ClientInstance.Current = new ClientInstance();
