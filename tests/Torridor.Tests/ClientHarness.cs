@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Numerics;
 using Microsoft.AspNetCore.Builder;
 using RalnoNia;
 using Torridor.Client.AppLifetime;
@@ -174,6 +175,61 @@ public abstract class ClientHarness : IAsyncLifetime
             Visit(gui.InternalData.ZIndexNodeSystem.Root);
         found.Reverse();
         return found;
+    }
+
+    /// <summary>Each font's characters by glyph, to read the drawn glyphs back.</summary>
+    private static readonly Dictionary<PgFontFile, Dictionary<int, char>> Characters = [];
+
+    /// <summary>
+    /// Where the last frame shows this text, the index-th time in drawing order, read back from the glyphs it drew
+    /// as a person reads the screen: glyphs on one baseline make a line, and a gap of half a space or more a
+    /// space; null while it isn't shown.
+    /// </summary>
+    private protected static PgRect? Shown(string text, int index = 0)
+    {
+        var found = new List<PgRect>();
+        var line = new System.Text.StringBuilder();
+        var boxes = new List<PgRect>();
+        void EndLine()
+        {
+            for (var at = line.ToString().IndexOf(text, StringComparison.Ordinal); at >= 0; at = line.ToString().IndexOf(text, at + 1, StringComparison.Ordinal))
+                found.Add(PgRect.FromMinMax(boxes[at].Position, boxes[at + text.Length - 1].BottomRight));
+            line.Clear();
+            boxes.Clear();
+        }
+        var pen = new Vector2(float.NaN);
+        foreach (ref var command in GuiRoot.ManagedGui.gui.CurrentUiMesh.Commands.AsSpan())
+        {
+            if (command.Kind != DrawCommandKind.Glyph || !command.Font.IsAlive) continue;
+            var file = command.Font.FontFile;
+            if (!Characters.TryGetValue(file, out var characters))
+            {
+                Characters[file] = characters = [];
+                for (var c = ' '; c < '\u2200'; c++) characters.TryAdd(file.GlyphIndex(c), c);
+            }
+            var space = file.HorizontalMetrics(file.GlyphIndex(' ')).Advance * command.GlyphScale;
+            var at = PgMath.TransformPoint(command.Position, command.Transform);
+            if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - 1 || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
+                EndLine();
+            else if (at.X > pen.X + space / 2)
+            {
+                line.Append(' ');
+                boxes.Add(new PgRect(pen.X, at.Y - 3 * space, at.X - pen.X, 3 * space));
+            }
+            var advance = file.HorizontalMetrics(command.GlyphIndex).Advance * command.GlyphScale;
+            line.Append(characters.GetValueOrDefault(command.GlyphIndex, '?'));
+            boxes.Add(new PgRect(at.X, at.Y - 3 * space, advance, 3 * space));
+            pen = at with { X = at.X + advance };
+        }
+        EndLine();
+        return index < found.Count ? found[index] : null;
+    }
+
+    /// <summary>Clicks where the text is shown, once it is.</summary>
+    private protected static async Task Click(string text, int index = 0, MouseButtons button = MouseButtons.Left)
+    {
+        await Until(() => Shown(text, index) is not null);
+        await Click(Shown(text, index)!.Value, button);
     }
 
     /// <summary>Clicks the middle of a rect with the button, pressed in one frame and let go in the next.</summary>

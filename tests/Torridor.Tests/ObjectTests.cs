@@ -67,12 +67,8 @@ public sealed class ObjectTests : ClientHarness
         await Press(Key.LeftCtrl, Key.F);
         await Type("Tools");
         await Until(() => Find("row").Count == 1);
-        // Rename on the row's menu, where the registry lists it.
-        var rename = project.PluginScope.CommandRegistry.GetObjectContextCommands(new CommandContext { OnInlineEdit = _ => { } }, [tag])
-            .ToList().FindIndex(entry => entry.CommandKey == "BaseModel::Rename");
         await Click(Find("row")[0], MouseButtons.Right);
-        await Until(() => Find("menu-item").Count > rename);
-        await Click(Find("menu-item")[rename]);
+        await Click(UiText.Rename);
         await Type(" old");
         Assert.Equal("Tools old", Name());
         await Press(Key.Escape);
@@ -81,8 +77,7 @@ public sealed class ObjectTests : ClientHarness
         Assert.False(project.Sync.HasUnsavedChanges());
 
         await Click(Find("row")[0], MouseButtons.Right);
-        await Until(() => Find("menu-item").Count > rename);
-        await Click(Find("menu-item")[rename]);
+        await Click(UiText.Rename);
         await Type(" and pots");
         await Press(Key.Enter);
         await Until(() => !project.Sync.HasUnsavedChanges());
