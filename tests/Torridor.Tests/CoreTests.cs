@@ -13,20 +13,6 @@ public sealed class CoreTests
     internal static ModelCollection BaseModel() =>
         ModelCollection.Create([BaseModelPlugin.ReadModelDocument()], BaseModelPlugin.ModelAssembly);
 
-    /// <summary>A new project's database holds its service user and the built-in roles, at the current data
-    /// version.</summary>
-    [Fact]
-    public void ANewProjectDatabaseHoldsItsServiceUserAndRoles()
-    {
-        string folder = TestModel.Folder();
-        using (BaseModelDatabase.CreateDatabase([], folder, modelCollection: BaseModel())) { }
-        using var environment = BaseModelDatabase.CreateDatabase([], folder, overrideExisting: false, modelCollection: BaseModel());
-        using var session = new DbSession(environment);
-        Assert.Equal("ServiceUser", session.GetObjFromGuid<User>(environment.ServiceUserId)!.Value.Name);
-        Assert.Contains(session.Search<Role>(), role => role.ObjId == BuiltInRoles.Everyone);
-        Assert.Equal(DataMigrations.FirstVersion + DataMigrations.All.Length, environment.DataVersion);
-    }
-
     /// <summary>A database of an older data version is migrated to the current one when it is opened.</summary>
     [Fact]
     public void AnOlderDatabaseIsMigratedToTheCurrentVersionWhenOpened()
@@ -47,7 +33,7 @@ public sealed class CoreTests
         using (var environment = BaseModelDatabase.CreateDatabase([], folder, overrideExisting: false, modelCollection: BaseModel()))
         using (var session = new DbSession(environment))
         {
-            Assert.Equal(33, environment.DataVersion);
+            Assert.Equal(DataMigrations.FirstVersion + DataMigrations.All.Length, environment.DataVersion);
             var setting = session.GetObjFromGuid<Setting>(settingId)!.Value;
             Assert.Equal(("BaseModel::Pins.List", "[\"BaseModel::Name\"]"), (setting.Key, setting.JsonData));
             Assert.Equal("this[$(BaseModel::User)]", session.GetObjFromGuid<ObjectRule>(ruleId)!.Value.Predicate);

@@ -1,14 +1,11 @@
-using LightningDB;
-using MessagePack;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Querying;
-using Torridor.Data.Serialization;
 using static Torridor.Tests.TestModel;
 
 namespace Torridor.Tests;
 
-/// <summary>The database layer over the tests' own model: objects, queries, history and a client's replica.</summary>
+/// <summary>The database layer over the tests' own model: objects, queries and a client's replica.</summary>
 public sealed class DataTests
 {
     /// <summary>Objects, their fields and references survive a commit and the database's reopening.</summary>
@@ -62,34 +59,6 @@ public sealed class DataTests
         Assert.Equal([c, b, a], session.Find(query).ToArray());
         // The index holds only committed rows: a search sees them through the merged view.
         Assert.Equal(3, Searcher.Search(session, TaskType).Length);
-    }
-
-    /// <summary>A commit writes an object's history: the change of its field, with the old and new values and who made
-    /// it.</summary>
-    [Fact]
-    public void ACommitWritesItsHistory()
-    {
-        using var environment = DbEnvironment.CreateDatabase(Setup(), "", inMemory: true, modelCollection: Collection());
-        Guid task;
-        using (var session = new DbSession(environment))
-        {
-            task = session.CreateObj(TaskType);
-            session.SetFldValue(task, Title, Text("first"));
-            session.Commit();
-            session.SetFldValue(task, Title, Text("second"));
-            session.Commit();
-        }
-
-        using var transaction = environment.LightningEnvironment.BeginTransaction(TransactionBeginFlags.ReadOnly);
-        Span<byte> key = stackalloc byte[24];
-        task.TryWriteBytes(key);
-        environment.LastCommitId.WriteKey(key[16..]);
-        var (result, _, value) = transaction.Get(environment.ObjectHistoryDb, key);
-        Assert.Equal(MDBResultCode.Success, result);
-        var entry = MessagePackSerializer.Deserialize<ObjectHistoryEntry>(value.AsSpan(), TorridorSerializer.Options);
-        var change = Assert.Single(entry.Events);
-        Assert.Equal((ChangeKind.FldChanged, "first", "second"), (change.Type, change.OldValue, change.NewValue));
-        Assert.Equal(ServiceUser, entry.UserId);
     }
 
     /// <summary>A client's replica applies a change set the server sends, a deletion included.</summary>

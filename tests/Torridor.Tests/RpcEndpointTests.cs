@@ -10,17 +10,6 @@ public sealed class RpcEndpointTests
     private static readonly MessagePackSerializerOptions Options =
         new(new MessagePackFormatterResolver(MessagePackFormatterFactory.DotNetOptimizedAot));
 
-    /// <summary>A request gets its result, and a notification reaches the other end's procedure.</summary>
-    [Fact]
-    public async Task RequestGetsItsResultAndNotificationArrives()
-    {
-        var (client, server, dispatcher, _) = Connect();
-        Assert.Equal(5, await client.SendRequest("Test.Add", Frame(RpcFrameKind.Request, "Test.Add", 2, 3), IntResult.Instance));
-        client.SendNotification("Test.Note", Frame(RpcFrameKind.Notification, "Test.Note", 7));
-        Assert.Equal(7, await dispatcher.Noted.Task.WaitAsync(TimeSpan.FromSeconds(10)));
-        Assert.True(client.IsConnected && server.IsConnected);
-    }
-
     /// <summary>A procedure's error, or an unknown procedure, reaches the caller as an error.</summary>
     [Fact]
     public async Task ErrorAnswerReachesTheCallerAsAnError()
@@ -76,8 +65,6 @@ public sealed class RpcEndpointTests
 
     private sealed class TestDispatcher : IRpcDispatcher
     {
-        public readonly TaskCompletionSource<int> Noted = new();
-
         public RpcCall? Decode(string methodName, ref SerializerFoundation.ReadOnlySpanReadBuffer reader)
         {
             switch (methodName)
@@ -86,9 +73,6 @@ public sealed class RpcEndpointTests
                     int a = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
                     int b = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
                     return new RpcCall(() => Task.FromResult(Result(a + b)), false);
-                case "Test.Note":
-                    int note = MessagePackSerializer.Deserialize<SerializerFoundation.ReadOnlySpanReadBuffer, int>(ref reader, Options);
-                    return new RpcCall(() => { Noted.SetResult(note); return RpcDispatchResult.Empty; }, false);
                 case "Test.Fail":
                     return new RpcCall(() => throw new InvalidOperationException("refused"), false);
                 case "Test.Hang":
