@@ -132,7 +132,8 @@ internal sealed class PluginScope : IDisposable
     {
         // Ends the context first so no queued plugin work runs against panels being disposed.
         Context.End();
-        Popups.Dispose();
+        // A scope discarded before its UI was initialized has no popups yet.
+        Popups?.Dispose();
         Panels.Dispose();
         // Unloading comes last, after every panel built from plugin code has been disposed.
         PluginUnloadCheck.Watch(_appScope, PluginHost.Unload());
