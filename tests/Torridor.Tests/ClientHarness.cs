@@ -209,7 +209,7 @@ public abstract class ClientHarness : IAsyncLifetime
             }
             var space = file.HorizontalMetrics(file.GlyphIndex(' ')).Advance * command.GlyphScale;
             var at = PgMath.TransformPoint(command.Position, command.Transform);
-            if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - 1 || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
+            if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - space || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
                 EndLine();
             else if (at.X > pen.X + space / 2)
             {
