@@ -60,10 +60,11 @@ public sealed class ProjectTests : ClientHarness
         var (project, bobs) = await OpenOnTwoDevices("bob@example.com", "bobbobbob");
         var session = project.Session;
         var tag = new Tag(session) { Name = "Tools" }.ObjId;
-        // As the access panel's cell sets it: Everyone's level on the rule for all objects.
-        await project.ServerProcedures.GetObjData([BuiltInRoles.Everyone, BuiltInRules.AllObjects]);
-        var link = session.GetObjFromGuid<ObjectRule>(BuiltInRules.AllObjects)!.Value.RolesLink(session.GetObjFromGuid<Role>(BuiltInRoles.Everyone)!.Value);
-        link.Level = RoleObjectRulesLink.LevelEnum.Read;
+        // On the access panel, the cell of Everyone's column in the row of the rule for every type.
+        project.Workspace!.Open(RouteLinks.Link(new AccessRoute()));
+        await Until(() => Shown("Everyone") is not null && Shown(UiText.EveryType) is not null);
+        await Click(new PgRect(Shown("Everyone")!.Value.Center.X, Shown(UiText.EveryType)!.Value.Center.Y, 1, 1));
+        await Click(UiText.Read);
         await Until(() => !project.Sync.HasUnsavedChanges());
         await Until(() => bobs.Session.GetObjFromGuid<Tag>(tag) is not null);
 
@@ -86,10 +87,12 @@ public sealed class ProjectTests : ClientHarness
         string link = RouteLinks.Link(new DashboardRoute(dashboard));
         var widget = project.PluginScope.Widgets.All.First(x => x.Declaration.Key == "BaseModel::SearchResultCountWidget");
 
-        // As the grid's Done stores it: its column variants, a block of the widget placed in the widest.
-        var layout = new EditLayout(new LayoutData { Columns = LayoutData.ColumnCounts[0] });
-        layout.AutoInsert(Guid.NewGuid(), widget.PreferredSize.Width, widget.PreferredSize.Height, new LayoutControl { ControlId = widget.Declaration.Id });
-        ((ILayoutSource)PanelUri.PanelFromUri(link, project)!).Store(JsonSerializer.Serialize(new List<LayoutData> { layout.ToData() }, CompactJson.Options));
+        project.Workspace!.Open(link);
+        await Click(UiText.EditLayout);
+        await Click(UiText.Widget);
+        await Click(BaseModelText.CountWidget);
+        await Until(() => Find("command-palette").Count == 0);
+        await Click(UiText.Done);
         await Until(() => !project.Sync.HasUnsavedChanges());
 
         await Until(() => theirs.Session.GetObjFromGuid<Dashboard>(dashboard) is { JsonData.Length: > 0 });
@@ -99,51 +102,75 @@ public sealed class ProjectTests : ClientHarness
     });
 
     /// <summary>
-    /// A dump downloaded from one project imports into another through the import panel's steps (a working
-    /// session of the sync, the dump imported into it, the session saved); the test data command says that no
-    /// plugin provides a generator, and the model export command writes the model picked in the palette.
+    /// A dump downloaded from one project imports into another through the import panel: the file picked in its
+    /// dialog lists its objects, and Save writes them into the project.
     /// </summary>
     [Fact]
-    public Task ADumpImportsIntoAnotherProjectAndTheTestDataAndModelExportCommandsRun() => OnMainThread(async () =>
+    public Task ADumpImportsIntoAnotherProjectThroughTheImportPanel() => OnMainThread(async () =>
     {
         var app = await SignIn();
         var from = (await NewProject(app)).Sync;
-        var tag = new Tag(from.Session) { Name = "Tools" }.ObjId;
+        var tag = new Tag(from.Session) { Name = "Spades" }.ObjId;
         await Until(() => !from.HasUnsavedChanges());
-        byte[] dump = await from.ServerProcedures.DownloadBackup();
+        ClientData.InstallFiles(new PickedFile("Garden shed.json", await from.ServerProcedures.DownloadBackup()));
         var into = await NewProject(app, "Allotment");
 
-        var edit = into.Sync.Edit();
-        var result = JsonDump.Import(edit, System.Text.Encoding.UTF8.GetString(dump));
-        Assert.False(result.HasErrors, string.Join("\n", result.Issues));
-        bool? saved = null;
-        Saver.StartSave(edit, into, success => saved = success);
-        await Until(() => saved is not null);
-        Assert.True(saved);
+        into.Workspace!.Open(RouteLinks.Link(new ImportDumpRoute()));
+        // The file box is the focusable before Preview: Shift+Tab from there, and Enter opens its dialog.
+        await Click(UiText.Preview);
+        await Press(Key.LeftShift, Key.Tab);
+        await Press(Key.Enter);
+        await Until(() => Shown("Spades") is not null);
+        await Click(UiText.Save);
         await Until(() => into.Session.GetObjFromGuid<Tag>(tag) is not null);
-        Assert.Equal("Tools", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+        Assert.Equal("Spades", into.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+    });
 
-        var registry = into.PluginScope.CommandRegistry;
-        bool Shown(string title) => app.Notifications.Items.Any(x => x.Title == title);
-        registry.Run("BaseModel::GenerateTestData");
-        await Until(() => Shown(UiText.NoTestDataGenerators));
-        registry.Run("BaseModel::ExportModel");
+    /// <summary>The test data command says that no plugin provides a generator.</summary>
+    [Fact]
+    public Task TheTestDataCommandSaysNoPluginProvidesAGenerator() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        (await NewProject(app)).PluginScope.CommandRegistry.Run("BaseModel::GenerateTestData");
+        await Until(() => app.Notifications.Items.Any(x => x.Title == UiText.NoTestDataGenerators));
+    });
+
+    /// <summary>The model export command writes the model picked in the palette.</summary>
+    [Fact]
+    public Task TheModelExportCommandWritesThePickedModel() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        (await NewProject(app)).PluginScope.CommandRegistry.Run("BaseModel::ExportModel");
         await Pick("LocalModel");
-        await Until(() => Shown(UiText.ModelExported));
+        await Until(() => app.Notifications.Items.Any(x => x.Title == UiText.ModelExported));
         Assert.Single(Directory.GetFiles(Folder, "LocalModel.json", SearchOption.AllDirectories));
     });
 
-    /// <summary>A project uploaded from a backup keeps the backup's users removed, so its uploader is its one member
-    /// as its card counts.</summary>
+    /// <summary>
+    /// A backup downloaded from a project's card uploads, by the projects overview's Upload project button, as a
+    /// new project named after the file, whose members page lists the uploader alone: the backup's users are removed.
+    /// </summary>
     [Fact]
-    public Task AnUploadedBackupsUsersAreRemovedFromTheNewProject() => OnMainThread(async () =>
+    public Task ABackupUploadsAsANewProjectWhoseOnlyMemberIsTheUploader() => OnMainThread(async () =>
     {
         var app = await SignIn();
-        var from = await NewProject(app, "Garden shed", "bob@example.com");
-        var uploaded = await app.Meta!.Sync.DirectoryProcedures.UploadProject(await from.ServerProcedures.DownloadBackup(), "Allotment");
-        var session = (await Open(app, uploaded.ProjectId)).Session;
-        var users = session.Search<User>().Where(x => x.RemovedAt == default && x.ObjId != session.DbEnvironment.ServiceUserId);
-        Assert.Equal(app.CurrentUser!.Value.ObjId, Assert.Single(users).ObjId);
+        await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
+        ClientData.InstallFiles(new PickedFile("Allotment.torridor"));
+        await Click("Garden shed", 0, MouseButtons.Right);
+        await Click(UiText.DownloadProject);
+        await Until(() => Shown(UiText.ProjectDownloaded) is not null);
+        await Click(UiText.UploadProjectButton);
+        await Until(() => Find("project-card").Count == 3);
+        await Click("Allotment");
+
+        await Until(() => app.Project is { IsLoaded: true });
+        var session = app.Project!.Session;
+        Guid bob = (await app.Meta.Sync.DirectoryProcedures.FindPerson("bob@example.com")).Found!.Value.UserId;
+        app.Project.Workspace!.Open(RouteLinks.Link(new SettingsRoute("members")));
+        // Once Bob's user has come, the page's next frame lists him unless he was removed.
+        await Until(() => Shown("ada@example.com") is not null && session.LookupObj<User>(bob).Presence != ObjPresence.Loading);
+        await Frame();
+        Assert.Null(Shown("bob@example.com"));
     });
 
     /// <summary>
@@ -222,6 +249,18 @@ public sealed class ProjectTests : ClientHarness
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) =>
             Messages.Enqueue(formatter(state, exception));
         public void Dispose() { }
+    }
+
+    /// <summary>The file a person names in the save dialog and picks in the open dialog: the last one saved.</summary>
+    private sealed class PickedFile(string name, byte[]? bytes = null) : IUserFiles
+    {
+        public Task<UserFile?> Open(string? extension) => Task.FromResult<UserFile?>(bytes is null ? null : new UserFile(name, bytes));
+        public Task<bool> Save(string proposed, byte[] saved)
+        {
+            bytes = saved;
+            return Task.FromResult(true);
+        }
+        public Task<string?> PickFolder(string title, string? start) => throw new NotSupportedException();
     }
 
     /// <summary>Picks an entry of the list the command palette shows, as a person types its name and presses Enter.</summary>
