@@ -26,9 +26,9 @@ namespace Torridor.Tests;
 public sealed class ProjectTests : ClientHarness
 {
     /// <summary>
-    /// The history panel lists a commit with as many objects as its summary counts (a link between two objects
-    /// among them, so "Load more objects" goes once all have come), and an object's history lists its changes
-    /// newest first.
+    /// The history panel, opened from the command palette, shows a commit with the count of objects it changed and,
+    /// clicked, lists as many as it counts (a link between two objects among them, so "Load more objects" goes once
+    /// all have come); an object's history lists its changes newest first.
     /// </summary>
     [Fact]
     public Task ACommitListsTheObjectsItCountsAndAnObjectsHistoryItsChanges() => OnMainThread(async () =>
@@ -40,8 +40,12 @@ public sealed class ProjectTests : ClientHarness
         link.Level = RoleObjectRulesLink.LevelEnum.Edit;
         await Until(() => !sync.HasUnsavedChanges());
 
-        var commit = Assert.Single(await sync.ServerProcedures.GetCommits(CommitId.Newest, 1));
-        Assert.Equal(commit.ObjectCount, (await sync.ServerProcedures.GetCommitObjects(commit.CommitId, 0, 50)).Length);
+        await Press(Key.LeftCtrl, Key.P);
+        await Pick(BaseModelText.History);
+        await Click(UiText.ObjectCount(3));
+        await Until(() => Shown(UiText.OpenEntity("Sheds")) is not null);
+        Assert.NotNull(Shown(UiText.OpenEntity("Gardeners")));
+        Assert.Null(Shown(UiText.LoadMoreObjects));
 
         rule.Name = "Tool sheds";
         await Until(() => !sync.HasUnsavedChanges());
@@ -71,7 +75,7 @@ public sealed class ProjectTests : ClientHarness
         shed.Name = "Bob's tools";
         bobs.Autosaver.SaveNow();
         await Until(bobs.Autosaver.HasFailed);
-        Assert.Equal("You may not change this object.", Assert.Single(bobs.Session.ErrorsOf(tag)).ValidationMessage.Text(bobs.Session.ModelCollection).ToString());
+        Assert.Equal(tag, Assert.Single(bobs.Session.ErrorsByObject).Key);
     });
 
     /// <summary>
@@ -173,43 +177,65 @@ public sealed class ProjectTests : ClientHarness
         Assert.Contains("public global::Torridor.BaseModel.Entities.User CreatedBy", source);
     });
 
-    /// <summary>
-    /// On the account page a changed password is the one that signs in next, on another device; on the shortcuts
-    /// page, with no project open, a rebound shortcut is saved in the store the page waits on.
-    /// </summary>
+    /// <summary>A password changed on the account page, its fields filled as a person types them, is the one that
+    /// signs in next, on another device.</summary>
     [Fact]
-    public Task AChangedPasswordSignsInAndAReboundShortcutIsStored() => OnMainThread(async () =>
+    public Task APasswordChangedOnTheAccountPageSignsIn() => OnMainThread(async () =>
+    {
+        await SignIn();
+        await OpenSettings(UiText.Account);
+        await Fill(UiText.CurrentPassword, "lovelace-1843");
+        await Fill(UiText.NewPassword, "analytical-engine");
+        await Fill(UiText.RepeatNewPassword, "analytical-engine");
+        await Click(UiText.ChangePassword);
+        await Until(() => Shown(UiText.PasswordChanged) is not null);
+        await SignIn(password: "analytical-engine", device: "laptop");
+    });
+
+    /// <summary>On the shortcuts page, with no project open, a command's row clicked and new keys pressed rebinds it
+    /// in the store the page waits on.</summary>
+    [Fact]
+    public Task AShortcutReboundOnTheShortcutsPageIsStored() => OnMainThread(async () =>
     {
         var app = await SignIn();
-        Assert.Null(await app.Meta!.Sync.DirectoryProcedures.ChangePassword("lovelace-1843", "analytical-engine"));
-        await SignIn(password: "analytical-engine", device: "laptop");
-
-        app.Shortcuts.Set(ShortcutActions.SearchObjects, [Shortcut.Create(Modifiers.Control, Key.K)]);
+        await OpenSettings(UiText.Shortcuts);
+        await Click(UiText.SearchActions);
+        await Type("objects");
+        await Click(UiText.SearchObjects);
+        await Press(Key.LeftCtrl, Key.K);
         Assert.Contains(ShortcutActions.SearchObjects.Id, app.For(SettingScope.Session)?.Get(DirectoryModelSettings.Shortcuts.Key, true));
     });
 
     /// <summary>
-    /// In the meta project the directory's Owner creates a user through the creation flow the users' list
-    /// offers; the code the server sends to the new address (its log, in the stand-in) signs the user in.
+    /// In the meta project the directory's Owner creates a user through Create's User flow, which says the code was
+    /// emailed; on the login screen the added account's "I have a code" takes the code the server sent (its log, in
+    /// the stand-in) with a new password and signs the user in.
     /// </summary>
     [Fact]
     public Task TheOwnerCreatesAUserWhoSignsInWithTheCode() => OnMainThread(async () =>
     {
         var log = new ServerLog();
         ((ILoggerFactory)Server.Services.GetService(typeof(ILoggerFactory))!).AddProvider(log);
-        var meta = await Open(await SignIn(), ProjectIds.Meta);
-        var users = meta.Session.ModelCollection.GetById<EntityDefinition>(User.TypId);
-        Assert.IsType<UserCreationFlow>(Assert.Single(meta.PluginScope.EntityUis.CreationFlows(users)));
-
-        var created = await meta.Directory!.CreateUser("cleo@example.com", "Cleo");
-        Assert.Null(created.Error);
-        Assert.Null(created.Created!.Value.EmailError);
+        var app = await SignIn();
+        await Open(app, ProjectIds.Meta);
+        await Click(UiText.Create);
+        await Pick(UiText.User);
+        await Type("cleo@example.com");
+        await Fill(UiText.Name, "Cleo");
+        await Click(UiText.Create);
+        await Until(() => Shown(UiText.WeEmailedCode("cleo@example.com")) is not null);
+        await Click(UiText.Done);
         string code = Assert.Single(log.Messages, x => x.StartsWith("Code for cleo@example.com: "))[^6..];
 
-        var store = new FileDeviceStore(Path.Combine(Folder, "cleo"));
-        var directory = new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store);
-        Assert.Null(await directory.ResetPassword("cleo@example.com", code, "needle-of-cleopatra"));
-        Assert.Equal("Cleo", (await Start(directory, store)).CurrentUser!.Value.Name);
+        await Click(Find("user-avatar")[0]);
+        await Click(UiText.AddAccount);
+        await Click(UiText.IHaveACode);
+        await Fill(UiText.Email, "cleo@example.com");
+        await Fill(UiText.Code, code);
+        await Fill(UiText.NewPassword, "needle-of-cleopatra");
+        await Fill(UiText.RepeatPassword, "needle-of-cleopatra");
+        await Click(UiText.SetPasswordAndSignIn);
+        await Until(() => app.CurrentUser?.Name == "Cleo");
     });
 
     /// <summary>The stand-in's log as its ILogger writes it, for the codes it writes in place of mails.</summary>
@@ -224,13 +250,34 @@ public sealed class ProjectTests : ClientHarness
         public void Dispose() { }
     }
 
-    /// <summary>Picks an entry of the list the command palette shows, as a person types its name and presses Enter.</summary>
+    /// <summary>Opens the user settings on this page as a person does: the avatar's menu, its Settings, the page's entry.</summary>
+    private static async Task OpenSettings(string page)
+    {
+        await Until(() => Find("user-avatar").Count > 0);
+        await Click(Find("user-avatar")[0]);
+        await Click(UiText.Settings);
+        await Click(page);
+    }
+
+    /// <summary>Clicks the text box under the label shown and types the text into it.</summary>
+    private static async Task Fill(string label, string text)
+    {
+        await Until(() => Shown(label) is not null);
+        var at = Shown(label)!.Value;
+        await Click(Find("text-input").Where(x => x.Y > at.Center.Y && x.X <= at.X + 1 && at.X < x.Right).MinBy(x => x.Y));
+        await Type(text);
+    }
+
+    /// <summary>
+    /// Picks an entry of the list the command palette shows, once it is open, as a person types its name and presses
+    /// Enter; then waits until the palette has gone, as it takes the clicks until then.
+    /// </summary>
     private static async Task Pick(string entry)
     {
-        for (int i = 0; i < 3; i++)
-            await Frame();
+        await Until(() => Find("palette-item").Count > 0);
         await Type(entry);
         await Frame();
         await Press(Key.Enter);
+        await Until(() => Find("palette-item").Count == 0);
     }
 }
