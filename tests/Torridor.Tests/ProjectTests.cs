@@ -1,11 +1,9 @@
-using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using RalnoNia;
 using Torridor.BaseModel;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.BaseModel.Widgets;
-using Torridor.Client.AppLifetime;
 using Torridor.Client.PluginLifetime.Ui.Panels;
 using Torridor.Client.PluginLifetime.Ui.Panels.Objects;
 using Torridor.Client.ProjectLifetime;
