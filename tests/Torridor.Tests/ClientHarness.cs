@@ -182,8 +182,8 @@ public abstract class ClientHarness : IAsyncLifetime
 
     /// <summary>
     /// Where the last frame shows this text, the index-th time in drawing order, read back from the glyphs it drew
-    /// as a person reads the screen: glyphs on one baseline make a line, and a gap of half a space or more a
-    /// space; null while it isn't shown.
+    /// as a person reads the screen: glyphs on one baseline make a line (a kerned glyph may start a little before the
+    /// last one ends), and a gap of half a space or more a space; null while it isn't shown.
     /// </summary>
     private protected static PgRect? Shown(string text, int index = 0)
     {
@@ -209,7 +209,7 @@ public abstract class ClientHarness : IAsyncLifetime
             }
             var space = file.HorizontalMetrics(file.GlyphIndex(' ')).Advance * command.GlyphScale;
             var at = PgMath.TransformPoint(command.Position, command.Transform);
-            if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - 1 || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
+            if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - space / 2 || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
                 EndLine();
             else if (at.X > pen.X + space / 2)
             {

@@ -1,7 +1,9 @@
+using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.AppLifetime;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Data.DatabaseLayer;
+using Torridor.Data.Localization;
 using Torridor.Data.Model;
 using Torridor.Ui;
 using Torridor.Ui.Host;
@@ -50,35 +52,51 @@ public sealed class ClientTests : ClientHarness
         Assert.Equal("Tools", theirs.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
     });
 
-    /// <summary>A project's card shows when its member last opened it.</summary>
+    /// <summary>A project's card on the projects overview reads that it was never opened until its member opens it,
+    /// then when they did.</summary>
     [Fact]
-    public Task AProjectItsMemberOpensShowsWhenTheyLastOpenedIt() => OnMainThread(async () =>
+    public Task AProjectsCardReadsWhenItsMemberLastOpenedIt() => OnMainThread(async () =>
     {
         var app = await SignIn();
-        var created = await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], []);
-        DateTime LastAccess() => app.FindProject(created.ProjectId)?.MembersLink(app.CurrentUser!.Value).LastAccessedAt ?? default;
-        await Until(() => app.FindProject(created.ProjectId) is not null);
-        Assert.Equal(default, LastAccess());
+        Assert.Null((await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).Error);
+        // Whether the project's card shows the text (the account has other projects' cards).
+        bool CardReads(string text) => Find("project-card").Any(card => IsOn(card, "Garden shed") && IsOn(card, text));
+        static bool IsOn(PgRect card, string text)
+        {
+            for (var i = 0; Shown(text, i) is { } shown; i++)
+                if (card.Contains(shown.Center)) return true;
+            return false;
+        }
+        await Until(() => CardReads(UiText.NeverOpened));
+        var opened = DateTime.Now;
 
-        await Open(app, created.ProjectId);
-        await Until(() => LastAccess() != default);
+        await Click("Garden shed");
+        await Until(() => app.Project is { IsLoaded: true });
+        // The project's title opens its menu, which goes back to the projects.
+        await Click("Garden shed");
+        await Click(UiText.Projects);
+        string Today(DateTime at) => UiText.TodayAt(at.ToString("t", Loc.Culture));
+        await Until(() => CardReads(Today(opened)) || CardReads(Today(DateTime.Now)));
     });
 
-    /// <summary>A member removed from a project leaves its members list until added again.</summary>
+    /// <summary>A member removed on the project's members page leaves the list it draws, until added there again.</summary>
     [Fact]
-    public Task AMemberRemovedFromAProjectLeavesItsMembersListUntilAddedAgain() => OnMainThread(async () =>
+    public Task AMemberRemovedOnTheMembersPageLeavesItsListUntilAddedAgain() => OnMainThread(async () =>
     {
-        var app = await SignIn();
-        var sync = (await NewProject(app, "Garden shed", "bob@example.com")).Sync;
-        Guid bob = (await app.Meta!.Sync.DirectoryProcedures.FindPerson("bob@example.com")).Found!.Value.UserId;
-        // As the members page lists them: users that exist and were not removed.
-        bool Listed() => sync.Session.LookupObj<User>(bob) is { Presence: Torridor.Data.DatabaseLayer.ObjPresence.Exists } user && user.Value.RemovedAt == default;
-        await Until(Listed);
+        await NewProject(await SignIn(), "Garden shed", "bob@example.com");
+        await Click("Garden shed");
+        await Click(UiText.ProjectSettings);
+        await Click(UiText.Members);
+        await Until(() => Shown("bob@example.com") is not null);
 
-        Assert.Null((await sync.ServerProcedures.RemoveMember(bob)).Error);
-        await Until(() => !Listed());
-        Assert.Null((await sync.ServerProcedures.AddMember("bob@example.com")).Error);
-        await Until(Listed);
+        var bob = Shown("bob@example.com")!.Value;
+        // The remove button at the end of Bob's row.
+        await Click(Find("icon-button").Where(button => button.X > bob.Right).MinBy(button => MathF.Abs(button.Center.Y - bob.Center.Y)));
+        await Until(() => Shown("bob@example.com") is null);
+        await Click(UiText.AddByEmailPlaceholder);
+        await Type("bob@example.com");
+        await Press(Key.Enter);
+        await Until(() => Shown(UiText.AddByEmailPlaceholder) is not null && Shown("bob@example.com") is not null);
     });
 
     /// <summary>
