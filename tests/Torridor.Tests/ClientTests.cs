@@ -1,7 +1,9 @@
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.AppLifetime;
+using Torridor.Client.Desktop;
 using Torridor.Client.ProjectLifetime;
+using Torridor.Core;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Localization;
 using Torridor.Data.Model;
@@ -59,15 +61,7 @@ public sealed class ClientTests : ClientHarness
     {
         var app = await SignIn();
         Assert.Null((await app.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], [])).Error);
-        // Whether the project's card shows the text (the account has other projects' cards).
-        bool CardReads(string text) => Find("project-card").Any(card => IsOn(card, "Garden shed") && IsOn(card, text));
-        static bool IsOn(PgRect card, string text)
-        {
-            for (var i = 0; Shown(text, i) is { } shown; i++)
-                if (card.Contains(shown.Center)) return true;
-            return false;
-        }
-        await Until(() => CardReads(UiText.NeverOpened));
+        await Until(() => CardReads("Garden shed", UiText.NeverOpened));
         var opened = DateTime.Now;
 
         await Click("Garden shed");
@@ -76,7 +70,7 @@ public sealed class ClientTests : ClientHarness
         await Click("Garden shed");
         await Click(UiText.Projects);
         string Today(DateTime at) => UiText.TodayAt(at.ToString("t", Loc.Culture));
-        await Until(() => CardReads(Today(opened)) || CardReads(Today(DateTime.Now)));
+        await Until(() => CardReads("Garden shed", Today(opened)) || CardReads("Garden shed", Today(DateTime.Now)));
     });
 
     /// <summary>A member removed on the project's members page leaves the list it draws, until added there again.</summary>
@@ -97,6 +91,101 @@ public sealed class ClientTests : ClientHarness
         await Type("bob@example.com");
         await Press(Key.Enter);
         await Until(() => Shown(UiText.AddByEmailPlaceholder) is not null && Shown("bob@example.com") is not null);
+    });
+
+    /// <summary>The new project wizard makes the project named on its first page, with the member added on its last:
+    /// the projects overview shows its card with both members.</summary>
+    [Fact]
+    public Task TheNewProjectWizardMakesAProjectWithTheMemberAdded() => OnMainThread(async () =>
+    {
+        await SignIn();
+        await Click(UiText.NewProjectButton);
+        await Until(() => Shown(UiText.Name) is not null);
+        await Click(Find("text-input").First(input => input.Y >= Shown(UiText.Name)!.Value.Bottom));
+        await Type("Tool shed");
+        await Click(UiText.Next);
+        await Click(UiText.Next);
+        await Click(UiText.AddByEmailPlaceholder);
+        await Type("bob@example.com");
+        await Press(Key.Enter);
+        await Until(() => Shown(UiText.AddByEmailPlaceholder) is not null && Shown("bob@example.com") is not null);
+        await Click(UiText.CreateProject);
+
+        await Until(() => CardReads("Tool shed", UiText.MemberCount(2)));
+    });
+
+    /// <summary>With the server gone the title bar says the project is offline and its popup that the project is
+    /// reconnecting; with the server back on its address and data the indicator goes.</summary>
+    [Fact]
+    public Task TheConnectionIndicatorShowsTheServerGoneUntilItIsBack() => OnMainThread(async () =>
+    {
+        await NewProject(await SignIn());
+        Assert.Null(Shown(UiText.Offline));
+        // Not graceful: the server ends its connections at once.
+        await Server.StopAsync(new CancellationToken(true));
+        await Server.DisposeAsync();
+
+        await Click(UiText.Offline);
+        // The popup's row for the project (the title bar shows its name first) says it is reconnecting.
+        await Until(() => Shown(UiText.Reconnecting) is { } state && Shown("Garden shed", 1) is { } name
+            && MathF.Abs(state.Center.Y - name.Center.Y) < name.Height);
+        Server = TorridorServer.ServerApp.Build([Path.Combine(Folder, "settings.json"), "--urls", Address.GetLeftPart(UriPartial.Authority)]);
+        await Server.StartAsync();
+        await Until(() => Shown(UiText.Offline) is null);
+    });
+
+    /// <summary>The network messages panel names the connection of the project the app opened at its start, before the
+    /// account's projects came, by the project's name rather than the id it was logged under.</summary>
+    [Fact]
+    public Task TheNetworkMessagesPanelNamesTheConnectionOfTheProjectOpenedAtTheStart() => OnMainThread(async () =>
+    {
+        var first = await SignIn();
+        var projectId = (await NewProject(first)).ProjectId;
+        // The next start on the device opens the project it had open last.
+        App = null;
+        first.Quit();
+        var store = new FileDeviceStore(Path.Combine(Folder, "device"));
+        var app = await Start(new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store), store);
+        await Until(() => app.Project is { IsLoaded: true });
+
+        await Press(Key.LeftCtrl, Key.P);
+        await Type(UiText.NetworkMessages);
+        await Press(Key.Enter);
+        await Until(() => Shown(UiText.MessageCount(0)) is not null);
+        // What is saved goes over the project's connection, which its rows name after the title bar does.
+        new Tag(app.Project!.Session) { Name = "Tools" };
+        await Until(() => Shown("Garden shed", 1) is not null);
+        Assert.Null(Shown(projectId.ToString()));
+    });
+
+    /// <summary>
+    /// A client whose build the server refuses (426) shows the update screen with the server's version and the
+    /// desktop updater's error, as the download fails here; Try again runs the updater again.
+    /// </summary>
+    [Fact]
+    public Task AClientWhoseBuildTheServerRefusesShowsTheUpdateScreen() => OnMainThread(async () =>
+    {
+        var store = new FileDeviceStore(Path.Combine(Folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store);
+        Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
+        var updater = new Updates(new DesktopUpdater(directory));
+        var app = App = new AppScope(directory, new RemoteProjectServer(directory, Address, "0.0.1"), SynchronizationContext.Current!, store);
+        app.Updater = updater;
+        ClientData.InstallSettings(app);
+        try
+        {
+            app.UpdateMeta();
+            await Until(() => Shown(UiText.TryAgain) is not null);
+            Assert.NotNull(Shown(UiText.ServerRunsVersion(BuildVersion.Current)));
+            Assert.All(updater.Error!.Split(' '), word => Assert.NotNull(Shown(word)));
+
+            await Click(UiText.TryAgain);
+            await Until(() => updater.Runs == 2 && Shown(UiText.TryAgain) is not null);
+        }
+        finally
+        {
+            app.Quit();
+        }
     });
 
     /// <summary>
@@ -147,6 +236,31 @@ public sealed class ClientTests : ClientHarness
         Assert.True(session.ModelCollection.TryGetById(Favorite.Fields.Children, out ReferenceField children));
         Assert.Contains((string)UiText.NewEntity(children.OtherEntity.Label), registry.GetListContextCommands(CommandContext.Default, favorite, children).Select(entry => entry.Title));
     });
+
+    /// <summary>Whether a project's card on the projects overview shows the text (an account has other cards).</summary>
+    private static bool CardReads(string project, string text)
+    {
+        bool IsOn(PgRect card, string shown)
+        {
+            for (var i = 0; Shown(shown, i) is { } at; i++)
+                if (card.Contains(at.Center)) return true;
+            return false;
+        }
+        return Find("project-card").Any(card => IsOn(card, project) && IsOn(card, text));
+    }
+
+    /// <summary>The app's updater, counting its runs and keeping its last answer.</summary>
+    private sealed class Updates(IClientUpdater updater) : IClientUpdater
+    {
+        public int Runs;
+        public string? Error;
+        public int Progress => updater.Progress;
+        public async Task<string?> Update()
+        {
+            Runs++;
+            return Error = await updater.Update();
+        }
+    }
 
     /// <summary>The folder a person picks in the export's dialog.</summary>
     internal sealed class PickedFolder(string folder) : IUserFiles
