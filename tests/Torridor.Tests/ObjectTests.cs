@@ -1,10 +1,9 @@
+using System.Numerics;
 using RalnoNia;
-using System.Reflection;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.BaseModel.Values;
-using Torridor.Client.PluginLifetime.Ui;
-using Torridor.Client.PluginLifetime.Ui.Panels;
+using Torridor.Client.AppLifetime.Ui;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Data;
 using Torridor.Data.DatabaseLayer;
@@ -22,34 +21,46 @@ namespace Torridor.Tests;
 public sealed class ObjectTests : ClientHarness
 {
     /// <summary>
-    /// A kanban view saved with a filter, a sort and its columns' field opens as a board whose columns are the
-    /// field's values, each holding the saved objects that match in the sorted order.
+    /// A board of the views given a filter, a sort and its columns' field in its header and saved as a view opens
+    /// again as a board whose columns are the field's values, each holding the matching objects in the sorted order.
     /// </summary>
     [Fact]
     public Task ASavedBoardShowsTheFieldsValuesAsColumnsOfTheMatchingObjectsSorted() => OnMainThread(async () =>
     {
         var project = await NewProject(await SignIn());
-        var session = project.Session;
-        Guid Saved(string name, View.KindEnum kind, string query = "") => new View(session) { Name = name, Kind = kind, Query = query }.ObjId;
-        Saved("Beds", View.KindEnum.List);
-        Saved("Sheds", View.KindEnum.Grid);
-        Saved("Weeds", View.KindEnum.Grid);
-        Saved("Paths", View.KindEnum.Grid);
-        // As the board's header saves it: the filter's, the sort's and the columns' query.
-        var board = Saved("Garden board", View.KindEnum.Kanban, new ObjectQuery
-        {
-            Sources = [new TypeSource { TypId = View.TypId }],
-            Filter = new FieldCriterion { FieldId = View.Fields.Name, Filter = new StringSearchFilter { Value = "eds" } },
-            Sorts = [new QuerySort { FieldId = View.Fields.Name, Descending = true }],
-            Groups = [new GroupLevel { FieldId = View.Fields.Kind }],
-        }.Encode());
+        foreach (var (name, kind) in new[] { ("Beds", View.KindEnum.List), ("Sheds", View.KindEnum.Grid), ("Weeds", View.KindEnum.Grid), ("Paths", View.KindEnum.Grid) })
+            new View(project.Session) { Name = name, Kind = kind };
         await Until(() => !project.Sync.HasUnsavedChanges());
+        string Label(Guid field) => project.Session.ModelCollection.GetById<IField>(field).Label;
+        var tabs = project.Workspace!.Focused;
+        project.Workspace.Open(RouteLinks.Link(new KanbanRoute(View.TypId.ToString())));
 
-        var panel = Assert.IsType<KanbanPanel>(PanelUri.PanelFromUri(RouteLinks.Link(new ViewRoute(board)), project));
-        var set = (ObjectSet)Member(panel, "_set");
-        await Listed(set, session);
-        Assert.Equal(["List: Beds", "Grid: Weeds, Sheds", "Kanban: ", "Gallery: "], set.Groups.Select((group, i) =>
-            $"{set.GroupLabel(session, i, out _)}: {string.Join(", ", set.Ids[group.Start..(group.Start + group.Count)].Select(id => session.GetStringFldValue(id, View.Fields.Name)))}"));
+        await Click(await Icon(Icons.Layout));
+        await Pick(Label(View.Fields.Kind));
+        await Click(await Icon(Icons.Filter));
+        await Click(UiText.AddCondition);
+        await Pick(Label(View.Fields.Name));
+        await Click(Find("text-input").Single());
+        await Type("eds");
+        await Press(Key.Escape);
+        await Click(await Icon(Icons.Sort));
+        await Click(UiText.AddSort);
+        await Pick(Label(View.Fields.Name));
+        await Click(UiText.Ascending);
+        await Press(Key.Escape);
+        await Click(UiText.SaveView);
+        await Press(Key.LeftCtrl, Key.A);
+        await Type("Garden board");
+        await Press(Key.Enter);
+        await Until(() => Shown(UiText.SaveView) is null && !project.Sync.HasUnsavedChanges());
+
+        // Closed, then opened by the saved view's address.
+        var saved = tabs.CaptureState().OpenTabsInOrder[^1];
+        await Click(Find("tab-close")[^1]);
+        project.Workspace.Open(saved);
+        await Until(() => Shown("Weeds") is not null);
+        Assert.Equal(["List, Beds", "Grid, Weeds, Sheds", "Kanban", "Gallery"],
+            Columns("List", "Grid", "Kanban", "Gallery", "Beds", "Sheds", "Weeds", "Paths"));
     });
 
     /// <summary>
@@ -85,47 +96,48 @@ public sealed class ObjectTests : ClientHarness
     });
 
     /// <summary>
-    /// A role created by the New entry of a rule's list and named in its inline edit, then linked by the reference
-    /// picker to another rule in place of the first, reaches another device as it was edited.
+    /// A role created by the New button of a rule's Roles list and named in its inline edit, then linked by the
+    /// reference picker to another rule in place of the first, reaches another device as it was edited.
     /// </summary>
     [Fact]
     public Task AnObjectCreatedFromAListNamedAndRelinkedInThePickerReachesAnotherDevice() => OnMainThread(async () =>
     {
         var (mine, theirs) = await OpenOnTwoDevices();
         var session = mine.Session;
-        var registry = mine.PluginScope.CommandRegistry;
         var sheds = new ObjectRule(session) { Name = "Sheds", TargetType = Tag.TypId.ToString() };
         var beds = new ObjectRule(session) { Name = "Beds", TargetType = Tag.TypId.ToString() }.ObjId;
-        Assert.True(session.ModelCollection.TryGetById(ObjectRule.Fields.Roles, out ReferenceField roles));
         Assert.True(session.ModelCollection.TryGetById(Role.Fields.ObjectRules, out ReferenceField rules));
-
-        InlineEdit? edit = null;
-        registry.GetListContextCommands(new CommandContext { OnInlineEdit = started => edit = started }, sheds, roles)
-            .Single(entry => entry.Title == UiText.NewEntity(roles.OtherEntity.Label)).Execute();
-        // Typed into the inline edit, as its editor writes the field.
-        session.SetStringFldValue(edit!.ObjId, edit.FldId, "Gardeners");
-        var role = session.GetObjFromGuid<RootEntity>(edit.ObjId)!.Value;
         await Until(() => !mine.Sync.HasUnsavedChanges());
+        mine.Workspace!.Open(sheds);
 
-        registry.GetListContextCommands(CommandContext.Default, role, rules)
-            .Single(entry => entry.Title == UiText.AddEntityEllipsis(rules.OtherEntity.Label)).Execute();
-        await Until(() => mine.PluginScope.Popups.HasOpen);
-        var picker = ((List<PanelPopup>)Member(mine.PluginScope.Popups, "_popups"))
-            .Select(popup => popup.Panel).OfType<ReferencePickerPanel>().Single();
-        // Sheds unticked and Beds ticked, then Save.
-        var picked = ((ObjectList)Member(picker, "_list")).Selection.Selected;
-        Assert.Equal([sheds.ObjId], picked);
-        picked.Remove(sheds.ObjId);
-        picked.Add(beds);
-        picker.GetType().GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(picker, null);
+        await Click(UiText.New);
+        await Type("Gardeners");
+        await Press(Key.Enter);
+        await Until(() => !mine.Sync.HasUnsavedChanges());
+        var role = Assert.Single(session.GetAsoValues(sheds.ObjId, ObjectRule.Fields.Roles).ToArray());
+
+        // The role opened from the list, and the Add… of its rules list's menu, scrolled into view.
+        await Click(await Shows("row", "Gardeners"));
+        await Until(() => Shown(rules.Label) is not null);
+        await Frame(InputEvent.CreateSetCursorPosition(Find("text-input")[0].Center), InputEvent.CreateScroll(new Vector2(0, -20)));
+        var list = Shown(rules.Label)!.Value;
+        await Click(Find("icon-button").Single(button => button.Top < list.Center.Y && button.Bottom > list.Center.Y));
+        await Click(UiText.AddEntityEllipsis(rules.OtherEntity.Label));
+        // Sheds is ticked; unticked, and Beds ticked, then Save.
+        await Until(() => Shown("Beds") is not null);
+        var picker = Find("panel-popup").Single();
+        var shedsRow = await Shows("row", "Sheds", picker);
+        Assert.Contains(Find("checkbox"), box => shedsRow.Contains(box.Center));
+        await Click(shedsRow);
+        await Click(await Shows("row", "Beds", picker));
+        Assert.NotNull(Shown(UiText.PickChanges(1, 1)));
+        await Click(UiText.Save);
         await Until(() => !mine.PluginScope.Popups.HasOpen && !mine.Sync.HasUnsavedChanges());
 
         // The role comes in a save of its own before the picker's.
-        await Until(() => theirs.Session.LookupObj<Role>(edit.ObjId).Presence == ObjPresence.Present
-            && theirs.Session.GetAsoValues(edit.ObjId, Role.Fields.ObjectRules).SequenceEqual([beds]));
-        var theirRole = theirs.Session.GetObjFromGuid<Role>(edit.ObjId)!.Value;
-        Assert.Equal("Gardeners", theirRole.Name);
-        Assert.Equal([beds], theirs.Session.GetAsoValues(edit.ObjId, Role.Fields.ObjectRules));
+        await Until(() => theirs.Session.LookupObj<Role>(role).Presence == ObjPresence.Present
+            && theirs.Session.GetAsoValues(role, Role.Fields.ObjectRules).SequenceEqual([beds]));
+        Assert.Equal("Gardeners", theirs.Session.GetObjFromGuid<Role>(role)!.Value.Name);
     });
 
     /// <summary>
@@ -177,7 +189,49 @@ public sealed class ObjectTests : ClientHarness
         return !set.IsLoading;
     });
 
-    /// <summary>A screen's private state, which its input would set.</summary>
-    private static object Member(object owner, string name) =>
-        owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+    /// <summary>Where the last frame draws this icon, the last time it is drawn (on top), once it does.</summary>
+    private static async Task<PgRect> Icon(string icon)
+    {
+        PgRect? found = null;
+        await Until(() =>
+        {
+            foreach (ref var command in GuiRoot.ManagedGui.gui.CurrentUiMesh.Commands.AsSpan())
+            {
+                var file = command.Font.IsAlive ? command.Font.FontFile : null;
+                if (command.Kind != DrawCommandKind.Glyph || file is null || command.GlyphIndex == 0 || command.GlyphIndex != file.GlyphIndex(icon[0])) continue;
+                var size = file.HorizontalMetrics(command.GlyphIndex).Advance * command.GlyphScale;
+                var at = PgMath.TransformPoint(command.Position, command.Transform);
+                found = new PgRect(at.X, at.Y - size, size, size);
+            }
+            return found is not null;
+        });
+        return found!.Value;
+    }
+
+    /// <summary>
+    /// The element of this node name that shows the text, inside the rect given (a popup) or anywhere, once it is
+    /// there and stays in place for a frame.
+    /// </summary>
+    private static async Task<PgRect> Shows(string name, string text, PgRect? within = null)
+    {
+        bool Holds(PgRect element) => (within?.Contains(element.Center) ?? true) && Enumerable.Range(0, 9).Any(i => Shown(text, i) is { } at && element.Contains(at.Center));
+        for (PgRect? last = null; ; await Frame())
+        {
+            var found = Find(name).Where(Holds).Select(element => (PgRect?)element).FirstOrDefault();
+            if (found is not null && found == last) return found.Value;
+            last = found;
+        }
+    }
+
+    /// <summary>Picks the entry of the open pick list that shows this text, and waits until the list is gone.</summary>
+    private static async Task Pick(string text)
+    {
+        await Click(await Shows("palette-item", text));
+        await Until(() => Find("palette-item").Count == 0);
+    }
+
+    /// <summary>The board's columns as they read: which of these texts each shows, top to bottom.</summary>
+    private static string[] Columns(params string[] texts) => [.. Find("kanban-column").Select(column => string.Join(", ", texts
+        .Select(text => (text, at: Enumerable.Range(0, 9).Select(i => Shown(text, i)).FirstOrDefault(at => at is { } rect && column.Contains(rect.Center))))
+        .Where(shown => shown.at is not null).OrderBy(shown => shown.at!.Value.Y).Select(shown => shown.text)))];
 }
