@@ -108,28 +108,38 @@ public sealed class GuiInputTests : IDisposable
     }
 
     /// <summary>A press followed by pointer moves queued before one frame is seen where it happened: the element
-    /// under the press takes it, not the one the pointer ended on.</summary>
+    /// under the press takes it, not the one the pointer ended on; and a press made as the pointer comes onto an
+    /// element shown only while hovered goes to that element.</summary>
     [Fact]
-    public void APressIsSeenWhereItHappenedThoughMovesFollowItBeforeAFrame()
+    public void APressIsSeenWhereItHappenedThoughMovesComeWithItBeforeAFrame()
     {
         var relay = new InputRelay();
-        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)));
-        relay.Enqueue(InputEvent.CreateMouseButtonDown(MouseButtons.Left));
-        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(150, 10)));
-        relay.Enqueue(InputEvent.CreateSetCursorPosition(new Vector2(250, 10)));
-        int leftPresses = 0, rightPresses = 0;
+        int leftPresses = 0, rightPresses = 0, boxClicks = 0;
         void Frame() => gui.RunFrame(0.016, () =>
         {
             if (gui.GetInteractable(new PgRect(0, 0, 100, 50)).OnPointerDown()) leftPresses++;
-            if (gui.GetInteractable(new PgRect(200, 0, 100, 50)).OnPointerDown()) rightPresses++;
+            var right = new PgRect(200, 0, 100, 50);
+            if (gui.GetInteractable(right).OnPointerDown()) rightPresses++;
+            // Over the right element, while the pointer is there.
+            if (right.Contains(gui.Input.MousePosition) && gui.GetInteractable(new PgRect(240, 20, 20, 20)).OnClick()) boxClicks++;
         });
-        Frame();
-        while (relay.HasPendingInput())
+        void Send(params InputEvent[] events)
         {
-            relay.ApplyFrame(ref gui.InputSystem.Devices);
-            Frame();
+            foreach (var e in events) relay.Enqueue(e);
+            while (relay.HasPendingInput())
+            {
+                relay.ApplyFrame(ref gui.InputSystem.Devices);
+                Frame();
+            }
         }
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateSetCursorPosition(new Vector2(150, 10)), InputEvent.CreateSetCursorPosition(new Vector2(250, 10)),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left), InputEvent.CreateSetCursorPosition(new Vector2(150, 10)));
         Assert.Equal((1, 0), (leftPresses, rightPresses));
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(250, 30)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Assert.Equal((1, 0, 1), (leftPresses, rightPresses, boxClicks));
     }
 
     /// <summary>A scroll view clips its content to itself and scrolls it, stopping at its end.</summary>

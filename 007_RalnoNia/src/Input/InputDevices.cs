@@ -214,18 +214,21 @@ public sealed class InputRelay : Queue<InputEvent>
     /// Applies the input one frame takes: up to the next press, key release or pointer move after
     /// a press (a key or button going down), so that each press reaches a frame of its own, in
     /// order, with the modifiers held and at the pointer position where it was pressed; a button
-    /// released in the frame it was pressed in still counts as pressed there. The rest waits for
-    /// the frames after it.
+    /// released in the frame it was pressed in still counts as pressed there. A press after the
+    /// pointer moved waits for the next frame, so the elements under the pointer (one shown on
+    /// hover, say) are laid out before it is hit-tested. The rest waits for the frames after it.
     /// </summary>
     public void ApplyFrame(ref InputDevices devices)
     {
-        bool pressed = false;
+        bool pressed = false, moved = false;
         while (TryPeek(out var e))
         {
             bool press = e.Kind is InputEventKind.KeyDown or InputEventKind.MouseButtonDown;
-            if (pressed && (press || e.Kind == InputEventKind.KeyUp || e.Kind == InputEventKind.SetCursorPosition && e.Position != devices.Mouse.Position)) break;
+            bool move = e.Kind == InputEventKind.SetCursorPosition && e.Position != devices.Mouse.Position;
+            if (pressed && (press || move || e.Kind == InputEventKind.KeyUp) || moved && e.Kind == InputEventKind.MouseButtonDown) break;
             devices.Apply(Dequeue());
             pressed |= press;
+            moved |= move;
         }
     }
 }
