@@ -123,13 +123,15 @@ public sealed class ObjectTests : ClientHarness
         var list = Shown(rules.Label)!.Value;
         await Click(Find("icon-button").Single(button => button.Top < list.Center.Y && button.Bottom > list.Center.Y));
         await Click(UiText.AddEntityEllipsis(rules.OtherEntity.Label));
-        // Sheds is ticked; unticked, and Beds ticked, then Save.
+        // Sheds is ticked; unticked, and Beds ticked by its checkbox, then Save.
         await Until(() => Shown("Beds") is not null);
         var picker = Find("panel-popup").Single();
         var shedsRow = await Shows("row", "Sheds", picker);
-        Assert.Contains(Find("checkbox"), box => shedsRow.Contains(box.Center));
+        var box = Assert.Single(Find("checkbox"), box => shedsRow.Contains(box.Center));
         await Click(shedsRow);
-        await Click(await Shows("row", "Beds", picker));
+        // Beds by the checkbox its row shows under the pointer.
+        var bedsRow = await Shows("row", "Beds", picker);
+        await Click(box with { Y = bedsRow.Center.Y - box.Height / 2 });
         Assert.NotNull(Shown(UiText.PickChanges(1, 1)));
         await Click(UiText.Save);
         await Until(() => !mine.PluginScope.Popups.HasOpen && !mine.Sync.HasUnsavedChanges());

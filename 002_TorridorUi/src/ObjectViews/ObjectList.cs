@@ -920,7 +920,8 @@ internal sealed class ObjectList
         var slot = gui.Node().Width(22).Height(22).ContentAlign(0.5f);
         using (slot.Enter())
         {
-            var interactable = gui.CurrentNode.GetInteractable();
+            // Stays hovered over the checkbox it shows, which would otherwise take the pointer from it.
+            var interactable = gui.CurrentNode.GetInteractable().IgnorePropagation();
             var selected = Selection.Selected.Contains(obj.ObjId);
             if (Mode != ObjectListMode.PickOne &&
                 (interactable.OnHover() || interactable.OnChildAny(Interactions.DragStart) ||
