@@ -66,9 +66,9 @@ internal static class Program
         {
             while (running && PollEvent(out var e))
                 running = Handle(e, host, placement, appScope);
-            // Work that ran may have changed what is shown, so a frame is due even if only pointer
-            // moves wait.
-            if (syncContext.RunPendingWork())
+            // Work that ran may have changed what is shown, so a frame not yet due is made due, even
+            // if only pointer moves wait.
+            if (syncContext.RunPendingWork() && scheduler.MsUntilNextFrame() > 0)
                 scheduler.WakeFromIdle();
             host.UiScaleMultiplier = appScope.UiScaleMultiplier;
             scheduler.ProcessFramesAndPresent();
