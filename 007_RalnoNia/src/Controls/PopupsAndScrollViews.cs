@@ -195,7 +195,12 @@ public unsafe partial struct ScrollView
 
     public ScrollViewArgs Args => Data->Args;
     public LayoutNode ContainerNode => new(Data->Container);
-    public Vector2 CurrentScrollPosition => Data->Position;
+    /// <summary>
+    /// The translation the view gives its content on top of its layout, which callers add to a
+    /// content rect to reach the view's own space: none, since the layout already places the content
+    /// scrolled (LayoutNodeData.ScrollOffset).
+    /// </summary>
+    public Vector2 CurrentScrollPosition => Vector2.Zero;
 
     Vector2 ViewSize => Data->Container->Rect.Size;
     Vector2 ContentSize => new(Data->Container->X.ContentSize, Data->Container->Y.ContentSize);
