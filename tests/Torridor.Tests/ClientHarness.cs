@@ -183,9 +183,10 @@ public abstract class ClientHarness : IAsyncLifetime
     /// <summary>
     /// Where the last frame shows this text, the index-th time in drawing order, read back from the glyphs it drew
     /// as a person reads the screen: glyphs on one baseline make a line (a kerned glyph may start a little before the
-    /// last one ends), and a gap of half a space or more a space; null while it isn't shown.
+    /// last one ends), and a gap of half a space or more a space; null while it isn't shown. Within a rect (an element,
+    /// a popup), only the places whose middle lies in it count.
     /// </summary>
-    private protected static PgRect? Shown(string text, int index = 0)
+    private protected static PgRect? Shown(string text, int index = 0, PgRect? within = null)
     {
         var found = new List<PgRect>();
         var line = new System.Text.StringBuilder();
@@ -193,7 +194,9 @@ public abstract class ClientHarness : IAsyncLifetime
         void EndLine()
         {
             for (var at = line.ToString().IndexOf(text, StringComparison.Ordinal); at >= 0; at = line.ToString().IndexOf(text, at + 1, StringComparison.Ordinal))
-                found.Add(PgRect.FromMinMax(boxes[at].Position, boxes[at + text.Length - 1].BottomRight));
+                if (PgRect.FromMinMax(boxes[at].Position, boxes[at + text.Length - 1].BottomRight) is var shown
+                    && (within?.Contains(shown.Center) ?? true))
+                    found.Add(shown);
             line.Clear();
             boxes.Clear();
         }

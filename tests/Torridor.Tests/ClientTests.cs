@@ -238,16 +238,8 @@ public sealed class ClientTests : ClientHarness
     });
 
     /// <summary>Whether a project's card on the projects overview shows the text (an account has other cards).</summary>
-    private static bool CardReads(string project, string text)
-    {
-        bool IsOn(PgRect card, string shown)
-        {
-            for (var i = 0; Shown(shown, i) is { } at; i++)
-                if (card.Contains(at.Center)) return true;
-            return false;
-        }
-        return Find("project-card").Any(card => IsOn(card, project) && IsOn(card, text));
-    }
+    private static bool CardReads(string project, string text) =>
+        Find("project-card").Any(card => Shown(project, within: card) is not null && Shown(text, within: card) is not null);
 
     /// <summary>The app's updater, counting its runs and keeping its last answer.</summary>
     private sealed class Updates(IClientUpdater updater) : IClientUpdater

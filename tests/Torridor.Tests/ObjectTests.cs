@@ -216,7 +216,7 @@ public sealed class ObjectTests : ClientHarness
     /// </summary>
     private static async Task<PgRect> Shows(string name, string text, PgRect? within = null)
     {
-        bool Holds(PgRect element) => (within?.Contains(element.Center) ?? true) && Enumerable.Range(0, 9).Any(i => Shown(text, i) is { } at && element.Contains(at.Center));
+        bool Holds(PgRect element) => (within?.Contains(element.Center) ?? true) && Shown(text, within: element) is not null;
         for (PgRect? last = null; ; await Frame())
         {
             var found = Find(name).Where(Holds).Select(element => (PgRect?)element).FirstOrDefault();
@@ -234,6 +234,6 @@ public sealed class ObjectTests : ClientHarness
 
     /// <summary>The board's columns as they read: which of these texts each shows, top to bottom.</summary>
     private static string[] Columns(params string[] texts) => [.. Find("kanban-column").Select(column => string.Join(", ", texts
-        .Select(text => (text, at: Enumerable.Range(0, 9).Select(i => Shown(text, i)).FirstOrDefault(at => at is { } rect && column.Contains(rect.Center))))
+        .Select(text => (text, at: Shown(text, within: column)))
         .Where(shown => shown.at is not null).OrderBy(shown => shown.at!.Value.Y).Select(shown => shown.text)))];
 }
