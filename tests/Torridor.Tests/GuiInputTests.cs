@@ -107,17 +107,20 @@ public sealed class GuiInputTests : IDisposable
         Assert.Equal((1, 2), (chords, backspaces));
     }
 
-    /// <summary>A press followed by pointer moves queued before one frame is seen where it happened: the element
-    /// under the press takes it, not the one the pointer ended on; and a press made as the pointer comes onto an
-    /// element shown only while hovered goes to that element.</summary>
+    /// <summary>A press followed by pointer moves and a release queued before one frame is seen where it happened:
+    /// the element under the press takes it, not the one the pointer ended on, and drags it to where the release was;
+    /// and a press made as the pointer comes onto an element shown only while hovered goes to that element.</summary>
     [Fact]
     public void APressIsSeenWhereItHappenedThoughMovesComeWithItBeforeAFrame()
     {
         var relay = new InputRelay();
         int leftPresses = 0, rightPresses = 0, boxClicks = 0;
+        Vector2? dropped = null;
         void Frame() => gui.RunFrame(0.016, () =>
         {
-            if (gui.GetInteractable(new PgRect(0, 0, 100, 50)).OnPointerDown()) leftPresses++;
+            var left = gui.GetInteractable(new PgRect(0, 0, 100, 50));
+            if (left.OnPointerDown()) leftPresses++;
+            if (left.OnDragEnd()) dropped = gui.Input.MousePosition;
             var right = new PgRect(200, 0, 100, 50);
             if (gui.GetInteractable(right).OnPointerDown()) rightPresses++;
             // Over the right element, while the pointer is there.
@@ -136,7 +139,7 @@ public sealed class GuiInputTests : IDisposable
         Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 10)), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
             InputEvent.CreateSetCursorPosition(new Vector2(150, 10)), InputEvent.CreateSetCursorPosition(new Vector2(250, 10)),
             InputEvent.CreateMouseButtonUp(MouseButtons.Left), InputEvent.CreateSetCursorPosition(new Vector2(150, 10)));
-        Assert.Equal((1, 0), (leftPresses, rightPresses));
+        Assert.Equal((1, 0, new Vector2(250, 10)), (leftPresses, rightPresses, dropped));
         Send(InputEvent.CreateSetCursorPosition(new Vector2(250, 30)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
         Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
         Assert.Equal((1, 0, 1), (leftPresses, rightPresses, boxClicks));

@@ -23,9 +23,11 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
 
     public void Dispose() => host.Dispose();
 
+    /// <summary>Runs frames until the relay holds no input, as the program's frame scheduler does.</summary>
     private void Frame(Action onGui)
     {
-        host.RunUserFrame(onGui);
+        do host.RunUserFrame(onGui);
+        while (host.InputRelay.HasPendingInput());
         host.Present(haveFrame: true);
     }
 
@@ -50,9 +52,9 @@ public sealed unsafe class GuiSdlHostTests : IDisposable
             e.button.windowID = SDL_GetWindowID((SDL_Window*)host.Window.Handle);
             e.button.button = 1;
             e.button.down = down;
-            (e.button.x, e.button.y) = (30, down ? 20 : 70);
+            (e.button.x, e.button.y) = (30, down ? 39 : 41);
             SDL_PushEvent(&e);
-            // Released below the element: not a click yet.
+            // Released just below the element, too near to start a drag: not a click.
             while (PollEvent(out var polled)) host.HandleEvent(polled);
             Frame(OnGui);
         }

@@ -1,3 +1,4 @@
+using System.Numerics;
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
@@ -15,8 +16,8 @@ namespace Torridor.Tests;
 /// desktop program runs them against the server stand-in, with keys and text given to the window as a person types them.</summary>
 public sealed class WorkspaceTests : ClientHarness
 {
-    /// <summary>An object opened in a tab beside the search, and a split with a new tab in it, are the layout the
-    /// project opens with again after it is closed.</summary>
+    /// <summary>An object opened in a tab beside the search, then dragged in one quick motion to the pane's right edge,
+    /// splits the pane, and that is the layout the project opens with again after it is closed.</summary>
     [Fact]
     public Task TabsAndASplitAreKeptAcrossARestart() => OnMainThread(async () =>
     {
@@ -27,7 +28,12 @@ public sealed class WorkspaceTests : ClientHarness
         var workspace = project.Workspace!;
         workspace.Open(tag);
         await Until(() => workspace.Focused.TabCount == 2);
-        workspace.Split(workspace.Focused, Axis.X);
+        // The tag's tab dragged in one motion to the pane's right edge: pressed, moved and let go before a frame.
+        var tab = Find("tab")[1].Center;
+        await Frame(InputEvent.CreateSetCursorPosition(tab), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateSetCursorPosition(tab + new Vector2(20, 100)), InputEvent.CreateSetCursorPosition(new Vector2(1260, 400)),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        await Until(() => workspace.Root.Split is not null);
         var layout = Layout(workspace);
 
         app.ShowAllProjects();

@@ -212,22 +212,26 @@ public sealed class InputRelay : Queue<InputEvent>
 
     /// <summary>
     /// Applies the input one frame takes: up to the next press, key release or pointer move after
-    /// a press (a key or button going down), so that each press reaches a frame of its own, in
-    /// order, with the modifiers held and at the pointer position where it was pressed; a button
-    /// released in the frame it was pressed in still counts as pressed there. A press after the
-    /// pointer moved waits for the next frame, so the elements under the pointer (one shown on
-    /// hover, say) are laid out before it is hit-tested. The rest waits for the frames after it.
+    /// a press (a key or button going down), or the next press or pointer move after a button
+    /// release, so that each press and release reaches a frame of its own, in order, with the
+    /// modifiers held and at the pointer position where it happened; a button
+    /// released in the frame it was pressed in still counts as pressed there. A button pressed or
+    /// released after the pointer moved waits for the next frame, so the elements under the pointer
+    /// (one shown on hover, say) are laid out before a press is hit-tested, and a drag sees the
+    /// moves before its release. The rest waits for the frames after it.
     /// </summary>
     public void ApplyFrame(ref InputDevices devices)
     {
-        bool pressed = false, moved = false;
+        bool pressed = false, released = false, moved = false;
         while (TryPeek(out var e))
         {
             bool press = e.Kind is InputEventKind.KeyDown or InputEventKind.MouseButtonDown;
+            bool release = e.Kind == InputEventKind.MouseButtonUp;
             bool move = e.Kind == InputEventKind.SetCursorPosition && e.Position != devices.Mouse.Position;
-            if (pressed && (press || move || e.Kind == InputEventKind.KeyUp) || moved && e.Kind == InputEventKind.MouseButtonDown) break;
+            if (pressed && (press || move || e.Kind == InputEventKind.KeyUp) || released && (press || move) || moved && e.Kind is InputEventKind.MouseButtonDown or InputEventKind.MouseButtonUp) break;
             devices.Apply(Dequeue());
             pressed |= press;
+            released |= release;
             moved |= move;
         }
     }

@@ -219,10 +219,12 @@ sealed class Workspace
             return;
         if (!gui.Input.OnMouseHold(MouseButtons.Primary))
         {
-            // Release ends the drag; the payload is dropped first so drop targets see it before
-            // the tab moves.
+            // Release ends the drag after this frame, whose panels find the drop zone under the
+            // release (a drag begun in the last frame has none yet); the payload is dropped first
+            // so drop targets see it before the tab moves.
             gui.DragAndDrop.DropPayload<TabDragPayload>();
-            EndTabDrag(drag);
+            UpdateActiveTabDrag(gui, drag);
+            _projectScope.ManagedGui.RunAfterFrame(() => EndTabDrag(drag));
             return;
         }
 
