@@ -80,6 +80,28 @@ public sealed class GuiInputTests : IDisposable
         Assert.True(buttonFocused);
     }
 
+    /// <summary>A focused field keeps its focus when a note drawn before it, in a data scope of its own, goes away.</summary>
+    [Fact]
+    public void AFieldKeepsItsFocusWhenANoteBeforeItGoesAway()
+    {
+        bool note = true, focused = false;
+        void Frame() => gui.RunFrame(0.016, () =>
+        {
+            using (gui.EnterDataScope("note"))
+                if (note) gui.Node(100, 20);
+            using (gui.Node(100, 20).Enter())
+                focused = gui.CurrentNode.GetInteractable().MakeFocusable(Interactions.Keyboard).HasFocus();
+        });
+        Frame();
+        Send(InputEvent.CreateSetCursorPosition(new Vector2(10, 30)), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
+        Frame();
+        Assert.True(focused);
+        note = false;
+        Send(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        Frame();
+        Assert.True(focused);
+    }
+
     /// <summary>
     /// Keys a host queued before one frame reach the frames in order: a chord sees its modifier
     /// held, each of two presses of one key counts once, and the frame ends on a pass that shows

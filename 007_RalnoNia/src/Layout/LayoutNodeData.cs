@@ -42,6 +42,8 @@ public unsafe struct LayoutHierarchy
     public LayoutNodeData* LastChild;
     public LayoutNodeData* NextSibling;
     public int ChildCount;
+    /// <summary>The children made in the node's own data scope.</summary>
+    public int OwnScopeChildCount;
 }
 
 public enum LayoutPositioning
@@ -76,6 +78,8 @@ public unsafe struct LayoutNodeData
     public LayoutSystem* System;
     public TagId Name;
     public ulong Key;
+    /// <summary>The data scope the node was made in.</summary>
+    public nint Scope;
     public int StateAtCreation;
     public LayoutAxis X;
     public LayoutAxis Y;

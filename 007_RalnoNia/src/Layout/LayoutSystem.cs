@@ -46,7 +46,9 @@ public unsafe struct LayoutSystem
 
     /// <summary>
     /// A new node, last child of parent. Its key is its place in the tree and the data scope it was
-    /// made in; keyIndex, when given, stands for its place among its siblings.
+    /// made in; keyIndex, when given, stands for its place among its siblings. A node made in the
+    /// parent's own data scope counts its place among those siblings alone, so one drawn only at
+    /// times in a scope of its own (a note) leaves the keys of those after it alone.
     /// </summary>
     public LayoutNode CreateNode(LayoutNodeData* parent, int keyIndex = -1)
     {
@@ -55,8 +57,8 @@ public unsafe struct LayoutSystem
         // Nodes stack their children vertically unless told otherwise.
         node->FlowAxis = Axis.Y;
         node->StateAtCreation = Gui.State.GetState();
-        int index = parent != null ? parent->ComputedHierarchy.ChildCount : 0;
-        nint scope = (nint)Gui.InternalData.DataScopeSystem.CurrentScope;
+        nint scope = node->Scope = (nint)Gui.InternalData.DataScopeSystem.CurrentScope;
+        int index = parent == null ? 0 : scope == parent->Scope ? parent->ComputedHierarchy.OwnScopeChildCount++ : parent->ComputedHierarchy.ChildCount;
         node->Key = (ulong)HashCode.Combine(parent != null ? parent->Key : 0x5eedUL, keyIndex >= 0 ? keyIndex : index, scope) | 1UL;
         if (parent != null)
         {

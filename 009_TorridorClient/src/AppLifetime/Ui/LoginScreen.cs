@@ -75,14 +75,19 @@ internal static class LoginScreen
             gui, "login-form", form.Step == Step.SignIn ? UiText.SignIn : UiText.SetYourPassword,
             width: 340f))
         {
-            // The session-ended note gives way to a real error so the two don't stack.
-            if (form.Step == Step.SignIn && directory.SessionExpired && form.Error == null)
+            // The session-ended note gives way to a real error so the two don't stack. The notes
+            // are drawn in a data scope of their own, so the fields below keep their keys, and the
+            // focus, when a note goes.
+            using (gui.EnterDataScope("notes"))
             {
-                gui.DrawHint(UiText.SessionEnded, Colors.TextHint);
-            }
-            if (form.Info != null)
-            {
-                gui.DrawHint(form.Info, Colors.TextHint);
+                if (form.Step == Step.SignIn && directory.SessionExpired && form.Error == null)
+                {
+                    gui.DrawHint(UiText.SessionEnded, Colors.TextHint);
+                }
+                if (form.Info != null)
+                {
+                    gui.DrawHint(form.Info, Colors.TextHint);
+                }
             }
 
             Control<string> emailInput = gui.DrawLabeledInput(
