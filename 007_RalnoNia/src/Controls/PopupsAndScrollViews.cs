@@ -62,8 +62,18 @@ public unsafe struct PopupData
     public Gui Gui;
     public bool IsOpen;
     public int Depth;
-    /// <summary>The popup's own interactable, as last entered.</summary>
-    public Interactable Self;
+    Interactable self;
+    ulong selfPass;
+
+    /// <summary>
+    /// The popup's own interactable, as entered in this pass or the last (whose elements are still
+    /// kept); none once it was not entered for longer, as its element is freed by then.
+    /// </summary>
+    public Interactable Self
+    {
+        readonly get => Gui.State.CompletedPassCount - selfPass <= 1 ? self : default;
+        set => (self, selfPass) = (value, Gui.State.CompletedPassCount);
+    }
 }
 
 public unsafe partial struct Popup
