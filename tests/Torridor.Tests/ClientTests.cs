@@ -41,6 +41,22 @@ public sealed class ClientTests : ClientHarness
         Assert.Equal("Garden shed", app.FindProject(created.ProjectId)?.Name);
     });
 
+    /// <summary>Switched to on the avatar's menu while a project is open, another account on the device starts on its
+    /// own projects, not in the project the first left open.</summary>
+    [Fact]
+    public Task AnAccountSwitchedToWithAProjectOpenStartsOnItsOwnProjects() => OnMainThread(async () =>
+    {
+        var store = new FileDeviceStore(Path.Combine(Folder, "device"));
+        Assert.Null(await new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store).Login("bob@example.com", "bobbobbob"));
+        var app = await SignIn();
+        await NewProject(app);
+
+        await Click(Find("user-avatar")[0]);
+        await Click("bob@example.com");
+        await Until(() => app.CurrentUser?.Name == "Bob");
+        Assert.Null(app.Project);
+    });
+
     /// <summary>An edit the open project's autosaver saves reaches the same project open on another device.</summary>
     [Fact]
     public Task AnEditTheAutosaverSavesReachesAnotherClientThatHasTheProjectOpen() => OnMainThread(async () =>

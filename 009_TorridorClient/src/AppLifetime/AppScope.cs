@@ -63,6 +63,8 @@ internal sealed class AppScope : ISettingStores
 	public ProjectScope? Project { get; private set; }
 	public Guid? StartProject;
 	public string? StartLink;
+	/// <summary>The account that left <see cref="StartProject"/> open, if one did.</summary>
+	private Guid? _startAccount;
 
 	/// <summary>
 	/// The app's back and forward stacks, across projects.
@@ -445,8 +447,8 @@ internal sealed class AppScope : ISettingStores
 	/// then it closes along with the meta project.</summary>
 	private void LeaveAccount()
 	{
-		// Remembered before closing, so the same project reopens after signing in again.
-		if (Project is { } project) StartProject = project.ProjectId;
+		// Remembered before closing, so the same project reopens after signing in again to this account.
+		if (Project is { } project) (StartProject, _startAccount) = (project.ProjectId, Directory.Account?.AccountId);
 		CloseProject();
 		CloseMeta();
 	}
@@ -626,7 +628,10 @@ internal sealed class AppScope : ISettingStores
 			}, BlobCache, LastOpenKey(ProjectIds.Meta), MessageLog.For("Meta"));
 			Meta = new MetaProject(sync, Notifications);
 			// Opening the last project applies only when nothing else was asked to start, such as
-			// a handed-over link or the project open before leaving an account.
+			// a handed-over link or the project open before leaving this account; another account
+			// starts from its own last project.
+			if (_startAccount is { } left && left != Directory.Account?.AccountId) StartProject = null;
+			_startAccount = null;
 			if (OpensLastProject && StartProject is null)
 				StartProject = Directory.LastProject;
 		}
