@@ -64,8 +64,8 @@ public sealed class ObjectTests : ClientHarness
     });
 
     /// <summary>
-    /// Rename on a search result's menu edits its name in place; Escape puts the old name back and saves nothing, and a
-    /// name typed and kept with Enter is saved.
+    /// Rename on a search result's menu edits its name in place: a name typed and kept with Enter is saved, and Escape
+    /// keeps the name as it was and saves nothing, also when the name typed no longer matches the search.
     /// </summary>
     [Fact]
     public Task EscapeInAnInlineRenameKeepsTheOldName() => OnMainThread(async () =>
@@ -80,19 +80,19 @@ public sealed class ObjectTests : ClientHarness
         await Until(() => Find("row").Count == 1);
         await Click(Find("row")[0], MouseButtons.Right);
         await Click(UiText.Rename);
-        await Type(" old");
-        Assert.Equal("Tools old", Name());
-        await Press(Key.Escape);
-        await Frame();
-        Assert.Equal("Tools", Name());
-        Assert.False(project.Sync.HasUnsavedChanges());
-
-        await Click(Find("row")[0], MouseButtons.Right);
-        await Click(UiText.Rename);
         await Type(" and pots");
         await Press(Key.Enter);
         await Until(() => !project.Sync.HasUnsavedChanges());
         Assert.Equal("Tools and pots", Name());
+
+        await Click(Find("row")[0], MouseButtons.Right);
+        await Click(UiText.Rename);
+        await Press(Key.LeftCtrl, Key.A);
+        await Type("Zap");
+        await Press(Key.Escape);
+        await Frame();
+        Assert.Equal("Tools and pots", Name());
+        Assert.False(project.Sync.HasUnsavedChanges());
     });
 
     /// <summary>

@@ -12,13 +12,14 @@ public sealed class InlineEdit
     public Guid ObjId;
     public Guid FldId;
 
-    /// <summary>Runs on Escape, after the field's text has been put back.</summary>
+    /// <summary>Runs on Escape, the field's text left as it was.</summary>
     public Action? OnCancel;
 }
 
 /// <summary>
-/// Draws the running <see cref="InlineEdit"/> of a view as a text box. Typing writes the field as it goes;
-/// Enter or leaving the box keeps the text and saves, Escape puts the old text back and cancels.
+/// Draws the running <see cref="InlineEdit"/> of a view as a text box. Enter or leaving the box writes the
+/// typed text to the field and saves, Escape leaves the old text and cancels; the field is written only
+/// then, so a row that a filtered list shows for its text stays in the list while it is typed.
 /// </summary>
 internal sealed class InlineEditor
 {
@@ -67,13 +68,11 @@ internal sealed class InlineEditor
         if (input.Changed)
         {
             _text = input.Value;
-            session.SetStringFldValue(edit.ObjId, edit.FldId, _text);
         }
 
         // The text box gives up its focus on Escape, so an Escape it lost the focus to counts too.
         if (actable.OnKeyDown(Key.Escape, KeyPropagationSettings.WhenBoxing) || actable.OnLostFocus() && gui.Input.OnKeyDown(Key.Escape))
         {
-            session.SetStringFldValue(edit.ObjId, edit.FldId, _original);
             End();
             edit.OnCancel?.Invoke();
             return;
@@ -81,6 +80,7 @@ internal sealed class InlineEditor
 
         if (actable.OnKeyDown(Key.Enter, KeyPropagationSettings.WhenBoxing) || actable.OnLostFocus())
         {
+            session.SetStringFldValue(edit.ObjId, edit.FldId, _text);
             End();
             ClientData.TrySave();
         }
