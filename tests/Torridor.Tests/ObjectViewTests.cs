@@ -9,6 +9,7 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
+using Torridor.Ui.Host;
 
 namespace Torridor.Tests;
 
@@ -64,4 +65,29 @@ public sealed class ObjectViewTests : ClientHarness
         await Until(() => project.Session.GetObjFromGuid<View>(beds)!.Value.Kind == View.KindEnum.Grid && !project.Sync.HasUnsavedChanges());
         await Until(() => Shown("Beds") is { } shown && grid.Contains(shown.Center));
     });
+
+    /// <summary>A search's live query, drawn on every frame, stays subscribed over a pause of the frames longer than the
+    /// 5 seconds the sweep keeps an unused query: the frames after it ask the server for no query anew.</summary>
+    [Fact]
+    public Task ALiveQueryInUseOutlastsAPauseOfTheFrames() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        new Tag(project.Session) { Name = "Tools" };
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        await Press(Key.LeftCtrl, Key.F);
+        await Type("Tools");
+        await Until(() => Find("row").Count == 1);
+        var held = project.Sync.LiveQueries.All().Select(query => query.Id).ToHashSet();
+
+        ClientInstance.Current.Time = new After(TimeSpan.FromSeconds(6));
+        await Frame();
+        await Frame();
+        Assert.Subset(held, project.Sync.LiveQueries.All().Select(query => query.Id).ToHashSet());
+    });
+
+    /// <summary>The system's clock run on, as it is once the frames have paused that long.</summary>
+    private sealed class After(TimeSpan pause) : TimeProvider
+    {
+        public override long GetTimestamp() => base.GetTimestamp() + (long)(pause.TotalSeconds * TimestampFrequency);
+    }
 }

@@ -31,9 +31,9 @@ internal sealed class LiveQueries
             // later through Apply.
             sm.Context.RunAsync(() => SubscribeAsync(entry));
         }
-        // Stamps with the last sweep time rather than the clock, so a query used every frame
-        // survives while one unused for over 5 seconds after a sweep is dropped.
-        entry.LastUsed = _sweptAt;
+        // Stamped with the clock, so a query used in a pass survives that pass's sweep however long
+        // the app sat idle before it, while one unused for over 5 seconds is dropped.
+        entry.LastUsed = Torridor.Ui.Host.ClientData.Time.GetTimestamp();
         return (entry.Result, entry.Version);
     }
 
