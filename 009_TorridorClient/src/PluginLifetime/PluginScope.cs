@@ -112,8 +112,7 @@ internal sealed class PluginScope : IDisposable
     /// and of the sidebar entries.</summary>
     public void InitializeUi(ProjectScope projectScope)
     {
-        // Not done in the constructor; CommandPalette and Popups stay null until this runs, and
-        // Dispose relies on Popups being set.
+        // Not done in the constructor; CommandPalette and Popups stay null until this runs.
         CommandPalette = new CommandPalette(projectScope);
         Popups = new PanelPopups(projectScope.ManagedGui);
         foreach (TabPanel tab in projectScope.Workspace.TabPanels())
