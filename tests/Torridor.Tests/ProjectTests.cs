@@ -218,17 +218,17 @@ public sealed class ProjectTests : ClientHarness
     });
 
     /// <summary>On the shortcuts page, with no project open, a command's row clicked and new keys pressed rebinds it
-    /// in the store the page waits on.</summary>
+    /// to those keys in the store the page waits on.</summary>
     [Fact]
     public Task AShortcutReboundOnTheShortcutsPageIsStored() => OnMainThread(async () =>
     {
-        var app = await SignIn();
+        await SignIn();
         await OpenSettings(UiText.Shortcuts);
         await Click(UiText.SearchActions);
         await Type("objects");
         await Click(UiText.SearchObjects);
         await Press(Key.LeftCtrl, Key.K);
-        Assert.Contains(ShortcutActions.SearchObjects.Id, app.For(SettingScope.Session)?.Get(DirectoryModelSettings.Shortcuts.Key, true));
+        Assert.Equal(["Ctrl+K"], ClientData.GetSetting(DirectoryModelSettings.Shortcuts)?.GetValueOrDefault(ShortcutActions.SearchObjects.Id));
     });
 
     /// <summary>
