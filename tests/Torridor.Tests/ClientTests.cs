@@ -57,6 +57,20 @@ public sealed class ClientTests : ClientHarness
         Assert.Null(app.Project);
     });
 
+    /// <summary>With the theme left at Follow system, a change of the system's theme that the desktop host reports
+    /// changes the colours the app draws with.</summary>
+    [Fact]
+    public Task TheColoursFollowAChangeOfTheSystemsTheme() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        Assert.Equal(AppScope.FollowSystem, app.Theme);
+        var light = Colors.Surface;
+
+        // As the desktop program does on SDL's SystemThemeChanged.
+        app.SystemTheme = ThemeKind.Dark;
+        await Until(() => Colors.Surface != light);
+    });
+
     /// <summary>An edit the open project's autosaver saves reaches the same project open on another device.</summary>
     [Fact]
     public Task AnEditTheAutosaverSavesReachesAnotherClientThatHasTheProjectOpen() => OnMainThread(async () =>

@@ -3,6 +3,7 @@ using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
 using Torridor.BaseModel.Values;
+using Torridor.Client.AppLifetime;
 using Torridor.Client.AppLifetime.Ui;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Data;
@@ -93,6 +94,25 @@ public sealed class ObjectTests : ClientHarness
         await Frame();
         Assert.Equal("Tools and pots", Name());
         Assert.False(project.Sync.HasUnsavedChanges());
+    });
+
+    /// <summary>Open in's Browser on a search result's menu hands the browser the object's web link on the server.</summary>
+    [Fact]
+    public Task OpenInBrowserHandsTheBrowserTheObjectsLink() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var browser = new Browser();
+        project.AppScope.OtherClient = browser;
+        var tag = new Tag(project.Session) { Name = "Tools" }.ObjId;
+        await Until(() => !project.Sync.HasUnsavedChanges());
+
+        await Press(Key.LeftCtrl, Key.F);
+        await Type("Tools");
+        await Until(() => Find("row").Count == 1);
+        await Click(Find("row")[0], MouseButtons.Right);
+        await Click(UiText.OpenIn);
+        await Click(UiText.Browser);
+        Assert.Equal([$"{Address.GetLeftPart(UriPartial.Authority)}/p/{project.ProjectId}/{RouteLinks.Link(new ObjectRoute(tag))}"], browser.Opened);
     });
 
     /// <summary>
@@ -236,4 +256,14 @@ public sealed class ObjectTests : ClientHarness
     private static string[] Columns(params string[] texts) => [.. Find("kanban-column").Select(column => string.Join(", ", texts
         .Select(text => (text, at: Shown(text, within: column)))
         .Where(shown => shown.at is not null).OrderBy(shown => shown.at!.Value.Y).Select(shown => shown.text)))];
+
+    /// <summary>The browser the desktop program opens links in, keeping the links it is handed.</summary>
+    private sealed class Browser : IOtherClient
+    {
+        public readonly List<string> Opened = [];
+        public string Name => UiText.Browser;
+        public string OpenTitle => UiText.OpenInBrowser;
+        public bool IsDesktopApp => false;
+        public void Open(string link) => Opened.Add(link);
+    }
 }
