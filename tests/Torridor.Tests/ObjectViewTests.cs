@@ -39,7 +39,8 @@ public sealed class ObjectViewTests : ClientHarness
         return BaseModelDatabase.CreateEmptyClientDb(ModelCollection.Create([BaseModelPlugin.ReadModelDocument(), local], resolver), resolver);
     }
 
-    /// <summary>A card of a project's board dragged onto another column takes that column's value, and it is saved.</summary>
+    /// <summary>A card of a project's board dragged in one quick motion onto another column takes that column's value,
+    /// and it is saved.</summary>
     [Fact]
     public Task ACardDroppedOnAnotherColumnTakesThatColumnsValue() => OnMainThread(async () =>
     {
@@ -57,10 +58,10 @@ public sealed class ObjectViewTests : ClientHarness
         await Until(() => Shown("Beds") is not null && Shown("Grid") is not null);
         var card = Find("kanban-card").Single(card => card.Contains(Shown("Beds")!.Value.Center));
         var grid = Find("kanban-column").Single(column => column.Contains(Shown("Grid")!.Value.Center));
-        await Frame(InputEvent.CreateSetCursorPosition(card.Center), InputEvent.CreateMouseButtonDown(MouseButtons.Left));
-        await Frame(InputEvent.CreateSetCursorPosition(card.Center + new Vector2(20, 20)));
-        await Frame(InputEvent.CreateSetCursorPosition(grid.Center));
-        await Frame(InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        // Dragged in one motion: pressed, moved and let go before a frame.
+        await Frame(InputEvent.CreateSetCursorPosition(card.Center), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            InputEvent.CreateSetCursorPosition(card.Center + new Vector2(20, 20)), InputEvent.CreateSetCursorPosition(grid.Center),
+            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
 
         await Until(() => project.Session.GetObjFromGuid<View>(beds)!.Value.Kind == View.KindEnum.Grid && !project.Sync.HasUnsavedChanges());
         await Until(() => Shown("Beds") is { } shown && grid.Contains(shown.Center));
