@@ -72,6 +72,23 @@ public sealed class WorkspaceTests : ClientHarness
         Assert.Equal(count, tabs.TabCount);
     });
 
+    /// <summary>A click on the tab menu's Open in, whose submenu the first click opened, leaves the submenu open.</summary>
+    [Fact]
+    public Task AClickOnTheEntryOfAnOpenSubmenuLeavesItOpen() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        project.Workspace!.Open(new Tag(project.Session) { Name = "Tools" });
+        // The new tab's header widens from nothing as it comes.
+        await Until(() => Find("tab") is [_, { Width: > 50 }]);
+        await Click(Find("tab")[1], MouseButtons.Right);
+        await Click(UiText.OpenIn);
+        await Until(() => Find("context-submenu").Count == 1);
+        // A quick click, pressed and let go in one frame.
+        await Frame(InputEvent.CreateMouseButtonDown(MouseButtons.Left), InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        await Frame();
+        Assert.Single(Find("context-submenu"));
+    });
+
     /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it.</summary>
     [Fact]
     public Task ACommandTypedIntoThePaletteRuns() => OnMainThread(async () =>

@@ -197,6 +197,7 @@ internal sealed class ContextMenu(ManagedGui managedGui)
         var pointer = gui.Input.MousePosition;
         var activated = false;
         var openedNode = default(LayoutNode);
+        var openedHovered = false;
         ContextMenuEntry[]? openedChildren = null;
         using (gui.Node().Width(Size.Expand())
             .Padding(12, 12, 8, 8)
@@ -241,6 +242,7 @@ internal sealed class ContextMenu(ManagedGui managedGui)
                 {
                     openedNode = gui.CurrentNode;
                     openedChildren = entry.Children;
+                    openedHovered = hovered;
                     // Hovering the entry that anchors the open submenu refreshes its aim point.
                     if (hovered) _openPath[depth] = _openPath[depth] with { Aim = pointer };
                 }
@@ -284,11 +286,12 @@ internal sealed class ContextMenu(ManagedGui managedGui)
         // same loop may then have closed the path.
         if (openedChildren is not null && _openPath.Count > depth)
         {
+            // A click on the entry that anchors the submenu is no click outside it.
             using var subScope = submenu.Enter(
                 PopupPlacement.Anchored(openedNode, 1, 0, 0, 0).Offset(12, -9),
                 Size.Fit,
                 Size.Fit,
-                PopupBehavior.CloseOnClickOutside | PopupBehavior.CloseOnEscape);
+                (openedHovered ? PopupBehavior.None : PopupBehavior.CloseOnClickOutside) | PopupBehavior.CloseOnEscape);
             // Each frame stores the submenu's rectangle, and while the pointer is over the submenu
             // it also refreshes the aim point, both for AimsAtSubmenu next frame.
             var info = _openPath[depth];
