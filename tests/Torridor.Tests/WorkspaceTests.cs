@@ -1,3 +1,4 @@
+using System.Numerics;
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.BaseModel.Routes;
@@ -87,6 +88,31 @@ public sealed class WorkspaceTests : ClientHarness
         await Frame(InputEvent.CreateMouseButtonDown(MouseButtons.Left), InputEvent.CreateMouseButtonUp(MouseButtons.Left));
         await Frame();
         Assert.Single(Find("context-submenu"));
+    });
+
+    /// <summary>The wheel over a tab bar too long for its pane scrolls it back to the first tab while the last is active.</summary>
+    [Fact]
+    public Task TheWheelScrollsTheTabBarAwayFromTheActiveTab() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        await Until(() => Find("tab").Count == 1);
+        var first = Find("tab")[0];
+        for (var i = 0; i < 12; i++)
+            project.Workspace!.Open(new Tag(project.Session) { Name = $"Garden tool {i}" });
+        await Until(() => Find("tab").Count == 13);
+        // The new tabs widen from nothing, and the bar follows the last, active one.
+        float width;
+        do
+        {
+            width = Find("tab")[^1].Width;
+            await Frame();
+        } while (Find("tab")[^1].Width != width);
+        Assert.True(Find("tab")[0].X < first.X);
+
+        await Frame(InputEvent.CreateSetCursorPosition(first.Center), InputEvent.CreateScroll(new Vector2(0, 50)));
+        await Frame();
+        await Frame();
+        Assert.Equal(first.X, Find("tab")[0].X, 0.5f);
     });
 
     /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it.</summary>

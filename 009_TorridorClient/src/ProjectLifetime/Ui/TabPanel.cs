@@ -566,7 +566,7 @@ internal class TabPanel
                     if (incoming is not null && incoming.InsertIndex >= _tabs.Count)
                         DrawPreviewHeader(gui, incoming, out liftedRect, out previewRect);
 
-                    KeepActiveTabInView(gui, tabScrollView.ScrollView, activeTabRect, drag);
+                    KeepActiveTabInView(gui, tabScrollView.ScrollView, activeTabRect, _tabs.Count > 0 ? tabRects[0] : default, drag);
 
                     // The rect is shifted into content coordinates for the island drawn in the tab
                     // body below.
@@ -660,7 +660,7 @@ internal class TabPanel
 
     /// Scrolls the active tab's header into view after switching tabs, when the
     /// tab bar's width changes, or when the active tab moves.
-    void KeepActiveTabInView(Gui gui, ScrollView scrollView, PgRect activeTabRect, TabDrag? drag)
+    void KeepActiveTabInView(Gui gui, ScrollView scrollView, PgRect activeTabRect, PgRect firstTabRect, TabDrag? drag)
     {
         // Only the first layout pass of a frame updates the remembered width and rect. Later
         // passes would see the values just stored and miss a change.
@@ -671,14 +671,18 @@ internal class TabPanel
 
         var tabBarWidth = scrollView.ContainerNode.Rect.Width;
         var tabBarWidthChanged = tabBarWidth != _lastTabBarWidth;
-        var activeTabMoved = activeTabRect != _lastActiveTabRect;
+        // The layout places the tabs scrolled, so the active tab's place in the bar is measured
+        // from the first tab, which a scroll moves as much (but for rounding).
+        var activeTabPlace = activeTabRect.AddPosition(-firstTabRect.Position);
+        var activeTabMoved = Vector2.Distance(activeTabPlace.Position, _lastActiveTabRect.Position) > 0.5f
+            || activeTabPlace.Size != _lastActiveTabRect.Size;
         // The view scrolls on a tab switch, on a resize, or when the active rect moves, for
         // example after a reorder. It scrolls the least amount, with a 20 margin on each side.
         if (_scrollActiveTabIntoView || tabBarWidthChanged || activeTabMoved)
             scrollView.ScrollLeastAmountToMakeRectVisible(activeTabRect, 20, 20);
         _scrollActiveTabIntoView = false;
         _lastTabBarWidth = tabBarWidth;
-        _lastActiveTabRect = activeTabRect;
+        _lastActiveTabRect = activeTabPlace;
     }
 
     public static void DrawFloatingTabBackground(Gui gui)
