@@ -15,12 +15,12 @@ public sealed class GuiCoreTests : IDisposable
 
     public void Dispose() => gui.Dispose();
 
-    /// <summary>Nested nodes get the rects their layout rules give: fixed, expanding by weight up to a maximum, clamped
-    /// and wrapped.</summary>
+    /// <summary>Nested nodes get the rects their layout rules give: fixed, expanding by weight up to a maximum, clamped,
+    /// wrapped, and fitting their content up to the space the others leave.</summary>
     [Fact]
     public void NestedNodesGetTheRectsOfTheLayoutRules()
     {
-        LayoutNode fixedChild = default, expandOne = default, expandThree = default, clamped = default, wrapping = default;
+        LayoutNode fixedChild = default, expandOne = default, expandThree = default, clamped = default, wrapping = default, fitting = default;
         var wrapped = new LayoutNode[3];
         gui.RunFrame(0.016, () =>
         {
@@ -38,6 +38,9 @@ public sealed class GuiCoreTests : IDisposable
                 for (int i = 0; i < 3; i++)
                     wrapped[i] = gui.Node(40, 20);
             }
+            fitting = gui.Node().Width(50).MaxHeight(Size.Expand());
+            using (fitting.Enter())
+                gui.Node(10, 400);
         });
 
         Assert.Equal(new PgRect(5, 5, 50, 20), fixedChild.Rect);
@@ -47,6 +50,7 @@ public sealed class GuiCoreTests : IDisposable
         Assert.Equal(new PgRect(0, 130, 100, 50), wrapping.Rect);
         Assert.Equal(new PgRect(50, 130, 40, 20), wrapped[1].Rect);
         Assert.Equal(new PgRect(0, 160, 40, 20), wrapped[2].Rect);
+        Assert.Equal(new PgRect(0, 180, 50, 120), fitting.Rect);
     }
 
     /// <summary>A frame runs a second pass when its layout asks for one, and a pass requested on every pass stops at

@@ -127,7 +127,9 @@ public sealed class ObjectTests : ClientHarness
         await Until(() => Shown("Beds") is not null);
         var picker = Find("panel-popup").Single();
         var shedsRow = await Shows("row", "Sheds", picker);
-        var box = Assert.Single(Find("checkbox"), box => shedsRow.Contains(box.Center));
+        // The row's own checkbox stands before its name; the page's, under the picker, may lie in the row too.
+        var name = Shown("Sheds", within: shedsRow)!.Value;
+        var box = Assert.Single(Find("checkbox"), box => shedsRow.Contains(box.Center) && box.Right < name.Left);
         await Click(shedsRow);
         // Beds by the checkbox its row shows under the pointer.
         var bedsRow = await Shows("row", "Beds", picker);

@@ -230,6 +230,14 @@ public unsafe struct LayoutSolver
             }
             var line = items[first..end];
             float free = contentMain - used;
+            // A child whose max is Expand takes no more than the space the others leave it.
+            foreach (ref var item in line)
+            {
+                if (free >= 0f || !item.Frozen || item.Node->GetAxis(main).Properties.MaxSize.Type != SizeMode.Expand) continue;
+                float fitted = Clamp(item.Node, main, item.Main + free, contentMain);
+                free += item.Main - fitted;
+                item.Main = fitted;
+            }
             Distribute(line, ref free);
 
             // Cross sizes; a wrapped line is as thick as its thickest child.
