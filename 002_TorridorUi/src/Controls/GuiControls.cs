@@ -221,6 +221,8 @@ public static partial class GuiControls
                 // Shown to the right of the node with a 3 px gap.
                 using var ignored = ControlCore.GetPopup(gui)
                     .Enter(PopupPlacement.RightOf(layoutNode).Offset(3f, 0f));
+                // Kept on screen, it may cover the node; the pointer still reaches the node.
+                ignored.Interactable.PassThroughPropagation();
                 using var _ = gui.Node().Height(32).PaddingX(10).FlowX().Gap(5).ContentAlignY(0.5f).Enter();
                 // The shadow rect is inset 10 px at the bottom so the offset shadow stays under
                 // the tooltip rather than spilling below it.
