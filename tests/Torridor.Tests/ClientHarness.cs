@@ -242,6 +242,12 @@ public abstract class ClientHarness : IAsyncLifetime
         await Frame(InputEvent.CreateMouseButtonUp(button));
     }
 
+    /// <summary>Drags in one quick motion: pressed at the first point, moved through the others and let go at the last,
+    /// all given to the window before a frame.</summary>
+    private protected static Task Drag(params Vector2[] path) =>
+        Frame([InputEvent.CreateSetCursorPosition(path[0]), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
+            .. path[1..].Select(InputEvent.CreateSetCursorPosition), InputEvent.CreateMouseButtonUp(MouseButtons.Left)]);
+
     // Gives up with the job, when the main thread's pump times out.
     protected static async Task Until(Func<bool> condition)
     {

@@ -58,10 +58,7 @@ public sealed class ObjectViewTests : ClientHarness
         await Until(() => Shown("Beds") is not null && Shown("Grid") is not null);
         var card = Find("kanban-card").Single(card => card.Contains(Shown("Beds")!.Value.Center));
         var grid = Find("kanban-column").Single(column => column.Contains(Shown("Grid")!.Value.Center));
-        // Dragged in one motion: pressed, moved and let go before a frame.
-        await Frame(InputEvent.CreateSetCursorPosition(card.Center), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
-            InputEvent.CreateSetCursorPosition(card.Center + new Vector2(20, 20)), InputEvent.CreateSetCursorPosition(grid.Center),
-            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        await Drag(card.Center, card.Center + new Vector2(20, 20), grid.Center);
 
         await Until(() => project.Session.GetObjFromGuid<View>(beds)!.Value.Kind == View.KindEnum.Grid && !project.Sync.HasUnsavedChanges());
         await Until(() => Shown("Beds") is { } shown && grid.Contains(shown.Center));

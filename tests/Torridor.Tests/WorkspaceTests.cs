@@ -28,11 +28,9 @@ public sealed class WorkspaceTests : ClientHarness
         var workspace = project.Workspace!;
         workspace.Open(tag);
         await Until(() => workspace.Focused.TabCount == 2);
-        // The tag's tab dragged in one motion to the pane's right edge: pressed, moved and let go before a frame.
+        // The tag's tab dragged in one quick motion to the pane's right edge.
         var tab = Find("tab")[1].Center;
-        await Frame(InputEvent.CreateSetCursorPosition(tab), InputEvent.CreateMouseButtonDown(MouseButtons.Left),
-            InputEvent.CreateSetCursorPosition(tab + new Vector2(20, 100)), InputEvent.CreateSetCursorPosition(new Vector2(1260, 400)),
-            InputEvent.CreateMouseButtonUp(MouseButtons.Left));
+        await Drag(tab, tab + new Vector2(20, 100), new Vector2(1260, 400));
         await Until(() => workspace.Root.Split is not null);
         var layout = Layout(workspace);
 

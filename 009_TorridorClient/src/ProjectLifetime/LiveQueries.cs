@@ -10,7 +10,6 @@ namespace Torridor.Client.ProjectLifetime;
 internal sealed class LiveQueries
 {
     private ProjectSync sm;
-    private long _sweptAt;
     private readonly Dictionary<string, Entry> _byKey = new Dictionary<string, Entry>();
     private readonly Dictionary<Guid, Entry> _byId = new Dictionary<Guid, Entry>();
     private int _version;
@@ -18,7 +17,6 @@ internal sealed class LiveQueries
     public LiveQueries(ProjectSync sync)
     {
         this.sm = sync;
-        _sweptAt = Torridor.Ui.Host.ClientData.Time.GetTimestamp();
     }
 
     // Synchronous: installs this query if the view is new, hands back the current result.
@@ -100,11 +98,11 @@ internal sealed class LiveQueries
     public void Sweep()
     {
         var clock = Torridor.Ui.Host.ClientData.Time;
-        _sweptAt = clock.GetTimestamp();
+        var sweptAt = clock.GetTimestamp();
         List<Entry>? stale = null;
         foreach (var entry in _byId.Values)
         {
-            if (!entry.Pinned && clock.GetElapsedTime(entry.LastUsed, _sweptAt) > TimeSpan.FromSeconds(5))
+            if (!entry.Pinned && clock.GetElapsedTime(entry.LastUsed, sweptAt) > TimeSpan.FromSeconds(5))
             {
                 (stale ??= new List<Entry>()).Add(entry);
             }
