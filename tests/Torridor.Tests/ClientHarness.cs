@@ -28,7 +28,8 @@ public abstract class ClientHarness : IAsyncLifetime
     protected string Folder = null!;
     /// <summary>The app whose frames run; the first app <see cref="Start"/>s.</summary>
     private protected AppScope? App;
-    private readonly List<AppScope> _apps = [];
+    /// <summary>The apps quit once the frames have stopped, which would otherwise open a quit app's meta project again.</summary>
+    private protected readonly List<AppScope> Apps = [];
     private readonly List<ProjectScope> _loaded = [];
 
     public async Task InitializeAsync()
@@ -70,7 +71,7 @@ public abstract class ClientHarness : IAsyncLifetime
     {
         var app = new AppScope(directory, new RemoteProjectServer(directory, Address, BuildVersion.Current),
             SynchronizationContext.Current!, store) { LocalFolder = Path.Combine(Folder, "local") };
-        _apps.Add(app);
+        Apps.Add(app);
         if (App is null)
         {
             ClientData.InstallSettings(App = app);
@@ -300,7 +301,7 @@ public abstract class ClientHarness : IAsyncLifetime
             finally
             {
                 _loaded.ForEach(ProjectLoader.Close);
-                _apps.ForEach(app => app.Quit());
+                Apps.ForEach(app => app.Quit());
                 Input.Clear();
                 gui.Dispose();
                 Logging.LogFlags = flags;

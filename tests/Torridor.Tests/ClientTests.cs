@@ -200,22 +200,16 @@ public sealed class ClientTests : ClientHarness
         Assert.Null(await directory.Login("ada@example.com", "lovelace-1843"));
         var updater = new Updates(new DesktopUpdater(directory));
         var app = App = new AppScope(directory, new RemoteProjectServer(directory, Address, "0.0.1"), SynchronizationContext.Current!, store);
+        Apps.Add(app);
         app.Updater = updater;
         ClientData.InstallSettings(app);
-        try
-        {
-            app.UpdateMeta();
-            await Until(() => Shown(UiText.TryAgain) is not null);
-            Assert.NotNull(Shown(UiText.ServerRunsVersion(BuildVersion.Current)));
-            Assert.All(updater.Error!.Split(' '), word => Assert.NotNull(Shown(word)));
+        app.UpdateMeta();
+        await Until(() => Shown(UiText.TryAgain) is not null);
+        Assert.NotNull(Shown(UiText.ServerRunsVersion(BuildVersion.Current)));
+        Assert.All(updater.Error!.Split(' '), word => Assert.NotNull(Shown(word)));
 
-            await Click(UiText.TryAgain);
-            await Until(() => updater.Runs == 2 && Shown(UiText.TryAgain) is not null);
-        }
-        finally
-        {
-            app.Quit();
-        }
+        await Click(UiText.TryAgain);
+        await Until(() => updater.Runs == 2 && Shown(UiText.TryAgain) is not null);
     });
 
     /// <summary>
