@@ -1,3 +1,4 @@
+using System.Numerics;
 using Microsoft.Extensions.Logging;
 using RalnoNia;
 using Torridor.BaseModel;
@@ -94,13 +95,20 @@ public sealed class ProjectTests : ClientHarness
         await Click(UiText.Widget);
         await Click(BaseModelText.CountWidget);
         await Until(() => Find("command-palette").Count == 0);
+        await Press(Key.Escape);
+        await Click(UiText.Widget);
+        await Click(BaseModelText.Commands);
+        await Until(() => Find("command-palette").Count == 0);
+        // The count, half the grid wide in the first row, is dragged by its body into the second column.
+        var count = Shown("Counter")!.Value.Center;
+        await Drag(count, count + new Vector2(300, 0), count + new Vector2(600, 0));
         await Click(UiText.Done);
         await Until(() => !project.Sync.HasUnsavedChanges());
 
         await Until(() => theirs.Session.GetObjFromGuid<Dashboard>(dashboard) is { JsonData.Length: > 0 });
         var reopened = (ILayoutSource)PanelUri.PanelFromUri(link, theirs)!;
-        var block = Assert.Single(Assert.Single(BlockLayoutView.LoadVariants(reopened.Json)).Blocks);
-        Assert.Equal(widget.Declaration.Id, block.LayoutControl.ControlId);
+        var block = Assert.Single(BlockLayoutView.LoadVariants(reopened.Json)).Blocks.First(x => x.LayoutControl.ControlId == widget.Declaration.Id);
+        Assert.Equal((0, 1), (block.Row, block.Column));
     });
 
     /// <summary>

@@ -48,7 +48,9 @@ public unsafe struct LayoutSystem
     /// A new node, last child of parent. Its key is its place in the tree and the data scope it was
     /// made in; keyIndex, when given, stands for its place among its siblings. A node made in the
     /// parent's own data scope counts its place among those siblings alone, so one drawn only at
-    /// times in a scope of its own (a note) leaves the keys of those after it alone.
+    /// times in a scope of its own (a note) leaves the keys of those after it alone; one made in a
+    /// scope of its own counts its place among that scope's nodes, so it keeps its key when its
+    /// siblings are drawn in another order (a dragged block).
     /// </summary>
     public LayoutNode CreateNode(LayoutNodeData* parent, int keyIndex = -1)
     {
@@ -58,7 +60,7 @@ public unsafe struct LayoutSystem
         node->FlowAxis = Axis.Y;
         node->StateAtCreation = Gui.State.GetState();
         nint scope = node->Scope = (nint)Gui.InternalData.DataScopeSystem.CurrentScope;
-        int index = parent == null ? 0 : scope == parent->Scope ? parent->ComputedHierarchy.OwnScopeChildCount++ : parent->ComputedHierarchy.ChildCount;
+        int index = parent == null ? 0 : scope == parent->Scope ? parent->ComputedHierarchy.OwnScopeChildCount++ : ((DataScope*)scope)->NodeCursor++;
         node->Key = (ulong)HashCode.Combine(parent != null ? parent->Key : 0x5eedUL, keyIndex >= 0 ? keyIndex : index, scope) | 1UL;
         if (parent != null)
         {
