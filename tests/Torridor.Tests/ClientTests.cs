@@ -1,6 +1,7 @@
 using RalnoNia;
 using Torridor.BaseModel.Entities;
 using Torridor.Client.AppLifetime;
+using Torridor.Client.AppLifetime.Ui.UserSettings;
 using Torridor.Client.Desktop;
 using Torridor.Client.ProjectLifetime;
 using Torridor.Core;
@@ -69,6 +70,22 @@ public sealed class ClientTests : ClientHarness
         // As the desktop program does on SDL's SystemThemeChanged.
         app.SystemTheme = ThemeKind.Dark;
         await Until(() => Colors.Surface != light);
+    });
+
+    /// <summary>With a drop-down open in the settings dialog, one Escape closes the drop-down alone, the next the dialog.</summary>
+    [Fact]
+    public Task EscapeClosesTheInnermostPopupFirst() => OnMainThread(async () =>
+    {
+        var app = await SignIn();
+        UserSettingsDialog.Open(app);
+        // The language list.
+        await Click(UiText.FollowSystem);
+        await Until(() => Find("dropdown-popup").Count == 1);
+        await Press(Key.Escape);
+        await Until(() => Find("dropdown-popup").Count == 0);
+        Assert.Single(Find("user-settings-dialog"));
+        await Press(Key.Escape);
+        await Until(() => Find("user-settings-dialog").Count == 0);
     });
 
     /// <summary>An edit the open project's autosaver saves reaches the same project open on another device.</summary>

@@ -64,6 +64,8 @@ public unsafe struct PopupData
     public int Depth;
     Interactable self;
     ulong selfPass;
+    /// <summary>The last pass a popup entered inside this one was open; Escape closes that one first.</summary>
+    public ulong InnerOpenPass;
 
     /// <summary>
     /// The popup's own interactable, as entered in this pass or the last (whose elements are still
@@ -108,7 +110,7 @@ public unsafe partial struct Popup
     /// <summary>
     /// Draws the popup: a node over everything, placed against its anchor, on a z level above its
     /// parent's. With CloseOnClickOutside a press outside it (and outside popups inside it) closes
-    /// it; with CloseOnEscape, Escape does.
+    /// it; with CloseOnEscape, Escape does, unless a popup inside it was open in the last pass.
     /// </summary>
     public PopupScope Enter(PopupPlacement placement, Size width = default, Size height = default, PopupBehavior behavior = PopupBehavior.Default)
     {
@@ -138,9 +140,12 @@ public unsafe partial struct Popup
         {
             if ((behavior & PopupBehavior.CloseOnClickOutside) != 0 && press && !inside && node.DataPtr->HasPreviousRect)
                 Close();
-            else if ((behavior & PopupBehavior.CloseOnEscape) != 0 && devices.Keyboard.OnKeyDown(Key.Escape))
+            else if ((behavior & PopupBehavior.CloseOnEscape) != 0 && devices.Keyboard.OnKeyDown(Key.Escape)
+                     && gui.State.CompletedPassCount - Data->InnerOpenPass > 1)
                 Close();
         }
+        if (outer != null && Data->IsOpen && (behavior & PopupBehavior.Transient) == 0)
+            outer->InnerOpenPass = gui.State.CompletedPassCount;
         return scope;
     }
 
