@@ -31,6 +31,8 @@ internal class CommandPalette
     /// blocker to it so that popup stays open behind the palette.
     /// </summary>
     private Popup _openedFrom;
+    /// <summary>The key of that popup's element, found anew each frame: its storage may be freed while the palette is up.</summary>
+    private ulong _openedFromKey;
 
     public CommandPalette(ProjectScope projectScope)
     {
@@ -41,13 +43,14 @@ internal class CommandPalette
         ];
     }
 
-    public void Open()
+    public unsafe void Open()
     {
         // Captures the originating popup only on the first request, so repeated Open calls before
         // or during display keep the original parent.
         if (!isOpen && !shouldOpen)
         {
             _openedFrom = _projectScope.ManagedGui.gui.State.CurrentPopup;
+            _openedFromKey = _openedFrom.IsValid() && _openedFrom.DataPtr->Self.DataPtr != null ? _openedFrom.DataPtr->Self.DataPtr->Key : 0;
         }
 
         shouldOpen = true;
@@ -121,10 +124,11 @@ internal class CommandPalette
             _3.Node.Name("command-palette").MinWidth(Size.Pixels(800)).MinHeight(Size.Pixels(300))
                 .MaxHeight(Size.Pixels(gui.Rect.Height - 160));
 
-            if (_openedFrom.IsValid() && _openedFrom.IsOpen())
+            var openedFrom = _openedFromKey == 0 ? null : gui.InternalData.InteractableSystem.FindCurrent(_openedFromKey);
+            if (openedFrom != null)
             {
-                _3.Interactable.SetParent((*_openedFrom.DataPtr).Self);
-                blockInput.SetParent((*_openedFrom.DataPtr).Self);
+                _3.Interactable.SetParent(new Interactable(gui, openedFrom));
+                blockInput.SetParent(new Interactable(gui, openedFrom));
             }
             
             // Scale and blend apply only mid-animation; at exactly 0 or 1 nothing is drawn scaled,
