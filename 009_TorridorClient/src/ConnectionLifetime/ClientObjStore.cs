@@ -12,7 +12,7 @@ namespace Torridor.Client.ConnectionLifetime;
 /// <para>Fetches objects the client asks for during a pass, in a single request per frame.
 /// <see cref="Request"/> is cheap and can be called for the same object repeatedly - the first
 /// call sends a request, the rest are ignored until the response arrives - apart from which
-/// nothing happens until <see cref="BeforeFirstPassOfFrame"/>.</para>
+/// nothing happens until <see cref="BeforeFirstPassOfFrame"/>, which the first request also posts.</para>
 /// </summary>
 sealed class ClientObjStore(ScopeSynchronizationContext context, IServerProcedures server) : IObjectFetcher
 {
@@ -57,7 +57,9 @@ sealed class ClientObjStore(ScopeSynchronizationContext context, IServerProcedur
     public void Request(Guid objId)
     {
         // Asking again before the last answer comes back would send the same fetch twice.
-        if (!_pending.Contains(objId))
-            _requestedThisFrame.Add(objId);
+        // The first one asked for also sends them once the pass is over: a frame that showed nothing
+        // new waits for input before the next.
+        if (!_pending.Contains(objId) && _requestedThisFrame.Add(objId) && _requestedThisFrame.Count == 1)
+            context.Post(_ => BeforeFirstPassOfFrame(), null);
     }
 }
