@@ -83,6 +83,38 @@ public sealed class ObjectViewTests : ClientHarness
         Assert.Subset(held, project.Sync.LiveQueries.All().Select(query => query.Id).ToHashSet());
     });
 
+    /// <summary>A name typed into an object's form over several frames stays unsaved while the clock stands before the
+    /// autosaver's idle time, and Tab to the next field saves it at once.</summary>
+    [Fact]
+    public Task AnEditIsSavedWhenTheFocusMovesOnNotOnEveryFrame() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var tag = new Tag(project.Session) { Name = "Tools" }.ObjId;
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        ClientInstance.Current.Time = new Stopped();
+        project.Workspace!.Open(RouteLinks.Link(new ObjectRoute(tag)));
+
+        await Until(() => Find("text-input").Any(box => Shown("Tools", within: box) is not null));
+        await Click(Find("text-input").First(box => Shown("Tools", within: box) is not null));
+        foreach (var letter in "ABC")
+        {
+            await Type(letter.ToString());
+            await Frame();
+            await Frame();
+            Assert.True(project.Sync.HasUnsavedChanges());
+        }
+        await Press(Key.Tab);
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        Assert.Equal("ToolsABC", project.Session.GetObjFromGuid<Tag>(tag)!.Value.Name);
+    });
+
+    /// <summary>The system's clock stood still, so the autosaver's idle time never runs out.</summary>
+    private sealed class Stopped : TimeProvider
+    {
+        private readonly long _at = System.GetTimestamp();
+        public override long GetTimestamp() => _at;
+    }
+
     /// <summary>The system's clock run on, as it is once the frames have paused that long.</summary>
     private sealed class After(TimeSpan pause) : TimeProvider
     {

@@ -37,7 +37,7 @@ internal sealed class Autosaver {
     /// <summary>Requests a save when keyboard focus moves to another element.</summary>
     public unsafe void SaveOnFocusChange(Gui gui) {
         Interactable element = default;
-        var focused = InteractableElementUtils.TryGetFocusedElement(gui, ref element) ? (nint)element.DataPtr : 0;
+        var focused = InteractableElementUtils.TryGetFocusedElement(gui, ref element) ? (nint)element.DataPtr->Key : 0;
         // Focus moving to no element (0) also counts as a change and requests a save.
         if (focused == _focused) return;
         _focused = focused;
