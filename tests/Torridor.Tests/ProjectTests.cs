@@ -103,6 +103,28 @@ public sealed class ProjectTests : ClientHarness
         Assert.Equal(widget.Declaration.Id, block.LayoutControl.ControlId);
     });
 
+    /// <summary>A Commands block given a Create button for tags on a dashboard is saved, and its button creates a tag.</summary>
+    [Fact]
+    public Task ACommandsBlocksCreateButtonIsSavedAndCreatesAnObjectOfItsType() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var dashboard = new Dashboard(project.Session) { Name = "Shed" }.ObjId;
+        project.Workspace!.Open(RouteLinks.Link(new DashboardRoute(dashboard)));
+        await Click(UiText.EditLayout);
+        await Click(UiText.Widget);
+        await Pick("Commands");
+        await Click(UiText.CreateButton);
+        await Pick("Tag");
+        await Click(UiText.Done);
+        await Until(() => !project.Sync.HasUnsavedChanges() || project.Autosaver.HasFailed());
+        Assert.False(project.Autosaver.HasFailed());
+
+        await Click("Tag");
+        await Fill(UiText.Name, "Tools");
+        await Click(UiText.Create);
+        await Until(() => Searcher.Search(project.Session, Tag.TypId).Length == 1);
+    });
+
     /// <summary>
     /// A dump downloaded from one project imports into another through the import panel: the file picked in its
     /// dialog lists its objects, and Save writes them into the project.

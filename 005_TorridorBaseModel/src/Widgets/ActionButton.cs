@@ -4,7 +4,7 @@ using Torridor.Data.Querying;
 
 namespace Torridor.BaseModel.Widgets;
 
-internal sealed record ActionButton( String Command, Guid? CreateType )
+internal sealed record ActionButton( String? Command, Guid? CreateType )
 {
   [System.Text.Json.Serialization.JsonIgnore]
   public Guid Id { get; } = Guid.NewGuid();
