@@ -33,7 +33,7 @@ internal class ColorControl : IWidget
 
         using (gui.Node().Width(20f).Height(20f).Enter())
         {
-            gui.DrawSdBackgroundRect(5f).SolidColor(Swatch(color));
+            gui.DrawSdBackgroundRect(5f).SolidColor((PgColor)color);
         }
 
         // Shown as eight hex digits, e.g. 0xFF3366CC becomes "#FF3366CC".
@@ -55,8 +55,4 @@ internal class ColorControl : IWidget
 
         return WidgetResult.None;
     }
-
-    /// <summary>The stored #AARRGGBB value as the colour its swatch is drawn in.</summary>
-    internal static PgColor Swatch(uint argb) =>
-        (PgColor)new PgColor4B((byte)(argb >> 16), (byte)(argb >> 8), (byte)argb, (byte)(argb >> 24));
 }

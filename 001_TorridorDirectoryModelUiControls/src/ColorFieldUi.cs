@@ -17,7 +17,7 @@ internal sealed class ColorFieldUi : IFieldTypeUi
         using (gui.Node().Width(16f).Height(16f).Enter())
         {
             // Reads the stored value on each draw, like the form widget.
-            gui.DrawSdBackgroundRect(4f).SolidColor(ColorControl.Swatch(ColorField.Read(session, objId, field.Id)));
+            gui.DrawSdBackgroundRect(4f).SolidColor((PgColor)ColorField.Read(session, objId, field.Id));
         }
     }
 }
