@@ -27,6 +27,8 @@ internal sealed class ServerConnection : IServerProcedures
     private readonly DirectoryServer _directory;
     private readonly Outbox _outbox;
     private readonly Dictionary<Guid, ObjectQuery> _queries = [];
+    /// <summary>The objects sent on this connection, which its client holds.</summary>
+    private readonly HashSet<Guid> _held = [];
 
     public ServerConnection(DirectoryServer directory, ProjectHost host, Guid userId)
     {
@@ -257,6 +259,12 @@ internal sealed class ServerConnection : IServerProcedures
             ids.UnionWith(result.Ids);
             results.Add(new LiveQueryResult { Id = id, Result = result, At = commitId });
         }
+        // A commit that writes a rule, role or rule link changes the access to every object the client holds.
+        lock (_held)
+        {
+            if (written.Fields.Overlaps(access.ReadSet())) ids.UnionWith(_held);
+            _held.UnionWith(ids);
+        }
         Client.SendChangeSet(changes, Outbox.Encode(session, access, ids), results.ToArray(), commitId);
     }
 
@@ -286,6 +294,7 @@ internal sealed class ServerConnection : IServerProcedures
                 _pending.Clear();
             }
             if (ids.Length == 0) return null;
+            lock (connection._held) connection._held.UnionWith(ids);
             using var session = connection.Read();
             return MessagePackSerializer.Serialize(Encode(session, session.AccessOf(connection.UserId), ids), TorridorSerializer.Options);
         }

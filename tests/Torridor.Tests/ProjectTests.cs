@@ -77,6 +77,30 @@ public sealed class ProjectTests : ClientHarness
         Assert.Equal(tag, Assert.Single(bobs.Session.ErrorsByObject).Key);
     });
 
+    /// <summary>A member's object open on his screen turns read-only when the owner lowers Everyone's access to all
+    /// objects from Full to Read on another device.</summary>
+    [Fact]
+    public Task AMembersOpenObjectTurnsReadOnlyWhenARuleLowersHisAccess() => OnMainThread(async () =>
+    {
+        var bobs = await SignIn("bob@example.com", "bobbobbob");
+        var adas = await SignIn(device: "laptop");
+        var created = await adas.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
+        var theirs = await Load(adas, created.ProjectId);
+        var tag = new Tag(theirs.Session) { Name = "Tools" };
+        Assert.True(await theirs.Autosaver.SavedAsync());
+        (await Open(bobs, created.ProjectId)).Workspace!.Open(tag);
+        bool Editable() => Find("text-input").Any(input => Shown("Tools", within: input) is not null);
+        await Until(Editable);
+
+        // Ada's device reads the role and the rule, as her access panel lists them, and sets the level as its cell does.
+        await theirs.ServerProcedures.GetObjData([BuiltInRoles.Everyone, BuiltInRules.AllObjects]);
+        var everyone = theirs.Session.GetObjFromGuid<Role>(BuiltInRoles.Everyone)!.Value;
+        var link = theirs.Session.GetObjFromGuid<ObjectRule>(BuiltInRules.AllObjects)!.Value.RolesLink(everyone);
+        link.Level = RoleObjectRulesLink.LevelEnum.Read;
+        Assert.True(await theirs.Autosaver.SavedAsync());
+        await Until(() => Shown("Tools") is not null && !Editable());
+    });
+
     /// <summary>
     /// A widget placed on a dashboard is stored in the dashboard its route opens, saved past the server's check
     /// that it fits a dashboard, and is there when the dashboard opens on another device.
