@@ -14,9 +14,11 @@ internal sealed class DirectoryProcedures(DirectoryServer directory, ServerConne
 
     public Task<string> GetTicket() => Task.FromResult(directory.Accounts.NewTicket(AccountId));
 
-    public Task<PersonResult> FindPerson(string email) => Task.FromResult(directory.Accounts.ByEmail(email) is { } account
-        ? new PersonResult { Found = new Person { UserId = account.Id, Name = account.Name, Email = account.Email } }
-        : new PersonResult { Error = Text.Literal($"No account has the address {email}.") });
+    public Task<PersonResult> FindPerson(string email) => Task.FromResult(new PersonResult
+    {
+        Found = directory.Accounts.ByEmail(email) is { } account
+            ? new Person { UserId = account.Id, Name = account.Name, Email = account.Email } : null,
+    });
 
     public Task<CreateProjectResult> CreateProject(string name, string shorthand, uint color, string[] plugins, string[] memberEmails)
     {
