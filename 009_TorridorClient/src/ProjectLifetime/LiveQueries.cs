@@ -10,6 +10,7 @@ namespace Torridor.Client.ProjectLifetime;
 internal sealed class LiveQueries
 {
     private ProjectSync sm;
+    private long _sweptAt;
     private readonly Dictionary<string, Entry> _byKey = new Dictionary<string, Entry>();
     private readonly Dictionary<Guid, Entry> _byId = new Dictionary<Guid, Entry>();
     private int _version;
@@ -17,6 +18,7 @@ internal sealed class LiveQueries
     public LiveQueries(ProjectSync sync)
     {
         this.sm = sync;
+        _sweptAt = Torridor.Ui.Host.ClientData.Time.GetTimestamp();
     }
 
     // Synchronous: installs this query if the view is new, hands back the current result.
@@ -98,11 +100,11 @@ internal sealed class LiveQueries
     public void Sweep()
     {
         var clock = Torridor.Ui.Host.ClientData.Time;
-        var sweptAt = clock.GetTimestamp();
+        _sweptAt = clock.GetTimestamp();
         List<Entry>? stale = null;
         foreach (var entry in _byId.Values)
         {
-            if (!entry.Pinned && clock.GetElapsedTime(entry.LastUsed, sweptAt) > TimeSpan.FromSeconds(5))
+            if (!entry.Pinned && clock.GetElapsedTime(entry.LastUsed, _sweptAt) > TimeSpan.FromSeconds(5))
             {
                 (stale ??= new List<Entry>()).Add(entry);
             }
