@@ -394,6 +394,7 @@ internal sealed class AppScope : ISettingStores
 			// OpenStartProject once the meta project is open.
 			StartProject = projectId;
 			StartLink = link;
+			_startAccount = null;
 		}
 		else OpenProject(projectId, link);
 	}
