@@ -78,6 +78,30 @@ public sealed class ProjectTests : ClientHarness
         Assert.Equal(tag, Assert.Single(bobs.Session.ErrorsByObject).Key);
     });
 
+    /// <summary>A member's object open on his screen turns read-only when the owner lowers Everyone's access to all
+    /// objects from Full to Read on another device.</summary>
+    [Fact]
+    public Task AMembersOpenObjectTurnsReadOnlyWhenARuleLowersHisAccess() => OnMainThread(async () =>
+    {
+        var bobs = await SignIn("bob@example.com", "bobbobbob");
+        var adas = await SignIn(device: "laptop");
+        var created = await adas.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
+        var theirs = await Load(adas, created.ProjectId);
+        var tag = new Tag(theirs.Session) { Name = "Tools" };
+        Assert.True(await theirs.Autosaver.SavedAsync());
+        (await Open(bobs, created.ProjectId)).Workspace!.Open(tag);
+        bool Editable() => Find("text-input").Any(input => Shown("Tools", within: input) is not null);
+        await Until(Editable);
+
+        // Ada's device reads the role and the rule, as her access panel lists them, and sets the level as its cell does.
+        await theirs.ServerProcedures.GetObjData([BuiltInRoles.Everyone, BuiltInRules.AllObjects]);
+        var everyone = theirs.Session.GetObjFromGuid<Role>(BuiltInRoles.Everyone)!.Value;
+        var link = theirs.Session.GetObjFromGuid<ObjectRule>(BuiltInRules.AllObjects)!.Value.RolesLink(everyone);
+        link.Level = RoleObjectRulesLink.LevelEnum.Read;
+        Assert.True(await theirs.Autosaver.SavedAsync());
+        await Until(() => Shown("Tools") is not null && !Editable());
+    });
+
     /// <summary>
     /// A widget placed on a dashboard is stored in the dashboard its route opens, saved past the server's check
     /// that it fits a dashboard, and is there when the dashboard opens on another device.
@@ -109,6 +133,28 @@ public sealed class ProjectTests : ClientHarness
         var reopened = (ILayoutSource)PanelUri.PanelFromUri(link, theirs)!;
         var block = Assert.Single(BlockLayoutView.LoadVariants(reopened.Json)).Blocks.First(x => x.LayoutControl.ControlId == widget.Declaration.Id);
         Assert.Equal((0, 1), (block.Row, block.Column));
+    });
+
+    /// <summary>A Commands block given a Create button for tags on a dashboard is saved, and its button creates a tag.</summary>
+    [Fact]
+    public Task ACommandsBlocksCreateButtonIsSavedAndCreatesAnObjectOfItsType() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var dashboard = new Dashboard(project.Session) { Name = "Shed" }.ObjId;
+        project.Workspace!.Open(RouteLinks.Link(new DashboardRoute(dashboard)));
+        await Click(UiText.EditLayout);
+        await Click(UiText.Widget);
+        await Pick("Commands");
+        await Click(UiText.CreateButton);
+        await Pick("Tag");
+        await Click(UiText.Done);
+        await Until(() => !project.Sync.HasUnsavedChanges() || project.Autosaver.HasFailed());
+        Assert.False(project.Autosaver.HasFailed());
+
+        await Click("Tag");
+        await Fill(UiText.Name, "Tools");
+        await Click(UiText.Create);
+        await Until(() => Searcher.Search(project.Session, Tag.TypId).Length == 1);
     });
 
     /// <summary>
