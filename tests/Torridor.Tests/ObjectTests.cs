@@ -96,6 +96,28 @@ public sealed class ObjectTests : ClientHarness
         Assert.False(project.Sync.HasUnsavedChanges());
     });
 
+    /// <summary>An inline rename in a list with more rows than fit keeps its keys once the wheel scrolls the list, and Enter writes the name.</summary>
+    [Fact]
+    public Task AnInlineRenameKeepsItsKeysWhenTheListScrolls() => OnMainThread(async () =>
+    {
+        var project = await NewProject(await SignIn());
+        var tags = Enumerable.Range(0, 40).Select(i => new Tag(project.Session) { Name = $"Tool {i:00}" }.ObjId).ToList();
+        await Until(() => !project.Sync.HasUnsavedChanges());
+
+        await Press(Key.LeftCtrl, Key.F);
+        await Type("Tool");
+        await Until(() => Find("row").Count > 3);
+        await Click(Find("row")[3], MouseButtons.Right);
+        await Click(UiText.Rename);
+        // Far enough that the first two rows are no longer drawn, not so far that the renamed row isn't.
+        await Frame(InputEvent.CreateSetCursorPosition(Find("row")[0].Center), InputEvent.CreateScroll(new Vector2(0, -2)));
+        await Press(Key.LeftCtrl, Key.A);
+        await Type("Rakes");
+        await Press(Key.Enter);
+        await Until(() => !project.Sync.HasUnsavedChanges());
+        Assert.Contains(tags, tag => project.Session.GetObjFromGuid<Tag>(tag)!.Value.Name == "Rakes");
+    });
+
     /// <summary>Open in's Browser on a search result's menu hands the browser the object's web link on the server.</summary>
     [Fact]
     public Task OpenInBrowserHandsTheBrowserTheObjectsLink() => OnMainThread(async () =>

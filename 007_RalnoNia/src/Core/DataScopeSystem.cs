@@ -39,8 +39,6 @@ public unsafe struct DataScope
     public ArenaList<StorageSlot> Slots;
     public int SlotCursor;
     public int ChildHint;
-    /// <summary>The layout nodes made in the scope this pass whose parent was made in another.</summary>
-    public int NodeCursor;
     public ulong LastPass;
     public float LastUsedTime;
     public ScopeCleanup Cleanup;
@@ -81,7 +79,6 @@ public unsafe struct DataScopeSystem
             scope->LastPass = PassIndex;
             scope->SlotCursor = 0;
             scope->ChildHint = 0;
-            scope->NodeCursor = 0;
         }
         scope->LastUsedTime = now;
     }

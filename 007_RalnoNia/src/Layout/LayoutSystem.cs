@@ -49,8 +49,9 @@ public unsafe struct LayoutSystem
     /// made in; keyIndex, when given, stands for its place among its siblings. A node made in the
     /// parent's own data scope counts its place among those siblings alone, so one drawn only at
     /// times in a scope of its own (a note) leaves the keys of those after it alone; one made in a
-    /// scope of its own counts its place among that scope's nodes, so it keeps its key when its
-    /// siblings are drawn in another order (a dragged block).
+    /// scope of its own counts its place among the siblings made in that scope, so it keeps its key
+    /// when its siblings are drawn in another order (a dragged block) and when the scope is entered
+    /// under other parents (a list column's cell in each row).
     /// </summary>
     public LayoutNode CreateNode(LayoutNodeData* parent, int keyIndex = -1)
     {
@@ -60,7 +61,10 @@ public unsafe struct LayoutSystem
         node->FlowAxis = Axis.Y;
         node->StateAtCreation = Gui.State.GetState();
         nint scope = node->Scope = (nint)Gui.InternalData.DataScopeSystem.CurrentScope;
-        int index = parent == null ? 0 : scope == parent->Scope ? parent->ComputedHierarchy.OwnScopeChildCount++ : ((DataScope*)scope)->NodeCursor++;
+        int index = parent == null ? 0 : scope == parent->Scope ? parent->ComputedHierarchy.OwnScopeChildCount++ : 0;
+        if (parent != null && scope != parent->Scope)
+            for (var sibling = parent->ComputedHierarchy.FirstChild; sibling != null; sibling = sibling->ComputedHierarchy.NextSibling)
+                if (sibling->Scope == scope) index++;
         node->Key = (ulong)HashCode.Combine(parent != null ? parent->Key : 0x5eedUL, keyIndex >= 0 ? keyIndex : index, scope) | 1UL;
         if (parent != null)
         {
