@@ -99,8 +99,8 @@ public sealed class ObjectViewTests : ClientHarness
         foreach (var letter in "ABC")
         {
             await Type(letter.ToString());
-            await Frame();
-            await Frame();
+            // Time for a save to come back, well under the idle time the stopped clock never reaches.
+            await System.Threading.Tasks.Task.Delay(300);
             Assert.True(project.Sync.HasUnsavedChanges());
         }
         await Press(Key.Tab);

@@ -107,8 +107,10 @@ internal sealed class Autosaver {
     private void WakeAfter(TimeSpan delay) {
         var time = ClientData.Time;
         _sync.Context.RunAsync(async () => {
-            // Delays on ClientData.Time, so that time provider governs the idle wait.
-            await Task.Delay(delay, time);
+            // Delays on ClientData.Time, so that time provider governs the idle wait. Whole
+            // milliseconds: a wait under one (a timer that fired a little early) ends at once and
+            // wakes nothing, and the save would wait for input.
+            await Task.Delay(TimeSpan.FromMilliseconds(Math.Ceiling(delay.TotalMilliseconds)), time);
             _wakeScheduled = false;
         });
     }

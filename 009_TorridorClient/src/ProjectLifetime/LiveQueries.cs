@@ -95,6 +95,9 @@ internal sealed class LiveQueries
         // A single counter shared by all entries, so callers can compare versions to detect any
         // change.
         entry.Version = ++this._version;
+        // A view draws its header before it takes the answer up, and a frame whose rows read as
+        // before asks for no other, so one more frame is asked for after the one that takes it up.
+        Torridor.Client.AppLifetime.Ui.GuiRoot.ManagedGui?.RunAfterFrame(() => { });
     }
 
     public void Sweep()
