@@ -118,6 +118,24 @@ public sealed class WorkspaceTests : ClientHarness
         Assert.Equal(first.X, Find("tab")[0].X, 0.5f);
     });
 
+    /// <summary>Ctrl+W on the only tab of the right pane, beside two panes stacked on the left, closes that pane, and
+    /// Ctrl+Shift+T brings its tab back.</summary>
+    [Fact]
+    public Task ATabClosedWithItsPaneIsReopened() => OnMainThread(async () =>
+    {
+        var workspace = (await NewProject(await SignIn())).Workspace!;
+        var left = workspace.Focused;
+        workspace.Split(left, Axis.X);
+        workspace.Split(left, Axis.Y);
+        await Until(() => Find("tab").Count == 3);
+        await Click(Find("tab").MaxBy(tab => tab.X));
+        await Press(Key.LeftCtrl, Key.W);
+        await Until(() => Find("tab").Count == 2);
+        await Press(Key.LeftCtrl, Key.LeftShift, Key.T);
+        await Frame();
+        Assert.Equal(3, workspace.TabPanels().Sum(panel => panel.TabCount));
+    });
+
     /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it.</summary>
     [Fact]
     public Task ACommandTypedIntoThePaletteRuns() => OnMainThread(async () =>

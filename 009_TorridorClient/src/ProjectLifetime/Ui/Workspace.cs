@@ -164,7 +164,9 @@ sealed class Workspace
         {
             using (gui.EnterDataScope(splitItem.Id))
             {
-                var interactable = gui.CurrentNode.GetInteractable().PassThroughPropagation();
+                // Keyed by the panel's id too, so a panel moved into another's place in the tree
+                // doesn't read that one's click or keys as its own.
+                var interactable = gui.CurrentNode.GetInteractable(splitItem.Id).PassThroughPropagation();
                 if (interactable.OnPointerDown() || interactable.OnChildAny(ActivateTabPanelInteractions))
                     Focused = tabPanel;
             }
