@@ -1,3 +1,4 @@
+using System.Globalization;
 using RalnoNia;
 using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
@@ -8,8 +9,8 @@ using Torridor.Ui.Controls;
 namespace Torridor.DirectoryModel.Ui.Controls;
 
 /// <summary>
-/// Form widget for a colour field: a swatch beside a hex text box that writes back any colour that
-/// parses.
+/// Form widget for a colour field: a swatch beside a hex text box that keeps the text typed into it
+/// and writes back a whole colour.
 /// </summary>
 internal class ColorControl : IWidget
 {
@@ -37,7 +38,7 @@ internal class ColorControl : IWidget
         }
 
         // Shown as eight hex digits, e.g. 0xFF3366CC becomes "#FF3366CC".
-        var editor = gui.TextInput($"#{color:X8}", context.Errors, new () { Readonly = context.ReadOnly });
+        var editor = gui.ParsedField(color, value => $"#{value:X8}", TryParse, context.Errors, readOnly: context.ReadOnly);
         editor.LayoutNode.Width(Size.Expand()).MinWidth(0f);
 
         if (context.Focus)
@@ -47,12 +48,21 @@ internal class ColorControl : IWidget
 
         // Invalid or partial text is never saved, and read-only forms never write even when the
         // text changed.
-        if (editor.Changed && !context.ReadOnly && ColorField.TryParse(editor.Value, out uint newColor))
+        if (editor.Changed && !context.ReadOnly && editor.Value != color)
         {
             // Stored as the raw bytes of the uint in BitConverter's machine byte order.
-            _session.SetFldValue(_objId, _field.Id, System.BitConverter.GetBytes(newColor));
+            _session.SetFldValue(_objId, _field.Id, System.BitConverter.GetBytes(editor.Value));
         }
 
         return WidgetResult.None;
+    }
+
+    /// <summary>Takes only "#" and eight hex digits, the field's own pattern, so text typed before a
+    /// colour is whole never parses.</summary>
+    private static bool TryParse(System.ReadOnlySpan<char> text, out uint color)
+    {
+        color = 0;
+        return text is ['#', _, _, _, _, _, _, _, _]
+            && uint.TryParse(text[1..], NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out color);
     }
 }

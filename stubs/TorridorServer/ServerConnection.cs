@@ -259,7 +259,8 @@ internal sealed class ServerConnection : IServerProcedures
             ids.UnionWith(result.Ids);
             results.Add(new LiveQueryResult { Id = id, Result = result, At = commitId });
         }
-        // A commit that writes a rule, role or rule link changes the access to every object the client holds.
+        // A commit that writes a field the user's access reads (a user's roles, a role's, rule's or rule link's own
+        // fields, or a field a granted rule's condition reads) changes the access to every object the client holds.
         lock (_held)
         {
             if (written.Fields.Overlaps(access.ReadSet())) ids.UnionWith(_held);

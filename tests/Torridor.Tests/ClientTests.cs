@@ -229,6 +229,27 @@ public sealed class ClientTests : ClientHarness
         await Until(() => updater.Runs == 2 && Shown(UiText.TryAgain) is not null);
     });
 
+    /// <summary>A link for another server, handed over at the start as the desktop program does before its first frame,
+    /// warns with its text, not its key.</summary>
+    [Fact]
+    public Task ALinkForAnotherServerHandedOverAtTheStartWarnsWithItsText() => OnMainThread(() =>
+    {
+        // The program starts with no text readied.
+        Loc.Use("", []);
+        var store = new FileDeviceStore(Path.Combine(Folder, "device"));
+        var directory = new DirectoryClient(new HttpDirectoryEndpoint(Address), Address.Authority, store);
+        var app = new AppScope(directory, new RemoteProjectServer(directory, Address, BuildVersion.Current), SynchronizationContext.Current!, store);
+        Apps.Add(app);
+        ClientData.InstallSettings(app);
+
+        var link = $"http://127.0.0.1:5999/p/{Guid.NewGuid()}";
+        app.OpenHandOff("torridor://open?url=" + Uri.EscapeDataString(link));
+        var notice = Assert.Single(app.Notifications.Items);
+        Assert.Equal(("Link not opened", $"The link {link} is not for this server ({Address.GetLeftPart(UriPartial.Authority)})"),
+            (notice.Title, notice.Description));
+        return Task.CompletedTask;
+    });
+
     /// <summary>
     /// Exporting the project plugin when no plugin carries the active model's key ends in the code's
     /// own message, not a null read: here the active model is the base model, which no project

@@ -112,4 +112,22 @@ public sealed class WidgetUiTests : IDisposable
         Assert.IsType<TimeControl>(widget);
         Assert.Equal(new TimeOnly(9, 30), session.GetTimeFldValue(task, ObjectViewTests.Due));
     }
+
+    /// <summary>A colour typed key by key into a colour field's box is stored once it is whole, and none of the text
+    /// typed before it is.</summary>
+    [Fact]
+    public void AColourTypedIntoAColourFieldIsStoredOnceItIsWhole()
+    {
+        var model = ModelCollection.Create([BaseModelPlugin.ReadModelDocument(), BaseModelTests.DirectoryModel()],
+            new AssemblyModelCodeResolver(Assemblies));
+        using var environment = BaseModelDatabase.CreateDatabase([], "", inMemory: true, modelCollection: model);
+        using var session = new DbSession(environment);
+        var project = session.CreateObj(Project.TypId);
+        var registry = Registry();
+
+        Assert.IsType<ColorControl>(Edit(registry, session, project, Project.Fields.Color, "#2E7D32", replace: true, keyByKey: true));
+        Assert.Equal(0u, session.GetObjFromGuid<Project>(project)!.Value.Color);
+        Edit(registry, session, project, Project.Fields.Color, "FF", replace: false, keyByKey: true);
+        Assert.Equal(0x2E7D32FFu, session.GetObjFromGuid<Project>(project)!.Value.Color);
+    }
 }

@@ -380,6 +380,9 @@ internal sealed class AppScope : ISettingStores
 	/// this server; before a project is open, it's where the app starts.</summary>
 	public void OpenHandOff(string handOff)
 	{
+		// Handed over at the start, before the first frame readies any text, so the warning's
+		// text is readied here.
+		ApplyLanguage();
 		// A handoff that isn't a web link is taken as the address itself.
 		var address = WebLink.FromHandOff(handOff) ?? handOff;
 		// Only absolute links on this directory's own scheme, host and port are opened, and only
