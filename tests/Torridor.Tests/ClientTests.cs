@@ -161,6 +161,21 @@ public sealed class ClientTests : ClientHarness
         await Until(() => CardReads("Tool shed", UiText.MemberCount(2)));
     });
 
+    /// <summary>Space with the new project wizard open, before anything in it has the focus, does not press the
+    /// New project button behind it: one wizard stays open.</summary>
+    [Fact]
+    public Task SpaceWithTheNewProjectWizardOpenLeavesOneWizard() => OnMainThread(async () =>
+    {
+        await SignIn();
+        await Click(UiText.NewProjectButton);
+        await Until(() => Shown(UiText.Name) is not null);
+        await Press(Key.Space);
+        await Frame();
+
+        Assert.NotNull(Shown(UiText.Name));
+        Assert.Null(Shown(UiText.Name, 1));
+    });
+
     /// <summary>With the server gone the title bar says the project is offline and its popup that the project is
     /// reconnecting; with the server back on its address and data the indicator goes.</summary>
     [Fact]

@@ -474,11 +474,11 @@ public static partial class GuiControls
 
     public static Interactable BlockInputBehindPopup(this Gui gui)
     {
-        // A full-root node that swallows input, so clicks behind a popup do not reach the controls
-        // underneath.
+        // A full-root node that swallows input, so neither clicks nor keys behind a popup reach the
+        // controls underneath.
         return gui.Node(Size.Expand()).PositionRelativeToRoot()
             .GetInteractable("PopupBlocker")
-            .PreventInputPropagation();
+            .PreventInputPropagation().PreventKeyPropagation();
     }
 
     public static PopupPlacement OnAppScreen(this Gui gui, float anchorPctX, float anchorPctY,

@@ -36,6 +36,8 @@ public enum PropagationSettings
     SurviveMouseOverPropagation = 1,
     /// <summary>Takes the pointer without keeping it from the elements beneath.</summary>
     AlwaysReceiveMouse = 2,
+    /// <summary>Keeps the keys, too, from the elements beneath it (on a lower z index), from the next pass on.</summary>
+    BlockKeysBeneath = 4,
 }
 
 /// <summary>
@@ -339,7 +341,7 @@ public unsafe partial struct Interactable
     bool ReceivesKeys(KeyPropagationSettings settings)
     {
         Ask(InteractionFlags.Keyboard);
-        if (!EventsServed || Gui.State.GuiMode == GuiMode.Disabled) return false;
+        if (!EventsServed || Gui.State.GuiMode == GuiMode.Disabled || DataPtr->ZIndex < System.KeysBlockedBelow) return false;
         if (HasFocus()) return true;
         return settings != KeyPropagationSettings.Default && (S.ChildEvents & Interactions.HasFocusWithin) != 0;
     }
@@ -369,6 +371,13 @@ public unsafe partial struct Interactable
     public Interactable PreventInputPropagation()
     {
         DataPtr->PropagationSettings &= ~PropagationSettings.AlwaysReceiveMouse;
+        return this;
+    }
+
+    /// <summary>Keeps the keys, too, from the elements beneath it, such as a focused one behind a popup.</summary>
+    public Interactable PreventKeyPropagation()
+    {
+        DataPtr->PropagationSettings |= PropagationSettings.BlockKeysBeneath;
         return this;
     }
 

@@ -16,6 +16,8 @@ public unsafe partial struct InteractableSystem
     public FocusReason FocusReason;
     /// <summary>The focus navigation scope that is active (null for the root).</summary>
     public void* ActiveFocusScope;
+    /// <summary>Elements on a lower z index take no keys: that of the last pass's topmost element blocking them.</summary>
+    public int KeysBlockedBelow;
     ulong pendingFocusKey;
     FocusReason pendingFocusReason;
     ScratchArena currentArena, previousArena;
@@ -114,10 +116,12 @@ public unsafe partial struct InteractableSystem
         order.Sort((a, b) => a.Value->ZIndex != b.Value->ZIndex ? b.Value->ZIndex.CompareTo(a.Value->ZIndex) : b.Value->Sequence.CompareTo(a.Value->Sequence));
         bool used = false;
         InteractableElementData* topmost = null;
+        KeysBlockedBelow = int.MinValue;
         foreach (var ptr in order)
         {
             InteractableElementData* e = ptr;
             ref var s = ref e->State;
+            if ((e->PropagationSettings & PropagationSettings.BlockKeysBeneath) != 0) KeysBlockedBelow = Math.Max(KeysBlockedBelow, e->ZIndex);
             if (firstPass)
             {
                 s.WasMouseOver = s.MouseOver;
