@@ -28,8 +28,8 @@ internal class ColorControl : IWidget
     public WidgetResult Draw(Gui gui, WidgetDrawContext context)
     {
         using var _ = gui.Node().Width(Size.Expand()).FlowX().Gap(8f).ContentAlignY(0.5f).Enter();
-        // Read every frame so the swatch and text follow the stored value, including edits made
-        // elsewhere.
+        // Read every frame so the swatch, and the text while it isn't being typed in, follow the
+        // stored value, including edits made elsewhere.
         uint color = ColorField.Read(_session, _objId, _field.Id);
 
         using (gui.Node().Width(20f).Height(20f).Enter())
