@@ -33,7 +33,7 @@ public abstract class CreationFlow
   {
     // Row container so Cancel and Create are laid out side by side.
     gui.Node().Width(Size.Expand());
-    if (gui.Button(UiText.Cancel))
+    if (gui.Button(UiText.Cancel, disabled: draft.Saving))
     {
       // Cancel is checked first, so when both report a click in the same frame Cancel wins.
       return CreationStep.Cancel;
