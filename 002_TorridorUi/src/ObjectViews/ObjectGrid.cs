@@ -528,10 +528,9 @@ internal sealed class ObjectGrid
             {
                 if (rfd.RefType is RefType.SingleMandatory or RefType.SingleOptional)
                 {
-                    // Single references open the picker on Enter, a click or child hover.
+                    // Single references open the picker on Enter or a click.
                     // Multi-valued references are display only here.
-                    if (tableInteractable.OnKeyDown(Key.Enter) || cellInteractable.OnClick(MouseButtons.Left) ||
-                        cellInteractable.OnChildAny(Interactions.Hover))
+                    if (tableInteractable.OnKeyDown(Key.Enter) || cellInteractable.OnClick(MouseButtons.Left))
                         PickReference(session, objId, rfd);
                 }
 
