@@ -83,7 +83,7 @@ internal class ValidationControl : IWidget
         foreach (Guid validationId in validationIds)
         {
             ObjLookup<BaseModel.Entities.Validation> validationLookup = _session.LookupObj<BaseModel.Entities.Validation>(validationId);
-            if (validationLookup.Presence != ObjPresence.Present) return;
+            if (validationLookup.Presence != ObjPresence.Present) continue;
             BaseModel.Entities.Validation validation = validationLookup.Value;
             if (validation.Severity == BaseModel.Entities.Validation.SeverityEnum.Error) numErrors++;
             if (validation.Severity == BaseModel.Entities.Validation.SeverityEnum.Warning) numWarnings++;
