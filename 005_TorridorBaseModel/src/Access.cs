@@ -228,8 +228,12 @@ namespace Torridor.BaseModel
                    };
       // Another thread may have cached newer rules for the same model while these were being
       // built; never overwrite them with older ones.
-      if (previous is null || previous.Program.Model != model || result.BuiltAt >= previous.BuiltAt)
-        Cache.AddOrUpdate(session.DbEnvironment, result);
+      lock (Cache)
+      {
+        if (!Cache.TryGetValue(session.DbEnvironment, out AccessRules current) ||
+            current.Program.Model != model || result.BuiltAt >= current.BuiltAt)
+          Cache.AddOrUpdate(session.DbEnvironment, result);
+      }
       return result;
 
 
