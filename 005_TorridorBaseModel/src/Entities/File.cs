@@ -124,9 +124,9 @@ public partial struct File : IWithObjId, ITransactionObject, IEquatable< File>
         get => DbSession
             .GetStringFldValue(ObjId, Fields.Name);
 
-        // Encoded as UTF-16 through Encoding.Unicode before being stored as raw bytes.
+        // Stored as a string field, matching the getter.
         set => DbSession
-            .SetFldValue(ObjId, Fields.Name, System.Text.Encoding.Unicode.GetBytes((string)value));
+            .SetStringFldValue(ObjId, Fields.Name, value);
     }
 
     /// <summary>
