@@ -88,6 +88,13 @@ public unsafe ref partial struct PgRenderCommands
         // from scratch memory.
         if (Internal->Temps.Count == 0)
             Internal->Temps = Internal->Scratch.PushArray<PgTempTextureDecl>(16);
+        else if (Internal->TempCount >= Internal->Temps.Count)
+        {
+            var grownTemps = Internal->Scratch.PushArray<PgTempTextureDecl>(Internal->Temps.Count * 2);
+            for (int i = 0; i < Internal->TempCount; i++)
+                grownTemps[i] = Internal->Temps[i];
+            Internal->Temps = grownTemps;
+        }
         var decl = default(PgTempTextureDecl);
         // Sizes round up to whole pixels and are clamped to at least 1, so a size of (0.2, 0)
         // becomes 1x1 and 10.5 becomes 11.
@@ -125,6 +132,13 @@ public unsafe ref partial struct PgRenderCommands
         // The op list is created lazily on the first op, with room for 64 entries.
         if (Internal->Ops.Count == 0)
             Internal->Ops = Internal->Scratch.PushArray<PgRenderOp>(64);
+        else if (Internal->OpCount >= Internal->Ops.Count)
+        {
+            var grownOps = Internal->Scratch.PushArray<PgRenderOp>(Internal->Ops.Count * 2);
+            for (int i = 0; i < Internal->OpCount; i++)
+                grownOps[i] = Internal->Ops[i];
+            Internal->Ops = grownOps;
+        }
         Internal->Ops[Internal->OpCount] = op;
         Internal->OpCount++;
     }
