@@ -48,7 +48,7 @@ public partial struct PgFrame
         // Partial drawing is allowed only when at least two image maps match the current size and
         // one of them recorded drawn tiles; otherwise an image may hold content older than any
         // known history.
-        return foundRenderedHistory && validImageHistoryCount >= 2;
+        return foundRenderedHistory || validImageHistoryCount < 2;
     }
 
     public unsafe DirtyRenderTileMap GetFrameDelta(PgBackendRenderTarget target)
