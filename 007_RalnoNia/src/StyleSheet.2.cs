@@ -1,5 +1,6 @@
 namespace RalnoNia;
 
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using RalnoNia.Debugging;
@@ -801,8 +802,8 @@ public partial struct StyleSheet : IDisposable {
                     offset++;
             }
 
-            // Parsing uses the current culture's float format.
-            if (!float.TryParse(Text.Slice(Pos.Index, offset), out value)) {
+            // Parsing uses the invariant culture's float format.
+            if (!float.TryParse(Text.Slice(Pos.Index, offset), NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
                 value = default;
                 return false;
             }
