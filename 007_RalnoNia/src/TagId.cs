@@ -11,8 +11,7 @@ namespace RalnoNia;
 /// </summary>
 public struct TagId : IEquatable<TagId> {
     /// <summary>
-    /// Guards both maps and the counter; FromString and GetString take it, but the Name getter
-    /// reads IdMap without it.
+    /// Guards both maps and the counter; FromString, GetString and the Name getter take it.
     /// </summary>
     public static SimpleSpinLock Lock = new();
     public static Dictionary<string, TagId> TagMap = new Dictionary<string, TagId>();
@@ -31,8 +30,13 @@ public struct TagId : IEquatable<TagId> {
     public string Name {
         get {
             if (Id == 0) return "NONE";
-            if (IdMap.TryGetValue(this, out string str) == false) return "UNNAMED";
-            return str;
+            Lock.Claim();
+            try {
+                if (IdMap.TryGetValue(this, out string str) == false) return "UNNAMED";
+                return str;
+            } finally {
+                Lock.Release();
+            }
         }
     }
 
