@@ -113,7 +113,10 @@ internal sealed class AccountPage
             new() { Width = Size.Expand() });
 
         if (userName.Changed)
+        {
             _name = userName.Value;
+            _nameError = null;
+        }
 
         var nameInteractable = userName.ValueInteractable;
 
