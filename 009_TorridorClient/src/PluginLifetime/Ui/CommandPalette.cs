@@ -258,9 +258,10 @@ internal class CommandPalette
                 }
 
                 // Entries are only executed when at least one result exists; selectedEntry is
-                // clamped the previous frame, so the index is in range.
+                // clamped here against the current results, so the index is in range.
                 if (ctx.filteredSearchResults.Length != 0 && interactable.OnKeyDown(Key.Enter))
                 {
+                    ctx.selectedEntry = Math.Clamp(ctx.selectedEntry, 0, ctx.filteredSearchResults.Length - 1);
                     var command = ctx.filteredSearchResults[ctx.selectedEntry];
                     if (ExecuteCommand(contexts, ctx.SearchDefinition, command))
                     {
