@@ -230,9 +230,9 @@ internal partial class ModelGraphPanel : IPanel
             SelectionKind.Entity when selection.Entity != null => collection.TryGetById(selection.Entity.Id, out EntityDefinition entity)
                 ? selection with { Entity = entity } : default,
             SelectionKind.Field when selection.Field != null => collection.TryGetById(selection.Field.Id, out FieldDefinition field)
-                ? selection with { Field = field } : default,
+                ? selection with { Entity = field.OwningEntity, Field = field } : default,
             SelectionKind.Reference when selection.Reference != null => collection.TryGetById(selection.Reference.Id, out ReferenceField reference)
-                ? selection with { Reference = reference } : default,
+                ? selection with { Entity = reference.OwningEntity, Reference = reference } : default,
             _ => selection
         };
         _selection = Reresolve(_selection);
