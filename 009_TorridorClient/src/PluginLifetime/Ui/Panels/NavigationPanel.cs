@@ -41,6 +41,7 @@ internal class NavigationPanel : IPanel, IDisposable
 
     private DbSession? _draft;
     private bool _saving;
+    private bool _disposed;
 
     public NavigationPanel(ProjectScope projectScope)
     {
@@ -415,10 +416,10 @@ internal class NavigationPanel : IPanel, IDisposable
         _saving = true;
         Saver.StartSave(edit, _projectScope, success =>
         {
-            // The flag is cleared on either outcome. Only success closes the edit; on failure the
-            // draft stays open so Done can be pressed again.
+            // The flag is cleared on either outcome. Success, or a panel disposed meanwhile, closes
+            // the edit; otherwise on failure the draft stays open so Done can be pressed again.
             _saving = false;
-            if (success)
+            if (success || _disposed)
             {
                 LeaveEditMode();
             }
@@ -426,13 +427,17 @@ internal class NavigationPanel : IPanel, IDisposable
     }
 
     /// <summary>
-    /// Disposing drops the draft even if a save is in flight. Dispose has no _saving guard, unlike
-    /// LeaveEditMode.
+    /// Disposing drops the draft; a save still in flight keeps it until its callback has run.
     /// </summary>
     public void Dispose()
     {
         // Abandoning the window while editing discards the draft, exactly
         // like Cancel.
+        _disposed = true;
+        if (_saving)
+        {
+            return;
+        }
         _draft?.Dispose();
         _draft = null;
     }
