@@ -177,8 +177,8 @@ internal sealed class ProjectPluginFolder
 
 	private static async Task WriteFileAsync(FileDownloads files, HeldBlob file, string path)
 	{
-		// Content that cannot be fetched is written as an empty file instead of being skipped.
-		byte[] content = await files.GetAsync(file) ?? [];
+		// Content that cannot be fetched stops the export rather than leaving an empty file.
+		byte[] content = await files.GetAsync(file) ?? throw new IOException($"Could not download the content of {path}.");
 		await File.WriteAllBytesAsync(path, content);
 	}
 
