@@ -113,6 +113,31 @@ public static class JsonSchemas
 	}
 
 	/// <summary>
+	/// Prefixes local $ref values, other than those into $defs, so they resolve under prefix.
+	/// </summary>
+	private static void Rebase(JsonNode? node, string prefix)
+	{
+		if (node is JsonArray nodes)
+		{
+			foreach (var other in nodes)
+			{
+				Rebase(other, prefix);
+			}
+		}
+		else if (node is JsonObject obj)
+		{
+			if (obj["$ref"]?.GetValue<string>() is { } reference && reference.StartsWith('#') && !reference.StartsWith("#/$defs/", StringComparison.Ordinal))
+			{
+				obj["$ref"] = prefix + reference[1..];
+			}
+			foreach (var (_, child) in obj)
+			{
+				Rebase(child, prefix);
+			}
+		}
+	}
+
+	/// <summary>
 	/// Maps nested-type '+' to '.' and any other character outside letters, digits, '-', '.' and
 	/// '_' to '_'. For example, "A.B+C`1" becomes "A.B.C_1".
 	/// </summary>
@@ -156,7 +181,9 @@ public static class JsonSchemas
 					if (!defs.ContainsKey(name))
 					{
 						defs[name] = null; //Prevent infinite recursion by pre-declaring the type, then overwriting the null with the actual schema
-						defs[name] = Export(context.TypeInfo.Type, options, defs);
+						var nested = Export(context.TypeInfo.Type, options, defs);
+						Rebase(nested, "#/$defs/" + name);
+						defs[name] = nested;
 					}
 					var link = new JsonObject { ["$ref"] = "#/$defs/" + name };
 					obj = AcceptsNull(obj)
@@ -235,7 +262,12 @@ public static class JsonSchemas
 			JsonNode? target = root;
 			foreach (var key in reference[1..].Split('/', StringSplitOptions.RemoveEmptyEntries))
 			{
-				target = target?[key.Replace("~1", "/").Replace("~0", "~")];
+				target = target switch
+				{
+					JsonArray array => int.TryParse(key, out var index) && index >= 0 && index < array.Count ? array[index] : null,
+					JsonObject node => node[key.Replace("~1", "/").Replace("~0", "~")],
+					_ => null
+				};
 			}
 			return target is JsonObject obj ? Missing(root, obj, value, path) : null;
 		}
