@@ -76,7 +76,7 @@ namespace Torridor.Data.DatabaseLayer
     // for the same object as the last recorded one is not added again.
     private static void Add(List<(Guid ObjectId, Guid FieldId)> changed, FrozenSet<Guid> outside, ChangeEntry entry)
     {
-      Guid field = entry.Kind == ChangeKind.Born || entry.Kind == ChangeKind.ObjDeleted ? Guid.Empty : entry.FldId;
+      Guid field = entry.Kind == ChangeKind.ObjCreated || entry.Kind == ChangeKind.ObjDeleted ? Guid.Empty : entry.FldId;
 
       switch (entry.Kind)
       {
