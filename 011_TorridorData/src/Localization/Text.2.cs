@@ -86,7 +86,7 @@ public readonly struct Text
     }
 
     /// <summary>The text of a key it names from a table that is not the program's own.</summary>
-    public Text In(TextTable table) => _keys is null ? this : new(new(Id, table), 0, [.. Others()]);
+    public Text In(TextTable table) => _keys is null ? this : _shape >= Counted ? new(new(Id, table), 0, _count, [.. Others()]) : new(new(Id, table), 0, [.. Others()]);
 
     public override string ToString()
     {
@@ -119,7 +119,7 @@ public readonly struct Text
     {
         var text = keys.One(_index);
         var placeholders = keys.Placeholders(_index);
-        if (placeholders <= 0)
+        if (placeholders <= 0 && !keys.IsCount(_index))
             return Unformatted(text);
 
         if (keys.IsCount(_index))
