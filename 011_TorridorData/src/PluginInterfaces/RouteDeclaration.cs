@@ -173,7 +173,7 @@ public sealed partial record RouteDeclaration
         }
         // Drops the trailing '/' every appended part carries; an empty template gives an empty
         // string.
-        return link.ToString(0, link.Length - 1);
+        return link.Length == 0 ? "" : link.ToString(0, link.Length - 1);
     }
 
     /// <summary>
@@ -258,7 +258,10 @@ public sealed partial record RouteDeclaration
             if (mine.IsParameter && i == shorter.Segments.Length - 1 && longer.Segments.Length > shorter.Segments.Length)
             {
                 // a last parameter takes the rest of the path, unless it's constrained to a single id
-                return mine.Kind is RouteParameterKind.Any or RouteParameterKind.Query;
+                if (mine.Kind is RouteParameterKind.Any or RouteParameterKind.Query)
+                {
+                    return true;
+                }
             }
         }
 
