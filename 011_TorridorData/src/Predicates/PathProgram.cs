@@ -30,7 +30,7 @@ public sealed class PathProgram
             if (Predicates[current].Body < 0) continue;
             foreach (var use in PathAnalysis.Uses(Nodes, Steps, Predicates[current].Body, false))
             {
-                if (use.Kind == PathUseKind.Field) fields.Add(use.Field);
+                if (use.Kind == PathUseKind.Read) fields.Add(use.Field);
                 else if (seen.Add(use.Callee)) remaining.Push(use.Callee);
             }
         }
