@@ -210,7 +210,12 @@ namespace Torridor.BaseModel.Widgets
 
             JsonNode? target = root;
             foreach (var segment in path[1..].Split('/', StringSplitOptions.RemoveEmptyEntries))
-                target = target?[segment.Replace("~1", "/").Replace("~0", "~")];
+                target = target switch
+                {
+                    JsonArray array => int.TryParse(segment, out var index) && index >= 0 && index < array.Count ? array[index] : null,
+                    JsonObject member => member[segment.Replace("~1", "/").Replace("~0", "~")],
+                    _ => null
+                };
             return target as JsonObject;
         }
     }
