@@ -136,14 +136,16 @@ public sealed class WorkspaceTests : ClientHarness
         Assert.Equal(3, workspace.TabPanels().Sum(panel => panel.TabCount));
     });
 
-    /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it.</summary>
+    /// <summary>Ctrl+P opens the command palette; typing a command's name and Enter runs it, also when the name narrows
+    /// the list below the entry the arrows had selected in the frame that Enter comes.</summary>
     [Fact]
     public Task ACommandTypedIntoThePaletteRuns() => OnMainThread(async () =>
     {
         var project = await NewProject(await SignIn());
         await Press(Key.LeftCtrl, Key.P);
-        await Type(UiText.ProjectSettings);
-        await Press(Key.Enter);
+        for (var i = 0; i < 10; i++)
+            await Press(Key.ArrowDown);
+        await Frame([.. UiText.ProjectSettings.ToString().Select(InputEvent.CreateText), InputEvent.CreateKeyDown(Key.Enter)]);
         await Until(() => project.Panels!.Find(project.Workspace!.Focused.CurrentLocation()!.Value.TabId) is SettingsPanel);
     });
 
