@@ -9,7 +9,10 @@ using Torridor.Data.DatabaseLayer;
 using Torridor.Data.Model;
 using Torridor.Data.PluginInterfaces;
 using Torridor.Data.Querying;
+using Torridor.Ui;
 using Torridor.Ui.Host;
+using File = Torridor.BaseModel.Entities.File;
+using Folder = Torridor.BaseModel.Entities.Folder;
 
 namespace Torridor.Tests;
 
@@ -62,6 +65,51 @@ public sealed class ObjectViewTests : ClientHarness
 
         await Until(() => project.Session.GetObjFromGuid<View>(beds)!.Value.Kind == View.KindEnum.Grid && !project.Sync.HasUnsavedChanges());
         await Until(() => Shown("Beds") is { } shown && grid.Contains(shown.Center));
+    });
+
+    /// <summary>A selected cell of a grid's single reference column opens the reference picker on a click, not while
+    /// the pointer rests on what the cell shows: here the chip, with its tooltip, of a folder the member may not see.</summary>
+    [Fact]
+    public Task AGridsReferenceCellOpensThePickerOnAClickNotOnHover() => OnMainThread(async () =>
+    {
+        var bobs = await SignIn("bob@example.com", "bobbobbob");
+        var adas = await SignIn(device: "laptop");
+        var created = await adas.Meta!.Sync.DirectoryProcedures.CreateProject("Garden shed", "", 0, [], ["bob@example.com"]);
+        var theirs = await Load(adas, created.ProjectId);
+        // Everyone's rule for all objects replaced by one for files, so Bob sees the file but not its folder.
+        var session = theirs.Session;
+        await theirs.ServerProcedures.GetObjData([BuiltInRoles.Everyone, BuiltInRules.AllObjects]);
+        var everyone = session.GetObjFromGuid<Role>(BuiltInRoles.Everyone)!.Value;
+        everyone.ObjectRules.Remove(session.GetObjFromGuid<ObjectRule>(BuiltInRules.AllObjects)!.Value);
+        var files = new ObjectRule(session) { Name = "Files", TargetType = File.TypId.ToString() };
+        everyone.ObjectRules.Add(files);
+        var link = everyone.ObjectRulesLink(files);
+        link.Level = RoleObjectRulesLink.LevelEnum.Full;
+        new File(session) { Name = "Seeds.txt", Parent = new Folder(session) { Name = "Garden" } };
+        Assert.True(await theirs.Autosaver.SavedAsync());
+        var project = await Open(bobs, created.ProjectId);
+        project.Workspace!.Open(RouteLinks.Link(new TableRoute(File.TypId.ToString())));
+
+        // The Parent column added from the Name column's menu.
+        await Until(() => Shown("Seeds.txt") is not null);
+        await Click(Shown("Name")!.Value, MouseButtons.Right);
+        await Click(UiText.AddColumn);
+        await Click(project.Session.ModelCollection.GetById<IField>(File.Fields.Parent).ToString()!);
+        await Until(() => Shown(UiText.NoAccess) is not null);
+        var chip = Shown(UiText.NoAccess)!.Value;
+
+        // A click in the cell above the chip selects the cell; the pointer then rests on the chip for some frames.
+        var cell = new PgRect(chip.Center.X, Find("row").Single().Top + 2, 0, 0);
+        await Click(cell);
+        for (var i = 0; i < 5; i++)
+            await Frame(InputEvent.CreateSetCursorPosition(chip.Center));
+        Assert.False(project.PluginScope.Popups.HasOpen);
+
+        await Click(cell);
+        Assert.True(project.PluginScope.Popups.HasOpen);
+        // Closed again: a picker left open holds up the end of the test by some 30 seconds.
+        await Press(Key.Escape);
+        await Until(() => !project.PluginScope.Popups.HasOpen);
     });
 
     /// <summary>A search's live query, drawn on every frame, stays subscribed over a pause of the frames longer than the
