@@ -211,8 +211,10 @@ public abstract class ClientHarness : IAsyncLifetime
                 Characters[file] = characters = [];
                 for (var c = ' '; c < '\u2200'; c++) characters.TryAdd(file.GlyphIndex(c), c);
             }
-            var space = file.HorizontalMetrics(file.GlyphIndex(' ')).Advance * command.GlyphScale;
             var at = PgMath.TransformPoint(command.Position, command.Transform);
+            // Advances scale with the transform, as on a zoomed canvas.
+            var scale = command.GlyphScale * Vector2.Distance(PgMath.TransformPoint(command.Position + Vector2.UnitX, command.Transform), at);
+            var space = file.HorizontalMetrics(file.GlyphIndex(' ')).Advance * scale;
             if (MathF.Abs(at.Y - pen.Y) > 1 || at.X < pen.X - space / 2 || at.X > pen.X + 3 * space || float.IsNaN(pen.X))
                 EndLine();
             else if (at.X > pen.X + space / 2)
@@ -220,7 +222,7 @@ public abstract class ClientHarness : IAsyncLifetime
                 line.Append(' ');
                 boxes.Add(new PgRect(pen.X, at.Y - 3 * space, at.X - pen.X, 3 * space));
             }
-            var advance = file.HorizontalMetrics(command.GlyphIndex).Advance * command.GlyphScale;
+            var advance = file.HorizontalMetrics(command.GlyphIndex).Advance * scale;
             line.Append(characters.GetValueOrDefault(command.GlyphIndex, '?'));
             boxes.Add(new PgRect(at.X, at.Y - 3 * space, advance, 3 * space));
             pen = at with { X = at.X + advance };

@@ -187,8 +187,9 @@ public sealed class ObjectTests : ClientHarness
     });
 
     /// <summary>
-    /// An entity with a field added in the model graph and saved becomes a type of the project's model, whose object
-    /// with the field set is saved, so the server lists it by the field's value.
+    /// An entity with fields added in the model graph and saved becomes a type of the project's model, whose object
+    /// with a field set is saved, so the server lists it by the field's value. On the graph, Down on the card moves
+    /// the selection from a clicked field's row to the next one, also after an edit rebuilt the draft.
     /// </summary>
     [Fact]
     public Task AnEntityAddedInTheModelGraphIsSavedAndAnObjectOfItIsSaved() => OnMainThread(async () =>
@@ -196,8 +197,19 @@ public sealed class ObjectTests : ClientHarness
         var project = await NewProject(await SignIn());
         var draft = project.ModelDraft;
         var plant = draft.CreateEntity("Plant");
-        var height = draft.CreateField(project.PluginScope.DraftCollection.Collection.GetById<EntityDefinition>(plant), "Height",
-            project.PluginScope.DraftCollection.FieldTypes().Single(type => type.FullKey == "BaseModel::String"));
+        EntityDefinition Plant() => project.PluginScope.DraftCollection.Collection.GetById<EntityDefinition>(plant);
+        var text = project.PluginScope.DraftCollection.FieldTypes().Single(type => type.FullKey == "BaseModel::String");
+        var height = draft.CreateField(Plant(), "Height", text);
+        draft.CreateField(Plant(), "Width", text);
+
+        // The row is clicked once the graph has eased to fit; an edit then rebuilds the draft under the selection.
+        project.Workspace!.Open(RouteLinks.Link(new ModelGraphRoute()));
+        for (PgRect? last = null, now; (now = Shown("Height")) is null || now != last; last = now)
+            await Frame();
+        await Click("Height");
+        draft.CreateField(Plant(), "Depth", text);
+        await Press(Key.Down);
+        Assert.NotNull(Shown("Plant.Width"));
         draft.Save();
         await Until(() => project.IsLoaded && project.Session.ModelCollection.TryGetById(height, out FieldDefinition _));
 
