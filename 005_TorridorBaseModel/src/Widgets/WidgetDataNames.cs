@@ -13,7 +13,7 @@ namespace Torridor.BaseModel.Widgets
     /// exactly as the query engine reads one, a field's value, a type. Left as written, that data
     /// still names removed ids after the schema changes — removing a field's hard references
     /// deletes the object whose id the trigger names, and the widget naming it fails to evaluate —
-    /// where it held no dependency, so dependency tracking never re-evaluated it (#536, #50).
+    /// where it held no dependency, so dependency tracking never re-evaluated it.
     /// The widget keeps the names itself, the way block content does when the user renames. The
     /// outbound direction translates a widget's data to keys, the inbound one to ids; a value that
     /// does not translate cleanly reports instead of being taken for an id or a key.
@@ -109,7 +109,7 @@ namespace Torridor.BaseModel.Widgets
                     break;
 
                 case "reference-query":
-                    // The paired reference block of reference-bound elements (#686): an edit
+                    // The paired reference block of reference-bound elements: an edit
                     // element's id list whose targets follow their per-step keys, the block
                     // naming its reference beside rather than inside the list.
                     if (data is not JsonObject parts) break;
@@ -152,7 +152,7 @@ namespace Torridor.BaseModel.Widgets
 
         /// <summary>
         /// A definition a stored name reads to — by the id its schema declared it with, else by
-        /// the name it was declared by (#50).
+        /// the name it was declared by.
         /// </summary>
         private static EntityDefinition? Type(ModelCollection model, JsonNode? node)
         {
