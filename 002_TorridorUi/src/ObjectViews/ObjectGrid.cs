@@ -187,8 +187,8 @@ internal sealed class ObjectGrid
             if (!selected && rowClicked && wrapper.Rect.Contains(gui.Input.MousePosition))
                 SelectedCell = new Cell { ObjId = objId, ColIdx = colIdx };
 
-            var flderrors = errors.GetErrorsForFld(objId, column.Field.Id);
-            var hasError = flderrors.Length != 0;
+            var fieldErrors = errors.GetErrorsForFld(objId, column.Field.Id);
+            var hasError = fieldErrors.Length != 0;
             if (selected || hasError)
             {
                 var strokeRect = wrapper.Rect;
@@ -216,7 +216,7 @@ internal sealed class ObjectGrid
             using (cellNode.Enter())
             {
                 if (hasError && selected)
-                    GuiControls.DrawErrorTooltip(gui, flderrors);
+                    GuiControls.DrawErrorTooltip(gui, fieldErrors);
 
                 gui.SetClipRect(gui.CurrentNode.Rect);
                 if (canEdit)
@@ -618,7 +618,7 @@ internal sealed class ObjectGrid
         if (availableWidth <= 0) return Math.Max(maxIdx, 3);
         if (maxIdx == 0) return 0;
 
-        var notFittingChipIdx = 0;
+        var fittingChipCount = 0;
         var currWidth = 0f;
         // Tries 0, 1, 2 … chips, each time adding the gaps and a "+N more" chip for the remaining
         // items. For example, 5 items with chips 50 and 60 wide, a 3 px gap, a 40 px more-chip and
@@ -638,7 +638,7 @@ internal sealed class ObjectGrid
             // don't mistake it for a chip that does not fit.
             if (tentativeWidth - availableWidth > 0.1f) break;
 
-            notFittingChipIdx = chipCount;
+            fittingChipCount = chipCount;
             // Past the last known name there is no further chip width to add, and later passes
             // only re-test the same width.
             if (chipCount >= maxIdx || chipCount >= firstNItems.Length) continue;
@@ -647,7 +647,7 @@ internal sealed class ObjectGrid
             currWidth += MeasureChipWidth(gui, firstNItems[chipCount], paddingX);
         }
 
-        return notFittingChipIdx;
+        return fittingChipCount;
     }
 
     private static float MeasureChipWidth(Gui gui, string text, float paddingX) =>
