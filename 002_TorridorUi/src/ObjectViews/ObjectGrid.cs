@@ -82,7 +82,7 @@ internal sealed class ObjectGrid
 
             // record where content starts & ends, for resizing
             columnPixelWidths[colIdx] = wrapper.Rect.Width;
-            columnLineX[colIdx + 2] = wrapper.Rect.Right - 0.5f;
+            columnLineX[colIdx + 2] = wrapper.Rect.Right - lineWidth;
             // A Fit column is measured for more than one frame, then frozen into an Expand weight
             // equal to its measured width, at least MinColumnWidth. For example, a 120 px header
             // gives weight 120 and a 25 px one gives 40. The counter is reset so a later zero
@@ -170,7 +170,7 @@ internal sealed class ObjectGrid
             // No object row was drawn since the last group header, so there is nothing to draw.
             if (float.IsNaN(top)) return;
             for (var i = 0; i < colCount + 2; i++)
-                Drawing.DrawRect(gui, columnLineX[i], top, 0.5f, bottom - top, in Colors.GridLine);
+                Drawing.DrawRect(gui, columnLineX[i], top, lineWidth, bottom - top, in Colors.GridLine);
         }
 
         void DrawTableCell(int colIdx, int tableRowIdx, Guid objId, Size size, Column column, Interactable rowActable, bool rowClicked, ValidationError[] errors)
@@ -278,7 +278,7 @@ internal sealed class ObjectGrid
                     Drawing.DrawBackgroundRect(gui, in Colors.SurfaceSubtle);
                     DrawTableCellGrid(gui, gui.CurrentNode, 0, 0, true, columns, columnSizes2, resizeStartColumnWidths, columnPixelWidths);
                     columnLineX[0] = gui.CurrentNode.Rect.Left;
-                    columnLineX[1] = gui.CurrentNode.Rect.Right - 0.5f;
+                    columnLineX[1] = gui.CurrentNode.Rect.Right - lineWidth;
                 }
 
                 for (var i = 0; i < colCount; i++)
@@ -340,7 +340,7 @@ internal sealed class ObjectGrid
                         Drawing.DrawBackgroundRect(gui, in Colors.SurfaceSubtle);
 
                     var rect = gui.CurrentNode.Rect;
-                    Drawing.DrawRect(gui, rect.Left, rect.Bottom - 0.5f, rect.Width, 0.5f, in Colors.GridLine);
+                    Drawing.DrawRect(gui, rect.Left, rect.Bottom - lineWidth, rect.Width, lineWidth, in Colors.GridLine);
                     if (float.IsNaN(columnStartYs)) columnStartYs = rect.Top;
                     columnEndY = rect.Bottom;
                     using (table.GetCellNode(0, rowIdx + 1)
@@ -426,8 +426,8 @@ internal sealed class ObjectGrid
 
         var rect = cellNode.Rect;
         var color = Colors.GridLine;
-        Drawing.DrawRect(gui, rect.Right - 0.5f, rect.Top, 0.5f, rect.Height, in color);
-        Drawing.DrawRect(gui, rect.Left, rect.Bottom - 0.5f, rect.Width, 0.5f, in color);
+        Drawing.DrawRect(gui, rect.Right - lineWidth, rect.Top, lineWidth, rect.Height, in color);
+        Drawing.DrawRect(gui, rect.Left, rect.Bottom - lineWidth, rect.Width, lineWidth, in color);
         if (rowIdx == 0 && colIdx != 0) // column resize
         {
             // The 10 px handle is centred on the cell's left edge by the -50% offset. Dragging it
@@ -483,9 +483,9 @@ internal sealed class ObjectGrid
         }
 
         if (drawLeftBorder)
-            Drawing.DrawRect(gui, rect.Left, rect.Top, 0.5f, rect.Height, in color);
+            Drawing.DrawRect(gui, rect.Left, rect.Top, lineWidth, rect.Height, in color);
         if (rowIdx == 0)
-            Drawing.DrawRect(gui, rect.Left, rect.Top, rect.Width, 0.5f, in color);
+            Drawing.DrawRect(gui, rect.Left, rect.Top, rect.Width, lineWidth, in color);
     }
 
     internal static void DrawFldTableCellValue(Gui gui, Guid objId, IField fld, DbSession session, bool usePreferredWidth)
@@ -662,7 +662,7 @@ internal sealed class ObjectGrid
             return;
         }
 
-        using var _ = gui.Node().Padding(7, 4).Enter();
+        using var _ = gui.Node().Padding(pillInnerXPadding, 4).Enter();
         gui.DrawSdBackgroundRect(6).SolidColor(Colors.SuccessTint);
 
         if (obj.Presence == ObjPresence.Present)
@@ -677,7 +677,7 @@ internal sealed class ObjectGrid
 
     private static void DrawTextPill(Gui gui, string text)
     {
-        using var _ = gui.Node().Padding(7, 4).Enter();
+        using var _ = gui.Node().Padding(pillInnerXPadding, 4).Enter();
         gui.DrawSdBackgroundRect(6).SolidColor(Colors.SuccessTint);
         gui.DrawText(text);
     }
