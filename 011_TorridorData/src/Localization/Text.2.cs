@@ -95,7 +95,7 @@ public readonly struct Text
 
         // The shapes 1 to 3 are the argument counts of the first constructor; 0 means no
         // arguments.
-        if (_shape is 0)
+        if (_shape is Plain)
             return _keys.Plain(_index);
 
         // Up to three arguments are formatted directly when the keys give a composite for that
