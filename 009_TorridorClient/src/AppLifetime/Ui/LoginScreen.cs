@@ -226,7 +226,7 @@ internal static class LoginScreen
         {
             gui.DrawHint(UiText.PasswordsDontMatch, Colors.Danger);
         }
-        else if (form.Password.Length > 0 && form.Password.Length < 8)
+        else if (form.Password.Length > 0 && form.Password.Length < Passwords.MinimumLength)
         {
             gui.DrawHint(Passwords.TooShort, Colors.Danger);
         }
@@ -239,7 +239,7 @@ internal static class LoginScreen
         bool canSubmit = !form.Submitting
                          && form.Email.Trim().Length > 0
                          && form.Code.Trim().Length > 0
-                         && form.Password.Length >= 8
+                         && form.Password.Length >= Passwords.MinimumLength
                          && form.Password == form.Repeated;
         bool pressed = gui.Button(UiText.SetPasswordAndSignIn, primary: true, disabled: !canSubmit && !form.Submitting, loading: form.Submitting);
         if (canSubmit && (pressed || repeatedInput.ValueInteractable.OnKeyDown(Key.Enter, KeyPropagationSettings.Enable)))

@@ -167,7 +167,7 @@ internal sealed class AccountPage
         // then success, then the server error.
         if (_repeated.Length > 0 && _repeated != _newPassword)
             GuiControls.DrawHint(gui, UiText.PasswordsDontMatch, Colors.Danger);
-        else if (_newPassword.Length > 0 && _newPassword.Length < 8)
+        else if (_newPassword.Length > 0 && _newPassword.Length < Passwords.MinimumLength)
             GuiControls.DrawHint(gui, Passwords.TooShort, Colors.Danger);
         else if (_passwordChanged)
             GuiControls.DrawHint(gui, UiText.PasswordChanged, Colors.TextHint);
@@ -178,7 +178,7 @@ internal sealed class AccountPage
         // Same rules as the hints: the current password is non-empty, the new one has at least 8
         // characters and equals the repeat; nothing can be sent while a change is running.
         var ready = !changing && _currentPassword.Length > 0 &&
-            _newPassword.Length >= 8 && _newPassword == _repeated;
+            _newPassword.Length >= Passwords.MinimumLength && _newPassword == _repeated;
 
         // Disabled when not ready, except while running, where it stays enabled and shows loading;
         // the ready check below still blocks a second send.
