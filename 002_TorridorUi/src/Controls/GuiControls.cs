@@ -1601,7 +1601,7 @@ public static partial class GuiControls
     /// </summary>
     private static unsafe ReadOnlySpan<char> AsChars(StringView text) =>
         text.Encoding == TextEncoding.Utf16
-            ? new(text.Bytes.Ptr, (int)(text.Bytes.Count / sizeof(char)))
+            ? new(text.Bytes.Ptr, text.Bytes.Count / sizeof(char))
             : text.ToString().AsSpan();
 
     /// <summary>

@@ -80,7 +80,7 @@ public unsafe struct PopupData
 
 public unsafe partial struct Popup
 {
-    PopupData* Data => (PopupData*)DataPtr;
+    PopupData* Data => DataPtr;
 
     public bool IsValid() => DataPtr != null;
     public bool IsOpen() => DataPtr != null && Data->IsOpen;
@@ -116,7 +116,7 @@ public unsafe partial struct Popup
     {
         var gui = Data->Gui;
         var scope = new PopupScope { StateScope = gui.EnterStateScope(), Popup = this };
-        var outer = (PopupData*)gui.State.CurrentPopup.DataPtr;
+        var outer = gui.State.CurrentPopup.DataPtr;
         int depth = outer != null ? outer->Depth + 1 : 1;
         Data->Depth = depth;
         gui.SetZIndex(gui.State.ZIndex + PopupZIndex * depth);
