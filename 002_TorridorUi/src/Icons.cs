@@ -363,8 +363,8 @@ public static class Icons
 					{
 						// Copied to a local because SetTextColor takes a ref and a nullable's
 						// Value is not assignable.
-						PgColor routedRef = color.Value;
-						gui.SetTextColor(ref routedRef);
+						PgColor textColor = color.Value;
+						gui.SetTextColor(ref textColor);
 					}
 					else
 						gui.SetTextColor(ref Colors.TextMuted);

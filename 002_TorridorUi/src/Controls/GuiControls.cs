@@ -269,19 +269,19 @@ public static partial class GuiControls
                 {
                     gui.SetTextColor(ref Colors.AccentText);
                     var text = gui.DrawText(v.DisplayName);
-                    var actable2 = text.LayoutNode.GetInteractable();
-                    if (actable2.OnHover())
+                    var linkActable = text.LayoutNode.GetInteractable();
+                    if (linkActable.OnHover())
                     {
                         gui.SetTextColor(ref Colors.AccentHover);
                         gui.DrawSdRect(text.LayoutNode.Rect.BottomCenter,  text.LayoutNode.Rect.Width, 1)
                             .SolidColor(Colors.AccentHover);
                         gui.SetCursor(PgCursor.Hand);
                     }
-                    if (actable2.OnOpenClick(gui, out var openMode))
+                    if (linkActable.OnOpenClick(gui, out var openMode))
                     {
                         ClientData.Open(v.ObjId, new OpenOptions { Mode = openMode });
                     }
-                    if (contextClick || actable2.OnContextClick())
+                    if (contextClick || linkActable.OnContextClick())
                     {
                         gui.OpenObjectContextMenu(CommandContext.Default, v.ObjId);
                     }
@@ -1499,7 +1499,7 @@ public static partial class GuiControls
     {
         if (errors.Length == 0) return;
         var currentZIndex = gui.State.ZIndex;
-        using var eee = gui.EnterStateScope(gui.State.BaseState);
+        using var baseStateScope = gui.EnterStateScope(gui.State.BaseState);
         // The error popups are lifted above the current layer so they sit over neighboring fields.
         gui.SetZIndex(currentZIndex + 10);
         // The messages stack just above the field, centered on it and raised 3 px.

@@ -150,11 +150,11 @@ namespace Torridor.Ui.ObjectViews
             bool submitted)
         {
             using var _ = GuiControls.EnterDropDownRow(gui, gui.Node(), list, row == highlighted, false, groupStart,
-                out var row1);
+                out var rowInteractable);
 
             // Hover moves the highlight only when the mouse actually moved, so a still pointer
             // under the list does not override arrow-key movement.
-            if (row1.OnHover() && gui.Input.MouseDelta != Vector2.Zero && _moved != row)
+            if (rowInteractable.OnHover() && gui.Input.MouseDelta != Vector2.Zero && _moved != row)
             {
                 _moved = row;
                 gui.RequestPass("Suggestion hovered");
@@ -163,7 +163,7 @@ namespace Torridor.Ui.ObjectViews
             GuiControls.DrawDropDownEntry(gui, text);
 
             // Enter picks the highlighted row; a left press picks any row.
-            return row1.OnPointerDown(MouseButtons.Left) || (submitted && row == highlighted);
+            return rowInteractable.OnPointerDown(MouseButtons.Left) || (submitted && row == highlighted);
         }
     }
 }

@@ -119,15 +119,15 @@ internal class CommandPalette
             gui.SetZIndex(ZIndexes.Menu);
 
             var blockInput = gui.BlockInputBehindPopup();
-            using var _3 = popup.Enter(gui.OnAppScreen(0.5f, 0, 0.5f, 0).Offset(0, 80), Size.Fit, Size.Fit,
+            using var popupScope = popup.Enter(gui.OnAppScreen(0.5f, 0, 0.5f, 0).Offset(0, 80), Size.Fit, Size.Fit,
                 PopupBehavior.SameLeftPlacementAsParent);
-            _3.Node.Name("command-palette").MinWidth(Size.Pixels(800)).MinHeight(Size.Pixels(300))
+            popupScope.Node.Name("command-palette").MinWidth(Size.Pixels(800)).MinHeight(Size.Pixels(300))
                 .MaxHeight(Size.Pixels(gui.Rect.Height - 160));
 
             var openedFrom = _openedFromKey == 0 ? null : gui.InternalData.InteractableSystem.FindCurrent(_openedFromKey);
             if (openedFrom != null)
             {
-                _3.Interactable.SetParent(new Interactable(gui, openedFrom));
+                popupScope.Interactable.SetParent(new Interactable(gui, openedFrom));
                 blockInput.SetParent(new Interactable(gui, openedFrom));
             }
             
@@ -274,16 +274,16 @@ internal class CommandPalette
                 ctx.SearchDefinition.DrawCustomUi(gui);
             }
 
-            var bChanged = false;
+            var selectionMoved = false;
             if (gui.Input.OnKeyDownWithRepeat(Key.ArrowDown))
             {
                 ctx.selectedEntry++;
-                bChanged = true;
+                selectionMoved = true;
             }
             else if (gui.Input.OnKeyDownWithRepeat(Key.ArrowUp))
             {
                 ctx.selectedEntry--;
-                bChanged = true;
+                selectionMoved = true;
             }
 
             // Clamp after arrow keys so the selection never runs past either end; an empty list
@@ -346,7 +346,7 @@ internal class CommandPalette
                     {
                         gui.DrawSdRect(gui.CurrentNode.Rect.Expand(5, 0), 4)
                             .SolidColor(Colors.Selection);
-                        if (bChanged)
+                        if (selectionMoved)
                             scrollView.ScrollView.ScrollLeastAmountToMakeRectVisible(gui.CurrentNode.Rect);
                     }
 

@@ -52,8 +52,8 @@ internal static class ShortcutControls
             .PaddingX(9).Gap(6).ContentAlignY(0.5f).Enter();
 
         var interactable = gui.CurrentNode.GetInteractable();
-        var iteraction = interactable.MakeFocusable(Interactions.Click);
-        var focused = iteraction.HasFocus();
+        var focusable = interactable.MakeFocusable(Interactions.Click);
+        var focused = focusable.HasFocus();
         var changed = false;
 
         var frame = gui.DrawSdBackgroundRect(4);
@@ -103,7 +103,7 @@ internal static class ShortcutControls
         {
             Value = value,
             Changed = changed,
-            ValueInteractable = iteraction,
+            ValueInteractable = focusable,
             LayoutNode = gui.CurrentNode
         };
     }

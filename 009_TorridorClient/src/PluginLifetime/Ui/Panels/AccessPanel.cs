@@ -158,7 +158,7 @@ internal class AccessPanel : IPanel, IDisposable
                 source);
         }
 
-        using var outerNodeScopey = gui.Node().Width(380f).Height(Size.Expand()).Enter();
+        using var outerNodeScope = gui.Node().Width(380f).Height(Size.Expand()).Enter();
         DrawLeftLine(gui, Colors.DividerStrong);
         using var scroll = gui.EnterScrollView(gui.Node(Size.Expand()));
         using var node = gui.Node()
