@@ -362,7 +362,7 @@ internal partial class ModelGraphPanel : IPanel
                     default:
                         // Any index from 4 up is a model entry. Clicking it toggles that model's
                         // key in or out of the shown list.
-                        var modelKey = models[viewChoice - 4].Key;
+                        var modelKey = models[viewChoice - ViewSource.FixedCount].Key;
                         if (!modelsToShow.Remove(modelKey))
                             modelsToShow.Add(modelKey);
                         break;
