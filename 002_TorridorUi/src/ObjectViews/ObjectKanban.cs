@@ -151,7 +151,7 @@ internal sealed class ObjectKanban {
                 foreach (var (i, node) in gui.GetClippedListIterator(group.Count)) {
                     // Each slot is the card height plus the gap, so with a card of 100 a slot is
                     // 108.
-                    using var b = node.Width(Size.Expand()).Height(cardHeight + CardGap).PaddingBottom(8).Enter();
+                    using var b = node.Width(Size.Expand()).Height(cardHeight + CardGap).PaddingBottom(CardGap).Enter();
                     // The cards of a cluster are a contiguous run of set.Ids starting at
                     // group.Start.
                     DrawCard(gui, session, set, set.Ids[group.Start + i], groupIndex,

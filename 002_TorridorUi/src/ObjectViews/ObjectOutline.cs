@@ -225,7 +225,7 @@ internal sealed class ObjectOutline
             AddToSection(gui, objId);
         }
 
-        using (gui.Node(width: 14f, height: Size.Expand())
+        using (gui.Node(width: ExpanderWidth, height: Size.Expand())
                   .ContentAlign(0.5f)
                   .Enter())
         {
@@ -330,7 +330,7 @@ internal sealed class ObjectOutline
             else
             {
                 // An absent object draws dimmed, beside the expander's space.
-                gui.Node(width: 14f, height: Size.Expand());
+                gui.Node(width: ExpanderWidth, height: Size.Expand());
 
                 gui.SetTextSize(13f);
                 gui.SetTextColor(ref Colors.TextMuted);
@@ -340,7 +340,7 @@ internal sealed class ObjectOutline
 
             // The expander cell is always laid out, even without children, so icons line up across
             // sibling rows.
-            using (gui.Node(width: 14f, height: Size.Expand())
+            using (gui.Node(width: ExpanderWidth, height: Size.Expand())
                       .ContentAlign(0.5f)
                       .Enter())
             {

@@ -1416,7 +1416,7 @@ internal class BlockLayoutView : IDisposable
       var fromBottom = edges.HasFlag(Edges.Bottom) ? 1f : 0f;
       // An edge grip is ResizeGrip wide and sits centered on its edge, half of it outside the
       // block.
-      using var gripNode = gui.Node(horizontal ? 8 : Size.Percentage(1), vertical ? 8 : Size.Percentage(1))
+      using var gripNode = gui.Node(horizontal ? ResizeGrip : Size.Percentage(1), vertical ? ResizeGrip : Size.Percentage(1))
         .PositionRelativeToParent(fromRight, fromBottom, fromRight, fromBottom).SelfOffset(new Vector2(
           horizontal ? (fromRight - .5f) * ResizeGrip : 0f,
           vertical ? (fromBottom - .5f) * ResizeGrip : 0f)).Enter();
