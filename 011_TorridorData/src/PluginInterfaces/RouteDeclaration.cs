@@ -236,29 +236,29 @@ public sealed partial record RouteDeclaration
         RouteDeclaration longer = ReferenceEquals(shorter, this) ? other : this;
         for (int i = 0; i < shorter.Segments.Length; i++)
         {
-            RouteSegment mine = shorter.Segments[i];
-            RouteSegment theirs = longer.Segments[i];
-            if (!mine.IsParameter && !theirs.IsParameter && !string.Equals(mine.Text, theirs.Text, StringComparison.OrdinalIgnoreCase))
+            RouteSegment shorterSegment = shorter.Segments[i];
+            RouteSegment longerSegment = longer.Segments[i];
+            if (!shorterSegment.IsParameter && !longerSegment.IsParameter && !string.Equals(shorterSegment.Text, longerSegment.Text, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
-            if (mine.IsParameter != theirs.IsParameter)
+            if (shorterSegment.IsParameter != longerSegment.IsParameter)
             {
                 // A literal against a GUID-like parameter only clashes when the literal itself
                 // parses as a GUID.
-                RouteParameterKind kind = (mine.IsParameter ? mine : theirs).Kind;
+                RouteParameterKind kind = (shorterSegment.IsParameter ? shorterSegment : longerSegment).Kind;
                 if (kind is RouteParameterKind.Guid or RouteParameterKind.Object or RouteParameterKind.Type
-                    && !Guid.TryParse((mine.IsParameter ? theirs : mine).Text, out _))
+                    && !Guid.TryParse((shorterSegment.IsParameter ? longerSegment : shorterSegment).Text, out _))
                 {
                     return false;
                 }
             }
             // A final Any or Query parameter on the shorter route can absorb the longer route's
             // extra segments; an id-constrained one cannot.
-            if (mine.IsParameter && i == shorter.Segments.Length - 1 && longer.Segments.Length > shorter.Segments.Length)
+            if (shorterSegment.IsParameter && i == shorter.Segments.Length - 1 && longer.Segments.Length > shorter.Segments.Length)
             {
                 // a last parameter takes the rest of the path, unless it's constrained to a single id
-                if (mine.Kind is RouteParameterKind.Any or RouteParameterKind.Query)
+                if (shorterSegment.Kind is RouteParameterKind.Any or RouteParameterKind.Query)
                 {
                     return true;
                 }
