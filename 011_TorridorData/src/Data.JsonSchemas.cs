@@ -253,23 +253,31 @@ public static class JsonSchemas
 		return Missing(root, root, value, "the value");
 	}
 
+	/// <summary>
+	/// The node a local JSON pointer such as "#/$defs/A/anyOf/0" names under root, or null when none does. An
+	/// array takes the segment as an index; "~1" is decoded before "~0", so "~01" yields "~1" rather than "/".
+	/// </summary>
+	internal static JsonNode? Follow(JsonObject root, string reference)
+	{
+		JsonNode? target = root;
+		foreach (var key in reference[1..].Split('/', StringSplitOptions.RemoveEmptyEntries))
+		{
+			target = target switch
+			{
+				JsonArray array => int.TryParse(key, out var index) && index >= 0 && index < array.Count ? array[index] : null,
+				JsonObject node => node[key.Replace("~1", "/").Replace("~0", "~")],
+				_ => null
+			};
+		}
+		return target;
+	}
+
 	private static string? Missing(JsonObject root, JsonObject schema, JsonNode? value, string path)
 	{
 		// Only local references are followed, and one that cannot be resolved reports nothing.
-		// "~1" is decoded before "~0", so "~01" yields "~1" rather than "/".
 		if (schema["$ref"] is JsonValue { } references && references.TryGetValue(out string? reference) && reference.StartsWith('#'))
 		{
-			JsonNode? target = root;
-			foreach (var key in reference[1..].Split('/', StringSplitOptions.RemoveEmptyEntries))
-			{
-				target = target switch
-				{
-					JsonArray array => int.TryParse(key, out var index) && index >= 0 && index < array.Count ? array[index] : null,
-					JsonObject node => node[key.Replace("~1", "/").Replace("~0", "~")],
-					_ => null
-				};
-			}
-			return target is JsonObject obj ? Missing(root, obj, value, path) : null;
+			return Follow(root, reference) is JsonObject obj ? Missing(root, obj, value, path) : null;
 		}
 		if (value is null || value.GetValueKind() == JsonValueKind.Null)
 		{

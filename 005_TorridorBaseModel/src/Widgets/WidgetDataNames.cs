@@ -208,15 +208,7 @@ namespace Torridor.BaseModel.Widgets
             if (node["$ref"] is not JsonValue value || !value.TryGetValue<string>(out var path) || !path.StartsWith('#'))
                 return node;
 
-            JsonNode? target = root;
-            foreach (var segment in path[1..].Split('/', StringSplitOptions.RemoveEmptyEntries))
-                target = target switch
-                {
-                    JsonArray array => int.TryParse(segment, out var index) && index >= 0 && index < array.Count ? array[index] : null,
-                    JsonObject member => member[segment.Replace("~1", "/").Replace("~0", "~")],
-                    _ => null
-                };
-            return target as JsonObject;
+            return JsonSchemas.Follow(root, path) as JsonObject;
         }
     }
 }
