@@ -90,10 +90,10 @@ internal sealed class IntegerFieldUi : IFieldTypeUi
                 if (!accepted)
                     return;
 
-                // Pinned only for the parse; a value that does not parse as an int, including one
-                // past the int range, leaves the stored value unchanged.
+                // Pinned only for the parse; a value that does not parse as a 64-bit integer leaves the
+                // stored value unchanged.
                 fixed (char* p = edited)
-                    if (GuiControls.TryParseNumber(new View<char>(p, edited.Length), out int val))
+                    if (GuiControls.TryParseNumber(new View<char>(p, edited.Length), out long val))
                         BuiltInValueAccessors.SetIntegerFldValue(session, objId, field.Id, val);
             }
         }

@@ -272,17 +272,22 @@ public sealed class ProjectTests : ClientHarness
     });
 
     /// <summary>On the shortcuts page, with no project open, a command's row clicked and new keys pressed rebinds it
-    /// to those keys in the store the page waits on.</summary>
+    /// to those keys in the store the page waits on; two actions set before the next pass are both kept.</summary>
     [Fact]
     public Task AShortcutReboundOnTheShortcutsPageIsStored() => OnMainThread(async () =>
     {
-        await SignIn();
+        var app = await SignIn();
         await OpenSettings(UiText.Shortcuts);
         await Click(UiText.SearchActions);
         await Type("objects");
         await Click(UiText.SearchObjects);
         await Press(Key.LeftCtrl, Key.K);
         Assert.Equal(["Ctrl+K"], ClientData.GetSetting(DirectoryModelSettings.Shortcuts)?.GetValueOrDefault(ShortcutActions.SearchObjects.Id));
+
+        app.Shortcuts.Set(ShortcutActions.NextTab, []);
+        app.Shortcuts.Set(ShortcutActions.PreviousTab, []);
+        Assert.Equal(["Ctrl+K", "", ""], new[] { ShortcutActions.SearchObjects, ShortcutActions.NextTab, ShortcutActions.PreviousTab }
+            .Select(action => string.Join(" ", ClientData.GetSetting(DirectoryModelSettings.Shortcuts)![action.Id])));
     });
 
     /// <summary>

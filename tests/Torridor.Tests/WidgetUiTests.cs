@@ -113,6 +113,34 @@ public sealed class WidgetUiTests : IDisposable
         Assert.Equal(new TimeOnly(9, 30), session.GetTimeFldValue(task, ObjectViewTests.Due));
     }
 
+    /// <summary>An integer field's grid cell editor, entered with Tab, takes a number typed key by key past the 32-bit range that
+    /// its 64-bit field holds.</summary>
+    [Fact]
+    public void AnIntegerCellTakesANumberPastThe32BitRange()
+    {
+        using var environment = BaseModelDatabase.CreateDatabase([], TestModel.Folder(), modelCollection: CoreTests.BaseModel());
+        using var session = new DbSession(environment);
+        var layout = new ObjectLayout(session).ObjId;
+        Assert.True(session.ModelCollection.TryGetById(ObjectLayout.Fields.SortOrder, out FieldDefinition field));
+        var editor = Registry().FieldTypeUi(field.FieldType).CreateCellEditor(session, layout, field)!;
+        void Frame(params InputEvent[] events)
+        {
+            foreach (var e in events)
+                gui.InputSystem.Devices.Apply(e);
+            gui.RunFrame(0.016, () => editor.Draw(gui, new EditContext()));
+        }
+
+        Frame();
+        Frame(InputEvent.CreateKeyDown(Key.Tab));
+        Frame(InputEvent.CreateKeyUp(Key.Tab));
+        Frame(InputEvent.CreateKeyDown(Key.End));
+        Frame(InputEvent.CreateKeyUp(Key.End));
+        foreach (var key in "5000000000")
+            Frame(InputEvent.CreateText(key));
+
+        Assert.Equal(5000000000, session.GetObjFromGuid<ObjectLayout>(layout)!.Value.SortOrder);
+    }
+
     /// <summary>A colour typed key by key into a colour field's box is stored once it is whole, and none of the text
     /// typed before it is.</summary>
     [Fact]

@@ -197,9 +197,11 @@ internal sealed class ShortcutBindings {
 
     /// <summary>Stores a chord for an action; setting it back to its unmodified default clears the stored override.</summary>
     public void Set(ShortcutAction action, Shortcut[] shortcuts) {
-        // Copies instead of editing _stored, so the cached instance stays unchanged and the
-        // reference check in BeginPass sees new settings.
-        var stored = _stored is null ? new Dictionary<string, string[]>() : new Dictionary<string, string[]>(_stored);
+        // Copies the current setting, which holds the calls since the last BeginPass, instead of
+        // editing it, so the instance cached as _stored stays unchanged and the reference check in
+        // BeginPass sees new settings.
+        var current = ClientData.GetSetting<Dictionary<string, string[]>>(DirectoryModelSettings.Shortcuts);
+        var stored = current is null ? new Dictionary<string, string[]>() : new Dictionary<string, string[]>(current);
         // The comparison is order-sensitive, so the default chords listed in another order are
         // stored as an override.
         if (shortcuts.AsSpan().SequenceEqual(action.Defaults)) stored.Remove(action.Id);
